@@ -1,0 +1,3 @@
+namespace IRIS.Demo2
+{
+}
