@@ -164,7 +164,7 @@ public static class AdvancedFilters
             var image = Apply(PixelEngine.Asset(source.Width, source.Height, rgb, false), adjustment, scale);
             return PixelEngine.Asset(source.Width, source.Height, Enumerable.Range(0, source.Width * source.Height).Select(i => image.Pixels[i * 4]).ToArray(), true);
         }
-        if (kind == "Sharpen") return PixelEngine.Filter(source, kind, new() { ["Amount"] = v["sharpen.amount"], ["Radius"] = v["sharpen.radius"] * scale });
+        if (kind == "Sharpen") return PixelEngine.Filter(source, kind, new Dictionary<string, double> { ["Amount"] = v["sharpen.amount"], ["Radius"] = v["sharpen.radius"] * scale });
         if (kind == "Reduce Noise") return Denoise(source, v["reduceNoise.strength"] / 100, v["reduceNoise.details"] / 100, v["reduceNoise.color"] / 100);
         if (kind == "Lens Effects") return Lens(source, v);
         var output = PixelEngine.Copy(source);

@@ -108,8 +108,8 @@ public static class HighDepthCodec
         for (var i = 0; i < values.Length; i += channelCount)
             for (var channel = 0; channel < Math.Min(3, channelCount); channel++)
             {
-                var q = values[i + channel] / 65535d;
-                values[i + channel] = (float)(65535 *
+                var q = values[i + channel] / 255d;
+                values[i + channel] = PixelEngine.Byte(255 *
                     (q <= 0.0031308 ? q * 12.92 : 1.055 * Math.Pow(q, 1 / 2.4) - 0.055));
             }
         pixelCollection.SetPixels(values);

@@ -102,6 +102,13 @@ public static class HueSaturationPixels
         return result;
     }
 
+    /// <summary>The dialog's settings in the stored hsvSettings form, applied through Apply(source, adjustment).</summary>
+    public static LoadedAsset Apply(LoadedAsset source, string range, Dictionary<string, Dictionary<string, double>> adjustments, bool colorize, bool invert, JsonElement? bands) =>
+        Apply(source, JsonSerializer.SerializeToElement(new { kind = "Hue/Saturation", hsvSettings = new { range, colorize, invertRange = invert, bands, adjustments } }));
+
+    /// <summary>Custom band edges kept as stored (an object or a name/value array keyed by range name), or null for the defaults.</summary>
+    public static JsonElement? BandRanges(JsonElement? bands) => bands;
+
     public static float[] Cube(JsonElement adjustment)
     {
         var cacheKey = adjustment.GetRawText();

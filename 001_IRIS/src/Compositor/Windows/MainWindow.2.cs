@@ -49,7 +49,7 @@ namespace Compositor.Windows
                 // unsaved and shows the error.
                 _session.MarkSaved();
                 Remember(path);
-                RefreshTabs();
+                RefreshPhotoTabs();
                 UpdateTitle();
                 StatusLabel.Text = "已保存：" + _session.Title;
                 return true;
@@ -493,7 +493,7 @@ namespace Compositor.Windows
             if (!_opacityDragging) return;
             _opacityDragging = false;
             RenderPreview();
-            RefreshTabs();
+            RefreshPhotoTabs();
             UpdateTitle();
         }
 

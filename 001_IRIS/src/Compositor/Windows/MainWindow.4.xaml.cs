@@ -164,10 +164,10 @@ namespace Compositor.Windows {
 			if (string.IsNullOrWhiteSpace(kind)) return;
 			if (kind == "Windows Photo Tone") { PhotoMode_Click(this, new RoutedEventArgs()); return; }
 			if (AdvancedFilters.Kinds.Contains(kind) || kind is "Curves" or "Gradient Map") { EditAdvanced(kind, false, true); return; }
-			if (kind == "Hue/Saturation") { EditHueSaturation(false); return; }
+			if (kind == "Hue/Saturation") { AddHueSaturation(false); return; }
 			var fields = FilterFields(kind!);
 			if (fields.Length == 0) { ShowNotice("调整", $"“{UiText(kind!)}”没有可编辑参数。"); return; }
-			var values = fields.ToDictionary(static field => field.Name, static field => field.Value);
+			var values = fields.ToDictionary(static field => field.Name, static field => field.Default);
 			// The tint flag is stored as a boolean in its own settings block, so it is passed to
 			// the editor as 1 or 0.
 			if (kind == "Black & White" && adjustment.TryGetProperty("blackWhiteSettings", out var bw) && bw.TryGetProperty("tint", out var tint)) values["Tint"] = tint.GetBoolean() ? 1 : 0;
@@ -200,7 +200,7 @@ namespace Compositor.Windows {
 			// The new matrix is applied after any transform the cloned geometry already has, so
 			// earlier placement is kept.
 			var next = selection.Clone(); var group = new TransformGroup(); group.Children.Add(next.Transform); group.Children.Add(new MatrixTransform(matrix)); next.Transform = group;
-			_session.BeginEdit("Transform Selection"); _session.Selection = next; DrawOverlays(); UpdateHistoryButtons(); RefreshTabs(); UpdateTitle(); StatusLabel.Text = "选区已变换";
+			_session.BeginEdit("Transform Selection"); _session.Selection = next; DrawOverlays(); UpdateHistoryButtons(); RefreshPhotoTabs(); UpdateTitle(); StatusLabel.Text = "选区已变换";
 		}
 		void FlipLayer(bool horizontal) {
 			if (SelectedLayer is { } layer) Change("Flip Layer", () => {

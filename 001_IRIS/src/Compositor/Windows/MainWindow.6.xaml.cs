@@ -72,7 +72,7 @@ public partial class MainWindow : Window
         // A group layer can only be filtered when the mask is the target, because groups have no
         // pixels of their own.
         if (layer is null || layer.Group && !_session.MaskTarget || _busy || !CanEditLayer) return;
-        if (kind == "Hue/Saturation") { EditHueSaturation(false); return; }
+        if (kind == "Hue/Saturation") { AddHueSaturation(false); return; }
         if (kind == "Remove Background") { RemoveBackground(); return; }
         if (kind == "Content-Aware Fill") { ContentAwareFill(); return; }
 
@@ -144,7 +144,7 @@ public partial class MainWindow : Window
         // The routing matches RunFilter, except that the true flag asks for an adjustment layer
         // instead of changing pixels.
         if (Array.IndexOf(AdvancedFilters.Kinds, kind) >= 0 || kind is "Curves" or "Gradient Map") { EditAdvanced(kind, true); return; }
-        if (kind == "Hue/Saturation") { EditHueSaturation(true); return; }
+        if (kind == "Hue/Saturation") { AddHueSaturation(true); return; }
         try { EditBasicAdjustment(kind, FilterFields(kind).ToDictionary(field => field.Name, field => field.Default), null); }
         catch (Exception exception) { ShowError(exception); }
     }
@@ -162,6 +162,8 @@ public partial class MainWindow : Window
             // others.
             var effects = layer.Extra?.TryGetValue("effects", out var raw) == true ? System.Text.Json.JsonSerializer.Deserialize<Dictionary<string, System.Text.Json.JsonElement>>(raw.GetRawText())! : new();
             effects.TryGetValue(key, out var previous);
+            // Earlier values of this effect (stored lower case) are the starting values; the fallback is used without one.
+            double Ratio(string name, double fallback) => Property(previous, name.ToLowerInvariant(), fallback);
             var color = Color.FromRgb(PixelEngine.Byte(Ratio("red", _foreground.R / 255.0) * 255), PixelEngine.Byte(Ratio("green", _foreground.G / 255.0) * 255), PixelEngine.Byte(Ratio("blue", _foreground.B / 255.0) * 255));
             (string Name, double Default)[] fields = kind switch { "Stroke" => [("Size", 4), ("Opacity", 100)], "Color Overlay" => [("Opacity", 100)], "Drop Shadow" or "Inner Shadow" => [("Angle", 90), ("Distance", 20), ("Blur", 20), ("Opacity", 50)], _ => [("Size", 20), ("Opacity", 75)] };
             // Ratio is called with each field's default, which may put a different starting value

@@ -146,10 +146,10 @@ public partial class MainWindow:Window
    var value=new TextBlock{FontFamily=new("Segoe UI")};value.SetResourceReference(TextBlock.ForegroundProperty,"TextBrush");
    DockPanel.SetDock(value,Dock.Right);
    var header=new DockPanel{LastChildFill=true};header.Children.Add(value);header.Children.Add(label);
-   var slider=new Slider{Style=(Style)FindResource("PhotoSlider"),Minimum=-field.Max,Maximum=field.Max,TickFrequency=field.Field=="Exposure"?0.05:1,IsSnapToTickEnabled=true,SmallChange=field.Field=="Exposure"?0.05:1,LargeChange=field.Field=="Exposure"?0.25:10,IsMoveToPointEnabled=true};
+   var slider=new Slider{Style=(Style)FindResource("PhotoSlider"),Minimum=-field.Range,Maximum=field.Range,TickFrequency=field.Key=="Exposure"?0.05:1,IsSnapToTickEnabled=true,SmallChange=field.Key=="Exposure"?0.05:1,LargeChange=field.Key=="Exposure"?0.25:10,IsMoveToPointEnabled=true};
    if(field.Accent!=null)slider.Background=new LinearGradientBrush((Color)ColorConverter.ConvertFromString(field.Accent),Color.FromRgb(174,98,111),0);
    System.Windows.Automation.AutomationProperties.SetName(slider,field.Label);
-   void Refresh(){value.Text=AdmInterface.PhotoAdjustmentText(field.Field,slider.Value);};
+   void Refresh(){value.Text=AdmInterface.PhotoAdjustmentText(field.Key,slider.Value);};
    Refresh();
    // Dragging takes the busy flag so other commands are blocked mid-drag; a drag that starts while
    // already busy is ignored, and EndPhotoAdjustment then does nothing because _photoDragging
@@ -158,7 +158,7 @@ public partial class MainWindow:Window
    slider.AddHandler(Thumb.DragCompletedEvent,new DragCompletedEventHandler((_,_)=>EndPhotoAdjustment()));
    slider.ValueChanged+=(_,_)=>{Refresh();ChangePhotoTone();};
    var row=new StackPanel{Margin=new(0,2,0,7)};row.Children.Add(header);row.Children.Add(slider);
-   (field.Accent==null?PhotoLightFields:PhotoColorFields).Children.Add(row);_photoSliders.Add(field.Field,slider);
+   (field.Accent==null?PhotoLightFields:PhotoColorFields).Children.Add(row);_photoSliders.Add(field.Key,slider);
   }
  }
  static bool IsPhotoToneLayer(ProjectLayerRecord? layer)=>layer?.Extra?.TryGetValue("adjustment",out var value)==true&&PhotoTone.IsRecord(value);

@@ -54,8 +54,8 @@ namespace Compositor.Windows
                 {
                     range = range2.GetString()!;
                 }
-                colorize = Bool(value, "colorize", defaultValue: false);
-                invert = Bool(value, "invertRange", defaultValue: false);
+                colorize = Property(value, "colorize", false);
+                invert = Property(value, "invertRange", false);
                 // Clone detaches the element from its parent document. The layer's "adjustment"
                 // element is replaced on commit, but bands is still serialized back from this
                 // copy.
@@ -65,13 +65,13 @@ namespace Compositor.Windows
                 }
                 // Keys that are not in HueSaturationPixels.Ranges are ignored. Ranges missing from
                 // the JSON keep their zero defaults.
-                foreach (KeyValuePair<string, JsonElement> item in Obj(value, "adjustments"))
+                foreach (KeyValuePair<string, JsonElement> item in Properties(value, "adjustments"))
                 {
                     if (adjustments.TryGetValue(item.Key, out var value2))
                     {
-                        value2["hue"] = Number(item.Value, "hue", 0.0);
-                        value2["saturation"] = Number(item.Value, "saturation", 0.0);
-                        value2["lightness"] = Number(item.Value, "lightness", 0.0);
+                        value2["hue"] = Property(item.Value, "hue", 0.0);
+                        value2["saturation"] = Property(item.Value, "saturation", 0.0);
+                        value2["lightness"] = Property(item.Value, "lightness", 0.0);
                     }
                 }
             }
@@ -410,87 +410,6 @@ namespace Compositor.Windows
             document.Assets[newId] = image;
             document.Manifest.ActiveLayerId = newId;
             return newId;
-        }
-    }
-
-    public readonly record struct PointValue(double X, double Y);
-    public readonly record struct SizeValue(double Width, double Height);
-    public sealed class PointValueConverter : JsonConverter<PointValue>
-    {
-        /// <summary>
-        /// Accepts either [x, y] (extra elements ignored) or {"x":…,"y":…}. Property names are
-        /// case-sensitive, and a missing one throws KeyNotFoundException from GetProperty.
-        /// </summary>
-        public override PointValue Read(ref Utf8JsonReader reader, Type typeToConvert, JsonSerializerOptions options)
-        {
-            using JsonDocument jsonDocument = JsonDocument.ParseValue(ref reader);
-            JsonElement rootElement = jsonDocument.RootElement;
-            if (rootElement.ValueKind == JsonValueKind.Array && rootElement.GetArrayLength() >= 2)
-            {
-                return new PointValue(rootElement[0].GetDouble(), rootElement[1].GetDouble());
-            }
-            if (rootElement.ValueKind == JsonValueKind.Object)
-            {
-                return new PointValue(rootElement.GetProperty("x").GetDouble(), rootElement.GetProperty("y").GetDouble());
-            }
-            throw new JsonException("坐标必须包含两个数值。");
-        }
-
-        /// <summary>
-        /// Always writes the array form, which Read also accepts.
-        /// </summary>
-        public override void Write(Utf8JsonWriter writer, PointValue value, JsonSerializerOptions options)
-        {
-            writer.WriteStartArray();
-            writer.WriteNumberValue(value.X);
-            writer.WriteNumberValue(value.Y);
-            writer.WriteEndArray();
-        }
-    }
-
-    public sealed class SizeValueConverter : JsonConverter<SizeValue>
-    {
-        /// <summary>
-        /// Accepts either [width, height] or {"width":…,"height":…}, with the same rules as
-        /// PointValueConverter.
-        /// </summary>
-        public override SizeValue Read(ref Utf8JsonReader reader, Type typeToConvert, JsonSerializerOptions options)
-        {
-            using JsonDocument jsonDocument = JsonDocument.ParseValue(ref reader);
-            JsonElement rootElement = jsonDocument.RootElement;
-            if (rootElement.ValueKind == JsonValueKind.Array && rootElement.GetArrayLength() >= 2)
-            {
-                return new SizeValue(rootElement[0].GetDouble(), rootElement[1].GetDouble());
-            }
-            if (rootElement.ValueKind == JsonValueKind.Object)
-            {
-                return new SizeValue(rootElement.GetProperty("width").GetDouble(), rootElement.GetProperty("height").GetDouble());
-            }
-            throw new JsonException("尺寸必须包含宽度和高度。");
-        }
-
-        public override void Write(Utf8JsonWriter writer, SizeValue value, JsonSerializerOptions options)
-        {
-            writer.WriteStartArray();
-            writer.WriteNumberValue(value.Width);
-            writer.WriteNumberValue(value.Height);
-            writer.WriteEndArray();
-        }
-    }
-
-    public sealed class UppercaseGuidConverter : JsonConverter<Guid>
-    {
-        public override Guid Read(ref Utf8JsonReader reader, Type type, JsonSerializerOptions options)
-        {
-            // The token must be a JSON string. Guid.Parse accepts any letter case and the usual
-            // Guid formats.
-            return Guid.Parse(reader.GetString() ?? throw new JsonException("缺少唯一标识符。"));
-        }
-
-        public override void Write(Utf8JsonWriter writer, Guid value, JsonSerializerOptions options)
-        {
-            // Hyphenated uppercase, for example "3F2504E0-4F89-11D3-9A0C-0305E82C3301".
-            writer.WriteStringValue(value.ToString("D").ToUpperInvariant());
         }
     }
 }

@@ -194,7 +194,7 @@ public partial class MainWindow : Window
             if (list.SelectedItem is not ListBoxItem { Tag: ValueTuple<string, MenuItem?, string> selected }) return;
             // The action runs only after the modal dialog closes, so menu handlers that open their
             // own dialogs do not nest inside the search window.
-            selectedAction = selected.Item2 is { } menu ? () => menu.RaiseEvent(new RoutedEventArgs(MenuItem.ClickEvent)) : () => SelectTool(selected.Item3);
+            selectedAction = selected.Item2 is { } menu ? () => menu.RaiseEvent(new RoutedEventArgs(MenuItem.ClickEvent)) : () => SetTool(selected.Item3);
             dialog.Close();
         }
         search.TextChanged += (_, _) => Filter();
@@ -234,7 +234,7 @@ public partial class MainWindow : Window
         // Before Loaded, controls are not ready; the Loaded handler performs the first full
         // refresh.
         if (!IsLoaded) return;
-        ShowEditor(); RefreshLayerList(); RefreshInspector(); RefreshPanels(); RenderPreview(); RefreshTabs(); UpdateToolOptions();
+        ShowEditor(); RefreshLayerList(); RefreshInspector(); RefreshPanels(); RenderPreview(); RefreshPhotoTabs(); UpdateToolOptions();
         if (status != null) StatusLabel.Text = UiText(status);
         else StatusLabel.Text = "";
         UpdateTitle();

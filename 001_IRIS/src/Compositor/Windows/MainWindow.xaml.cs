@@ -218,19 +218,16 @@ public partial class MainWindow : System.Windows.Window
             var source=Document.Assets[layer.Id];
             if(source.OriginalEncoding==null)source=HighDepthCodec.Original(Document,layer);
             _busy=true;
-            double ev=0,power=1;
-            var previewSource=await Task.Run(()=>HighDepthCodec.Grayscale(source,Document.ColorProfile).Gamma(1));
-            var window=new LivePreviewWindow("高位深显影",previewSource){Owner=this};
-            window.AddNumber("曝光 / EV",-16,16,ev,v=>ev=v);
-            window.AddNumber("Gamma",0.1,5,power,v=>power=v);
-            Task Preview()=>window.Rebuild(Task.Run(()=>
-                PixelEngine.Brightness(HighDepthCodec.Grayscale(source,Document.ColorProfile).Gamma(power),
-                    (int)Math.Round(Math.Pow(2,ev)*256))));
-            _=Preview();
+            // The preview works on a reduced copy; the accepted settings are developed from the full source.
+            var develop=new HighDepthDevelop{source=source,ev=0,power=1};
+            develop.previewSource=await Task.Run(develop.PreparePreview);
+            var window=new LivePreviewWindow("高位深显影",develop.previewSource){Owner=this};
+            develop.window=window;
+            window.AddNumber("曝光 / EV",-16,16,develop.ev,develop.SetExposure);
+            window.AddNumber("Gamma",0.1,5,develop.power,develop.SetGamma);
+            develop.Refresh();
             if(window.ShowDialog()!=true)return;
-            var developed=await Task.Run(()=>
-                PixelEngine.Brightness(HighDepthCodec.Grayscale(source,Document.ColorProfile).Gamma(power),
-                    (int)Math.Round(Math.Pow(2,ev)*256)));
+            var developed=await Task.Run(develop.Develop);
             _session.BeginEdit("高位深显影");
             Document.Assets[layer.Id]=developed;RefreshAll();
         }catch(Exception x){ShowError(x);}finally{_busy=false;}

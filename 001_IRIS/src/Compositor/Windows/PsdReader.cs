@@ -224,7 +224,7 @@ public static class PsdReader
             planes[id] = PsdChannelDecoder.Decode(channel, compression, bounds, target, large);
         }
         if (layer.HasMask && layer.MaskBounds.Pixels > 0 && planes.TryGetValue(-2, out var alpha))
-            layer.Mask = PixelEngine.Asset(layer.MaskBounds.Width, layer.MaskBounds.Height, alpha, isMask: true);
+            layer.Mask = PixelEngine.Asset(layer.MaskBounds.Width, layer.MaskBounds.Height, alpha, mask: true);
         if (layer.Section != 0 || layer.Bounds.Pixels == 0 || !planes.Keys.Any(id => id is 0 or 1 or 2)) return;
         layer.Image = Combine(layer.Bounds.Width, layer.Bounds.Height, planes);
     }

@@ -1,0 +1,10 @@
+using System.Globalization;
+using System.Windows.Media;
+
+namespace Compositor.Windows;
+
+public static class ColorPicker
+{
+    /// <summary>"#RRGGBB", the form effect colours are stored in.</summary>
+    public static string Hex(Color color) => string.Create(CultureInfo.InvariantCulture, $"#{color.R:X2}{color.G:X2}{color.B:X2}");
+}
