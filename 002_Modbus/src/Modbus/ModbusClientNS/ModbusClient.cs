@@ -1,6 +1,6 @@
 using IrisTransport;
 using Modbus.MemoryMap;
-using Modbus.MemoryMap.MemoryMapDevice;
+using static Modbus.MemoryMap.MemoryMapDevice;
 using Modbus.Utility;
 using NLog;
 using System;
@@ -20,6 +20,10 @@ namespace Modbus.ModbusClientNS
         private ObservableCollection<MMBaseDevice> MMBaseDevices = new ObservableCollection<MMBaseDevice>();
         private List<string> portnamesBusy = new List<string>();
         private DeviceId current_DeviceID = DeviceId.UNKNOWN;
+        /// <summary>Asks GetMemMap for the current device.</summary>
+        public const int UL_UST_ID = (int)DeviceId.UNKNOWN;
+        public string LastBleConnectError { get; private set; }
+        public string LastBleProfile { get; private set; }
 
 
         public DeviceId DeviceID { get { return current_DeviceID; } }
@@ -110,6 +114,11 @@ namespace Modbus.ModbusClientNS
                 serialTransport = new SerialTransport(new SerialPort(portName, baudrate, (Parity)parity, 8, (StopBits)stopBit) { WriteTimeout = 500, ReadTimeout = 500 });
                 bres = serialTransport.Connect();
             }
+            else if (mac != 0)
+            {
+                serialTransport = new BleTransport(mac);
+                bres = serialTransport.Connect();
+            }
 
             // The transport is only attached when Connect succeeded; the map must not be null, so
             // SelectMemMap must not have failed before this.
@@ -161,7 +170,7 @@ namespace Modbus.ModbusClientNS
         }
 
         /// <summary>
-        /// Returns null for "BLE"; a name with ':' gives a TCP transport, and anything else gives a
+        /// Returns a Bluetooth LE transport to mac for "BLE"; a name with ':' gives a TCP transport, and anything else gives a
         /// serial port with 8 data bits and 500 ms timeouts.
         /// </summary>
         public static ITransport GetTrasport(string portName, int baudrate, int stopBit, int parity, long mac = 0)
@@ -184,16 +193,20 @@ namespace Modbus.ModbusClientNS
             {
                 serialTransport = new SerialTransport(new SerialPort(portName, baudrate, (Parity)parity, 8, (StopBits)stopBit) { WriteTimeout = 500, ReadTimeout = 500 });
             }
+            else
+            {
+                serialTransport = new BleTransport(mac);
+            }
 
             return serialTransport;
         }
-        public bool CheckDevice(string portName, int addrMb, int baudrate, int stopBit = 1, int parity = 0)
+        public bool CheckDevice(string portName, int addrMb, int baudrate, int stopBit = 1, int parity = 0, long mac = 0)
         {
             bool bres = portName == "BLE";
 
-            if (bres)
+            if (bres && mac == 0)
             {
-                // BLE is accepted without any probe or id check.
+                // BLE with no device address is accepted without any probe or id check.
                 return true;
             }
 
@@ -201,7 +214,7 @@ namespace Modbus.ModbusClientNS
             if (stopBit == 0) stopBit = 1;
 
 
-            ITransport serialTransport = GetTrasport(portName, baudrate, stopBit, parity);
+            ITransport serialTransport = GetTrasport(portName, baudrate, stopBit, parity, mac);
             // A successful check also switches the current memory map to the detected device as a
             // side effect.
             bres = CheckDevice(addrMb, ref serialTransport);
@@ -288,14 +301,16 @@ namespace Modbus.ModbusClientNS
 
             return result;
         }
-        public bool OpenComPort(string portName, int baudrate, int stopBit = 1, int parity = 0)
+        public bool OpenComPort(string portName, int baudrate, int stopBit = 1, int parity = 0, long mac = 0)
         {
-            SerialTransport = GetTrasport(portName, baudrate, stopBit, parity);
-            if (SerialTransport.Connect())
+            SerialTransport = GetTrasport(portName, baudrate, stopBit, parity, mac);
+            bool bres = SerialTransport.Connect();
+            if (SerialTransport is BleTransport ble)
             {
-                return true;
+                LastBleConnectError = ble.LastError;
+                LastBleProfile = ble.Profile;
             }
-            return false;
+            return bres;
         }
         public void CloseComPort()
         {
@@ -337,7 +352,7 @@ namespace Modbus.ModbusClientNS
                     if (buffer == null)
                         return null;//не нашелся
 
-                    result = new DevData(DeviceId.IRIS)
+                    result = new DevData(DeviceId.ir120)
                     {
                         Id = (uint)idMM,
                         Name = "ИРИС-МИ",
@@ -362,7 +377,7 @@ namespace Modbus.ModbusClientNS
                     if (buffer == null)
                         return null;//не нашелся
 
-                    result = new DevData(DeviceId.IRIS_NINJA)
+                    result = new DevData(DeviceId.ir125)
                     {
                         Id = (uint)idMM,
                         Name = "ИРИС-О",
@@ -387,7 +402,7 @@ namespace Modbus.ModbusClientNS
                     if (buffer == null)
                         return null;//не нашелся
 
-                    result = new DevData(DeviceId.IRIS_DIN)
+                    result = new DevData(DeviceId.irdin)
                     {
                         Id = (uint)idMM,
                         Name = "ИРИС-DIN",
@@ -410,7 +425,7 @@ namespace Modbus.ModbusClientNS
                     if (buffer == null)
                         return null;//не нашелся
 
-                    result = new DevData(DeviceId.IRIS_120)
+                    result = new DevData(DeviceId.ir129)
                     {
                         Id = (uint)idMM,
                         Name = "ИРИС-120",
@@ -433,7 +448,7 @@ namespace Modbus.ModbusClientNS
                     if (buffer == null)
                         return null;//не нашелся
 
-                    result = new DevData(DeviceId.IRIS_BASE)
+                    result = new DevData(DeviceId.ir306)
                     {
                         Id = (uint)idMM,
                         Name = "ИРИС-96",
@@ -456,7 +471,7 @@ namespace Modbus.ModbusClientNS
                     if (buffer == null)
                         return null;//не нашелся
 
-                    result = new DevData(DeviceId.IRIS_O2)
+                    result = new DevData(DeviceId.ir096)
                     {
                         Id = (uint)idMM,
                         Name = "ИРИС-О2",

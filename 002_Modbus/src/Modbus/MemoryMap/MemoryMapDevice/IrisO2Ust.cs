@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
 
-namespace Modbus.MemoryMap.MemoryMapDevice {
+namespace Modbus.MemoryMap
+{
+public static partial class MemoryMapDevice
+{
     public static class IrisO2Ust {
         public static IrisO2IdUst[] FastSettings;
         public static IrisO2IdUst[] s_pSETTINGS_1;
@@ -576,4 +579,5 @@ namespace Modbus.MemoryMap.MemoryMapDevice {
 
         #endregion
     }
+}
 }

@@ -4,8 +4,9 @@ using System.Collections.Generic;
 using NLog;
 using Convert = Modbus.Utility.Convert;
 
-namespace Modbus.MemoryMap.MemoryMapDevice
-
+namespace Modbus.MemoryMap
+{
+public static partial class MemoryMapDevice
 {
     public class OscillInfomations
     {
@@ -535,4 +536,5 @@ namespace Modbus.MemoryMap.MemoryMapDevice
             }
         }
     }
+}
 }

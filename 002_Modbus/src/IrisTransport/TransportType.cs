@@ -1,0 +1,10 @@
+namespace IrisTransport
+{
+    public enum TransportType
+    {
+        Null,
+        Serial,
+        Eth,
+        Ble,
+    }
+}

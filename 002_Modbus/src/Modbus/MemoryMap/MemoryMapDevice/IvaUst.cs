@@ -1,0 +1,13 @@
+namespace Modbus.MemoryMap
+{
+    public static partial class MemoryMapDevice
+    {
+        /// <summary>
+        /// Settings table of the family; the ids of the quick settings come with the family's map.
+        /// </summary>
+        public static class IvaUst
+        {
+            public static int[] FastSettings = new int[0];
+        }
+    }
+}

@@ -1,0 +1,14 @@
+namespace Modbus.MemoryMap
+{
+    public static partial class MemoryMapDevice
+    {
+        /// <summary>Map of the IRIS-96 / Base (id 31).</summary>
+        public class MMIrisBase : MMBaseDevice
+        {
+            public MMIrisBase()
+            {
+                IdDevice = 31;
+            }
+        }
+    }
+}

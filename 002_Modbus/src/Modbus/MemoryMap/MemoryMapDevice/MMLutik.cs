@@ -1,0 +1,14 @@
+namespace Modbus.MemoryMap
+{
+    public static partial class MemoryMapDevice
+    {
+        /// <summary>Map of the device with id 35 (SOPT).</summary>
+        public class MMLutik : MMBaseDevice
+        {
+            public MMLutik()
+            {
+                IdDevice = 35;
+            }
+        }
+    }
+}
