@@ -1,10 +1,23 @@
 // Test-side stand-ins for the editor's WPF parts, so its WPF-free files compile and run on net10.0:
-// empty namespaces for their unused WPF usings, UiStrings.Text, and ProjectStore's PNG reading and
-// writing done with Magick.NET instead of WPF imaging.
+// empty namespaces for their unused WPF usings, the Point and Vector arithmetic WarpStroke uses,
+// UiStrings.Text, and ProjectStore's PNG reading and writing done with Magick.NET instead of WPF imaging.
 using System.IO;
 using ImageMagick;
 
-namespace System.Windows { }
+namespace System.Windows
+{
+    public readonly record struct Vector(double X, double Y)
+    {
+        public double Length => Math.Sqrt(X * X + Y * Y);
+        public static Vector operator *(Vector vector, double scale) => new(vector.X * scale, vector.Y * scale);
+    }
+
+    public readonly record struct Point(double X, double Y)
+    {
+        public static Vector operator -(Point a, Point b) => new(a.X - b.X, a.Y - b.Y);
+        public static Point operator +(Point point, Vector vector) => new(point.X + vector.X, point.Y + vector.Y);
+    }
+}
 namespace System.Windows.Media { }
 namespace System.Windows.Threading { }
 namespace System.Drawing.Imaging { }

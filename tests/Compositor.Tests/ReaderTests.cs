@@ -1,4 +1,5 @@
 using System.IO;
+using System.IO.Compression;
 using System.Text;
 using Compositor.Windows;
 using ImageMagick;
@@ -65,6 +66,64 @@ public class ReaderTests
         Assert.Equal(new byte[] { 60, 50, 200, 255, 61, 51, 201, 0 }, top.Pixels);
         Assert.Equal((1.0, 1.0, 2.0), (layers[1].Transform.Origin.X, layers[1].Transform.Origin.Y, layers[1].Transform.Size.Width));
         Assert.Equal(128 / 255d, layers[1].LocalOpacity, 6);
+    }
+
+    /// <summary>
+    /// A large-document (PSB) file with a ZIP layer, a ZIP-with-prediction layer and a Levels adjustment layer.
+    /// </summary>
+    static byte[] Psb()
+    {
+        var file = new MemoryStream();
+        var w = new BinaryWriter(file);
+        void U16(int v) { w.Write((byte)(v >> 8)); w.Write((byte)v); }
+        void U32(long v) { U16((int)(v >> 16) & 0xFFFF); U16((int)(v & 0xFFFF)); }
+        void U64(long v) { U32(v >> 32); U32(v & 0xFFFFFFFF); }
+        w.Write("8BPS"u8); U16(2); w.Write(new byte[6]); U16(3); U32(2); U32(3); U16(8); U16(3); U32(0); U32(0);
+        byte[] Zip(byte[] plane, int width, bool predict)
+        {
+            if (predict) plane = [.. plane.Select((v, i) => i % width == 0 ? v : (byte)(v - plane[i - 1]))];
+            var packed = new MemoryStream();
+            using (var zlib = new ZLibStream(packed, CompressionLevel.Optimal)) zlib.Write(plane);
+            return [0, (byte)(predict ? 3 : 2), .. packed.ToArray()];
+        }
+        // Back: 3×2 at the origin. Top: 2×1 at (1, 1) with alpha. Each plane is R, G, B (and alpha).
+        byte[][] back = [.. new byte[][] { [10, 20, 30, 40, 50, 60], [1, 2, 3, 4, 5, 6], [7, 7, 7, 7, 7, 7] }.Select(plane => Zip(plane, 3, false))];
+        byte[][] top = [.. new byte[][] { [200, 100], [50, 150], [9, 250], [255, 128] }.Select(plane => Zip(plane, 2, true))];
+        byte[] levels = [0, 2, .. new byte[] { 0, 10, 0, 240, 0, 0, 0, 255, 0, 150 }, .. Enumerable.Repeat(new byte[] { 0, 0, 0, 255, 0, 0, 0, 255, 0, 100 }, 28).SelectMany(r => r)];
+        var info = new MemoryStream(); var i = new BinaryWriter(info);
+        void I16(int v) { i.Write((byte)(v >> 8)); i.Write((byte)v); }
+        void I32(long v) { I16((int)(v >> 16) & 0xFFFF); I16((int)(v & 0xFFFF)); }
+        void Record(int top, int left, int bottom, int right, string name, byte[][] channels, string key = "", byte[]? block = null)
+        {
+            I32(top); I32(left); I32(bottom); I32(right); I16(channels.Length);
+            for (int c = 0; c < channels.Length; c++) { I16(c == 3 ? 0xFFFF : c); I32(0); I32(channels[c].Length); }
+            i.Write("8BIMnorm"u8); i.Write([255, 0, 0, 0]);
+            var padded = (name.Length + 1 + 3) / 4 * 4;
+            I32(8 + padded + (block is null ? 0 : 12 + block.Length)); I32(0); I32(0);
+            i.Write((byte)name.Length); i.Write(Encoding.ASCII.GetBytes(name)); i.Write(new byte[padded - name.Length - 1]);
+            if (block is not null) { i.Write("8BIM"u8); i.Write(Encoding.ASCII.GetBytes(key)); I32(block.Length); i.Write(block); }
+        }
+        I16(3);
+        Record(0, 0, 2, 3, "Back", back);
+        Record(1, 1, 2, 3, "Top", top);
+        Record(0, 0, 0, 0, "Levels", [], "levl", levels);
+        foreach (var channel in back.Concat(top)) i.Write(channel);
+        var infoBytes = info.ToArray();
+        U64(infoBytes.Length + 8); U64(infoBytes.Length); w.Write(infoBytes);
+        return file.ToArray();
+    }
+
+    [Fact]
+    public void PsbWithZipChannelsAndAnAdjustmentIsReadBack()
+    {
+        var import = PsdReader.Read(new MemoryStream(Psb()));
+        var layers = import.Document.Manifest.Layers;
+        Assert.Equal(["Back", "Top", "Levels"], layers.Select(layer => layer.Name));
+        var back = import.Document.Assets[layers[0].Id];
+        Assert.Equal(new byte[] { 7, 5, 50, 255 }, back.Pixels[16..20]);  // pixel (1, 1)
+        Assert.Equal(new byte[] { 9, 50, 200, 255, 250, 150, 100, 128 }, import.Document.Assets[layers[1].Id].Pixels);
+        var range = layers[2].Extra!["adjustment"].GetProperty("levels").GetProperty("ranges")[0];
+        Assert.Equal((10.0, 240.0, 1.5), (range.GetProperty("black").GetDouble(), range.GetProperty("white").GetDouble(), range.GetProperty("gamma").GetDouble()));
     }
 
     [Fact]

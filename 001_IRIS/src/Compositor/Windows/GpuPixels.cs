@@ -49,7 +49,7 @@ public static class GpuPixels
         _attempted = true;
         try
         {
-            using var stream = typeof(GpuPixels).Assembly.GetManifestResourceStream("IrIs.PhotoTone.hlsl")!;
+            using var stream = typeof(GpuPixels).Assembly.GetManifestResourceStream("IrIs.PhotoTone.hlsl") ?? throw new FileNotFoundException("缺少内嵌着色器 PhotoTone.hlsl。");
             using var reader = new StreamReader(stream);
             var source = Encoding.UTF8.GetBytes(reader.ReadToEnd());
             var adapter = new StringBuilder(128);

@@ -97,7 +97,7 @@ public static class HighDepthCodec
 
     /// <summary>
     /// Applies the sRGB transfer curve in place to the first three channels of each pixel, with
-    /// values scaled to 0..65535. Example: 0.5 linear becomes about 0.735, and any value at or
+    /// values scaled to 0..255. Example: 0.5 linear becomes about 0.735, and any value at or
     /// below 0.0031308 is multiplied by 12.92.
     /// </summary>
     private static void EncodeLinearPreview(MagickImage image)

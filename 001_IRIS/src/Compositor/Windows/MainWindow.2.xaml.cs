@@ -261,8 +261,8 @@ namespace Compositor.Windows
                      _cloneOffset = _cloneSource.Value - _start;
                  PaintSegment(_start, _start);
              }
-             catch(Exception ex){_session.Undo();ShowError(ex);return;}}
-            else if(_tool is "Marquee" or "Lasso"){_oldSelection=_session.Selection;if(_tool=="Lasso"){_lasso.Clear();_lasso.Add(_start);}}
+             catch(Exception ex){_session.Undo();_strokeAsset=_strokeSource=null;ShowError(ex);return;}}
+            else if(_tool is "Marquee" or "Lasso"){_oldSelection=_session.Selection;if(_tool=="Lasso"){if(!PolygonalLasso)_lasso.Clear();_lasso.Add(_start);}}
             _dragging=true;CanvasImage.CaptureMouse();e.Handled=true;
         }
     }

@@ -167,7 +167,9 @@ namespace Compositor.Windows {
 			if (kind == "Hue/Saturation") { AddHueSaturation(false); return; }
 			var fields = FilterFields(kind!);
 			if (fields.Length == 0) { ShowNotice("调整", $"“{UiText(kind!)}”没有可编辑参数。"); return; }
-			var values = fields.ToDictionary(static field => field.Name, static field => field.Default);
+			// Each field starts from the value stored in the adjustment, or its default when absent.
+			var reader = new AdjustmentReader { adjustment = adjustment, kind = kind! };
+			var values = fields.ToDictionary(static field => field.Name, field => reader.ReadField(field));
 			// The tint flag is stored as a boolean in its own settings block, so it is passed to
 			// the editor as 1 or 0.
 			if (kind == "Black & White" && adjustment.TryGetProperty("blackWhiteSettings", out var bw) && bw.TryGetProperty("tint", out var tint)) values["Tint"] = tint.GetBoolean() ? 1 : 0;

@@ -162,8 +162,8 @@ public partial class MainWindow : Window
             // others.
             var effects = layer.Extra?.TryGetValue("effects", out var raw) == true ? System.Text.Json.JsonSerializer.Deserialize<Dictionary<string, System.Text.Json.JsonElement>>(raw.GetRawText())! : new();
             effects.TryGetValue(key, out var previous);
-            // Earlier values of this effect (stored lower case) are the starting values; the fallback is used without one.
-            double Ratio(string name, double fallback) => Property(previous, name.ToLowerInvariant(), fallback);
+            // Earlier values of this effect (stored lower case, opacity as 0–1) are the starting values; the fallback is used without one.
+            double Ratio(string name, double fallback) => name == "Opacity" ? Property(previous, "opacity", fallback / 100) * 100 : Property(previous, name.ToLowerInvariant(), fallback);
             var color = Color.FromRgb(PixelEngine.Byte(Ratio("red", _foreground.R / 255.0) * 255), PixelEngine.Byte(Ratio("green", _foreground.G / 255.0) * 255), PixelEngine.Byte(Ratio("blue", _foreground.B / 255.0) * 255));
             (string Name, double Default)[] fields = kind switch { "Stroke" => [("Size", 4), ("Opacity", 100)], "Color Overlay" => [("Opacity", 100)], "Drop Shadow" or "Inner Shadow" => [("Angle", 90), ("Distance", 20), ("Blur", 20), ("Opacity", 50)], _ => [("Size", 20), ("Opacity", 75)] };
             // Ratio is called with each field's default, which may put a different starting value
@@ -177,13 +177,18 @@ public partial class MainWindow : Window
             // Angle runs from -360 and everything else from 0. Opacity tops out at 100, Distance
             // at 5000 and the rest at 500.
             foreach (var field in fields) window.AddNumber(field.Name, field.Name == "Angle" ? -360 : 0, field.Name == "Opacity" ? 100 : field.Name == "Distance" ? 5000 : 500, values[field.Name], v => { values[field.Name] = v; Render(); });
-            // Keys are stored in lower case and rounded to two decimals, for example Opacity
-            // 49.996 is saved as "opacity": 50.
-            JsonObject Effect() => new(values.Select(v => new KeyValuePair<string, JsonNode?>(v.Key.ToLowerInvariant(), JsonValue.Create(Math.Round(v.Value, 2)))))
+            // Keys are stored in lower case and rounded to two decimals, with opacity and the colour
+            // as 0–1 fractions the way EffectRenderer reads them; for example Opacity 49.996 is saved
+            // as "opacity": 0.5.
+            JsonObject Effect()
             {
-                ["color"] = ColorPicker.Hex(chip.Background is SolidColorBrush brush ? brush.Color : color),
-                ["enabled"] = true
-            };
+                var chosen = chip.Background is SolidColorBrush brush ? brush.Color : color;
+                return new(values.Select(v => new KeyValuePair<string, JsonNode?>(v.Key.ToLowerInvariant(), JsonValue.Create(Math.Round(v.Key == "Opacity" ? v.Value / 100 : v.Value, 2)))))
+                {
+                    ["red"] = chosen.R / 255.0, ["green"] = chosen.G / 255.0, ["blue"] = chosen.B / 255.0,
+                    ["enabled"] = true
+                };
+            }
             void Render()
             {
                 // The preview draws the document with the candidate effect put in place for a

@@ -28,15 +28,6 @@ public partial class MainWindow
         "Overlay", "Soft Light", "Hard Light", "Vivid Light", "Linear Light", "Pin Light", "Hard Mix", "Difference", "Exclusion", "Subtract", "Divide",
         "Hue", "Saturation", "Color", "Luminosity"
     ];
-    private static void Visit(int index, ref Flood flood)
-    {
-        // Marking on enqueue rather than dequeue keeps each index in the queue at most once, even
-        // when several neighbours reach it.
-        if (flood.visited[index])
-            return;
-        flood.visited[index] = true;
-        flood.queue.Enqueue(index);
-    }
     internal static bool Number(JsonElement value, out double result)
     {
         // Strings holding digits are rejected, and a number outside the double range also fails,

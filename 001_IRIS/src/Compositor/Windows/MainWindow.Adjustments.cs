@@ -69,6 +69,20 @@ public partial class MainWindow
     private void QuickAdjustment_Start(object sender, DragStartedEventArgs e) { if (!_busy) { _quickDragging = true; _quickHistoryStarted = false; } }
     private void QuickAdjustment_End(object sender, DragCompletedEventArgs e) { if (!_quickDragging) return; _quickDragging = _quickHistoryStarted = false; RefreshAll(); }
 
+    /// <summary>
+    /// The quick sliders write their values into the selected brightness/contrast layer, or into a new one
+    /// added above the selection; a drag is one undo step and renders only a preview until it ends.
+    /// </summary>
+    private void QuickAdjustment_Changed(object sender, RoutedPropertyChangedEventArgs<double> e)
+    {
+        if (_refreshing || !IsLoaded || _busy || !CanEditLayer) return;
+        if (!_quickHistoryStarted) { _session.BeginEdit("Brightness/Contrast"); _quickHistoryStarted = _quickDragging; }
+        var record = PixelEngine.BrightnessContrast(BrightnessSlider.Value, ContrastSlider.Value);
+        if (QuickAdjustment(SelectedLayer, out _)) SelectedLayer!.Extra!["adjustment"] = record;
+        else Document.Manifest.ActiveLayerId = InsertAdjustmentLayer(Document, UiText("Brightness/Contrast"), record, SelectedLayer).Id;
+        if (_quickDragging) RenderPreview(); else RefreshAll();
+    }
+
     /// <summary>A copy of the document with the adjustment in place: on the edited layer, or as a new layer above the selection.</summary>
     private ProjectDocument AdjustmentPreviewDocument(JsonElement adjustment, ProjectLayerRecord? edited)
     {
@@ -122,6 +136,15 @@ public partial class MainWindow
     {
         if (!IsLoaded) return;
         RefreshPhotoSliders();
+        if (!_quickDragging)
+        {
+            // The quick sliders show the selected brightness/contrast layer, or zero.
+            bool quick = QuickAdjustment(SelectedLayer, out var adjustment), refreshing = _refreshing;
+            _refreshing = true;
+            BrightnessSlider.Value = quick ? Property(adjustment, "brightness", 0.0) : 0;
+            ContrastSlider.Value = quick ? Property(adjustment, "contrast", 0.0) : 0;
+            _refreshing = refreshing;
+        }
         UpdateSelectionPath();
         UpdateHistoryButtons();
         UpdateColorPanel();
@@ -142,12 +165,14 @@ public partial class MainWindow
         if (_busy) return;
         if (action == "Paste") { Paste(); return; }
         if (IsEmptyStartup(_session) || action == "Batch") { OpenHomeFilePicker(); if (IsEmptyStartup(_session)) return; }
+        // The editor is shown first, so the action runs on the visible document.
+        RefreshAll();
         switch (action)
         {
             case "Adjust": PhotoMode_Click(this, new RoutedEventArgs()); break;
             case "Crop": SetTool("Crop"); break;
             case "Resize" or "Upscale": ImageSize_Click(this, new RoutedEventArgs()); break;
-            case "Rotate": FlipCanvas(true); break;
+            case "Rotate": ActivateTransform(); break;
             case "Filters": RunFilter("Gaussian Blur"); break;
             case "Text" or "Watermark": SetTool("Type"); break;
             case "Remove": RemoveBackground(); break;

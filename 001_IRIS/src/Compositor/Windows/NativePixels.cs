@@ -222,6 +222,7 @@ public static class NativePixels
     {
         // Coverage must hold one byte per pixel and only colour layers are accepted.
         CheckCoverage(source, coverage);
+        if (!Available) return Inpaint(source, coverage, opacity);
         return Run(source, (p, w, h, s) =>
         {
             // Fixed seed keeps healing repeatable for identical input.
@@ -232,6 +233,7 @@ public static class NativePixels
     public static LoadedAsset Fill(LoadedAsset source, byte[] coverage)
     {
         CheckCoverage(source, coverage);
+        if (!Available) return Inpaint(source, coverage, 1);
         return Run(source, (p, w, h, s) =>
         {
             // The native call takes stride and mask stride before the dimensions; since coverage
@@ -246,6 +248,49 @@ public static class NativePixels
     static void CheckCoverage(LoadedAsset source, byte[] coverage)
     {
         if (source.IsMask || coverage.Length != checked(source.Width * source.Height)) throw new ArgumentException("覆盖范围必须与像素图层一致。");
+    }
+
+    /// <summary>
+    /// Managed path of heal and fill for when the library is absent: the covered pixels are filled
+    /// ring by ring from the outside in, each taking the alpha-weighted mean of its known
+    /// neighbours, and the result is blended over the source by coverage × opacity.
+    /// </summary>
+    static LoadedAsset Inpaint(LoadedAsset source, byte[] coverage, double opacity)
+    {
+        int width = source.Width, height = source.Height;
+        var known = coverage.Select(value => value == 0).ToArray();
+        if (!known.Contains(true)) throw new InvalidOperationException("内容识别填充需要在选区外保留可取样区域。");
+        var filled = PixelEngine.Copy(source);
+        IEnumerable<int> Neighbours(int index)
+        {
+            int x = index % width, y = index / width;
+            for (int dy = -1; dy <= 1; dy++)
+                for (int dx = -1; dx <= 1; dx++)
+                    if ((dx != 0 || dy != 0) && x + dx >= 0 && x + dx < width && y + dy >= 0 && y + dy < height) yield return (y + dy) * width + x + dx;
+        }
+        var front = Enumerable.Range(0, known.Length).Where(index => !known[index] && Neighbours(index).Any(n => known[n])).ToList();
+        while (front.Count > 0)
+        {
+            var ring = front.Select(index =>
+            {
+                double alpha = 0, blue = 0, green = 0, red = 0; int count = 0;
+                foreach (var n in Neighbours(index).Where(n => known[n]))
+                {
+                    int p = n * 4; double a = filled.Pixels[p + 3];
+                    alpha += a; blue += filled.Pixels[p] * a; green += filled.Pixels[p + 1] * a; red += filled.Pixels[p + 2] * a; count++;
+                }
+                return (index, pixel: alpha == 0 ? new byte[4] : new[] { PixelEngine.Byte(blue / alpha), PixelEngine.Byte(green / alpha), PixelEngine.Byte(red / alpha), PixelEngine.Byte(alpha / count) });
+            }).ToList();
+            foreach (var (index, pixel) in ring) { pixel.CopyTo(filled.Pixels, index * 4); known[index] = true; }
+            front = ring.SelectMany(item => Neighbours(item.index)).Where(n => !known[n]).Distinct().ToList();
+        }
+        var result = PixelEngine.Copy(source);
+        for (int i = 0; i < coverage.Length; i++)
+        {
+            double weight = coverage[i] / 255.0 * Math.Clamp(opacity, 0, 1);
+            for (int c = 0; c < 4; c++) result.Pixels[i * 4 + c] = PixelEngine.Byte(source.Pixels[i * 4 + c] + (filled.Pixels[i * 4 + c] - source.Pixels[i * 4 + c]) * weight);
+        }
+        return result;
     }
 
     public static LoadedAsset Tonal(LoadedAsset source, LoadedAsset blurred, IReadOnlyDictionary<string, double> values)

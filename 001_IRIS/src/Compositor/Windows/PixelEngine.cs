@@ -135,6 +135,18 @@ public static partial class PixelEngine
 				// channel gets the same offset.
 				for(int i=0;i<noisy.Pixels.Length;i+=4){uint h=Hash((uint)(i/4)^seed);for(int c=0;c<3;c++){double offset=((Hash(h^(uint)(monochrome?0:c*-1640531535))&65535)/65535.0-.5)*amount;noisy.Pixels[i+c]=Byte(source.Pixels[i+c]+offset);}}
 				return noisy;
+			case "Black & White":
+				var bw=adjustment.TryGetProperty("blackWhiteSettings",out var mix)?mix:adjustment;var toned=Copy(source);bool tint=bw.TryGetProperty("tint",out var tinted)&&tinted.ValueKind==JsonValueKind.True;
+				// The weights follow the hue sectors: reds, yellows, greens, cyans, blues, magentas.
+				// The grey is the smallest channel plus the step to the middle one weighted by the
+				// secondary colour and the step to the largest weighted by the primary, so pure red
+				// at the default 40 gives 102 and white stays white.
+				double[] weights={vd(bw,"reds",40),vd(bw,"yellows",60),vd(bw,"greens",40),vd(bw,"cyans",60),vd(bw,"blues",20),vd(bw,"magentas",80)};
+				for(int i=0;i<toned.Pixels.Length;i+=4){double b=source.Pixels[i],g=source.Pixels[i+1],r=source.Pixels[i+2],max=Math.Max(r,Math.Max(g,b)),min=Math.Min(r,Math.Min(g,b)),mid=r+g+b-max-min;
+					int primary=max==r?0:max==g?2:4,secondary=primary==0?(g>=b?1:5):primary==2?(r>=b?1:3):(g>=r?3:5);double grey=Math.Clamp(min+(mid-min)*weights[secondary]/100+(max-mid)*weights[primary]/100,0,255);
+					if(!tint){toned.Pixels[i]=toned.Pixels[i+1]=toned.Pixels[i+2]=Byte(grey);continue;}
+					var (tr,tg,tb)=HueSaturationPixels.Rgb(vd(bw,"tintHue",40),vd(bw,"tintSaturation",20)/100,grey/255);toned.Pixels[i]=Byte(tb*255);toned.Pixels[i+1]=Byte(tg*255);toned.Pixels[i+2]=Byte(tr*255);}
+				return toned;
 			case "Invert": return Filter(source,kind,values);
 			default: throw new NotSupportedException($"暂未支持“{UiStrings.Text(kind)}”调整。");
 		}
@@ -145,12 +157,12 @@ public static partial class PixelEngine
 		var payload=new Dictionary<string,object>{["kind"]=kind};
 		switch(kind){
 			case "Hue/Saturation": payload["hue"]=V("Hue");payload["saturation"]=V("Saturation");payload["lightness"]=V("Lightness");break;
-			case "Black & White": payload["blackWhiteSettings"]=new{reds=V("Reds",40),yellows=V("Yellows",60),greens=V("Greens",40),cyans=V("Cyans",60),blues=V("Blues",20),magentas=V("Magentas",80),createTintAdjustment=V("Tint")>0,tintHue=V("Tint Hue",40),tintSaturation=V("Tint Saturation",20)};break;
+			case "Black & White": payload["blackWhiteSettings"]=new{reds=V("Reds",40),yellows=V("Yellows",60),greens=V("Greens",40),cyans=V("Cyans",60),blues=V("Blues",20),magentas=V("Magentas",80),tint=V("Tint")>0,tintHue=V("Tint Hue",40),tintSaturation=V("Tint Saturation",20)};break;
 			case "Levels": payload["levels"]=new{channel="RGB",ranges=Enumerable.Range(0,4).Select(c=>c==0?new{black=V("Black"),gamma=V("Gamma",1),white=V("White",255),outputBlack=0,outputWhite=255}:new{black=0.0,gamma=1.0,white=255.0,outputBlack=0,outputWhite=255}).ToArray()};break;
 			case "Exposure": payload["exposureSettings"]=new{exposure=V("Exposure"),offset=V("Offset"),gamma=V("Gamma",1)};break;
 			case "Curves":
 				var pts=Enumerable.Range(0,4).Select(c=>c==0?new[]{new{x=0.0,y=0.0},new{x=128.0,y=V("Midtone",128)},new{x=255.0,y=255.0}}:new[]{new{x=0.0,y=0.0},new{x=255.0,y=255.0}}).ToArray();payload["curves"]=new{channel="RGB",channels=pts};break;
-			case "Color Balance": payload["colorBalanceSettings"]=new{cyanRedShadow=V("Cyan / Red"),magentaGreenShadow=V("Magenta / Green"),yellowBlueShadow=V("Yellow / Blue"),preserveLuminosity=true};break;
+			case "Color Balance": payload["colorBalanceSettings"]=new{midCyanRed=V("Cyan / Red"),midMagentaGreen=V("Magenta / Green"),midYellowBlue=V("Yellow / Blue"),preserveLuminosity=true};break;
 			case "Gaussian Blur": payload["blurRadius"]=V("Radius",10);break;
 			case "Motion Blur": payload["motionAngle"]=V("Angle");payload["motionDistance"]=V("Distance",10);break;
 			case "Add Noise": payload["noiseAmount"]=V("Amount",10);payload["noiseSeed"]=12345;break;
