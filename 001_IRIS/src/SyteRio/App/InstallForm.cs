@@ -202,7 +202,7 @@ namespace SyteRio.App {
             }
             _install.PlaceAt(X, y); y += 64;
             // An empty status takes no space.
-            _status.Top = y; if (_status.Text.Length > 0) y += _status.Height + 4;
+            _status.Top = y; _status.Visible = _status.Text.Length > 0; if (_status.Visible) y += _status.Height + 4;
             _print.Top = y; y += 46;
 
             _options.Visible = !_done;

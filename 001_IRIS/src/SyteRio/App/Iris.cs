@@ -310,9 +310,9 @@ public class CleanupForm : GlassForm {
         _items.RemoveAll(delegate(Item it) { return !File.Exists(it.Path); });
         // This message replaces the empty-list text only when every listed item has gone.
         if (_list.Count == 0) _list.Empty = "All tidy - they are in the Recycle Bin now.";
+        UpdateFooter();
         _status.ForeColor = Theme.Good;
         _status.Text = moved + " moved to the Recycle Bin" + (moved < chosen.Count ? "  ·  " + (chosen.Count - moved) + " could not be moved" : "");
-        UpdateFooter();
     }
 
     // Sends the files to the Recycle Bin through the shell and counts how
