@@ -1,12 +1,14 @@
-/* Stands in for the few Windows user32/shell32 calls of SyteRio ("Iris") that have no Linux
- * library, so the program runs under Mono: Iris.exe.config maps user32.dll and shell32.dll
- * here on non-Windows systems (Mono dllmap). There is no Windows window manager or shell, so:
+/* Stands in for the few Windows user32/shell32/gdi32 calls of SyteRio ("Iris") that have no
+ * Linux library, so the program runs under Mono: Iris.exe.config maps user32.dll, shell32.dll
+ * and gdi32.dll here on non-Windows systems (Mono dllmap). There is no Windows window manager or shell, so:
  *   SendMessage     - the message is not handled: returns 0 (no drag, no cue banner)
  *   ReleaseCapture  - nothing holds the capture: succeeds
  *   SHChangeNotify  - there is no shell to notify: nothing happens
  *   SHFileOperation - FO_DELETE with FOF_ALLOWUNDO moves each file to the desktop's trash
  *                     ($XDG_DATA_HOME/Trash, the freedesktop.org layout), the Linux Recycle
  *                     Bin; any other operation fails. Returns 0 when every file went.
+ *   DeleteObject    - (gdi32) the GDI objects Iris hands out are the HBITMAPs of its thumbnails,
+ *                     which under Mono are libgdiplus bitmaps (Bitmap.GetHbitmap): freed there.
  * Functions not here (SHCreateItemFromParsingName) fail as missing entry points, which the
  * callers already catch. */
 #include <stdint.h>
@@ -16,6 +18,7 @@
 #include <time.h>
 #include <sys/stat.h>
 #include <libgen.h>
+#include <dlfcn.h>
 
 intptr_t SendMessage(void *hwnd, int msg, intptr_t wparam, intptr_t lparam) { return 0; }
 intptr_t SendMessageW(void *hwnd, int msg, intptr_t wparam, intptr_t lparam) { return 0; }
@@ -106,3 +109,11 @@ int SHFileOperation(SHFILEOPSTRUCTW *op) {
     return failed;
 }
 int SHFileOperationW(SHFILEOPSTRUCTW *op) { return SHFileOperation(op); }
+
+int DeleteObject(void *h) {
+    void *lib = dlopen("libgdiplus.so.0", RTLD_LAZY | RTLD_NOLOAD);   /* loaded by System.Drawing */
+    int (*dispose)(void *) = lib ? (int (*)(void *))dlsym(lib, "GdipDisposeImage") : NULL;
+    int ok = h && dispose && dispose(h) == 0;
+    if (lib) dlclose(lib);
+    return ok;
+}

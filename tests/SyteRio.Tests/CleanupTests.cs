@@ -10,7 +10,7 @@ using Xunit;
 
 namespace SyteRio.Tests {
     public class CleanupTests {
-        static void Prproj(string path, string objects) {
+        internal static void Prproj(string path, string objects) {
             using (var f = File.Create(path))
             using (var gz = new GZipStream(f, CompressionMode.Compress))
             using (var w = new StreamWriter(gz, Encoding.UTF8))

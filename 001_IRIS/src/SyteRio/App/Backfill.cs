@@ -396,7 +396,6 @@ namespace SyteRio.App {
                         AeSlots.Release();
                     }
                 }
-                Interlocked.Increment(ref _done);
                 WriteStatus();
             }
         }
@@ -477,6 +476,7 @@ namespace SyteRio.App {
             using (frame) {
                 Store(key, frame, meta);
             }
+            Interlocked.Increment(ref _done);   // a failure counts in _fail only
             Log.Info(string.Format("backfill: built preview for {0} in {1:0.0} s", Path.GetFileName(file), sw.Elapsed.TotalSeconds));
             ShellRefresh.RefreshFile(file);
         }

@@ -85,6 +85,7 @@ namespace SyteRio.App {
         readonly bool _choose;                        // not licensed at open: offer trial/key
         readonly string _existing;                    // version already installed, if any
         bool _done, _optionsOpen, _needPrefs;         // _done = install finished
+        System.Windows.Forms.Timer _follow;           // reads the agent's progress after "Load all my projects"
 
         public InstallForm() : base("See inside Adobe files, right in Explorer", 560, 440) {
             Text = "Iris Setup";
@@ -137,7 +138,7 @@ namespace SyteRio.App {
             Controls.Add(_scan);
             _scan.Primary = false;
             _scan.Visible = false;
-            _scan.Click += (s, e) => ScanFolder(this);
+            _scan.Click += (s, e) => { ScanFolder(this); FollowBackfill(); };
             _settings = Put(new LinkLabel { Text = "Settings", Font = Theme.Small,
                 LinkColor = Theme.Accent2, BackColor = Color.Transparent, AutoSize = true,
                 Visible = false }, X, 0);
@@ -232,6 +233,24 @@ namespace SyteRio.App {
                 Backfill.RequestFolder(dlg.SelectedPath);
                 if (!FrameStore.AgentAlive()) Setup.StartAgent();
             }
+        }
+
+        // Once a folder is handed to the agent, its progress (Backfill.Status) takes the place of
+        // the page-2 text, read every second while the page is open.
+        void FollowBackfill() {
+            if (_follow != null) return;
+            _follow = new System.Windows.Forms.Timer { Interval = 1000 };
+            _follow.Tick += delegate {
+                Backfill.Progress p = Backfill.Status();
+                if (p == null) return;
+                _print.Text = p.Busy
+                    ? "Building previews… " + (p.Done + p.Failed) + " of " + p.Total +
+                      (string.IsNullOrEmpty(p.Current) ? "" : "\n" + System.IO.Path.GetFileName(p.Current) + "  ·  " + Io.Pretty(p.Size))
+                    : p.Done + (p.Done == 1 ? " preview" : " previews") + " built" +
+                      (p.Failed > 0 ? "  ·  " + p.Failed + " without a picture" : "");
+            };
+            FormClosed += delegate { _follow.Dispose(); };
+            _follow.Start();
         }
 
         void DoInstall() {
