@@ -1,6 +1,4 @@
-using MicroLibrary;
 using Modbus.ModbusClientNS;
-using Modbus.ModbusCrc;
 using Modbus.Utility;
 using System;
 using System.IO.Ports;

@@ -8,7 +8,7 @@ using TortaNex;
 using Microsoft.Win32;
 using Modbus;
 using Modbus.MemoryMap;
-using Modbus.MemoryMap.MemoryMapDevice;
+using static Modbus.MemoryMap.MemoryMapDevice;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -340,7 +340,7 @@ namespace IRIS
 			}
 			else
 			{
-				Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.Iris120);
+				Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.ir129);
 				// A fixed version string is used offline, so revision-dependent branches behave as
 				// for that revision.
 				irisModelView.M1.VershionPo = "1.0.11.626";

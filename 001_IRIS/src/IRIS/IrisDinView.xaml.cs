@@ -3,7 +3,7 @@ using IRIS.Model;
 using Microsoft.Win32;
 using Modbus;
 using Modbus.MemoryMap;
-using Modbus.MemoryMap.MemoryMapDevice;
+using static Modbus.MemoryMap.MemoryMapDevice;
 using Modbus.ModbusClientNS;
 using System;
 using System.Collections.Generic;

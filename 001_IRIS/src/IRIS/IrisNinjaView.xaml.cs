@@ -220,7 +220,7 @@ namespace IRIS
 
             // Chooses the register map before the views get the device, so their reads use this
             // device's layout.
-            Global.modbusClient.SelectMemMap(DeviceId.Iris_2);
+            Global.modbusClient.SelectMemMap(DeviceId.ir125);
 
             modelView.SetDeviceData(deviceData1);
 

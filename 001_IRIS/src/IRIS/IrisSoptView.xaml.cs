@@ -17,7 +17,7 @@ using IRIS.Utilites;
 using IRIS.View;
 using TortaNex;
 using Microsoft.Win32;
-using Modbus.MemoryMap.MemoryMapDevice;
+using static Modbus.MemoryMap.MemoryMapDevice;
 using Modbus.MemoryMap;
 
 

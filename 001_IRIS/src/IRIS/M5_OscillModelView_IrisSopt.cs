@@ -466,7 +466,7 @@ namespace IRIS
             public bool Update(List<string> DiNameList, string devName, string devSN)
             {
                 parent?.NotifierRes();
-                if (Global.modbusClient.GetMemMap(DeviceId.FIRST).GetProcessPuskOscill())
+                if (Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetProcessPuskOscill())
                 {
                     PuskOscill = true;
                 }
@@ -475,9 +475,9 @@ namespace IRIS
                     PuskOscill = false;
                 }
 
-                var poSignal = Global.modbusClient.GetMemMap(DeviceId.FIRST).ReadRegister((ushort)MemoryMapDevice.Registers.PO_SIGNAL);
-                var VoltRMS_Data = Global.modbusClient.GetMemMap(DeviceId.FIRST).GetAOSPrimary();
-                var poSignalUPN = Global.modbusClient.GetMemMap(DeviceId.FIRST).ReadRegister((ushort)MemoryMapDevice.Registers.PO_SIGNAL_UPN);
+                var poSignal = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).ReadRegister((ushort)MemoryMapDevice.Registers.PO_SIGNAL);
+                var VoltRMS_Data = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetAOSPrimary();
+                var poSignalUPN = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).ReadRegister((ushort)MemoryMapDevice.Registers.PO_SIGNAL_UPN);
 
                 // Nothing is written unless all three reads succeed, so the screen never shows a
                 // mix of new and old values.
@@ -577,7 +577,7 @@ namespace IRIS
                 // Two registers starting at 592 hold a 32-bit value with the low word first. For
                 // example, regs {0x86A0, 0x0001} gives 100000, shown as 100 after dividing by
                 // 1000. When the read fails, the value shown is 0.
-                ushort[] regs = Global.modbusClient.GetMemMap(DeviceId.FIRST).ReadRegisters(592, 2);
+                ushort[] regs = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).ReadRegisters(592, 2);
                 if (regs != null && regs.Length == 2)
                 {
                         inc = (regs[0] + (regs[1] <<16));
@@ -586,7 +586,7 @@ namespace IRIS
 
                 UpdatePoOsc();
 
-                var cntOsc = Global.modbusClient.GetMemMap(DeviceId.FIRST).ReadCountOscill();
+                var cntOsc = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).ReadCountOscill();
                 if (cntOsc == null)
                     return false;
 
@@ -599,7 +599,7 @@ namespace IRIS
 
                 CountOscil = (ushort)cntOsc;
 
-                var ret = (List<MemoryMapDevice.OscillInfomations>)Global.modbusClient.GetMemMap(DeviceId.FIRST)
+                var ret = (List<MemoryMapDevice.OscillInfomations>)Global.modbusClient.GetMemMap(DeviceId.UNKNOWN)
                     .GetOscillsList(CountOscil, (UInt16)0, Global.IsNewVer105, DiNameList);
 
                 if (ret == null)
@@ -684,7 +684,7 @@ namespace IRIS
 
             private bool checkedPass()
             {
-                var mode = Global.modbusClient.GetMemMap(DeviceId.FIRST).GetAccess();
+                var mode = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetAccess();
                 // A null or non-positive access level asks the parent to authorise. The method
                 // returns false only when that request explicitly returns false; with no parent it
                 // returns true.

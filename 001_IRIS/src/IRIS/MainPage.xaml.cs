@@ -2,7 +2,6 @@ using IrisTransport;
 using System.Linq;
 using Microsoft.Win32;
 using Modbus.ModbusClientNS;
-using Modbus.Transport;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -20,7 +19,6 @@ using System.Windows.Input;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
-using Windows.Foundation.Collections;
 using System.Diagnostics.CodeAnalysis;
 using IRIS.Helpers;
 using IRIS.ModelView;
@@ -138,13 +136,13 @@ namespace IRIS
             {
                 // The access level is read on the UI thread because the authorization dialog must
                 // be shown there. This method can be called from worker threads.
-                byte? trand = Global.modbusClient.GetMemMap(DeviceId.AllDevs).GetAccess();
+                byte? trand = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetAccess();
                 // A null or non-positive access level opens the dialog once. The level is then
                 // read again, and only a positive value allows the action.
                 if (trand == null || trand >> 0 <= 0)
                 {
                     Controls.AuthorizationWindow.ShowDialogAuthorization();
-                    trand = Global.modbusClient.GetMemMap(DeviceId.AllDevs).GetAccess();
+                    trand = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetAccess();
                 }
                 if (trand == null || trand >> 0 <= 0)
                 {
@@ -432,6 +430,39 @@ namespace IRIS
             });
             nativeBleSearchThread.IsBackground = true;
             nativeBleSearchThread.Start();
+        }
+
+        /// <summary>
+        /// Bluetooth LE search without a serial port: every LE device the system knows whose address
+        /// belongs to an IRIS model is asked, each in its own thread, as the serial ports are.
+        /// </summary>
+        private void FindNativeBleDevices()
+        {
+            if (!IsNativeBleOs())
+            {
+                BleLog("BLE: система без Bluetooth LE");
+                return;
+            }
+            var devices = Windows.Devices.Enumeration.DeviceInformation.FindAllAsync(PairingWindow.AqsBle,
+                PairingWindow.WatcherProperties, Windows.Devices.Enumeration.DeviceInformationKind.AssociationEndpoint)
+                .GetAwaiter().GetResult();
+            var threads = new List<Thread>();
+            foreach (var info in devices)
+            {
+                if (IsStopFindDevice)
+                    break;
+                ulong mac = PairingWindow.GetMac(info);
+                BleLog(string.Format("BLE найдено {0:X12} \"{1}\" подключено={2}", mac, info.Name,
+                    BleProp(info, "System.Devices.Aep.IsConnected")));
+                if (PairingWindow.PairingDeviceInfo.GetIrisNameByMac(mac) == null)
+                    continue;
+                var found = new NativeBleFound { Mac = mac, Name = info.Name };
+                var t = new Thread(() => TryConnectNativeBle(found)) { IsBackground = true };
+                threads.Add(t);
+                t.Start();
+            }
+            foreach (var t in threads)
+                t.Join();
         }
 
         private void JoinNativeBleSearch()
@@ -836,15 +867,15 @@ namespace IRIS
         private void StopSearchThreads()
         {
             IsStopFindDevice = true;
-            Global.modbusClient.GetMemMap(DeviceId.AllDevs)?.modbusTransport?.ResetSerial();
+            Global.modbusClient.GetMemMap(DeviceId.UNKNOWN)?.modbusTransport?.ResetSerial();
         }
 
         private bool EnsureFastSettingPortOpen(DeviceDataModel item)
         {
-            Global.modbusClient.GetMemMap(DeviceId.AllDevs)?.modbusTransport?.ResetSerial();
+            Global.modbusClient.GetMemMap(DeviceId.UNKNOWN)?.modbusTransport?.ResetSerial();
             // When the shared port is already open after the reset, no new connection is
             // attempted.
-            if (Global.modbusClient.GetMemMap(DeviceId.AllDevs).modbusTransport.SerialIsOpen())
+            if (Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).modbusTransport.SerialIsOpen())
                 return true;
             // There are up to 6 tries, with a 500 ms pause before each retry but not before the
             // first. That adds up to about 2.5 s of waiting.
@@ -856,7 +887,7 @@ namespace IRIS
                     item.StopBit, item.Parity, 0))
                 {
                     Global.modbusClient.SetHandlePort(item.PortName, item.AddrMb, item.Baudrate, item.Mac, item.StopBit, item.Parity);
-                    if (Global.modbusClient.GetMemMap(DeviceId.AllDevs).modbusTransport.SerialIsOpen())
+                    if (Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).modbusTransport.SerialIsOpen())
                         return true;
                 }
             }
@@ -932,7 +963,7 @@ namespace IRIS
             DeviceDataModel item = sender is Button ? ((DeviceModelView)((StackPanel)(sender as Button).Parent).DataContext).DeviceData
                 : ((DeviceModelView)(sender as Grid).DataContext).DeviceData;
             //Обнуляем опрос УСО. Если конечное устройство использует УСО - только так можно так переключиться)
-            Global.modbusClient.GetMemMap(DeviceId.AllDevs)?.modbusTransport?.ResetSerial();
+            Global.modbusClient.GetMemMap(DeviceId.UNKNOWN)?.modbusTransport?.ResetSerial();
             if (Global.modbusClient.CheckDevice(item.PortName, item.AddrMb, item.Baudrate, item.StopBit, item.Parity, item.Mac))
             {
                 Global.modbusClient.SetHandlePort(item.PortName, item.AddrMb, item.Baudrate, item.Mac, item.StopBit, item.Parity);

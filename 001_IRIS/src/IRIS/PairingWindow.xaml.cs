@@ -34,7 +34,7 @@ namespace IRIS
         readonly HashSet<DeviceWatcher> finishedWatchers = new HashSet<DeviceWatcher>();
 
         public ObservableCollection<PairingDeviceInfo> FindDevices = new ObservableCollection<PairingDeviceInfo>();
-        static readonly string[] WatcherProperties = new string[] {
+        internal static readonly string[] WatcherProperties = new string[] {
           "System.Devices.Aep.DeviceAddress",
           "System.Devices.Aep.IsConnected",
           "System.Devices.Aep.Bluetooth.Le.IsConnectable",
@@ -45,7 +45,7 @@ namespace IRIS
           "(System.Devices.Aep.ProtocolId:=\"{e0cbf06c-cd8b-4647-bb8a-263b43f0f974}\")";
 
         // AQS filter for Bluetooth LE
-        const string AqsBle =
+        internal const string AqsBle =
             "(System.Devices.Aep.ProtocolId:=\"{bb7bb05e-5972-42b5-94fc-76eaa7084d49}\")";
 
         private void StartBtDeviceWatcher()
@@ -81,6 +81,7 @@ namespace IRIS
                 DeviceInformationKind.AssociationEndpoint);
             watcher.Added += DeviceWatcher_Added;
             watcher.Updated += DeviceWatcher_Updated;
+            watcher.Removed += DeviceWatcher_Removed;
             watcher.EnumerationCompleted += DeviceWatcher_EnumerationCompleted;
             watcher.Stopped += DeviceWatcher_Stopped;
             watcher.Start();
@@ -101,6 +102,20 @@ namespace IRIS
         {
             StopOneWatcher(ref deviceWatcher);
             StopOneWatcher(ref leDeviceWatcher);
+        }
+
+        private void StopOneWatcher(ref DeviceWatcher watcher)
+        {
+            if (watcher == null)
+                return;
+            watcher.Added -= DeviceWatcher_Added;
+            watcher.Updated -= DeviceWatcher_Updated;
+            watcher.Removed -= DeviceWatcher_Removed;
+            watcher.EnumerationCompleted -= DeviceWatcher_EnumerationCompleted;
+            watcher.Stopped -= DeviceWatcher_Stopped;
+            if (watcher.Status == DeviceWatcherStatus.Started || watcher.Status == DeviceWatcherStatus.EnumerationCompleted)
+                watcher.Stop();
+            watcher = null;
         }
 
         private DeviceInformation FindBluetoothLEDeviceDisplay(string id)
@@ -414,9 +429,11 @@ namespace IRIS
         private async static Task<bool> PairDevice(DeviceInformation deviceInfo)
         {
             DeviceInformationCustomPairing customPairing = deviceInfo.Pairing.Custom;
+            customPairing.PairingRequested += PairingRequestedHandler;
             // Requests ConfirmOnly pairing; statuses other than Paired, including AlreadyPaired,
             // return false.
             var result = await customPairing.PairAsync(DevicePairingKinds.ConfirmOnly);
+            customPairing.PairingRequested -= PairingRequestedHandler;
             if (result.Status == DevicePairingResultStatus.Paired)
             {
                 return true;
@@ -464,12 +481,11 @@ namespace IRIS
         {
             PairingDeviceInfo device = (sender as ToggleButton).DataContext as PairingDeviceInfo;
             // IsChecked has already flipped by the time Click fires, so true means the device was
-            // unpaired before the click and is now being paired... rather, checked reflects the
-            // prior paired state toggled; checked after click leads to Unpair as written.
+            // unpaired before the click and is now to be paired.
             if ((sender as ToggleButton).IsChecked.Value)
-                device.Unpair();
-            else
                 device.Pair();
+            else
+                device.Unpair();
         }
 
         private void Window_Closing(object sender, CancelEventArgs e)

@@ -1,7 +1,7 @@
 using System.IO;
 using System.Text.RegularExpressions;
 
-namespace IRIS
+namespace IRIS.Helpers
 {
     class VersionHelper
     {

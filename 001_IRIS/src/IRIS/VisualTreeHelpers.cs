@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Media;
 
-namespace IRIS
+namespace IRIS.Helpers
 {
     class VisualTreeHelpers
     {

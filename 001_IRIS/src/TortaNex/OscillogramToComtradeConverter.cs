@@ -6,7 +6,6 @@ using System.Linq;
 using System.Text;
 using IRIS;
 using IRIS.Properties;
-using IRISResourcesLibrary;
 
 namespace TortaNex
 {

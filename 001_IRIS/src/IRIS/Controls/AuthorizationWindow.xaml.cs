@@ -72,7 +72,7 @@ namespace IRIS.Controls
                 {
                     // Access is requested over the broadcast address. On refusal the window stays
                     // open for another try.
-                    if (!Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.BROADCAST).SetAccess(DevicePassword))
+                    if (!Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.UNKNOWN).SetAccess(DevicePassword))
                     {
                         IsErr.Visibility = Visibility.Visible;
                         return;

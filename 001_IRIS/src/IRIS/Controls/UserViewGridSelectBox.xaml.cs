@@ -230,7 +230,7 @@ namespace IRIS.Controls
         /// </summary>
         private void Border_MouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
-            byte? access = Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.Broadcast)?.GetAccess();
+            byte? access = Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.UNKNOWN)?.GetAccess();
             AccessEdit = (int?)access > 0;
             if (EventAuthor != null && !AccessEdit) AccessEdit = EventAuthor();
             if (AccessEdit || EventAuthor == null)

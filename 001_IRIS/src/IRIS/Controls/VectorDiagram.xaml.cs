@@ -1,4 +1,3 @@
-using IRIS.ViewModels.ViewPanes.TextDataPage;
 using OxyPlot;
 using OxyPlot.Axes;
 using System;

@@ -9,8 +9,6 @@ using TortaNex;
 using Modbus.ModbusClientNS;
 using Modbus.MemoryMap;
 using Modbus.Utility;
-using Modbus.ModbusCrc;
-using MicroLibrary;
 
 namespace IRIS.Controls
 {
@@ -76,7 +74,7 @@ namespace IRIS.Controls
                 // are read, e.g. offset 5 and count 2 read 0006.cff and 0007.cff.
                 par.offset++;
                 string BasicName = "/OSC/" + par.offset.ToString("0000") + ".cff";
-                MemoryMapDevice.FileInfomations fInfo = Global.modbusClient.GetMemMap(DeviceId.IDusbMm).OpenFileInf(2, BasicName);
+                MemoryMapDevice.FileInfomations fInfo = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).OpenFileInf(2, BasicName);
                 // A missing or empty record is reported and skipped, and the loop continues with
                 // the next one.
                 if (fInfo == null || fInfo.sizeFile == 0)
@@ -100,7 +98,7 @@ namespace IRIS.Controls
                     else
                         sizeRead = (byte)((fileSize - numPack) % 241);
 
-                    byte[] blockFileReaded = Global.modbusClient.GetMemMap(DeviceId.IDusbMm).GetBlockFile((byte)fInfo.id, numPack, sizeRead);
+                    byte[] blockFileReaded = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetBlockFile((byte)fInfo.id, numPack, sizeRead);
                     // An empty reply stops the read, and the partial buffer is still parsed and
                     // saved.
                     if (blockFileReaded == null || blockFileReaded.Length == 0)
@@ -119,7 +117,7 @@ namespace IRIS.Controls
 
                 string localFileName = par.pathFolder + "\\osc." + par.offset;
                 OscillogramToComtradeConverter.CreateComtradeFiles(Data, localFileName + ".cfg", localFileName + ".dat");
-                Global.modbusClient.GetMemMap(DeviceId.IDusbMm).CloseFile(fInfo.id);
+                Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).CloseFile(fInfo.id);
                 System.Threading.Thread.Sleep(100);
             }
         }

@@ -68,7 +68,7 @@ namespace IRIS.Dialogs
                 // Input that is not a ushort shows no error and simply asks again.
                 if (ushort.TryParse(pass, out DevicePassword))
                 {
-                    if (Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.BROADCAST).SetAccess(DevicePassword))
+                    if (Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.UNKNOWN).SetAccess(DevicePassword))
                     {
                         isCorrect = true;
                     }

@@ -2,7 +2,7 @@ using IRIS.ModelView;
 using IRIS.Utilites;
 using System.Collections.Generic;
 using System.Linq;
-using Modbus.MemoryMap.MemoryMapDevice;
+using static Modbus.MemoryMap.MemoryMapDevice;
 using System.Threading;
 using ModbusLib.ModbusClient.MemoryMapDevice;
 

@@ -109,24 +109,24 @@ namespace IRIS.Model
             get
             {
                 string res;
-                if (maskInfo.deviceId == DeviceId.IRIS_SOPT)
+                if (maskInfo.deviceId == DeviceId.irsopt)
                     res = "ИРИС-СОПТ-";
-                else if (maskInfo.deviceId == DeviceId.IRIS_V2DIN)
+                else if (maskInfo.deviceId == DeviceId.irdin)
                     res = "ИРИС-DIN-";
                 else
                     res = "ИРИС-МИ-";
 
-                if (maskInfo.deviceId != DeviceId.IRIS_SOPT)
+                if (maskInfo.deviceId != DeviceId.irsopt)
                 {
-                    if (maskInfo.size != 0 && maskInfo.deviceId != DeviceId.IRIS_V2DIN)
+                    if (maskInfo.size != 0 && maskInfo.deviceId != DeviceId.irdin)
                         res += maskInfo.size.ToString();
                     else
                         res += "96";
                 }
 
-                if (maskInfo.deviceId != DeviceId.IRIS_SOPT)
+                if (maskInfo.deviceId != DeviceId.irsopt)
                 {
-                    if (maskInfo.deviceId == DeviceId.IRIS_V1 || maskInfo.deviceId == DeviceId.IRIS_V2DIN)
+                    if (maskInfo.deviceId == DeviceId.ir120 || maskInfo.deviceId == DeviceId.irdin)
                           res += "-V-A-";
                     else
                     {
@@ -152,7 +152,7 @@ namespace IRIS.Model
                 else
                     res += "24V";
 
-                if (maskInfo.deviceId != DeviceId.IRIS_SOPT)
+                if (maskInfo.deviceId != DeviceId.irsopt)
                 {
                     if (maskInfo.Rs485Count > 1)
                         res += "-2RS";
@@ -189,11 +189,11 @@ namespace IRIS.Model
                     res = "Прибор телемеханики многофункциональный цифровой ";
                 }
 
-                if (maskInfo.deviceId == DeviceId.IRIS_SOPT)
+                if (maskInfo.deviceId == DeviceId.irsopt)
                 {
                     res = "Цифровой измерительный прибор ИРИС-СОПТ предназначен для измерения и отображения параметров систем оперативного постоянного тока и защиты аккумуляторных батарей от ненормальных режимов работы:\n\u2022 защита от максимального, минимального напряжения и глубокого разряда АБ\n\u2022 защита от повышенного уровня пульсаций напряжения АБ\n\u2022 контроль симметрии напряжения АБ\n\u2022 контроль перекоса полюсов АБ относительно земли";
                 }
-                else if (maskInfo.deviceId == DeviceId.IRIS_V2DIN)
+                else if (maskInfo.deviceId == DeviceId.irdin)
                 {
                     res += "в исполнении DIN, измеряет 100/400 В и 1/5 А, питается от сети ";
                     if(maskInfo.power == 220)
@@ -224,7 +224,7 @@ namespace IRIS.Model
 
                     res += " габарит, ";
 
-                    if (maskInfo.deviceId == DeviceId.IRIS_V1)
+                    if (maskInfo.deviceId == DeviceId.ir120)
                         res += "измеряет 100/400 В и 1/5 А, ";
                     else
                     {

@@ -1,5 +1,4 @@
-using Modbus.Device;
-using Modbus.MemoryMap.MemoryMapDevice;
+using static Modbus.MemoryMap.MemoryMapDevice;
 using System;
 using System.Collections.ObjectModel;
 using System.Windows;

@@ -3,9 +3,7 @@ using System.Runtime.Serialization.Formatters.Binary;
 
 using NLog;
 
-using TumbleweedLib.IrisModels;
 using IRIS.Model;
-using IRIS.Service;
 
 namespace IRIS.ModelView
 {

@@ -1,12 +1,10 @@
 using System.Collections.Generic;
 using System.Linq;
-using TumbleweedLib;
 using Modbus.MemoryMap;
 using System.Windows;
 using IRIS.Model;
 using IRIS.Helpers;
 using static Modbus.MemoryMap.MemoryMapDevice;
-using IRIS.View.PO_DO;
 using Modbus.ModbusClientNS;
 namespace IRIS.ModelView
 {
@@ -75,7 +73,7 @@ namespace IRIS.ModelView
                         // and the stored name stays as it was.
                         if (authorization != null && authorization() == true)
                         {
-                            Global.modbusClient.GetMemMap((DeviceId.IRIS_DEVICE)).WriteRegisters(976, ust_to_write);
+                            Global.modbusClient.GetMemMap((DeviceId.UNKNOWN)).WriteRegisters(976, ust_to_write);
                             // The backing field changes only after the register write, so a
                             // throwing write leaves the old name in place.
                             btName_ = value;
@@ -85,7 +83,7 @@ namespace IRIS.ModelView
                     // name actually held.
                     NotifyPropertyChangedNew();
                 }
-                Global.modbusClient.GetMemMap((DeviceId.IRIS_DEVICE)).modbusTransport.ResetSerial();
+                Global.modbusClient.GetMemMap((DeviceId.UNKNOWN)).modbusTransport.ResetSerial();
             }
         }
         public List<Model.Setting_Model> Settings { get; private set; } = new List<Model.Setting_Model>();
@@ -251,7 +249,7 @@ namespace IRIS.ModelView
                 }
             }
             // Null-conditional so the reset is skipped when no memory map or transport exists.
-            Global.modbusClient.GetMemMap((DeviceId.IRIS_DEVICE))?.modbusTransport?.ResetSerial();
+            Global.modbusClient.GetMemMap((DeviceId.UNKNOWN))?.modbusTransport?.ResetSerial();
         }
         /// <summary>
         /// I1n_low (id 30) is shown only while i1_nom (id 24) is below RANGE_I_NN_L; without id 24
@@ -270,7 +268,7 @@ namespace IRIS.ModelView
                 if (Settings[i].IdUst == 30)
                     Settings[i].IsVisible = i1n < (int)(S_015M.RangeI.RANGE_I_NN_L);
             }
-            Global.modbusClient.GetMemMap((DeviceId.IRIS_DEVICE))?.modbusTransport?.ResetSerial();
+            Global.modbusClient.GetMemMap((DeviceId.UNKNOWN))?.modbusTransport?.ResetSerial();
         }
         /// <summary>
         /// The setters of these flags store nothing; they only raise change notifications so

@@ -71,15 +71,15 @@ namespace IRIS.ModelView
         {
             if (!isOffline)
             {
-                var r1 = Global.modbusClient.GetMemMap(DeviceId.PROTOCOL_DEVICE_ID).GetVersionPORev();
+                var r1 = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetVersionPORev();
                 Files[0].CurrentVershion = r1;
 
-                var r4 = Global.modbusClient.GetMemMap(DeviceId.PROTOCOL_DEVICE_ID).GetFirmWareSlot();
+                var r4 = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetFirmWareSlot();
                 // The device reports the slot in use. The new image goes to the other one, so 0
                 // maps to 1 and anything else maps to 0.
                 Files[0].IdxSoftware = r4 == 0 ? 1 : 0;
 
-                Files[1].CurrentVershion = Global.modbusClient.GetMemMap(DeviceId.PROTOCOL_DEVICE_ID).GetVersionBLERev();
+                Files[1].CurrentVershion = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetVersionBLERev();
                 UpdateSettingsNewFiles();
                 // In online mode the display module is never marked for update automatically. It
                 // has to be chosen through SelectFileForUpdate.
@@ -129,7 +129,7 @@ namespace IRIS.ModelView
 
         public bool UpdateData()
         {
-            var r1 = Global.modbusClient.GetMemMap(DeviceId.PROTOCOL_DEVICE_ID).GetVersionPORev();
+            var r1 = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetVersionPORev();
             // A version of 0 is taken to mean the device did not answer. The caller gets false,
             // and the button state is left unchanged.
             if (0 == r1) return false;
@@ -138,7 +138,7 @@ namespace IRIS.ModelView
 
             Files[0].CurrentVershion = r1;
 
-            Files[1].CurrentVershion = Global.modbusClient.GetMemMap(DeviceId.PROTOCOL_DEVICE_ID).GetVersionBLERev();
+            Files[1].CurrentVershion = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetVersionBLERev();
 
 
 
@@ -212,7 +212,7 @@ namespace IRIS.ModelView
             try
             {
                 // We send a write command to the device and get a handle to write the file to.
-                var hdrw1 = Global.modbusClient.GetMemMap(DeviceId.PROTOCOL_DEVICE_ID).OpenFile(0, "/s/gd.bin",false, 5000);
+                var hdrw1 = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).OpenFile(0, "/s/gd.bin",false, 5000);
 
                 byte[] data = new byte[235];
 
@@ -269,12 +269,12 @@ namespace IRIS.ModelView
                         // Write the file to the device.
                         if (hdrw1 == null)
                         {
-                            hdrw1 = Global.modbusClient.GetMemMap(DeviceId.PROTOCOL_DEVICE_ID).OpenFile(0, "/s/gd.bin", false, 5000);
+                            hdrw1 = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).OpenFile(0, "/s/gd.bin", false, 5000);
                             continue;
                         }
                         else
                         {
-                            var res1 = Global.modbusClient.GetMemMap(DeviceId.PROTOCOL_DEVICE_ID).SetBlockFile(hdrw1[0], adr, data, numb);
+                            var res1 = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).SetBlockFile(hdrw1[0], adr, data, numb);
                             // A non-null reply counts as a written block. Only after the tenth
                             // null reply is the block given up.
                             if (res1 != null)
@@ -299,14 +299,14 @@ namespace IRIS.ModelView
                 }
 
                 // Close file record on device
-                Global.modbusClient.GetMemMap(DeviceId.PROTOCOL_DEVICE_ID).CloseFile(hdrw1[0]);
+                Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).CloseFile(hdrw1[0]);
 
                 // Closing a file from memory
                 stream.Close();
 
 
                 // Let's launch the firmware on the device
-                Global.modbusClient.GetMemMap(DeviceId.PROTOCOL_DEVICE_ID).UpdatePOStm();
+                Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).UpdatePOStm();
 
                 int LastPercent = percent;
 
@@ -326,7 +326,7 @@ namespace IRIS.ModelView
                 // the restarted device.
                 parent.ReconectDevice();
                 
-                res = Global.modbusClient.GetMemMap(DeviceId.PROTOCOL_DEVICE_ID).GetResUpdateGD();
+                res = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetResUpdateGD();
             }
             catch (Exception)
             {
@@ -435,7 +435,7 @@ namespace IRIS.ModelView
             try
             {
                 // We send the remote device OTA update command and get the handle to write the file to.
-                var hdrw1 = Global.modbusClient.GetMemMap(DeviceId.PROTOCOL_DEVICE_ID).OpenFile(0, "/u/iris.enc", false, 10000);
+                var hdrw1 = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).OpenFile(0, "/u/iris.enc", false, 10000);
   
                 byte[] data = new byte[235];
 
@@ -471,12 +471,12 @@ namespace IRIS.ModelView
                         // Write the file to the device.
                         if (hdrw1 == null)
                         {
-                            hdrw1 = Global.modbusClient.GetMemMap(DeviceId.PROTOCOL_DEVICE_ID).OpenFile(0, "/u/iris.enc", false, 10000);
+                            hdrw1 = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).OpenFile(0, "/u/iris.enc", false, 10000);
                             continue;
                         }
                         else
                         {
-                            var res1 = Global.modbusClient.GetMemMap(DeviceId.PROTOCOL_DEVICE_ID).SetBlockFile(hdrw1[0], adr, data, numb);
+                            var res1 = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).SetBlockFile(hdrw1[0], adr, data, numb);
                             if (res1 != null)
                             {
                                 break;
@@ -503,7 +503,7 @@ namespace IRIS.ModelView
                 offsetPercent = offsetPercent + (int)((100 * currLen) / commonLenFiles);
 
                 // Close file record on device
-                Global.modbusClient.GetMemMap(DeviceId.PROTOCOL_DEVICE_ID).CloseFile(hdrw1[0]);
+                Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).CloseFile(hdrw1[0]);
 
 
                 // Closing a file from memory
@@ -513,7 +513,7 @@ namespace IRIS.ModelView
                 // This waits for the device to check the received image before its result is read.
                 System.Threading.Thread.Sleep(7000);
 
-                Res = Global.modbusClient.GetMemMap(DeviceId.PROTOCOL_DEVICE_ID).GetResUpdateEsp32();
+                Res = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetResUpdateEsp32();
 
 
 
@@ -524,7 +524,7 @@ namespace IRIS.ModelView
                 {
                     if (modelView.checkedPass())
                     {
-                        Global.modbusClient.GetMemMap(DeviceId.PROTOCOL_DEVICE_ID).UpdatePOEsp();
+                        Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).UpdatePOEsp();
                         
                         System.Threading.Thread.Sleep(7000);
 
@@ -577,7 +577,7 @@ namespace IRIS.ModelView
             // BLE is switched on first except at Modbus addresses 248 and 249.
             if ((parent.DeviceData.AddrMb != 248) && (parent.DeviceData.AddrMb != 249))
             {
-                Global.modbusClient.GetMemMap(DeviceId.PROTOCOL_DEVICE_ID).OnBle();
+                Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).OnBle();
             }
 
             bool IsYes = true;

@@ -12,12 +12,12 @@ namespace IRIS.ModelView
         /// </summary>
         public static void SetOscill(string pathFile, string pathFolder, uint idx)
         {
-            MemoryMapDevice.FileInfomations fileInf = Global.modbusClient.GetMemMap((DeviceId.IRIS_DEVICE)).OpenFileInf((byte)FileTypesOnFlash.FILE_TYPE_ON_MICROSD, pathFile);
+            MemoryMapDevice.FileInfomations fileInf = Global.modbusClient.GetMemMap((DeviceId.UNKNOWN)).OpenFileInf((byte)FileTypesOnFlash.FILE_TYPE_ON_MICROSD, pathFile);
 
             TortaNex.IvaOscill osill = new TortaNex.IvaOscill();
             if (fileInf is null || fileInf.sizeFile == 0)
                 return;
-            byte[] file = Global.modbusClient.GetMemMap((DeviceId.IRIS_DEVICE)).GetFile(fileInf);
+            byte[] file = Global.modbusClient.GetMemMap((DeviceId.UNKNOWN)).GetFile(fileInf);
             osill.Parse(file, TortaNex.DevicesIris.IrisClassic);
             string pathComtrade = pathFolder + "\\osc." + idx.ToString();
             TortaNex.OscillogramToComtradeConverter.CreateComtradeFiles(osill, pathComtrade + ".cfg", pathComtrade + ".dat");

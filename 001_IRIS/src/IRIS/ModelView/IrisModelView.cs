@@ -35,7 +35,6 @@ using Ionic.Zip;
 using ModbusLib;
 using ModbusLib.SettingsMB104;
 using TT.Dialogs;
-using static IRIS.Model.iModelSetting;
 using System.Windows.Media.Media3D;
 using Modbus.ModbusClientNS;
 
@@ -97,6 +96,7 @@ namespace IRIS.ModelView
 
 
 		private M7_CalibrModelView m7_ = new M7_CalibrModelView();
+		private M6_CommunModelView m6_ = new M6_CommunModelView();
 		private M8_ServicesData m8_ = new M8_ServicesData();
 		private M_UpdateModelView mUpdate_ = new M_UpdateModelView();
 
@@ -610,6 +610,11 @@ namespace IRIS.ModelView
 		{
 			set { m5_viewed_ = value; NotifyPropertyChanged("M5_viewed"); }
 			get { return m5_viewed_; }
+		}
+		public M6_CommunModelView M6
+		{
+			set { m6_ = value; NotifyPropertyChanged("M6"); }
+			get { return m6_; }
 		}
 		public M7_CalibrModelView M7
 		{

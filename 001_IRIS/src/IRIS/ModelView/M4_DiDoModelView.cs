@@ -717,7 +717,7 @@ namespace IRIS.ModelView
         {
             // Reads one block of settings for all the extra thresholds at once. The loop below
             // then finds each value by id instead of issuing a request per setting.
-            int[] tempArray = Global.modbusClient.GetMemMap(DeviceId.Primary).GetUstsCons(MemoryMapDevice.IvaUst.s_pSETTINGS_NewPoRev1064_1);
+            int[] tempArray = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetUstsCons(MemoryMapDevice.IvaUst.s_pSETTINGS_NewPoRev1064_1);
             Dictionary<MemoryMapDevice.IvaIdUst, int> dictSettings = new Dictionary<MemoryMapDevice.IvaIdUst, int>();
                 
             for (int i = 0; i < tempArray.Length; i++)
@@ -760,8 +760,8 @@ namespace IRIS.ModelView
         /// </summary>
         public bool UpdateData()
         {
-            bool[] tempDI = Global.modbusClient.GetMemMap(DeviceId.Primary).GetDI();
-            bool[] tempDO = Global.modbusClient.GetMemMap(DeviceId.Primary).GetDO();
+            bool[] tempDI = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetDI();
+            bool[] tempDO = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetDO();
             // DI and DO must both be read before the monitors update. If either read fails,
             // neither is changed and the poll stops with false. Only the first input and the first
             // output are shown.
@@ -776,7 +776,7 @@ namespace IRIS.ModelView
             }
             // A failed read of the PO flags ends the poll before any element changes. This keeps
             // the current values and the trip flags consistent within one poll.
-            bool[] tempPo = Global.modbusClient.GetMemMap(DeviceId.Primary).GetPO();
+            bool[] tempPo = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetPO();
             if (tempPo == null)
             {
                 return false;
@@ -785,18 +785,18 @@ namespace IRIS.ModelView
             System.Threading.Thread.Sleep(10);
             // The device settings with ids 13 and 14 act as on/off switches. Any value above zero
             // counts as enabled.
-            bool _can3U0 = Global.modbusClient.GetMemMap(DeviceId.Primary).GetUst(13) > 0;
+            bool _can3U0 = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetUst(13) > 0;
             System.Threading.Thread.Sleep(10);
-            bool _can3I0 = Global.modbusClient.GetMemMap(DeviceId.Primary).GetUst(14) > 0;
+            bool _can3I0 = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetUst(14) > 0;
             System.Threading.Thread.Sleep(10);
-            float[] sec = Global.modbusClient.GetMemMap(DeviceId.Primary).GetAOSSecondary();
+            float[] sec = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetAOSSecondary();
             // If either the secondary or the primary analog read fails, nothing in either list is
             // updated, and false is returned.
             if (sec == null)
             {
                 return false;
             }
-            float[] pri = Global.modbusClient.GetMemMap(DeviceId.Primary).GetAOSPrimary();
+            float[] pri = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetAOSPrimary();
             if (pri == null)
             {
                 return false;
@@ -953,7 +953,7 @@ namespace IRIS.ModelView
         /// </summary>
         bool checkedPass()
         {
-            byte? pass = Global.modbusClient.GetMemMap(DeviceId.Primary).GetAccess();
+            byte? pass = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetAccess();
             if (pass == null || pass <= 0)
             {
                 if (parent?.startAuthorization() == false)

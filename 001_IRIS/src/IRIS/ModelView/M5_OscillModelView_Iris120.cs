@@ -3,7 +3,7 @@ using IRIS.Utilites;
 using Modbus;
 using Modbus.ModbusClientNS;
 using Modbus.MemoryMap;
-using Modbus.MemoryMap.MemoryMapDevice;
+using static Modbus.MemoryMap.MemoryMapDevice;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -690,31 +690,31 @@ namespace IRIS.ModelView
 
             // Each of the first reads is followed by a 10 ms pause, adding about 40 ms to every
             // call.
-            bool puskOsc = Global.modbusClient.GetMemMap(DeviceId.All).GetProcessPuskOscill();
+            bool puskOsc = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetProcessPuskOscill();
             System.Threading.Thread.Sleep(10);
-            bool isUScopeLinear = Global.modbusClient.GetMemMap(DeviceId.All).GetUst(13) > 0;
+            bool isUScopeLinear = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetUst(13) > 0;
             System.Threading.Thread.Sleep(10);
-            bool isIScopeFull = Global.modbusClient.GetMemMap(DeviceId.All).GetUst(14) > 0;
+            bool isIScopeFull = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetUst(14) > 0;
             System.Threading.Thread.Sleep(10);
             PuskOscill = puskOsc;
             System.Threading.Thread.Sleep(10);
 
-            float[] aos = Global.modbusClient.GetMemMap(DeviceId.All).GetAOSSecondary();
+            float[] aos = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetAOSSecondary();
             if (aos == null)
             {
                 return false;
             }
 
-            float[] aosPrimary = Global.modbusClient.GetMemMap(DeviceId.All).GetAOSPrimary();
+            float[] aosPrimary = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetAOSPrimary();
             if (aosPrimary == null)
             {
                 return false;
             }
 
-            bool[] poOsc = Global.modbusClient.GetMemMap(DeviceId.All).GetPOOsc();
+            bool[] poOsc = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetPOOsc();
             // The flag array is indexed by NumBitPo, up to 20, so it must hold at least 21
             // entries.
-            int cosFiBlock = ((MMIris120)Global.modbusClient.GetMemMap(DeviceId.All)).GetCosFiBlockReason();
+            int cosFiBlock = ((MMIris120)Global.modbusClient.GetMemMap(DeviceId.UNKNOWN)).GetCosFiBlockReason();
             if (poOsc == null)
             {
                 return false;
@@ -874,7 +874,7 @@ namespace IRIS.ModelView
 
             int duration = 0;
             // The waveform length is read from two registers, low word first.
-            ushort[] test = Global.modbusClient.GetMemMap(DeviceId.All).ReadRegisters(592, 2);
+            ushort[] test = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).ReadRegisters(592, 2);
             if (test != null && test.Length == 2)
             {
                 // Example: test[0] = 34464 and test[1] = 1 give 34464 + 65536 = 100000, shown as
@@ -886,7 +886,7 @@ namespace IRIS.ModelView
             UpdatePoOsc();
 
             // Считывание списка осциллограмм
-            ushort? count = Global.modbusClient.GetMemMap(DeviceId.All).ReadCountOscill();
+            ushort? count = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).ReadCountOscill();
             if (count == null)
             {
                 return false;
@@ -897,7 +897,7 @@ namespace IRIS.ModelView
             }
 
             CountOscil = (ushort)count;
-            List<OscillInfomations> oscillInfos = Global.modbusClient.GetMemMap(DeviceId.All).GetOscillsList(CountOscil,0, Global.IsNewVer105, DiNameList);
+            List<OscillInfomations> oscillInfos = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetOscillsList(CountOscil,0, Global.IsNewVer105, DiNameList);
             if(oscillInfos == null)
             {
                 return false;
@@ -990,7 +990,7 @@ namespace IRIS.ModelView
         /// </summary>
         private bool checkedPass()
         {
-            byte? access = Global.modbusClient.GetMemMap(DeviceId.All).GetAccess();
+            byte? access = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetAccess();
             if ((access == null) || (access <= 0))
             {
                 if(parent?.startAuthorization() == false)

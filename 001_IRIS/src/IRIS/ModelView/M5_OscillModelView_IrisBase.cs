@@ -608,36 +608,36 @@ namespace IRIS.ModelView
         {
             if (parent != null)
                 parent.NotifierRes();
-            bool puskOsc = Global.modbusClient.GetMemMap(DeviceId.dUdefined).GetProcessPuskOscill();
+            bool puskOsc = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetProcessPuskOscill();
             // Successive device reads are spaced 10 ms apart. The four pauses add about 40 ms to
             // every poll on the calling thread.
             System.Threading.Thread.Sleep(10);
             // ind1 (setting 13) selects between phase voltages data1[21..23] and line voltages
             // data1[24], data1[25]. ind2 (setting 14) adds data1[18] to the current maximum and
             // controls whether the 3I0 trigger is visible.
-            bool ind1 = Global.modbusClient.GetMemMap(DeviceId.dUdefined).GetUst(13) > 0;
+            bool ind1 = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetUst(13) > 0;
             System.Threading.Thread.Sleep(10);
 
-            var ind2 = Global.modbusClient.GetMemMap(DeviceId.dUdefined).GetUst(14) > 0; ;
+            var ind2 = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetUst(14) > 0; ;
             System.Threading.Thread.Sleep(10);
 
             PuskOscill = puskOsc;
             System.Threading.Thread.Sleep(10);
 
             
-            float[] data1 = Global.modbusClient.GetMemMap(DeviceId.dUdefined).GetAOSSecondary();
+            float[] data1 = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetAOSSecondary();
 
             if (data1 == null)
                 return false;
-            float[] dataPrimary = Global.modbusClient.GetMemMap(DeviceId.dUdefined).GetAOSPrimary();
+            float[] dataPrimary = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetAOSPrimary();
 
             if (dataPrimary == null)
                 return false;
 
-            bool[] data2 = Global.modbusClient.GetMemMap(DeviceId.dUdefined).GetPOOsc();
+            bool[] data2 = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetPOOsc();
             // The cast throws InvalidCastException when the active memory map is not an
             // MMIrisBase. It runs before data2 is checked for null.
-            int blockReason = ((MemoryMapDevice.MMIrisBase)Global.modbusClient.GetMemMap(DeviceId.dUdefined)).GetCosFiBlockReason();
+            int blockReason = ((MemoryMapDevice.MMIrisBase)Global.modbusClient.GetMemMap(DeviceId.UNKNOWN)).GetCosFiBlockReason();
             if (data2 == null)
                 return false;
 
@@ -830,7 +830,7 @@ namespace IRIS.ModelView
 
             // Расчет длительности осциллограммы
             int value = 0;
-            ushort[] valTimeOsc = Global.modbusClient.GetMemMap(DeviceId.dUdefined).ReadRegisters(592, 2);
+            ushort[] valTimeOsc = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).ReadRegisters(592, 2);
 
             if (valTimeOsc != null)
             {
@@ -844,7 +844,7 @@ namespace IRIS.ModelView
             UpdatePoOsc();
 
             // Количество осциллограмм  
-            UInt16? countOsc = Global.modbusClient.GetMemMap(DeviceId.dUdefined).ReadCountOscill();
+            UInt16? countOsc = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).ReadCountOscill();
 
             if (countOsc == null)
                 return false;
@@ -858,7 +858,7 @@ namespace IRIS.ModelView
             CountOscil = countOsc.Value;
 
             // Непосредственно список осциллограмм
-            List<MemoryMapDevice.OscillInfomations> oscillsList = Global.modbusClient.GetMemMap(DeviceId.dUdefined).GetOscillsList(CountOscil, 0, Global.IsNewVer105, null);
+            List<MemoryMapDevice.OscillInfomations> oscillsList = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetOscillsList(CountOscil, 0, Global.IsNewVer105, null);
 
             if (oscillsList == null)
                 return false;
@@ -954,7 +954,7 @@ namespace IRIS.ModelView
 
         private bool checkedPass()
         {
-            byte? value = Global.modbusClient.GetMemMap(DeviceId.dUdefined).GetAccess();
+            byte? value = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetAccess();
             // Authorization is requested only when the access level is null or 0. With no parent
             // set, the null-conditional result is not false, so access is granted.
             if (value == null || value <= 0)

@@ -250,7 +250,7 @@ namespace IRIS.ModelView
                 // Writes the mode to the device through the memory map on every set.
                 // SetIsAdcCalibr changes only the local field, to reflect a value read from the
                 // device without writing it back.
-                Global.modbusClient.GetMemMap(DeviceId.DEVICE_ID_ALL).SetTypeValueFCiC(IsAdcCalibr_);
+                Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).SetTypeValueFCiC(IsAdcCalibr_);
                 NotifyPropertyChangedNew(); 
             }
         }
@@ -318,8 +318,8 @@ namespace IRIS.ModelView
         /// </summary>
         public bool UpdateSettings()
         { 
-            Modbus.ModbusClient.MemoryMapDevice.AdcChanelsSettings[] mapSettings = Global.modbusClient.GetMemMap(DeviceId.DEVICE_ID_ALL).GetAdcChanelsSettings();
-            Modbus.ModbusClient.MemoryMapDevice.AdcChanelsSettings settingsCos = Global.modbusClient.GetMemMap(DeviceId.DEVICE_ID_ALL).GetAdcChanelsSettingsCos();
+            Modbus.ModbusClient.MemoryMapDevice.AdcChanelsSettings[] mapSettings = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetAdcChanelsSettings();
+            Modbus.ModbusClient.MemoryMapDevice.AdcChanelsSettings settingsCos = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetAdcChanelsSettingsCos();
             if (mapSettings == null || mapSettings[0] == null)
             {
                 return false;
@@ -369,10 +369,10 @@ namespace IRIS.ModelView
 
         public void LoadUst()
         {
-            SetIsAdcCalibr(Global.modbusClient.GetMemMap(DeviceId.DEVICE_ID_ALL).IsAdcValFCiC());
-            ADCcomp.Value = Global.modbusClient.GetMemMap(DeviceId.DEVICE_ID_ALL).GetUst(30);
-            Pcomp.Value = Global.modbusClient.GetMemMap(DeviceId.DEVICE_ID_ALL).GetUst(31);
-            Sec_sign.Value = Global.modbusClient.GetMemMap(DeviceId.DEVICE_ID_ALL).GetUst(29);
+            SetIsAdcCalibr(Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).IsAdcValFCiC());
+            ADCcomp.Value = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetUst(30);
+            Pcomp.Value = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetUst(31);
+            Sec_sign.Value = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetUst(29);
         }
 
         /// <summary>
@@ -381,9 +381,9 @@ namespace IRIS.ModelView
         /// </summary>
         public bool Update()
         {
-            Global.modbusClient.GetMemMap(DeviceId.DEVICE_ID_ALL).get4toto();
+            Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).get4toto();
             Thread.Sleep(10);
-            Modbus.ModbusClient.MemoryMapDevice.AdcChanelsData[] mapSettings = Global.modbusClient.GetMemMap(DeviceId.DEVICE_ID_ALL).GetAdcChanelsData();
+            Modbus.ModbusClient.MemoryMapDevice.AdcChanelsData[] mapSettings = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetAdcChanelsData();
             if (mapSettings == null || mapSettings[0] == null)
             {
                 return false;

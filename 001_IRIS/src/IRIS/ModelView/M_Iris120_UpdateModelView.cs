@@ -135,15 +135,15 @@ namespace IRIS.ModelView
         {
             if (!isOffline)
             {
-                var verEsp32 = Global.modbusClient.GetMemMap(DeviceId.ANY).GetVersionPORev();
+                var verEsp32 = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetVersionPORev();
                 Files[0].CurrentVershion = verEsp32;
                 // The slot read from the device is inverted, so slot 0 yields IdxSoftware 1 and
                 // any other slot yields 0.
-                Files[0].IdxSoftware = Global.modbusClient.GetMemMap(DeviceId.ANY).GetFirmWareSlot() == 0 ? 1 : 0;
+                Files[0].IdxSoftware = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetFirmWareSlot() == 0 ? 1 : 0;
 
-                Files[1].CurrentVershion = Global.modbusClient.GetMemMap(DeviceId.ANY).GetVersionBLERev();
-                Files[2].CurrentVershion = Global.modbusClient.GetMemMap(DeviceId.ANY).GetEthBackpackSoftwareRevision();
-                Files[2].IdxSoftware = Global.modbusClient.GetMemMap(DeviceId.ANY).GetEthBackpackSoftwareSlot() == 0 ? 1 : 0;
+                Files[1].CurrentVershion = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetVersionBLERev();
+                Files[2].CurrentVershion = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetEthBackpackSoftwareRevision();
+                Files[2].IdxSoftware = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetEthBackpackSoftwareSlot() == 0 ? 1 : 0;
                 // The ETHx2 entry shares the ETH backpack revision register, so both always show
                 // the same current version.
                 Files[3].CurrentVershion = Files[2].CurrentVershion;
@@ -205,11 +205,11 @@ namespace IRIS.ModelView
         {
             bool autoBP = false;
 
-            if (Global.modbusClient.GetMemMap(DeviceId.ANY).GetEthBackpackAuto(ref autoBP))
+            if (Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetEthBackpackAuto(ref autoBP))
             {
                 if (autoBP)
                 {
-                    MMBaseDevice.EthBpInfo info = Global.modbusClient.GetMemMap(DeviceId.ANY).GetEthDiag();
+                    MMBaseDevice.EthBpInfo info = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetEthDiag();
                     if (info != null)
                     {
                         // Backpack generation is chosen by the first byte of the diagnostic
@@ -236,12 +236,12 @@ namespace IRIS.ModelView
                 }
             }
 
-            var verEsp32 = Global.modbusClient.GetMemMap(DeviceId.ANY).GetVersionPORev();
+            var verEsp32 = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetVersionPORev();
             if (verEsp32 == 0)
                 return false;
             Files[0].CurrentVershion = verEsp32;
-            Files[1].CurrentVershion = Global.modbusClient.GetMemMap(DeviceId.ANY).GetVersionBLERev();
-            Files[2].CurrentVershion = Global.modbusClient.GetMemMap(DeviceId.ANY).GetEthBackpackSoftwareRevision();
+            Files[1].CurrentVershion = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetVersionBLERev();
+            Files[2].CurrentVershion = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetEthBackpackSoftwareRevision();
             Files[3].CurrentVershion = Files[2].CurrentVershion;
 
             // After a finished update, completeWork sets IsReconnectDevice, so the next poll
@@ -306,7 +306,7 @@ namespace IRIS.ModelView
 
             try
             {
-                byte[] hdl = Global.modbusClient.GetMemMap(DeviceId.ANY).OpenFile(0, Files[1].UpdDevicePath, false, 5000);
+                byte[] hdl = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).OpenFile(0, Files[1].UpdDevicePath, false, 5000);
 
                 byte[] bytes = new byte[235];
                 int offset = 0;
@@ -337,11 +337,11 @@ namespace IRIS.ModelView
                     {
                         if (hdl == null)
                         {
-                            hdl = Global.modbusClient.GetMemMap(DeviceId.ANY).OpenFile(0, Files[1].UpdDevicePath, false, 5000);
+                            hdl = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).OpenFile(0, Files[1].UpdDevicePath, false, 5000);
                         }
                         else
                         {
-                            if (Global.modbusClient.GetMemMap(DeviceId.ANY).SetBlockFile(hdl[0], offset, bytes, toRead) != null)
+                            if (Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).SetBlockFile(hdl[0], offset, bytes, toRead) != null)
                             {
                                 break;
                             }
@@ -363,10 +363,10 @@ namespace IRIS.ModelView
                 }
 
 
-                Global.modbusClient.GetMemMap(DeviceId.ANY).CloseFile(hdl[0]);
+                Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).CloseFile(hdl[0]);
                 stream.Close();
                 
-                Global.modbusClient.GetMemMap(DeviceId.ANY).UpdatePOStm();
+                Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).UpdatePOStm();
                                
                 // 300 steps of 100 ms give about 30 s for the module to flash while the progress
                 // bar keeps moving.
@@ -381,7 +381,7 @@ namespace IRIS.ModelView
                 // is read only after flashing.
                 parent.ReconectDevice();
 
-                errCode = Global.modbusClient.GetMemMap(DeviceId.ANY).GetResUpdateGD();
+                errCode = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetResUpdateGD();
 
             }
             catch (Exception e)
@@ -475,7 +475,7 @@ namespace IRIS.ModelView
 
             try
             {
-                byte[] hdl = Global.modbusClient.GetMemMap(DeviceId.ANY).OpenFile(0, Files[0].UpdDevicePath, false, 10000);
+                byte[] hdl = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).OpenFile(0, Files[0].UpdDevicePath, false, 10000);
 
                 byte[] bytes = new byte[235];
                 int offset = 0;
@@ -496,11 +496,11 @@ namespace IRIS.ModelView
                     {
                         if (hdl == null)
                         {
-                            hdl = Global.modbusClient.GetMemMap(DeviceId.ANY).OpenFile(0, Files[0].UpdDevicePath, false, 10000);
+                            hdl = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).OpenFile(0, Files[0].UpdDevicePath, false, 10000);
                         }
                         else
                         {
-                            if (Global.modbusClient.GetMemMap(DeviceId.ANY).SetBlockFile(hdl[0], offset, bytes, toRead) != null)
+                            if (Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).SetBlockFile(hdl[0], offset, bytes, toRead) != null)
                             {
                                 break;
                             }
@@ -521,20 +521,20 @@ namespace IRIS.ModelView
                 // Only stages that advance offsetPercent carry their share into the next stage's
                 // progress base.
                 offsetPercent += (int)(100 * uploadedBytes / commonLenFiles);
-                Global.modbusClient.GetMemMap(DeviceId.ANY).CloseFile(hdl[0]);
+                Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).CloseFile(hdl[0]);
 
                 stream.Close();
 
                 // A 7 s pause before the upload result is read.
                 System.Threading.Thread.Sleep(7000);
 
-                errCode = Global.modbusClient.GetMemMap(DeviceId.ANY).GetResUpdateEsp32();
+                errCode = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetResUpdateEsp32();
 
                 if (errCode == 2 || errCode == 1 || errCode == 0)
                 {
                     if (modelView.checkedPass())
                     {
-                        Global.modbusClient.GetMemMap(DeviceId.ANY).UpdatePOEsp();
+                        Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).UpdatePOEsp();
 
                         System.Threading.Thread.Sleep(7000);
 
@@ -561,17 +561,17 @@ namespace IRIS.ModelView
         {
             int errCode = 0;
 
-            UInt32 saveAddrMb = Global.modbusClient.GetMemMap(DeviceId.ANY).modbusTransport.AddrMb;
-            Global.modbusClient.GetMemMap(DeviceId.ANY).SetEthBackpackAccess(true);
-            Global.modbusClient.GetMemMap(DeviceId.ANY).modbusTransport.SetAddrMb(247);
-            Global.modbusClient.GetMemMap(DeviceId.ANY).GetId();
-            Global.modbusClient.GetMemMap(DeviceId.ANY).SetAccessAll(false);
+            UInt32 saveAddrMb = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).modbusTransport.AddrMb;
+            Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).SetEthBackpackAccess(true);
+            Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).modbusTransport.SetAddrMb(247);
+            Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetId();
+            Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).SetAccessAll(false);
 
             Stream stream = new FileStream(Files[idxInFiles].PathToNewFIle, FileMode.Open, FileAccess.Read);
 
             try
             {
-                byte[] hdl = Global.modbusClient.GetMemMap(DeviceId.ANY).OpenFile(0, Files[idxInFiles].UpdDevicePath, false, 10000);
+                byte[] hdl = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).OpenFile(0, Files[idxInFiles].UpdDevicePath, false, 10000);
 
                 byte[] bytes = new byte[235];
                 int offset = 0;
@@ -595,11 +595,11 @@ namespace IRIS.ModelView
                     {
                         if (hdl == null)
                         {
-                            hdl = Global.modbusClient.GetMemMap(DeviceId.ANY).OpenFile(0, Files[idxInFiles].UpdDevicePath, false, 10000);
+                            hdl = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).OpenFile(0, Files[idxInFiles].UpdDevicePath, false, 10000);
                         }
                         else
                         {
-                            if (Global.modbusClient.GetMemMap(DeviceId.ANY).SetBlockFile(hdl[0], offset, bytes, toRead) != null)
+                            if (Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).SetBlockFile(hdl[0], offset, bytes, toRead) != null)
                             {
                                 break;
                             }
@@ -622,7 +622,7 @@ namespace IRIS.ModelView
                 offsetPercent += (int)(100 * uploadedBytes / commonLenFiles);
                 // Handle closing runs even after -4 or -1, so a stream that is already closed is
                 // left as it is and the handle still gets released.
-                Global.modbusClient.GetMemMap(DeviceId.ANY).CloseFile(hdl[0]);
+                Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).CloseFile(hdl[0]);
 
                 stream.Close();
 
@@ -631,13 +631,13 @@ namespace IRIS.ModelView
                     if(idxInFiles == 2)
                         System.Threading.Thread.Sleep(7000);
 
-                    errCode = Global.modbusClient.GetMemMap(DeviceId.ANY).GetResUpdateEsp32();
+                    errCode = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetResUpdateEsp32();
 
                     if (errCode == 2 || errCode == 1 || errCode == 0)
                     {
                         if (modelView.checkedPass())
                         {
-                            Global.modbusClient.GetMemMap(DeviceId.ANY).UpdatePOEsp();
+                            Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).UpdatePOEsp();
                             System.Threading.Thread.Sleep(7000);
 
                             // ETHx2 gets an extra 8 s and is reported as 1 (success) without
@@ -656,9 +656,9 @@ namespace IRIS.ModelView
                 stream.Close();
                 errCode = -2;
             }
-            Global.modbusClient.GetMemMap(DeviceId.ANY).SetEthBackpackAccess(false);
-            Global.modbusClient.GetMemMap(DeviceId.ANY).modbusTransport.SetAddrMb(saveAddrMb);
-            Global.modbusClient.GetMemMap(DeviceId.ANY).GetId();
+            Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).SetEthBackpackAccess(false);
+            Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).modbusTransport.SetAddrMb(saveAddrMb);
+            Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetId();
             return errCode;
         }
 
@@ -693,7 +693,7 @@ namespace IRIS.ModelView
 
             if (parent.DeviceData.AddrMb != 248 && parent.DeviceData.AddrMb != 249)
             {
-                Global.modbusClient.GetMemMap(DeviceId.ANY).OnBle();
+                Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).OnBle();
             }
 
             bool result = true;

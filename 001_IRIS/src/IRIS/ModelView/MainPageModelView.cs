@@ -5,7 +5,6 @@ using System.Security;
 using System.Security.Cryptography;
 using OxyPlot.Axes;
 using System.Windows;
-using IRIS.Common;
 
 namespace IRIS.ModelView
 {

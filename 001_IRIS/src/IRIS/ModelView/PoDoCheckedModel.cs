@@ -1,5 +1,4 @@
 using IRIS.Model;
-using IRIS.View.PO_DO;
 using System;
 
 namespace IRIS.ModelView

@@ -5,7 +5,10 @@ namespace IRIS.Utilites
     public enum Meas
     {
         IVA_ID_MEASURE_ia_av = 0,
+        IVA_ID_MEASURE_ib_av,
         IVA_ID_MEASURE_ic_av,
+        IVA_ID_MEASURE_i0_av,
+        IVA_ID_MEASURE_i1_av,
         IVA_ID_MEASURE_3u0_av,
         IVA_ID_MEASURE_uab_av,
         IVA_ID_MEASURE_ubc_av,
@@ -54,12 +57,15 @@ namespace IRIS.Utilites
     }
 
     /// <summary>
-    /// Same member order and indices as Meas, 0 to 24.
+    /// Same member order and indices as Meas, 0 to 27.
     /// </summary>
     public enum MeasIris120
     {
         IRIS120_ID_MEASURE_ia_av = 0,
+        IRIS120_ID_MEASURE_ib_av,
         IRIS120_ID_MEASURE_ic_av,
+        IRIS120_ID_MEASURE_i0_av,
+        IRIS120_ID_MEASURE_i1_av,
         IRIS120_ID_MEASURE_3u0_av,
         IRIS120_ID_MEASURE_uab_av,
         IRIS120_ID_MEASURE_ubc_av,
@@ -91,7 +97,10 @@ namespace IRIS.Utilites
     public enum MeasIrisBase
     {
         IRIS_BASE_ID_MEASURE_ia_av = 0,
+        IRIS_BASE_ID_MEASURE_ib_av,
         IRIS_BASE_ID_MEASURE_ic_av,
+        IRIS_BASE_ID_MEASURE_i0_av,
+        IRIS_BASE_ID_MEASURE_i1_av,
         IRIS_BASE_ID_MEASURE_3u0_av,
         IRIS_BASE_ID_MEASURE_uab_av,
         IRIS_BASE_ID_MEASURE_ubc_av,
@@ -123,6 +132,7 @@ namespace IRIS.Utilites
     public enum MeasIrisDin
     {
         IRISDIN_ID_MEASURE_ia_av = 0,
+        IRISDIN_ID_MEASURE_ib_av,
         IRISDIN_ID_MEASURE_ic_av,
         IRISDIN_ID_MEASURE_3u0_av,
         IRISDIN_ID_MEASURE_uab_av,
@@ -150,6 +160,11 @@ namespace IRIS.Utilites
         IRISDIN_ID_MEASURE_Q_av,
         IRISDIN_ID_MEASURE_S_av,
         IRISDIN_ID_MEASURE_cosFi_av,
+        IRISDIN_ID_MEASURE_Pa_av,
+        IRISDIN_ID_MEASURE_Pr_av,
+        IRISDIN_ID_MEASURE_Qa_av,
+        IRISDIN_ID_MEASURE_Qr_av,
+        IRISDIN_ID_MEASURE_Sa_av,
     }
 
     /// <summary>

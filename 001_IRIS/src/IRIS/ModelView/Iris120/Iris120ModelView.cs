@@ -1602,7 +1602,7 @@ namespace IRIS.ModelView.Iris120
             paramInfo.U2nom = allUstValue[17];
             paramInfo.I2nom = allUstValue[20];
             paramInfo.Rs485Count = 1;
-            paramInfo.deviceId = DeviceId.IRIS120;
+            paramInfo.deviceId = DeviceId.ir129;
             paramInfo.devFuncType = allUstValue[474];
             M1.SetInfoDevice(paramInfo, isOffline);
 
@@ -2693,7 +2693,7 @@ namespace IRIS.ModelView.Iris120
                     paramInfo.I2nom = 1;
                     paramInfo.Rs485Count = 2;
                     paramInfo.EthCount = 1;
-                    paramInfo.deviceId = DeviceId.IRIS120;
+                    paramInfo.deviceId = DeviceId.ir129;
                     M1.SetInfoDevice(paramInfo, true);
 
                     // A blank offline profile has 476 zeros, the same length LoadSettings and

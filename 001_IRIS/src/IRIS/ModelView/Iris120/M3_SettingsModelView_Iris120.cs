@@ -9,7 +9,7 @@ using IRIS;
 using IRIS.CustomDialog;
 using IRIS.View;
 using RevalApp.ModelView;
-using Modbus.MemoryMap.MemoryMapDevice;
+using static Modbus.MemoryMap.MemoryMapDevice;
 using TranslationManager;
 using Settings = IRIS.Properties.Settings;
 
@@ -429,7 +429,7 @@ namespace IRIS.ModelView.Iris120
         /// </summary>
         public void UpdateVoltageGrans()
         {
-            int[] val = Global.modbusClient.GetMemMap(DeviceId.Any).GetVoltageColors();
+            int[] val = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetVoltageColors();
             ColorU1.Value = val[4];
             ColorU2.Value = val[5];
             ColorU3.Value = val[6];

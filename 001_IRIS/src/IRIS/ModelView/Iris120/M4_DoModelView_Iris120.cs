@@ -1528,7 +1528,7 @@ namespace IRIS.ModelView.Iris120
                         // In offline mode the device write is skipped. Online, the local values
                         // change only after the device accepts the whole multi-register write, so
                         // a failed write leaves the old name in place.
-                        if (IsOffline || Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.ANY_STM32)
+                        if (IsOffline || Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.UNKNOWN)
                             .SetMultipleSettingsDWords(newSettingsId, newSettingsValues))
                         {
                             for (int i = 0; i < doUserNameUsts_.Count; i++)
@@ -1560,7 +1560,7 @@ namespace IRIS.ModelView.Iris120
             if(allUstVal == null){
                 // The array is sized 476 so it can be indexed directly by setting Id.
                 allUstVal = new int[476];
-                var memMapDevice = (Modbus.MemoryMap.MemoryMapDevice.MMIris120) Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.ANY_STM32);
+                var memMapDevice = (Modbus.MemoryMap.MemoryMapDevice.MMIris120) Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.UNKNOWN);
                 // Output 0 reads only the block named s_pSETTINGS_PO_DWORDLEN. Every other output
                 // also reads s_pSETTINGS_PO_DOS_DWORDLEN.
                 if (this.doIndex == 0)
@@ -2324,7 +2324,7 @@ namespace IRIS.ModelView.Iris120
         /// </summary>
         private bool checkedPass()
         {
-            var access = Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.ANY_STM32).GetAccess();
+            var access = Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.UNKNOWN).GetAccess();
 
             if (access == null || access <= 0)
             {

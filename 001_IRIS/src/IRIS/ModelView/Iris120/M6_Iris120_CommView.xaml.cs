@@ -689,7 +689,7 @@ namespace IRIS.ModelView.Iris120
                 // startAuthorization returns false. If irisModelView was never set through
                 // SetMvCommon, the null-conditional yields null, null == false is false, and the
                 // rename goes ahead.
-                if (!(Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.CURRENT).GetAccess() is byte access && access > 0)
+                if (!(Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.UNKNOWN).GetAccess() is byte access && access > 0)
                     && irisModelView?.startAuthorization() == false)
                 {
                     // Raising the change event without storing the value makes a bound text box
@@ -700,7 +700,7 @@ namespace IRIS.ModelView.Iris120
                 // The field is stored before SetBluetothName, so the device write uses the new
                 // name. The notification comes last so bindings see the stored value.
                 BlName_ = value;
-                Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.CURRENT).SetBluetothName(BlName_);
+                Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.UNKNOWN).SetBluetothName(BlName_);
                 NotifyPropertyChanged("BlName");
             }
         }
@@ -2217,7 +2217,7 @@ namespace IRIS.ModelView.Iris120
         /// </summary>
         public void UpdateEthDiag()
         {
-            MMBaseDevice.EthBpInfo diagInfo = Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.CURRENT).GetEthDiag();
+            MMBaseDevice.EthBpInfo diagInfo = Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.UNKNOWN).GetEthDiag();
             if (diagInfo != null)
             {
                 DHCP_ip = diagInfo.ip[0];

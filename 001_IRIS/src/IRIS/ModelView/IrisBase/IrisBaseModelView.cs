@@ -1138,7 +1138,7 @@ namespace IRIS.ModelView.IrisBase
                 ibpIdev.U2nom = 1;
                 ibpIdev.I2nom = 1;
                 ibpIdev.Rs485Count = (IsViewRs485) ? 1 : 0;
-                ibpIdev.deviceId = Modbus.ModbusClientNS.DeviceId.DEV_IRIS;
+                ibpIdev.deviceId = Modbus.ModbusClientNS.DeviceId.ir306;
 
                 M1.SetInfoDevice(ibpIdev, true);
                 
@@ -1187,7 +1187,7 @@ namespace IRIS.ModelView.IrisBase
                 ibpIdev.U2nom = settings[Modbus.MemoryMap.MemoryMapDevice.SETTING_U2N];
                 ibpIdev.I2nom = settings[Modbus.MemoryMap.MemoryMapDevice.SETTING_I2N];
                 ibpIdev.Rs485Count = (IsViewRs485) ? 1 : 0;
-                ibpIdev.deviceId = Modbus.ModbusClientNS.DeviceId.DEV_IRIS;
+                ibpIdev.deviceId = Modbus.ModbusClientNS.DeviceId.ir306;
                 ibpIdev.devFuncType = settings[Modbus.MemoryMap.MemoryMapDevice.SETTING_DEVFUNC_TYPE];
                 IsDevFuncCodeTelemetry = (settings[Modbus.MemoryMap.MemoryMapDevice.SETTING_DEVFUNC_TYPE] != 0);
                 M1.SetInfoDevice(ibpIdev);
@@ -1858,6 +1858,6 @@ namespace IRIS.ModelView.IrisBase
                 NotifyPropertyChanged("PcLogModelView");
             }
         }
-        private PcLogModelView PcLogModelView_ = new PcLogModelView(Modbus.ModbusClientNS.DeviceId.DEV_IRIS);
+        private PcLogModelView PcLogModelView_ = new PcLogModelView(Modbus.ModbusClientNS.DeviceId.ir306);
     }
 }

@@ -385,7 +385,7 @@ namespace IRIS.ModelView.IrisBase
 
             // Maximeter (peak) entries are read by fixed position up to index 13, so the list must
             // hold at least 14 entries. The check below only excludes null or empty.
-            var measMaximetr = Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.DeviceId_Last).GetMaximetrs();
+            var measMaximetr = Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.UNKNOWN).GetMaximetrs();
 
             if (measMaximetr != null && measMaximetr.Count > 0)
             {
@@ -434,8 +434,8 @@ namespace IRIS.ModelView.IrisBase
             #region ТЕКУЩИЕ ИЗМЕРЕНИЯ
             // The primary and secondary buffers are indexed by the IdIrisBaseReadSign values, so
             // each must be long enough for the largest id used below.
-            var curPrim = Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.DeviceId_Last).GetAOSPrimary();
-            var curSec = Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.DeviceId_Last).GetAOSSecondary();
+            var curPrim = Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.UNKNOWN).GetAOSPrimary();
+            var curSec = Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.UNKNOWN).GetAOSSecondary();
             if (curPrim != null && curSec != null && curPrim.Length > 0 && curSec.Length > 0)
             {
                 // Each row is paired with one read-sign id in this order. Reordering the rows or
@@ -514,8 +514,8 @@ namespace IRIS.ModelView.IrisBase
             #endregion
 
             #region Inputs/Outputs
-            var di = Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.DeviceId_Last).GetDI();
-            var doR = Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.DeviceId_Last).GetDO();
+            var di = Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.UNKNOWN).GetDI();
+            var doR = Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.UNKNOWN).GetDO();
 
             // Only the first element of each array is shown.
             if (di != null && doR != null)
@@ -535,7 +535,7 @@ namespace IRIS.ModelView.IrisBase
 
             // Counters come in pairs: even indexes go to Val1 and odd indexes to Val2, for active,
             // reactive and apparent energy in that order.
-            var counters = Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.DeviceId_Last).GetCounterPrimary();
+            var counters = Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.UNKNOWN).GetCounterPrimary();
             if (counters != null && counters.Length > 0)
             {
                 // Divides by 1000 and formats with group separators. A comma separator is swapped

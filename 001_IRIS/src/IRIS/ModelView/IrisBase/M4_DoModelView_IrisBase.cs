@@ -1188,7 +1188,7 @@ namespace IRIS.ModelView.IrisBase
             // The buffer holds 260 settings and is indexed by setting id, so every DopSettings id
             // must be below 260.
             int[] mas = new int[260];
-            MMIrisBase mmDevice = (MMIrisBase)Global.modbusClient.GetMemMap(DeviceId.BROADCAST_ID);
+            MMIrisBase mmDevice = (MMIrisBase)Global.modbusClient.GetMemMap(DeviceId.UNKNOWN);
             // Both branches read the base PO block. Relays other than 0 then also overlay the
             // relay-specific block into the same array.
             if (doIndex == 0)
@@ -1696,7 +1696,7 @@ namespace IRIS.ModelView.IrisBase
         {
             // Prompts the parent for authorization when the access level is missing or 0. A null
             // parent counts as authorized.
-            byte? AuthorizeLevel = Global.modbusClient.GetMemMap(DeviceId.BROADCAST_ID).GetAccess();
+            byte? AuthorizeLevel = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetAccess();
             if (AuthorizeLevel == null || AuthorizeLevel <= 0)
                 if (parent?.startAuthorization() == false)
                     return false;

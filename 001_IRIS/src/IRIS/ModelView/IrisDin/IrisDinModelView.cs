@@ -2,7 +2,7 @@ using IRIS.Helpers;
 using IRIS.Model;
 using Modbus.ModbusClientNS;
 using Modbus.MemoryMap;
-using Modbus.MemoryMap.MemoryMapDevice;
+using static Modbus.MemoryMap.MemoryMapDevice;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -504,7 +504,7 @@ namespace IRIS.ModelView.IrisDin
                 // reports 100.
                 w?.ReportProgress(100 * len / flLength);
                 byte count = (byte)Math.Min(flLength - len, blockSize);
-                byte[] data = Global.modbusClient.GetMemMap(DeviceId.BROADCAST).GetFlexLogicImage(len, count);
+                byte[] data = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetFlexLogicImage(len, count);
 
                 const int FUNCTION_PACKET_LEN = 5;
                 if (data == null || data.Length <= FUNCTION_PACKET_LEN)
@@ -530,7 +530,7 @@ namespace IRIS.ModelView.IrisDin
         {
             ushort cnt = 0;
             bool[] blockFlag = { false, false };
-            if (Global.modbusClient.GetMemMap(DeviceId.BROADCAST).GetKeyChangeCounter(ref cnt))
+            if (Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetKeyChangeCounter(ref cnt))
             {
                 // Bit 0 of the counter's high byte gives the ON/OFF switch position. A clear bit
                 // means the switch blocks execution. If the counter cannot be read, this reason is
@@ -854,7 +854,7 @@ namespace IRIS.ModelView.IrisDin
         /// </summary>
         public bool UpdatePhases()
         {
-            float[] phases = Global.modbusClient.GetMemMap(DeviceId.BROADCAST).ReadPhases();
+            float[] phases = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).ReadPhases();
             if (phases == null) return false;
 
             if (PolarModelView.Tn != M3.Tn.Value)
@@ -894,27 +894,27 @@ namespace IRIS.ModelView.IrisDin
             }
 
             int dataPO;
-            var po = ((Modbus.MemoryMap.MemoryMapDevice.MMIrisDin)Global.modbusClient.GetMemMap(DeviceId.BROADCAST)).GetPO(out dataPO);
+            var po = ((Modbus.MemoryMap.MemoryMapDevice.MMIrisDin)Global.modbusClient.GetMemMap(DeviceId.UNKNOWN)).GetPO(out dataPO);
             bool[] dataDi, dataDo;
             // Firmware below revision 357 uses the older DI/DO read. Later firmware reads a fixed
             // 200 inputs and 100 outputs.
             if (GetRevision(Global.FwVersion) < 357)
             {
-                dataDi = Global.modbusClient.GetMemMap(DeviceId.BROADCAST).GetDI();
-                dataDo = Global.modbusClient.GetMemMap(DeviceId.BROADCAST).GetDO();
+                dataDi = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetDI();
+                dataDo = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetDO();
             }
             else
             {
-                dataDi = Global.modbusClient.GetMemMap(DeviceId.BROADCAST).GetDIv2(200);
-                dataDo = Global.modbusClient.GetMemMap(DeviceId.BROADCAST).GetDOv2(100);
+                dataDi = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetDIv2(200);
+                dataDo = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetDOv2(100);
             }
-            bool isTn = (Global.modbusClient.GetMemMap(DeviceId.BROADCAST).GetUst(7) > 0);
+            bool isTn = (Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetUst(7) > 0);
             // Short pause between the two consecutive setting reads.
             Thread.Sleep(10);
-            bool isTt = (Global.modbusClient.GetMemMap(DeviceId.BROADCAST).GetUst(8) > 0);
-            var data1 = Global.modbusClient.GetMemMap(DeviceId.BROADCAST).GetAOSSecondary();
-            var dataPrim = Global.modbusClient.GetMemMap(DeviceId.BROADCAST).GetAOSPrimary();
-            var pqState = Global.modbusClient.GetMemMap(DeviceId.BROADCAST).GetPowerQualityState();
+            bool isTt = (Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetUst(8) > 0);
+            var data1 = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetAOSSecondary();
+            var dataPrim = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetAOSPrimary();
+            var pqState = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetPowerQualityState();
             // Null means the power-quality state could not be read, and it is distinct from inside
             // or outside.
             bool? pqIsOutside = pqState != null ? (bool?)(pqState[0] != 0) : null;
@@ -927,7 +927,7 @@ namespace IRIS.ModelView.IrisDin
         /// </summary>
         private void UpdateAiAoModel()
         {
-            MMBaseDevice.HwInOutInfo hwInfo = Global.modbusClient.GetMemMap(DeviceId.BROADCAST).GetHwInfo();
+            MMBaseDevice.HwInOutInfo hwInfo = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetHwInfo();
 
             // Апдейтим только при изменении конфигурации плат, иначе не будет работать контекстное меню:
             // нельзя нажать ПКМ и выбрать пункт меню, потому что непрерывно апдейтится состав колодки.
@@ -961,15 +961,15 @@ namespace IRIS.ModelView.IrisDin
             {
                 if (GetRevision(Global.FwVersion) < 357)
                 {
-                    dataDi = Global.modbusClient.GetMemMap(DeviceId.BROADCAST).GetDI();
-                    dataDo = Global.modbusClient.GetMemMap(DeviceId.BROADCAST).GetDO();
+                    dataDi = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetDI();
+                    dataDo = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetDO();
                 }
                 else
                 {
-                    dataDi = Global.modbusClient.GetMemMap(DeviceId.BROADCAST).GetDIv2(200);
-                    dataDo = Global.modbusClient.GetMemMap(DeviceId.BROADCAST).GetDOv2(100);
+                    dataDi = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetDIv2(200);
+                    dataDo = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetDOv2(100);
                 }
-                hwInfo = Global.modbusClient.GetMemMap(DeviceId.BROADCAST).GetHwInfo();
+                hwInfo = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetHwInfo();
             }
             else
             {
@@ -1104,7 +1104,7 @@ namespace IRIS.ModelView.IrisDin
         /// </summary>
         private void SetTimeIrisFromModbus()
         {
-            var dateTime = Global.modbusClient.GetMemMap(DeviceId.BROADCAST).GetDateTime();
+            var dateTime = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetDateTime();
             // Any real date has far more than 100 ticks, so this check only rejects the default
             // value.
             if (dateTime.Ticks > 100L)         // time parsed if > 0 year only
@@ -1139,7 +1139,7 @@ namespace IRIS.ModelView.IrisDin
                         continue;
                     }
                     #region Date and time
-                    var devState = Global.modbusClient.GetMemMap(DeviceId.BROADCAST).GetDevState();
+                    var devState = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetDevState();
                     Thread.Sleep(10);
                     if (devState != null)
                     {
@@ -1162,7 +1162,7 @@ namespace IRIS.ModelView.IrisDin
                         // Two registers form a 32-bit free-memory value, low word first. The value
                         // is clamped to 307200, and load is (307200 - free) / 307200 * 100. For
                         // example, 153600 free gives 50%, and 0 free gives 100%.
-                        ushort[] memFreeData = Global.modbusClient.GetMemMap(DeviceId.BROADCAST).ReadRegisters(602, 2);
+                        ushort[] memFreeData = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).ReadRegisters(602, 2);
                         if (memFreeData != null)
                         {
                             uint memPercent = (uint)(((uint)memFreeData[1] << 16) | memFreeData[0]);
@@ -1188,11 +1188,11 @@ namespace IRIS.ModelView.IrisDin
                         case "TabInfo":
                             if (isSuccess)
                             {
-                                M1.SetDTProductionDevice(Global.modbusClient.GetMemMap(DeviceId.BROADCAST).GetDateTimeProductionDevice());
-                                M1.SetDTProductionPO(Global.modbusClient.GetMemMap(DeviceId.BROADCAST).GetDateTimeProductionPO());
-                                M1.VershionPo = Global.modbusClient.GetMemMap(DeviceId.BROADCAST).GetVersionPO();
-                                M1.VershionBle = Global.modbusClient.GetMemMap(DeviceId.BROADCAST).GetVersionBLE();
-                                M1.VershionEth = Global.modbusClient.GetMemMap(DeviceId.BROADCAST).GetVersionEth();
+                                M1.SetDTProductionDevice(Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetDateTimeProductionDevice());
+                                M1.SetDTProductionPO(Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetDateTimeProductionPO());
+                                M1.VershionPo = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetVersionPO();
+                                M1.VershionBle = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetVersionBLE();
+                                M1.VershionEth = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetVersionEth();
                                 var infodeviceMask = M1.GetInfodeviceMask();
                                 infodeviceMask.U2nom = M3.U2n.Value;
                                 infodeviceMask.I2nom = M3.I2n.Value;
@@ -1273,14 +1273,14 @@ namespace IRIS.ModelView.IrisDin
                             if (isChangedModel)
                             {
                                 isSuccess = isSuccess ? MUpdate.UpdateSettings() : false;
-                                var eth_diag = Global.modbusClient.GetMemMap(DeviceId.BROADCAST).GetEthDiag();
+                                var eth_diag = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetEthDiag();
                                 HasEth = (eth_diag != null && eth_diag.Version[0] >= 2);
                             }
                             isSuccess = isSuccess ? MUpdate.UpdateData() : false;
                             Thread.Sleep(1000);
                             break;
                         default:
-                            isSuccess = isSuccess ? Global.modbusClient.GetMemMap(DeviceId.BROADCAST).checkIsFirmware() : false;
+                            isSuccess = isSuccess ? Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).checkIsFirmware() : false;
                             Thread.Sleep(1000);
                             break;
                     }
@@ -1311,7 +1311,7 @@ namespace IRIS.ModelView.IrisDin
                         messageErrProcessed = true;
                         if (eventsSoptMb() != SostMessage.SM_Repeat)
                         {
-                            Global.modbusClient.GetMemMap(DeviceId.BROADCAST).modbusTransport.ResetSerial();
+                            Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).modbusTransport.ResetSerial();
                         }
                         else
                         {
@@ -1319,7 +1319,7 @@ namespace IRIS.ModelView.IrisDin
                             // branch always runs.
                             if (messageErrProcessed)
                             {
-                                Global.modbusClient.GetMemMap(DeviceId.BROADCAST).modbusTransport.ResetSerial();
+                                Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).modbusTransport.ResetSerial();
                             }
                             ReconectDevice();
                             countTryUpdate_ = 0;
@@ -1329,7 +1329,7 @@ namespace IRIS.ModelView.IrisDin
                 catch (Exception)
                 {
                     // Releasing locked mutex in case anything is thrown
-                    Global.modbusClient.GetMemMap(DeviceId.BROADCAST).modbusTransport.ReleaseMutex();
+                    Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).modbusTransport.ReleaseMutex();
                 }
             }
         }
@@ -2845,8 +2845,8 @@ namespace IRIS.ModelView.IrisDin
                 // Pauses polling so the loop does not use the link during the bulk read. The
                 // failure path leaves polling paused.
                 IsPauseThreadUpdate = true;
-                allUstValue = Global.modbusClient.GetMemMap(DeviceId.BROADCAST).GetSettings();
-                MMBaseDevice.HwInOutInfo hwInfo = Global.modbusClient.GetMemMap(DeviceId.BROADCAST).GetHwInfo();
+                allUstValue = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetSettings();
+                MMBaseDevice.HwInOutInfo hwInfo = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetHwInfo();
                 if (hwInfo != null)
                     InOutInfo = hwInfo;
             }
@@ -2887,7 +2887,7 @@ namespace IRIS.ModelView.IrisDin
             }
             else
             {
-                paraHexInt = Global.modbusClient.GetMemMap(DeviceId.BROADCAST).GetSettings();
+                paraHexInt = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetSettings();
             }
 
             SettingsNew[] params_ = IrisDinUst.GetSettings();
@@ -3324,7 +3324,7 @@ namespace IRIS.ModelView.IrisDin
 
             // Ten maximeter-reset values: oscillogram start, maximeter reset, then the DO resets
             // of M4 through M4_DO_7. Any other length is ignored.
-            int[] maximetrsSettings = Global.modbusClient.GetMemMap(DeviceId.BROADCAST).GetMaximetersSetting();
+            int[] maximetrsSettings = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetMaximetersSetting();
             if (maximetrsSettings != null && maximetrsSettings.Length == 10)
             {
                 OSCmatDi.Value = maximetrsSettings[0];
@@ -3431,7 +3431,7 @@ namespace IRIS.ModelView.IrisDin
 
         private void UpdateAosData()
         {
-            int[] datas = Global.modbusClient.GetMemMap(DeviceId.BROADCAST).GetAosValues();
+            int[] datas = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetAosValues();
             if (datas != null)
             {
                 for (int i = 0; i < InOutInfo.countAo && i < AosModels.Count; ++i)
@@ -3442,7 +3442,7 @@ namespace IRIS.ModelView.IrisDin
         }
         private void UpdateAisData()
         {
-            float[] datas = Global.modbusClient.GetMemMap(DeviceId.BROADCAST).GetAisValuesFloat();
+            float[] datas = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetAisValuesFloat();
             if (datas != null)
             {
                 // Assumes the float array has at least countAi values.
@@ -3454,7 +3454,7 @@ namespace IRIS.ModelView.IrisDin
 
             // One register per AI module. A value of 2 marks the module as not the 20 mA range.
             // Inputs 0–3 use the first register and 4–7 the second.
-            ushort[] datas1 = Global.modbusClient.GetMemMap(DeviceId.BROADCAST).ReadRegisters(551, 2);
+            ushort[] datas1 = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).ReadRegisters(551, 2);
             if (datas1 != null && datas1.Length == 2)
             {
                 for (int i = 0; i < InOutInfo.countAi; ++i)

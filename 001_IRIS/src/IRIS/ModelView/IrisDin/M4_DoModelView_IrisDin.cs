@@ -1,4 +1,4 @@
-using Modbus.MemoryMap.MemoryMapDevice;
+using static Modbus.MemoryMap.MemoryMapDevice;
 using Modbus.ModbusClientNS;
 using System;
 using System.Collections.Generic;

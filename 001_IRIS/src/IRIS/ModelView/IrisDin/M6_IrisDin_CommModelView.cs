@@ -602,7 +602,7 @@ namespace IRIS.ModelView.IrisDin
             get { return BlName_; }
             set
             {
-                byte? ac = Global.modbusClient.GetMemMap(DeviceId.COMMON_DEVICE).GetAccess();
+                byte? ac = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetAccess();
                 // A null or non-positive access level from the common device's memory map sends
                 // the edit through authorization first. Any positive level writes directly.
                 if (ac == null || ac <= 0)
@@ -621,7 +621,7 @@ namespace IRIS.ModelView.IrisDin
                 BlName_ = value;
                 // Every accepted edit goes straight to the common device's memory map. Only the
                 // field keeps a local copy.
-                Global.modbusClient.GetMemMap(DeviceId.COMMON_DEVICE).SetBluetothName(BlName_);
+                Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).SetBluetothName(BlName_);
                 NotifyPropertyChanged("BlName");
             }
         }
@@ -958,13 +958,13 @@ namespace IRIS.ModelView.IrisDin
         /// </summary>
         public void UpdateEthDiag()
         {
-            var ifaceInfo = Global.modbusClient.GetMemMap(DeviceId.COMMON_DEVICE).GetEthDiag();
+            var ifaceInfo = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetEthDiag();
             // From diagnostic version 2 on, the extended read is done and the second port's
             // settings are shown. Below 2 they are hidden, which also keeps the subnet warning
             // off, since it requires ShowEthernet2Params.
             if(ifaceInfo.Version[0] >= 2)
             {
-                ifaceInfo = Global.modbusClient.GetMemMap(DeviceId.COMMON_DEVICE).GetEthDiag2();
+                ifaceInfo = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetEthDiag2();
                 ShowEthernet2Params = true;
             }
             else

@@ -168,7 +168,7 @@ namespace IRIS.ModelView.IrisNinja
 
         protected override bool UpdateData(CancellationToken cancellationToken)
         {
-            bool[] diValue = Global.modbusClient.GetMemMap(DeviceId.IrisNinja).GetDI();
+            bool[] diValue = Global.modbusClient.GetMemMap(DeviceId.ir125).GetDI();
             if (diValue == null) return false;
 
             // Bit i holds the state of DI i. For example, with DI1 and DI3 on, the mask is 0b101,
@@ -184,15 +184,15 @@ namespace IRIS.ModelView.IrisNinja
                     bitmask &= (~(1 << i));
             }
 
-            bool[] doValue = Global.modbusClient.GetMemMap(DeviceId.IrisNinja).GetDO();
+            bool[] doValue = Global.modbusClient.GetMemMap(DeviceId.ir125).GetDO();
             if (doValue == null) return false;
 
-            float[] res = (float[])Global.modbusClient.GetMemMap(DeviceId.IrisNinja).GetAOSSecondary();
+            float[] res = (float[])Global.modbusClient.GetMemMap(DeviceId.ir125).GetAOSSecondary();
             if (res == null) return false;
 
-            var bpDataSet = (ListUstLn)(uint)Global.modbusClient.GetMemMap(DeviceId.IrisNinja).GetUstObj((int)NINJA_ID_SETTINGS.NINJA_ID_SET_REG_RUKZAK_BPDATASET);
+            var bpDataSet = (ListUstLn)(uint)Global.modbusClient.GetMemMap(DeviceId.ir125).GetUstObj((int)NINJA_ID_SETTINGS.NINJA_ID_SET_REG_RUKZAK_BPDATASET);
 
-            bool[] po = Global.modbusClient.GetMemMap(DeviceId.IrisNinja).GetPO();
+            bool[] po = Global.modbusClient.GetMemMap(DeviceId.ir125).GetPO();
             if (po == null) return false;
 
             for (int i = 0; i < DoModels.Count && i < doValue.Length; i++)
@@ -249,7 +249,7 @@ namespace IRIS.ModelView.IrisNinja
             //обновление значения АО
             if (BackPackHelper.GetCountAo(TypeRukzak) > 0)
             {
-                var aos = Global.modbusClient.GetMemMap(DeviceId.IrisNinja).GetAosValues();
+                var aos = Global.modbusClient.GetMemMap(DeviceId.ir125).GetAosValues();
                 if (aos != null)
                 {
                     for (int i = 0; i < currentCountAos; i++)
@@ -302,7 +302,7 @@ namespace IRIS.ModelView.IrisNinja
 
             // The type is read into the field by reference and then set through the property, so
             // the visibility notifications fire.
-            Global.modbusClient.GetMemMap(DeviceId.IrisNinja).GetTypeRukzakAuto(ref typeRukzak_);
+            Global.modbusClient.GetMemMap(DeviceId.ir125).GetTypeRukzakAuto(ref typeRukzak_);
             TypeRukzak = typeRukzak_;
 
             currentCountDo = BackPackHelper.GetCountDo(typeRukzak_);
@@ -338,12 +338,12 @@ namespace IRIS.ModelView.IrisNinja
             }
 
             // isdc is true for any interface register value other than 2.
-            bool isdc = ((uint)Global.modbusClient.GetMemMap(DeviceId.IrisNinja).GetUstObj((int)NINJA_ID_SETTINGS.NINJA_ID_SET_REG_RUKZAK_INTERFACE)) != 2;
+            bool isdc = ((uint)Global.modbusClient.GetMemMap(DeviceId.ir125).GetUstObj((int)NINJA_ID_SETTINGS.NINJA_ID_SET_REG_RUKZAK_INTERFACE)) != 2;
 
             AosModels.Clear();
             if (currentCountAos > 0)
             {
-                var settMeasAo = Global.modbusClient.GetMemMap(DeviceId.IrisNinja).GetAosBpSettings();
+                var settMeasAo = Global.modbusClient.GetMemMap(DeviceId.ir125).GetAosBpSettings();
                 if (settMeasAo!=null)
                 {
                     for (int i = 0; i < currentCountAos; i++)
@@ -363,7 +363,7 @@ namespace IRIS.ModelView.IrisNinja
 
             IrisNinjaIdUst[] uslist = ListEnumSettings;
             // ustOut is in the same order as uslist, so index i maps back to uslist[i].
-            int[] ustOut = Global.modbusClient.GetMemMap(DeviceId.IrisNinja).GetUstsCons(uslist);
+            int[] ustOut = Global.modbusClient.GetMemMap(DeviceId.ir125).GetUstsCons(uslist);
             if (ustOut == null) return false;
             for (int i = 0; i < uslist.Length; i++)
             {

@@ -104,17 +104,17 @@ namespace IRIS.ModelView.IrisNinja
         {
             // The result of this first read is discarded; the next line reads setting 43 again and
             // uses it.
-            Global.modbusClient.GetMemMap(DeviceId.ID_DEVICE).GetUstObj(43); // Цвет экрана
+            Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetUstObj(43); // Цвет экрана
             // The setting object is cast to uint before int, so the stored object must be a boxed
             // uint or the cast throws.
-            TypeUstColor = (int)(uint)Global.modbusClient.GetMemMap(DeviceId.ID_DEVICE).GetUstObj(43);
+            TypeUstColor = (int)(uint)Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetUstObj(43);
             // Writes into the backing field by ref without notifying, so the next line reassigns
             // it through the property to raise the events.
-            Global.modbusClient.GetMemMap(DeviceId.ID_DEVICE).GetTypeRukzakAuto(ref typeRukzak_);
+            Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetTypeRukzakAuto(ref typeRukzak_);
             TypeRukzak = typeRukzak_;
             // Register 547 equal to 1 blocks updating; any other value allows it, and a null or
             // empty read leaves IsUpdatable unchanged.
-            ushort[] data = Global.modbusClient.GetMemMap(DeviceId.ID_DEVICE).ReadRegisters(547, 1); // 1 - контроллер в ПО, 0 - любое другое состояние 
+            ushort[] data = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).ReadRegisters(547, 1); // 1 - контроллер в ПО, 0 - любое другое состояние 
             if(data != null && data.Length > 0)
             {
                 if (data[0] == 1)
@@ -138,7 +138,7 @@ namespace IRIS.ModelView.IrisNinja
 		}
 		public void UpdateSettingColor()
         {
-            TypeUstColor = (int)(uint)Global.modbusClient.GetMemMap(DeviceId.ID_DEVICE).GetUstObj(43);
+            TypeUstColor = (int)(uint)Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetUstObj(43);
         }
 
         public bool IsNotLockTabItem

@@ -193,7 +193,7 @@ namespace IRIS.ModelView.IrisNinja
                                     {
                                     if(MessageWindow.ShowDialogMessageYesNo("Уставки были изменены и будут применены после перезагрузки устройства. Применить сейчас?", "Предупреждение"))
                                     {
-                                            Global.modbusClient.GetMemMap(DeviceId.ID_DEVICE).ApplyUsts();
+                                            Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).ApplyUsts();
                                             // Only a "Yes" clears the flag, so after "No" the
                                             // pending changes are still flagged.
                                             IsNeedApplySettings = false;
@@ -210,7 +210,7 @@ namespace IRIS.ModelView.IrisNinja
             MemoryMapDevice.IrisNinjaIdUst[] SETTINGS_3_1 = MemoryMapDevice.IrisNinjaUst.s_pSETTINGS_3_1;
             // The groups are read one after another, and the first failed read aborts the whole
             // refresh with false, leaving earlier groups already updated.
-            int[] temp = Global.modbusClient.GetMemMap(DeviceId.ID_DEVICE).GetUstsCons(SETTINGS_3_1);
+            int[] temp = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetUstsCons(SETTINGS_3_1);
             if (temp == null)
                 return false;
             
@@ -224,7 +224,7 @@ namespace IRIS.ModelView.IrisNinja
             }
 
             MemoryMapDevice.IrisNinjaIdUst[] SETTINGS_4 = MemoryMapDevice.IrisNinjaUst.s_pSETTINGS_4;
-            temp = Global.modbusClient.GetMemMap(DeviceId.ID_DEVICE).GetUstsCons(SETTINGS_4);
+            temp = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetUstsCons(SETTINGS_4);
             if (temp == null)
                 return false;
 
@@ -235,7 +235,7 @@ namespace IRIS.ModelView.IrisNinja
             }
 
             MemoryMapDevice.IrisNinjaIdUst[] SETTINGS_6 = MemoryMapDevice.IrisNinjaUst.s_pSETTINGS_6;
-            temp = Global.modbusClient.GetMemMap(DeviceId.ID_DEVICE).GetUstsCons(SETTINGS_6);
+            temp = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetUstsCons(SETTINGS_6);
             if (temp == null)
                 return false;
             
@@ -245,7 +245,7 @@ namespace IRIS.ModelView.IrisNinja
                     Settings[SETTINGS_6[i]].Value = temp[i];
             }
             MemoryMapDevice.IrisNinjaIdUst[] SETTINGS_101addition = MemoryMapDevice.IrisNinjaUst.s_pSETTINGS_101addition;
-            temp = Global.modbusClient.GetMemMap(DeviceId.ID_DEVICE).GetUstsCons(SETTINGS_101addition);
+            temp = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetUstsCons(SETTINGS_101addition);
             if (temp == null)
                 return false;
 
@@ -274,7 +274,7 @@ namespace IRIS.ModelView.IrisNinja
 
 
             MemoryMapDevice.IrisNinjaIdUst[] SETTINGS_ETH104 = MemoryMapDevice.IrisNinjaUst.s_pSETTINGS_ETH104;
-            temp = Global.modbusClient.GetMemMap(DeviceId.ID_DEVICE).GetUstsCons(SETTINGS_ETH104);
+            temp = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetUstsCons(SETTINGS_ETH104);
             if (temp == null)
                 return false;
 
@@ -296,11 +296,11 @@ namespace IRIS.ModelView.IrisNinja
                 return false;
             // HasEthBp is updated only when the detect call succeeds; otherwise the previous value
             // is kept.
-            if (Global.modbusClient.GetMemMap(DeviceId.ID_DEVICE).GetEthBackpackAuto(ref hasEthBp))
+            if (Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetEthBackpackAuto(ref hasEthBp))
                 HasEthBp = hasEthBp;
             if (HasEthBp)
             {
-                MMBaseDevice.EthBpInfo temp = Global.modbusClient.GetMemMap(DeviceId.ID_DEVICE).GetEthDiag();
+                MMBaseDevice.EthBpInfo temp = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetEthDiag();
                 if (temp != null)
                 {
                     // Only the first element of each address array is shown.
@@ -413,7 +413,7 @@ namespace IRIS.ModelView.IrisNinja
                 BlName_ = value;
                 // Writes the name straight to the device and, with its words excluded from the
                 // apply flag, never raises it.
-                Global.modbusClient.GetMemMap(DeviceId.ID_DEVICE).SetBluetothName(BlName_);
+                Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).SetBluetothName(BlName_);
                 NotifyPropertyChanged(nameof(BlName));
             }
         }

@@ -42,7 +42,7 @@ namespace IRIS.ModelView.IrisNinja
 			int[] retObject = null;
 			// Fixed indices are used below, so the returned array must have at least 44 elements
 			// or indexing throws.
-			retObject = Global.modbusClient.GetMemMap(DeviceId.ID_DEVICE).GetSettings();
+			retObject = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetSettings();
 			if (retObject == null)
 				return false;
 
@@ -60,10 +60,10 @@ namespace IRIS.ModelView.IrisNinja
 			// Index 43 is the same screen-colour setting that IrisNinja_ModelView reads.
 			TypeUstColor = retObject[43];
 			SetInfoDevice(info, false);
-			SetDTProductionDevice(Global.modbusClient.GetMemMap(DeviceId.ID_DEVICE).GetDateTimeProductionDevice());
-			SetDTProductionPO(Global.modbusClient.GetMemMap(DeviceId.ID_DEVICE).GetDateTimeProductionPO());
-			VershionPo = Global.modbusClient.GetMemMap(DeviceId.ID_DEVICE).GetVersionPO();
-			VershionBle = Global.modbusClient.GetMemMap(DeviceId.ID_DEVICE).GetVersionBLE();
+			SetDTProductionDevice(Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetDateTimeProductionDevice());
+			SetDTProductionPO(Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetDateTimeProductionPO());
+			VershionPo = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetVersionPO();
+			VershionBle = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetVersionBLE();
 			return true;
 		}
 

@@ -1,7 +1,7 @@
 using IRIS;
 using IRIS.Model;
 using IRIS.Utilites;
-using Modbus.MemoryMap.MemoryMapDevice;
+using static Modbus.MemoryMap.MemoryMapDevice;
 using Modbus.ModbusClientNS;
 using ModbusLib.ModbusClient.MemoryMapDevice.Param.O2;
 using System;

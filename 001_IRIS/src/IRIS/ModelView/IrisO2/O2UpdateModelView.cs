@@ -75,11 +75,11 @@ namespace IRIS.ModelView.IrisO2
 
         protected override bool UpdateSettings(CancellationToken cancellationToken)
         {
-            int verPo = Global.modbusClient.GetMemMap(DeviceId.IrisO2).GetVersionPORev();
+            int verPo = Global.modbusClient.GetMemMap(DeviceId.ir096).GetVersionPORev();
             Files[0].CurrentVershion = verPo;
             // IdxSoftware is the opposite of the slot the device reports: slot 0 gives 1, and any
             // other slot gives 0.
-            Files[0].IdxSoftware = Global.modbusClient.GetMemMap(DeviceId.IrisO2).GetFirmWareSlot() == 0 ? 1 : 0;
+            Files[0].IdxSoftware = Global.modbusClient.GetMemMap(DeviceId.ir096).GetFirmWareSlot() == 0 ? 1 : 0;
 
             // Firmware files are searched for in the "Software" folder next to the executable.
             // Directory.GetFiles throws if that folder does not exist.
@@ -119,7 +119,7 @@ namespace IRIS.ModelView.IrisO2
 
         protected override bool UpdateData(CancellationToken cancellationToken)
         {
-            int verPo = Global.modbusClient.GetMemMap(DeviceId.IrisO2).GetVersionPORev();
+            int verPo = Global.modbusClient.GetMemMap(DeviceId.ir096).GetVersionPORev();
             // A version of 0 counts as a failed read. The poll returns false without touching the
             // file entries or the button state.
             if (verPo == 0) { return false; }
@@ -212,7 +212,7 @@ namespace IRIS.ModelView.IrisO2
                     // The file is created on the device as "/u/" plus the device file name. The
                     // first byte of the returned handle identifies the open file in later block
                     // writes and in the close.
-                    byte[] handle = Global.modbusClient.GetMemMap(DeviceId.IrisO2).OpenFile(0, "/u/" + Path.GetFileName(item.FileNameForDevice), false);
+                    byte[] handle = Global.modbusClient.GetMemMap(DeviceId.ir096).OpenFile(0, "/u/" + Path.GetFileName(item.FileNameForDevice), false);
                     if (handle == null) { return; }
                     // Data is sent in blocks of up to 235 bytes. The offset advances by the bytes
                     // actually read, so the last block may be shorter.
@@ -226,25 +226,25 @@ namespace IRIS.ModelView.IrisO2
                         // failure message.
                         for (int j = 0, tr = 1/*до 3 переотправок*/; tr <= 3; tr++)
                         {
-                            if (Global.modbusClient.GetMemMap(DeviceId.IrisO2).SetBlockFile(handle[0], i, block, readByte) != null) { break; }
+                            if (Global.modbusClient.GetMemMap(DeviceId.ir096).SetBlockFile(handle[0], i, block, readByte) != null) { break; }
                             if (tr == 3) { return; }
                         }
                         i += readByte;
                         stepSize += (ulong)readByte;
                     }
-                    Global.modbusClient.GetMemMap(DeviceId.IrisO2).CloseFile(handle[0]);
+                    Global.modbusClient.GetMemMap(DeviceId.ir096).CloseFile(handle[0]);
                 }
             }
 
             // The result is read once, and after 2 seconds it is read again unless it was already
             // 2. The device is restarted whatever the result.
-            int ResUpdate = Global.modbusClient.GetMemMap(DeviceId.IrisO2).GetResUpdateEsp32();
+            int ResUpdate = Global.modbusClient.GetMemMap(DeviceId.ir096).GetResUpdateEsp32();
             Thread.Sleep(2000);
             if (ResUpdate != 2)
             {
-                ResUpdate = Global.modbusClient.GetMemMap(DeviceId.IrisO2).GetResUpdateEsp32();
+                ResUpdate = Global.modbusClient.GetMemMap(DeviceId.ir096).GetResUpdateEsp32();
             }
-            Global.modbusClient.GetMemMap(DeviceId.IrisO2).RestartDevice();
+            Global.modbusClient.GetMemMap(DeviceId.ir096).RestartDevice();
 
             arg.Result = ResUpdate;
         }

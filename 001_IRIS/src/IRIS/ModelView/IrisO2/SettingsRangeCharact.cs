@@ -1,6 +1,6 @@
 using IRIS;
 using IRIS.Model;
-using Modbus.MemoryMap.MemoryMapDevice;
+using static Modbus.MemoryMap.MemoryMapDevice;
 using System.Windows;
 using System.Windows.Media;
 

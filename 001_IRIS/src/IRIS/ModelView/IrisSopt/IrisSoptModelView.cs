@@ -530,11 +530,11 @@ namespace IRIS.ModelView.IrisSopt
 
             // Registers 318 and 319 are read as the PO and signal bit words. If any of the five
             // reads fails, the cycle is skipped before any model is updated.
-            ushort? po = Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.ALL_DEVICES).ReadRegister(318);
-            float[] measures = Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.ALL_DEVICES).GetAOSPrimary();
-            ushort? signals = Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.ALL_DEVICES).ReadRegister(319);
-            bool[] dataDi = Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.ALL_DEVICES).GetDI();
-            bool[] dataDo = Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.ALL_DEVICES).GetDO();
+            ushort? po = Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.UNKNOWN).ReadRegister(318);
+            float[] measures = Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.UNKNOWN).GetAOSPrimary();
+            ushort? signals = Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.UNKNOWN).ReadRegister(319);
+            bool[] dataDi = Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.UNKNOWN).GetDI();
+            bool[] dataDo = Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.UNKNOWN).GetDO();
 
             if (po==null || measures==null || signals==null || dataDi==null ||dataDo==null)
             {
@@ -547,7 +547,7 @@ namespace IRIS.ModelView.IrisSopt
             // The base unit's DO is always dataDo[0]; backpack DOs start at index 1.
             M4.UpdateData(po, signals, dataDi, dataDo[0], measures);
 
-            Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.ALL_DEVICES).GetTypeRukzakAuto(ref typeRukzak_);
+            Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.UNKNOWN).GetTypeRukzakAuto(ref typeRukzak_);
             updateDiCountByRukzType();
             // The backpack models are rebuilt only when the detected type changes, or when the tab
             // was just activated.
@@ -572,10 +572,10 @@ namespace IRIS.ModelView.IrisSopt
         /// </summary>
         private bool UpdateM2DiDoModel()
         {
-            bool[] dataDi = Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.ALL_DEVICES).GetDI();
-            bool[] dataDo = Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.ALL_DEVICES).GetDO();
+            bool[] dataDi = Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.UNKNOWN).GetDI();
+            bool[] dataDo = Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.UNKNOWN).GetDO();
 
-            Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.ALL_DEVICES).GetTypeRukzakAuto(ref typeRukzak_);
+            Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.UNKNOWN).GetTypeRukzakAuto(ref typeRukzak_);
             updateDiCountByRukzType();
 
             if (typeRukzak_ != oldTypeRukzak || IsNewActiveModel)
@@ -719,9 +719,9 @@ namespace IRIS.ModelView.IrisSopt
         /// </summary>
         private bool UpdateProtects()
         {
-            ushort? po = Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.ALL_DEVICES).ReadRegister(318);
-            float[] measures = Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.ALL_DEVICES).GetAOSPrimary();
-            ushort? signals = Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.ALL_DEVICES).ReadRegister(319);
+            ushort? po = Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.UNKNOWN).ReadRegister(318);
+            float[] measures = Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.UNKNOWN).GetAOSPrimary();
+            ushort? signals = Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.UNKNOWN).ReadRegister(319);
 
             if (po == null || measures == null || signals == null)
             {
@@ -755,7 +755,7 @@ namespace IRIS.ModelView.IrisSopt
 
         private void SetTimeIrisFromModbus()
         {
-            var iristime = Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.ALL_DEVICES).GetDateTime();
+            var iristime = Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.UNKNOWN).GetDateTime();
 
             // A near-zero tick count means the device returned no real time, so the local clock is
             // not overwritten.
@@ -789,7 +789,7 @@ namespace IRIS.ModelView.IrisSopt
                         Thread.Sleep(1000);
                         continue;
                     }
-                    var data = Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.ALL_DEVICES).GetDevState();
+                    var data = Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.UNKNOWN).GetDevState();
 
                     // Short pause between the state read and the tab-specific reads.
                     Thread.Sleep(10);
@@ -815,7 +815,7 @@ namespace IRIS.ModelView.IrisSopt
                         }
 
                         Global.UD = data.AccessLevel;
-                        Global.UpdateDiagInfo((byte)Modbus.ModbusClientNS.DeviceId.IRIS_SOPT, data.SelfDiagWord);
+                        Global.UpdateDiagInfo((byte)Modbus.ModbusClientNS.DeviceId.irsopt, data.SelfDiagWord);
 
                         SetTimeIrisFromModbus();
                     }
@@ -839,10 +839,10 @@ namespace IRIS.ModelView.IrisSopt
                             {
                                 if (res)
                                 {
-                                    M1.SetDTProductionDevice(Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.ALL_DEVICES).GetDateTimeProductionDevice());
-                                    M1.SetDTProductionPO(Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.ALL_DEVICES).GetDateTimeProductionPO());
-                                    M1.VershionPo = Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.ALL_DEVICES).GetVersionPO();
-                                    M1.VershionBle = Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.ALL_DEVICES).GetVersionBLE();
+                                    M1.SetDTProductionDevice(Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.UNKNOWN).GetDateTimeProductionDevice());
+                                    M1.SetDTProductionPO(Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.UNKNOWN).GetDateTimeProductionPO());
+                                    M1.VershionPo = Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.UNKNOWN).GetVersionPO();
+                                    M1.VershionBle = Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.UNKNOWN).GetVersionBLE();
                                     ParamInfo p = M1.GetInfodeviceMask();
                                     M1.SetInfoDevice(p);
                                 }
@@ -900,7 +900,7 @@ namespace IRIS.ModelView.IrisSopt
                             }
                         case 7:
                             {
-                                if (!res || !Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.ALL_DEVICES).GetEthBackpackAuto(ref hasEthBp))
+                                if (!res || !Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.UNKNOWN).GetEthBackpackAuto(ref hasEthBp))
                                 {
                                     res = false;
                                 }
@@ -928,7 +928,7 @@ namespace IRIS.ModelView.IrisSopt
                         default:
                             {
                                 
-                                res = res && Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.ALL_DEVICES).checkIsFirmware();
+                                res = res && Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.UNKNOWN).checkIsFirmware();
 
                                 Thread.Sleep(1000);
                                 break;
@@ -967,7 +967,7 @@ namespace IRIS.ModelView.IrisSopt
                         if (eventsSoptMb.Invoke() != SostMessage.SM_Repeat)
                         {
                             
-                            Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.ALL_DEVICES).modbusTransport.ResetSerial();
+                            Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.UNKNOWN).modbusTransport.ResetSerial();
                         }
                         else
                         {
@@ -976,7 +976,7 @@ namespace IRIS.ModelView.IrisSopt
                             // the serial port before reconnecting.
                             if (errorHappenedBefore)
                             {
-                                Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.ALL_DEVICES).modbusTransport.ResetSerial();
+                                Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.UNKNOWN).modbusTransport.ResetSerial();
                             }
                             ReconectDevice();
                             errModBusCounter = 0;
@@ -985,7 +985,7 @@ namespace IRIS.ModelView.IrisSopt
                 }
                 catch (Exception )
                 {
-                    Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.ALL_DEVICES).modbusTransport.ReleaseMutex();
+                    Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.UNKNOWN).modbusTransport.ReleaseMutex();
                 }
             }
         }
@@ -1389,7 +1389,7 @@ namespace IRIS.ModelView.IrisSopt
             paramInfo.size = allUstValue[100];
             paramInfo.power = allUstValue[101];
             paramInfo.Rs485Count = 1;
-            paramInfo.deviceId = Modbus.ModbusClientNS.DeviceId.IRIS_SOPT;
+            paramInfo.deviceId = Modbus.ModbusClientNS.DeviceId.irsopt;
             M1.SetInfoDevice(paramInfo, isOffline);
 
             IsViewRs485 = true;
@@ -1654,7 +1654,7 @@ namespace IRIS.ModelView.IrisSopt
             M7.Sec_sign.Value = allUstValue[27];
             if (IsWriteCalibr)
             {
-                M7.SetIsAdcCalibr(Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.ALL_DEVICES).IsAdcValFCiC());
+                M7.SetIsAdcCalibr(Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.UNKNOWN).IsAdcValFCiC());
 
                 M7.UpdateSettings();
             }
@@ -2074,7 +2074,7 @@ namespace IRIS.ModelView.IrisSopt
                     paramInfo.I2nom = 1;
                     paramInfo.Rs485Count = 2;
                     paramInfo.EthCount = 1;
-                    paramInfo.deviceId = Modbus.ModbusClientNS.DeviceId.DEV01;
+                    paramInfo.deviceId = Modbus.ModbusClientNS.DeviceId.UNKNOWN;
 
 
                     M1.SetInfoDevice(paramInfo, true);
@@ -2097,8 +2097,8 @@ namespace IRIS.ModelView.IrisSopt
                 // The poll thread is paused so it does not read the device while the full settings
                 // block is being read.
                 IsPauseThreadUpdate = true;
-                allUstValue = Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.ALL_DEVICES).GetSettings();
-                Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.ALL_DEVICES).GetTypeRukzakAuto(ref typeRukzak_);
+                allUstValue = Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.UNKNOWN).GetSettings();
+                Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.UNKNOWN).GetTypeRukzakAuto(ref typeRukzak_);
                 updateDiCountByRukzType();
             }
 
@@ -2163,7 +2163,7 @@ namespace IRIS.ModelView.IrisSopt
             }
             else
             {
-                parameters = Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.ALL_DEVICES).GetSettings();
+                parameters = Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.UNKNOWN).GetSettings();
             }
 
             var settingsMeta = MemoryMapDevice.IrisSoptUst.GetSettings();
@@ -2471,9 +2471,9 @@ namespace IRIS.ModelView.IrisSopt
 
         private void UpdateAosData()
         {
-            int[] lineTestBpSettings = Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.ALL_DEVICES).GetAosBpSettings();
+            int[] lineTestBpSettings = Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.UNKNOWN).GetAosBpSettings();
 
-            int[] testAosVal = Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.ALL_DEVICES).GetAosValues();
+            int[] testAosVal = Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.UNKNOWN).GetAosValues();
 
             if (lineTestBpSettings != null && testAosVal != null)
             {

@@ -178,7 +178,7 @@ namespace IRIS.ModelView.IrisSopt
         public Boolean UpdateData(ref M3_SettingsModelView_IrisSopt m3)
         {
             var res = true;
-            var map = Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.ONLY_ONE_DEVICE);
+            var map = Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.UNKNOWN);
             var aOSPrimary = map.GetAOSPrimary();
 
 

@@ -824,7 +824,7 @@ namespace IRIS.ModelView.IrisSopt
                         // Offline, only the local values change. Online, the local values are
                         // updated only when the device accepts the multi-register write. Otherwise
                         // the old name stays, and the notification below makes the UI reread it.
-                        if (IsOffline || Global.modbusClient.GetMemMap(DeviceId.BROADCAST).SetMultipleSettingsDWords(idUst, strarr))
+                        if (IsOffline || Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).SetMultipleSettingsDWords(idUst, strarr))
                         {
                             for (int i = 0; i < doUserNameUsts_.Count; i++)
                             {
@@ -847,7 +847,7 @@ namespace IRIS.ModelView.IrisSopt
                 // When no snapshot is given, the whole settings array is read from the broadcast
                 // memory map, sized to TOTAL_USTS so that any setting id can index it.
                 allUstVal = new int[(int)MemoryMapDevice.IrisSoptUst.TOTAL_USTS];
-                ((MemoryMapDevice.MMIrisSopt)Global.modbusClient.GetMemMap(DeviceId.BROADCAST)).GetSettingsArray(
+                ((MemoryMapDevice.MMIrisSopt)Global.modbusClient.GetMemMap(DeviceId.UNKNOWN)).GetSettingsArray(
                     MemoryMapDevice.IrisSoptUst.s_pSETTINGS_0x0400_, ref allUstVal);
             }
             // The Viewed collections and check lists are bound to the UI, so they are synced on
@@ -1088,7 +1088,7 @@ namespace IRIS.ModelView.IrisSopt
 
         private bool checkedPass()
         {
-            byte? level = Global.modbusClient.GetMemMap(DeviceId.BROADCAST).GetAccess();
+            byte? level = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetAccess();
             // Authorization is asked for when the access level is unknown or at USER level or
             // below. Without a parent, the check passes.
             if (level == null || level <= (byte)EAccessLevel.USER)

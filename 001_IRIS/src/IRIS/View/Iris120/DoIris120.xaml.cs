@@ -351,7 +351,7 @@ namespace IRIS.View.Iris120
 				else
 				{
 					// A missing access level counts as 0, which means the password was rejected.
-					byte? access = Global.modbusClient.GetMemMap(DeviceId.Any).GetAccess();
+					byte? access = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetAccess();
 					if (!access.HasValue)
 					{
 						access = 0;
@@ -403,7 +403,7 @@ namespace IRIS.View.Iris120
 		/// </summary>
 		private bool checkedPass()
 		{
-			byte? access = Global.modbusClient?.GetMemMap(DeviceId.Any)?.GetAccess();
+			byte? access = Global.modbusClient?.GetMemMap(DeviceId.UNKNOWN)?.GetAccess();
 			if ((!access.HasValue || access <= 0) && !NewEvetsAuthorization())
 			{
 				return false;
@@ -420,7 +420,7 @@ namespace IRIS.View.Iris120
 			M4_DoModelView_Iris120 m4_DoModelView_Iris = (M4_DoModelView_Iris120)base.DataContext;
 			// The reset command goes to the output selected by the DataContext's DoIndex, not to a
 			// single signal.
-			Global.modbusClient.GetMemMap(DeviceId.Any)?.SetDo(m4_DoModelView_Iris.DoIndex, true);
+			Global.modbusClient.GetMemMap(DeviceId.UNKNOWN)?.SetDo(m4_DoModelView_Iris.DoIndex, true);
 		}
 
 		/// <summary>
@@ -436,7 +436,7 @@ namespace IRIS.View.Iris120
 					return;
 				}
 				M4_DoModelView_Iris120 m4_ = (M4_DoModelView_Iris120)base.DataContext;
-				Global.modbusClient.GetMemMap(DeviceId.Any).SetDo(m4_.DoIndex, true);
+				Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).SetDo(m4_.DoIndex, true);
 			}
 		}
 
@@ -604,7 +604,7 @@ namespace IRIS.View.Iris120
 			}
 			M4_PoSign m4_PoSign = (M4_PoSign)((Button)sender).DataContext;
 			// The command uses the signal's Rs485 bit number, not NumBitPo.
-			Global.modbusClient.GetMemMap(DeviceId.Any)?.SetDoExt(m4_PoSign.Rs485NumBitPo, true);
+			Global.modbusClient.GetMemMap(DeviceId.UNKNOWN)?.SetDoExt(m4_PoSign.Rs485NumBitPo, true);
 		}
 
 		private void TB_KeyDown(object sender, KeyEventArgs e)

@@ -269,7 +269,7 @@ namespace IRIS.View.IrisBase
 					// Ввод пароля
 					if (AuthorizationWindow.ShowDialogAuthorization() != "Cancel")
 					{
-						byte? UD = Global.modbusClient.GetMemMap(DeviceId.Service).GetAccess();
+						byte? UD = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetAccess();
 						// A missing answer is treated as level 0, a wrong password.
 						if (UD == null) UD = 0;
 						if ((int?)UD == 0)
@@ -318,7 +318,7 @@ namespace IRIS.View.IrisBase
                 /// </summary>
                 private bool checkedPass()
                 {
-                    var i = Global.modbusClient?.GetMemMap(DeviceId.Service)?.GetAccess();
+                    var i = Global.modbusClient?.GetMemMap(DeviceId.UNKNOWN)?.GetAccess();
 
                     if (i == null || i <= 0)
                     {
@@ -338,7 +338,7 @@ namespace IRIS.View.IrisBase
                     if (!checkedPass())
                     return;
                     var model = (M4_DoModelView_IrisBase)DataContext;
-                    var memMap = Global.modbusClient.GetMemMap(DeviceId.Service);
+                    var memMap = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN);
                     memMap?.SetDo(model.DoIndex, true);
                 }
     
@@ -351,7 +351,7 @@ namespace IRIS.View.IrisBase
                         if (!checkedPass())
                             return;
 						var model = (M4_DoModelView_IrisBase)DataContext;
-						Global.modbusClient.GetMemMap(DeviceId.Service).SetDo(model.DoIndex, true);
+						Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).SetDo(model.DoIndex, true);
 					}
                     
                 }
@@ -477,7 +477,7 @@ namespace IRIS.View.IrisBase
                     // The remote-control command addresses the output by its RS-485 bit number,
                     // not by DoIndex.
                     var poSign = (M4_PoSign)((Button)sender).DataContext;
-                    var memMap = Global.modbusClient.GetMemMap(DeviceId.Service);
+                    var memMap = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN);
                     memMap?.SetDoExt(poSign.Rs485NumBitPo, true);
                 }
 

@@ -337,7 +337,7 @@ namespace IRIS.View.IrisDin
                 
                 if (AuthorizationWindow.ShowDialogAuthorization() != "Cancel")
                 {
-                    byte pass = Global.modbusClient.GetMemMap(DeviceId.Dev1).GetAccess() ?? 0;
+                    byte pass = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetAccess() ?? 0;
 
                     if (pass == 0)
                     {
@@ -390,7 +390,7 @@ namespace IRIS.View.IrisDin
         /// </summary>
         private bool checkedPass()
         {
-            if (!(Global.modbusClient?.GetMemMap(DeviceId.Dev1)?.GetAccess() > 0))
+            if (!(Global.modbusClient?.GetMemMap(DeviceId.UNKNOWN)?.GetAccess() > 0))
                 if (!NewEvetsAuthorization())
                     return false;
             return true;
@@ -405,7 +405,7 @@ namespace IRIS.View.IrisDin
                 return;
             M4_DoModelView_IrisDin M4 = (M4_DoModelView_IrisDin)DataContext;
 
-            Global.modbusClient.GetMemMap(DeviceId.Dev1)?.SetDo(M4.DoIndex, true);
+            Global.modbusClient.GetMemMap(DeviceId.UNKNOWN)?.SetDo(M4.DoIndex, true);
 
         }
 
@@ -423,7 +423,7 @@ namespace IRIS.View.IrisDin
 
             M4_DoModelView_IrisDin M4 = (M4_DoModelView_IrisDin)DataContext;
 
-            Global.modbusClient.GetMemMap(DeviceId.Dev1).SetDo(M4.DoIndex, true);
+            Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).SetDo(M4.DoIndex, true);
 
         }
 
@@ -566,7 +566,7 @@ namespace IRIS.View.IrisDin
                 return;
             M4_PoSign poSign = (M4_PoSign)((Button)sender).DataContext;
 
-            Global.modbusClient.GetMemMap(DeviceId.Dev1)?.SetDoExt(poSign.Rs485NumBitPo, true);
+            Global.modbusClient.GetMemMap(DeviceId.UNKNOWN)?.SetDoExt(poSign.Rs485NumBitPo, true);
 
         }
 

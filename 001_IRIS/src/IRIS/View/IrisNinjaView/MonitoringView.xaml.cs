@@ -49,7 +49,7 @@ namespace IRIS.View.IrisNinjaView
             if (!modelView.checkedPass()) return;
             if (MessageWindow.ShowDialogMessageYesNo("Выполнить сброс показаний максиметров?", "Информация"))
             {
-                Global.modbusClient.GetMemMap(DeviceId.NotDefined).ResetMaxim();
+                Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).ResetMaxim();
             }
         }
 
@@ -58,7 +58,7 @@ namespace IRIS.View.IrisNinjaView
             if (!modelView.checkedPass()) return;
             // Writes 1 to start the LED test without asking for confirmation, unlike the meter
             // reset.
-            Global.modbusClient.GetMemMap(DeviceId.NotDefined).SetTestDiods(1);
+            Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).SetTestDiods(1);
         }
 
         private void Button_ImageFailed(object sender, ExceptionRoutedEventArgs e)

@@ -143,7 +143,7 @@ namespace IRIS.View.IrisNinjaView
         private void bt_puskOscill_Click(object sender, RoutedEventArgs e)
         {
             if (!modelView.checkedPass()) return;
-            Global.modbusClient.GetMemMap(DeviceId.NotDefined).PuskOscill();
+            Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).PuskOscill();
         }
 
         private void BT_DeleteOscill_Click(object sender, RoutedEventArgs e)
@@ -246,7 +246,7 @@ namespace IRIS.View.IrisNinjaView
                 else
                     name = "/OSC/" + numberOsc.ToString("0000") + ".cff";
 
-                Modbus.MemoryMap.MemoryMapDevice.FileInfomations f_inf = Global.modbusClient.GetMemMap(DeviceId.NotDefined).OpenFileInf((Byte)2, name);
+                Modbus.MemoryMap.MemoryMapDevice.FileInfomations f_inf = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).OpenFileInf((Byte)2, name);
                 // A recording that cannot be opened or is empty is reported and skipped, but
                 // offset still advances so the next one is tried.
                 if (f_inf == null || f_inf.sizeFile == 0)
@@ -266,13 +266,13 @@ namespace IRIS.View.IrisNinjaView
                     // recording is not saved.
                     if (workerDownloadOscills.CancellationPending)
                     {
-                        Global.modbusClient.GetMemMap(DeviceId.NotDefined).CloseFile(f_inf.id);
+                        Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).CloseFile(f_inf.id);
                         return;
                     }
                     // Requests at most 241 bytes per block. For example, a 500-byte file is read
                     // as 241, 241 and then 18 bytes.
                     byte rret = (l - cnt) / 241 > 0 ? (byte)241 : (byte)((l - cnt) % 241);
-                    byte[] a = Global.modbusClient.GetMemMap(DeviceId.NotDefined).GetBlockFile(f_inf.id, cnt, rret);
+                    byte[] a = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetBlockFile(f_inf.id, cnt, rret);
                     // An empty reply ends the transfer early, and whatever was received so far is
                     // parsed.
                     if (a == null || a.Length == 0) break;
@@ -322,7 +322,7 @@ namespace IRIS.View.IrisNinjaView
                 string pathtosave = workParam.pathFolder + "\\" + fileNameOsc;
                 OscillogramToComtradeConverter.CreateComtradeFiles(iva, pathtosave + ".cfg", pathtosave + ".dat");
                 // The device file is closed only after the COMTRADE files have been written.
-                Global.modbusClient.GetMemMap(DeviceId.NotDefined).CloseFile(f_inf.id);
+                Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).CloseFile(f_inf.id);
                 modelView.OscillsInfo.ElementAt((int)workParam.offset - 1).IsStartDonwloadOsc = false;
                 workParam.offset++;
                 workParam.countDownOscill++;

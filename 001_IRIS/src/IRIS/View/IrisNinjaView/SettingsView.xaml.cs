@@ -57,8 +57,8 @@ namespace IRIS.View.IrisNinjaView
             // is read back only after it is written.
             DateTime unixEpoch = DateTime.Now;
             TimeZoneInfo timeZone = TimeZoneInfo.Local;
-            Global.modbusClient.GetMemMap(DeviceId.BROADCAST).SynchTime(unixEpoch, timeZone);
-            Global.modbusClient.GetMemMap(DeviceId.BROADCAST).ReadTime();
+            Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).SynchTime(unixEpoch, timeZone);
+            Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).ReadTime();
         }
         private void CBEditor_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
@@ -77,7 +77,7 @@ namespace IRIS.View.IrisNinjaView
                 // The order of these checks matters. The password is checked only after the text
                 // parses, and setting 20 is written only if both succeed. Input "0042" is written
                 // as 42.
-                if (Int32.TryParse(NewPass.Password, out newpass) && modelView.checkedPass() && (Global.modbusClient.GetMemMap(DeviceId.BROADCAST).SetUst(20, newpass) == true))
+                if (Int32.TryParse(NewPass.Password, out newpass) && modelView.checkedPass() && (Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).SetUst(20, newpass) == true))
                 {
                     MessageWindow.ShowDialogMessage("Пароль изменен", "Предупреждение");
                 }

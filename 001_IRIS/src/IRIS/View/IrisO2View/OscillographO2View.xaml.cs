@@ -119,7 +119,7 @@ namespace IRIS.View.IrisO2View
         {
             if (!modelView.checkedPass())
                 return;
-            Global.modbusClient.GetMemMap(DeviceId.DevNull).PuskOscill();
+            Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).PuskOscill();
         }
 
         private void BT_DeleteOscill_Click(object sender, RoutedEventArgs e)
@@ -231,7 +231,7 @@ namespace IRIS.View.IrisO2View
                 string numOsc = "/OSC/" + i.ToString("0000");
                 numOsc += ".cff";
 
-                var fileInf = Global.modbusClient.GetMemMap(DeviceId.DevNull).OpenFileInf(2, numOsc);
+                var fileInf = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).OpenFileInf(2, numOsc);
                 if (fileInf == null || fileInf.sizeFile == 0)
                 {
                     MessageWindow.ShowDialogMessage("Не удалось сохранить файл осциллограммы: " + numOsc, "Предупреждение");
@@ -247,7 +247,7 @@ namespace IRIS.View.IrisO2View
                 {
                     if (workerDownloadOscills.CancellationPending)
                     {
-                        Global.modbusClient.GetMemMap(DeviceId.DevNull).CloseFile(fileInf.id, false);
+                        Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).CloseFile(fileInf.id, false);
                         // Cancellation closes the device file and returns without setting
                         // arg.Result again, so the completion message reports only the
                         // oscillograms finished so far.
@@ -257,7 +257,7 @@ namespace IRIS.View.IrisO2View
                     // e.g. 500 bytes gives 241, 241, then 18. The remainder is never zero inside
                     // the loop because readed stays below sizeFile.
                     byte sizeBlock = (sizeFile - readed) / 241 > 0 ? (byte)241 : (byte)((sizeFile - readed) % 241);
-                    byte[] block = Global.modbusClient.GetMemMap(DeviceId.DevNull).GetBlockFile(fileInf.id, readed, sizeBlock);
+                    byte[] block = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetBlockFile(fileInf.id, readed, sizeBlock);
                     // An empty or null block ends the read early; the rest of data stays zero and
                     // is still parsed and written.
                     if (block == null || block.Length == 0)
@@ -286,7 +286,7 @@ namespace IRIS.View.IrisO2View
                 // dialog, and get .cfg and .dat extensions.
                 string tempRuy = wp.pathFolder + "\\" + modelView.OscillsInfo.ElementAt((int)wp.offset - 1).NameOscForPk;
                 OscillogramToComtradeConverter.CreateComtradeFiles(newOsc, tempRuy + ".cfg", tempRuy + ".dat", 0);
-                Global.modbusClient.GetMemMap(DeviceId.DevNull).CloseFile(fileInf.id, false);
+                Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).CloseFile(fileInf.id, false);
                 modelView.OscillsInfo.ElementAt((int)wp.offset - 1).IsStartDonwloadOsc = false;
                 wp.offset++;
                 wp.countDownOscill++;

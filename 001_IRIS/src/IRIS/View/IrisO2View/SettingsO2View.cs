@@ -61,13 +61,13 @@ namespace IRIS.View.IrisO2View
         return;
       }
 
-      // Local time and the local time zone are sent together to every device through DeviceId.All.
+      // Local time and the local time zone are sent together to every device through DeviceId.UNKNOWN.
       var time = DateTime.Now;
       var curTimeZone = TimeZoneInfo.Local;
 
-      Global.modbusClient.GetMemMap(DeviceId.All).SynchTime(time, curTimeZone);
+      Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).SynchTime(time, curTimeZone);
 
-      Global.modbusClient.GetMemMap(DeviceId.All).ReadTime();
+      Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).ReadTime();
     }
 
     private void CBEditor_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -84,7 +84,7 @@ namespace IRIS.View.IrisO2View
       }
       // The && chain stops at the first failure: text that is not a number skips both the access
       // check and the write to setting 20.
-      if (int.TryParse(NewPass.Password, out val) && modelView.checkedPass() && Global.modbusClient.GetMemMap(DeviceId.All).SetUst(20, val))
+      if (int.TryParse(NewPass.Password, out val) && modelView.checkedPass() && Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).SetUst(20, val))
       {
         MessageWindow.ShowDialogMessage("Пароль изменен", "Предупреждение");
       }

@@ -334,7 +334,7 @@ namespace IRIS.View.IrisSopt
                 if (AuthorizationWindow.ShowDialogAuthorization() != "Cancel")
                 {
                     // A null access level from the device is treated as 0.
-                    byte? irisAccessLevel = Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.Iris).GetAccess() ?? 0;
+                    byte? irisAccessLevel = Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.UNKNOWN).GetAccess() ?? 0;
                     // A wrong password still falls through. UD is set to 0 and the switch runs
                     // with that level.
                     if (irisAccessLevel == 0)// неверный пароль
@@ -383,7 +383,7 @@ namespace IRIS.View.IrisSopt
         /// </summary>
         private bool checkedPass()
         {
-            byte? irisAccessLevel = Global.modbusClient?.GetMemMap(Modbus.ModbusClientNS.DeviceId.Iris)?.GetAccess();
+            byte? irisAccessLevel = Global.modbusClient?.GetMemMap(Modbus.ModbusClientNS.DeviceId.UNKNOWN)?.GetAccess();
             if (irisAccessLevel == null || irisAccessLevel <= 0)// неверный пароль
                 if (!NewEvetsAuthorization()) return false;
             return true;
@@ -396,7 +396,7 @@ namespace IRIS.View.IrisSopt
         {
             if (!checkedPass()) return;
             M4_DoModelView_IrisSopt m4 = (M4_DoModelView_IrisSopt)DataContext;
-            Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.Iris)?.SetDo(m4.DoIndex, true);
+            Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.UNKNOWN)?.SetDo(m4.DoIndex, true);
         }
 
         private void Button_PreviewMouseDown(object sender, MouseButtonEventArgs e)
@@ -406,7 +406,7 @@ namespace IRIS.View.IrisSopt
             {
                 if (!checkedPass()) return;
                 M4_DoModelView_IrisSopt m4 = (M4_DoModelView_IrisSopt)DataContext;
-                Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.Iris).SetDo(m4.DoIndex, true);
+                Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.UNKNOWN).SetDo(m4.DoIndex, true);
             }
         }
 
@@ -531,7 +531,7 @@ namespace IRIS.View.IrisSopt
         {
             if (!checkedPass()) return;
             Model.M4_PoSign d = (Model.M4_PoSign)((Button)sender).DataContext;
-            Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.Iris)?.SetDoExt(d.Rs485NumBitPo, true);
+            Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.UNKNOWN)?.SetDoExt(d.Rs485NumBitPo, true);
         }
 
         /// <summary>

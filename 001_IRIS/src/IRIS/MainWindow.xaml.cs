@@ -1,0 +1,70 @@
+using System.ComponentModel;
+using System.Windows;
+
+namespace IRIS
+{
+    /// <summary>
+    /// Главное окно: показывает страницу поиска устройств или страницу найденного устройства.
+    /// </summary>
+    public partial class MainWindow : Window
+    {
+        private readonly MainPage mainPage;
+
+        public MainWindow()
+        {
+            InitializeComponent();
+            mainPage = new MainPage();
+            MainFrame.Navigate(mainPage);
+        }
+
+        /// <summary>
+        /// Back to the device finder. isReconnect is set by a device page that has lost or dropped
+        /// its device; the search then starts again as it does when the program starts.
+        /// </summary>
+        public void GoToMainPage(bool isReconnect)
+        {
+            Global.IsIrisWindow = false;
+            MainFrame.Navigate(mainPage);
+            mainPage.StartMaintPage();
+            if (isReconnect)
+            {
+                mainPage.ClearListDevices();
+                mainPage.StartFindDeviceCheckAuto();
+            }
+        }
+
+        // Each device family opens its own page; the family's page fills its method below.
+        public void GoToIrisPage(DeviceDataModel item, bool isOfflineMode = false)
+        {
+        }
+
+        public void GoToIrisNinjaPage(DeviceDataModel item, bool isOfflineMode = false)
+        {
+        }
+
+        public void GoToIrisDinPage(DeviceDataModel item, bool isOfflineMode = false)
+        {
+        }
+
+        public void GoToIris120Page(DeviceDataModel item, bool isOfflineMode = false)
+        {
+        }
+
+        public void GoToIrisBasePage(DeviceDataModel item, bool isOfflineMode = false)
+        {
+        }
+
+        public void GoToIrisO2Page(DeviceDataModel item, bool isOfflineMode = false)
+        {
+        }
+
+        public void GoToIrisSoptPage(DeviceDataModel item, bool isOfflineMode = false)
+        {
+        }
+
+        private void Window_Closing(object sender, CancelEventArgs e)
+        {
+            Global.IsIrisWindow = false;
+        }
+    }
+}
