@@ -1,10 +1,14 @@
+using System;
+using System.Text;
 using IrisDevice;
 using IRIS.ModelView;
 using Modbus.ModbusClientNS;
 using Xunit;
+using static Modbus.MemoryMap.MemoryMapDevice;
 
 namespace IRIS.Tests
 {
+    [Collection("Global state")]
     public class DeviceSearchTests
     {
         // MainPage's Ethernet search below the window: the device answering at an address is
@@ -30,6 +34,36 @@ namespace IRIS.Tests
                 Assert.Equal("127.0.0.1:" + slave.Port, row.DeviceData.PortName);
                 device.Registers[300] = 77;
                 Assert.Equal((ushort)77, Global.modbusClient.GetMemMap().ReadRegister(300));
+            }
+        }
+
+        // A Ninja or O2 found by a search hands over its quick settings in the list's order and
+        // the Bluetooth name after them; a quick setting edited in the row is written to it.
+        [Theory]
+        [InlineData(28)]
+        [InlineData(30)]
+        public void NinjaAndO2QuickSettingsAreReadAndWritten(ushort id)
+        {
+            var device = new IrisDevice.IrisDevice(id, 1, 77, 0);
+            ushort inAddr = IrisNinjaUst.GetSetting(IrisNinjaIdUst.NINJA_ID_SET_In).AddrMb;
+            device.Registers[inAddr] = 3;
+            device.Registers[976] = 'I' | 'R' << 8;
+            device.Registers[977] = 'I' | 'S' << 8;
+            using (var slave = new TcpSlave(device, 0))
+            {
+                slave.Start();
+                DevData dev = new ModbusClient().CheckDeviceAndGetDataEth("127.0.0.1", slave.Port);
+                Assert.Equal(3, dev.FastSettings[0]);
+                Assert.Equal(BitConverter.ToInt32(Encoding.ASCII.GetBytes("IRIS"), 0), dev.FastSettings[12]);
+
+                BaseModelView.IsOffline = false;
+                var fs = new FastSettingsModelView(dev.Id);
+                Assert.Equal(IrisNinjaUst.FastSettings.Length, fs.Settings.Count);
+                var row = new MainPageModelView().addDevicesData(dev.Name, dev.AddrMb, dev.PortName, dev.Baudrate, dev.SerialNum, fs, 1, 0, dev.Id);
+                fs.preload = row.preload;
+                fs.UpdateFuncSettings();
+                fs.Ninja_In.ActualValue = 2;
+                Assert.Equal((ushort)2, device.Registers[inAddr]);
             }
         }
     }

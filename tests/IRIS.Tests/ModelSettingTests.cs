@@ -4,6 +4,7 @@ using Xunit;
 
 namespace IRIS.Tests
 {
+    [Collection("Global state")]
     public class ModelSettingTests
     {
         public ModelSettingTests()

@@ -827,7 +827,7 @@ namespace IRIS
                     // Each reply has a 5-byte header (one version byte, then a 4-byte position)
                     // before the payload, which is why copying starts at offset 5.
                     byte VersionHead = data[0];
-                    uint posOfData = Modbus.Utility.Convert.GetDWord(data, 1);
+                    uint posOfData = (uint)Modbus.Utility.Convert.GetDWord(data, 1);
 
                     // Выполнение команды на основном потоке
                     wp.currentOsc = osc;
@@ -1092,7 +1092,7 @@ namespace IRIS
                     if (data == null || data.Length <= 5)
                         break;
                     byte VersionHead = data[0];
-                    uint posOfData = Modbus.Utility.Convert.GetDWord(data, 1);
+                    uint posOfData = (uint)Modbus.Utility.Convert.GetDWord(data, 1);
 
                     workerDownloadPclog?.ReportProgress(segmentProgress * i + (int)((double)pos_ / allSize * segmentProgress));
                     // Unlike the oscillogram path, the payload length is taken from the reply and

@@ -68,6 +68,11 @@ namespace IrisTransport
             return transport?.Type ?? TransportType.Null;
         }
 
+        public System.IO.Ports.SerialPort GetSerialPort()
+        {
+            return (transport as SerialTransport)?.Port;
+        }
+
         public bool IsTransportType_Eth()
         {
             return GetTransportType() == TransportType.Eth;

@@ -21,6 +21,8 @@ namespace IrisTransport
 
         public TransportType Type => TransportType.Serial;
 
+        public SerialPort Port => port;
+
         /// <summary>
         /// Re-reads which COM ports belong to the Bluetooth serial driver (SERIALCOMM entries of BthModem devices).
         /// </summary>

@@ -105,7 +105,7 @@ namespace IRIS.Controls
                         break;
 
                     byte id = blockFileReaded[0];
-                    uint offset = Modbus.Utility.Convert.GetDWord(blockFileReaded, 1);
+                    uint offset = (uint)Modbus.Utility.Convert.GetDWord(blockFileReaded, 1);
                     worker?.ReportProgress((int)((double)numPack / fileSize * 100), par);
 
                     // Each reply has a 5-byte header, one id byte followed by a four-byte offset,

@@ -135,6 +135,12 @@ namespace Modbus.MemoryMap
             return r == null ? null : (ushort?)Convert.GetWord(r, 0);
         }
 
+        /// <summary>The serial port the map talks through; null on another link.</summary>
+        public System.IO.Ports.SerialPort GetSerialPort()
+        {
+            return modbusTransport.GetSerialPort();
+        }
+
         public ushort? GetId()
         {
             return ReadRegister(REG_ID);
@@ -269,8 +275,16 @@ namespace Modbus.MemoryMap
             return s.byteSize == 4 ? 2 : 1;
         }
 
+        /// <summary>Text in four bytes: its characters in register order, the first one lowest.</summary>
+        private static bool IsText4(SettingsNew s)
+        {
+            return s.TypeUst == 3 && s.byteSize == 4;
+        }
+
         private static int Decode(SettingsNew s, ushort[] regs, int index)
         {
+            if (IsText4(s))
+                return regs[index] | (regs[index + 1] << 16);
             if (s.byteSize == 4)
                 return (regs[index] << 16) | regs[index + 1];
             return s.Min < 0 ? (short)regs[index] : regs[index];
@@ -278,6 +292,8 @@ namespace Modbus.MemoryMap
 
         private static ushort[] Encode(SettingsNew s, int value)
         {
+            if (IsText4(s))
+                return new ushort[] { (ushort)value, (ushort)(value >> 16) };
             if (s.byteSize == 4)
                 return new ushort[] { (ushort)(value >> 16), (ushort)value };
             return new ushort[] { (ushort)value };
@@ -362,6 +378,25 @@ namespace Modbus.MemoryMap
             return ReadUsts((fn, start, count, val, timeoutMs, tries) => modbusTransport.SendRequestToPort(ref t, addrMb, fn, start, (ushort)count, val, timeoutMs, tries), AllIds());
         }
 
+        /// <summary>
+        /// The quick settings of a family that hands them over in the order of its list, then the
+        /// Bluetooth name as three ints of four characters, read over a probe transport.
+        /// </summary>
+        protected int[] GetFastSettingsInOrder<T>(ITransport transport, uint addrMb, IList<T> ids)
+        {
+            Func<MB_Functions, ushort, int, ushort[], int, int, byte[]> send = (fn, start, count, val, timeoutMs, tries) =>
+                modbusTransport.SendRequestToPort(ref transport, addrMb, fn, start, (ushort)count, val, timeoutMs, tries);
+            int[] values = ReadUsts(send, ToInts(ids));
+            ushort[] name = ReadRegs(send, REG_BT_NAME, COUNT_BT_NAME);
+            if (values == null || name == null)
+                return null;
+            int[] result = new int[values.Length + COUNT_BT_NAME / 2];
+            values.CopyTo(result, 0);
+            for (int i = 0; i < COUNT_BT_NAME / 2; i++)
+                result[values.Length + i] = name[2 * i] | (name[2 * i + 1] << 16);
+            return result;
+        }
+
         public int GetUst(int id)
         {
             return GetUstsCons(new[] { id })?[0] ?? 0;
@@ -435,6 +470,7 @@ namespace Modbus.MemoryMap
             return WriteRegisters(REG_BT_NAME, TextToRegs(name, COUNT_BT_NAME));
         }
 
+        /// <summary>CP866, the first character of each register in its low byte, as the device list writes the name.</summary>
         private static ushort[] TextToRegs(string text, int count)
         {
             byte[] bytes = new byte[count * 2];
@@ -442,7 +478,7 @@ namespace Modbus.MemoryMap
             Array.Copy(src, bytes, Math.Min(src.Length, bytes.Length));
             ushort[] regs = new ushort[count];
             for (int i = 0; i < count; i++)
-                regs[i] = (ushort)((bytes[i * 2] << 8) | bytes[i * 2 + 1]);
+                regs[i] = (ushort)(bytes[i * 2] | (bytes[i * 2 + 1] << 8));
             return regs;
         }
         #endregion

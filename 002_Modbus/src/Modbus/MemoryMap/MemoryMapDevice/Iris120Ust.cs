@@ -1,13 +1,68 @@
 namespace Modbus.MemoryMap
 {
-    public static partial class MemoryMapDevice
-    {
-        /// <summary>
-        /// Settings table of the family; the ids of the quick settings come with the family's map.
-        /// </summary>
-        public static class Iris120Ust
-        {
-            public static int[] FastSettings = new int[0];
+public static partial class MemoryMapDevice
+{
+    /// <summary>
+    /// Settings of the IRIS-120, so far those the device list shows.
+    /// Where the values come from: the ids from FastSettingsModelView and the family's model views; U1n
+    /// is kept in hundredths of a volt and takes 4 bytes (Base_M3_SettingsModelView: 10000 is 100,00 В,
+    /// 600000 is 6000 В), I1n in amperes; U2n and I2n are codes (M1_Data: 0 = 100 В / 5 А, 1 = 400 В /
+    /// 1 А), Tn too (UstTn: 0 line, 1 phase); a ViewsEnabled of 0 is shown as 1; the name is three ints
+    /// of four CP866 characters in the registers the device list writes it to (976). The code gives
+    /// nothing more: the limits of U1n and I1n are those of the primary values of the O2 map (1..750000
+    /// В, 1..40000 А), the display mode and views take one register's range, the step of each is 1, and
+    /// every other setting has the two registers at 0x300 + 2 * id.
+    /// </summary>
+    public static class Iris120Ust {
+        public static int[] FastSettings;
+
+        #region Comp Data
+
+        private static SettingsNew[] AddrToUst;
+
+        public static SettingsNew GetSetting(int ivaId) {
+            return AddrToUst[ivaId];
         }
+
+        /// <summary>
+        /// Returns the table itself, indexed by id.
+        /// </summary>
+        public static SettingsNew[] GetSettings() {
+            return AddrToUst;
+        }
+
+        private static ushort Addr(int id) {
+            return (ushort)(0x300 + 2 * id);
+        }
+
+        static Iris120Ust() {
+            #region Быстрый доступ
+
+            // The order of a search's DevData.FastSettings, as the device list reads it.
+            FastSettings = new int[] { 16, 17, 19, 20, 22, 279, 13, 299, 300, 301 };
+
+            #endregion
+
+            #region Compile Data
+
+            AddrToUst = new SettingsNew[302];
+
+            AddrToUst[16] = new SettingsNew(Addr(16), 1, 750000, 1, 100) { byteSize = 4 }; // # U1n
+            AddrToUst[17] = new SettingsNew(Addr(17), 0, 1, 1, 1); // # U2n
+            AddrToUst[19] = new SettingsNew(Addr(19), 1, 40000, 1, 1); // # I1n
+            AddrToUst[20] = new SettingsNew(Addr(20), 0, 1, 1, 1); // # I2n
+            AddrToUst[22] = new SettingsNew(Addr(22), 0, 65535, 1, 1); // # ModeView120
+            AddrToUst[279] = new SettingsNew(Addr(279), 1, 65535, 1, 1); // # ViewsEnabled
+            AddrToUst[13] = new SettingsNew(Addr(13), 0, 1, 1, 1); // # Tn
+            // The Bluetooth name, in text order.
+            AddrToUst[299] = new SettingsNew((ushort)(976 + 0), int.MinValue, int.MaxValue, 1, 1) { byteSize = 4, TypeUst = 3 }; // #
+            AddrToUst[300] = new SettingsNew((ushort)(976 + 2), int.MinValue, int.MaxValue, 1, 1) { byteSize = 4, TypeUst = 3 }; // #
+            AddrToUst[301] = new SettingsNew((ushort)(976 + 4), int.MinValue, int.MaxValue, 1, 1) { byteSize = 4, TypeUst = 3 }; // #
+
+            #endregion
+        }
+
+        #endregion
     }
+}
 }

@@ -3,11 +3,13 @@ namespace Modbus.MemoryMap
     public static partial class MemoryMapDevice
     {
         /// <summary>
-        /// Settings table of the family; the ids of the quick settings come with the family's map.
+        /// Settings table of the family. The device list shows the quick settings of the IRIS-96
+        /// with the ids of IvaUst (FastSettingsModelView) and reads them in the same order as the
+        /// IRIS-MI's, so they are IvaUst's until the family's own map comes.
         /// </summary>
         public static class IrisBaseUst
         {
-            public static int[] FastSettings = new int[0];
+            public static int[] FastSettings = IvaUst.FastSettings;
         }
     }
 }

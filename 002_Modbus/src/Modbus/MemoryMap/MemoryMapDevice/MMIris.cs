@@ -9,6 +9,8 @@ namespace Modbus.MemoryMap
             {
                 IdDevice = 26;
             }
+
+            protected override SettingsNew[] UstTable => IvaUst.GetSettings();
         }
     }
 }

@@ -10,6 +10,8 @@ namespace Modbus.MemoryMap
                 IdDevice = 29;
             }
 
+            protected override SettingsNew[] UstTable => Iris120Ust.GetSettings();
+
             protected override TypeDeviceIris GetTypeOsc(bool isNewVer)
             {
                 return TypeDeviceIris.TDI_IRIS120;

@@ -9,6 +9,9 @@ namespace Modbus.MemoryMap
             {
                 IdDevice = 31;
             }
+
+            // The quick settings of IrisBaseUst.
+            protected override SettingsNew[] UstTable => IvaUst.GetSettings();
         }
     }
 }

@@ -10,6 +10,8 @@ namespace Modbus.MemoryMap
                 IdDevice = 33;
             }
 
+            protected override SettingsNew[] UstTable => IrisDinUst.GetSettings();
+
             protected override TypeDeviceIris GetTypeOsc(bool isNewVer)
             {
                 return TypeDeviceIris.TDI_IRISDIN;

@@ -10,6 +10,14 @@ namespace Modbus.MemoryMap
                 IdDevice = 28;
             }
 
+            protected override SettingsNew[] UstTable => IrisNinjaUst.GetSettings();
+
+            /// <summary>The quick settings in the order of IrisNinjaUst.FastSettings, then the name.</summary>
+            public override int[] GetFastSettings(ref IrisTransport.ITransport transport, uint addrMb)
+            {
+                return GetFastSettingsInOrder(transport, addrMb, IrisNinjaUst.FastSettings);
+            }
+
             protected override TypeDeviceIris GetTypeOsc(bool isNewVer)
             {
                 return TypeDeviceIris.TDI_NINJA;

@@ -9,6 +9,8 @@ namespace Modbus.MemoryMap
             {
                 IdDevice = 35;
             }
+
+            protected override SettingsNew[] UstTable => IrisSoptUst.GetSettings();
         }
     }
 }

@@ -4,7 +4,8 @@ namespace Modbus.MemoryMap
     {
         /// <summary>
         /// One setting of a device map: its register, limits in user units and divider (the
-        /// register holds value * Divider). A byteSize of 4 takes two registers, high word first.
+        /// register holds value * Divider). A byteSize of 4 takes two registers, high word first
+        /// (text, TypeUst 3: its characters in register order).
         /// </summary>
         public class SettingsNew
         {
