@@ -78,19 +78,7 @@ namespace IRIS.ModelView
         /// </summary>
         public bool ReconectDevice()
         {
-            var d = DeviceData;
-            if (d == null)
-                return false;
-            for (int i = 0; i < 10; i++)
-            {
-                if (Global.modbusClient.CheckDevice(d.PortName, d.AddrMb, d.Baudrate, d.StopBit, d.Parity, d.Mac))
-                {
-                    Global.modbusClient.SetHandlePort(d.PortName, d.AddrMb, d.Baudrate, d.Mac, d.StopBit, d.Parity);
-                    return true;
-                }
-                Thread.Sleep(1000);
-            }
-            return false;
+            return BaseModelView.ReconectDevice(DeviceData);
         }
     }
 }

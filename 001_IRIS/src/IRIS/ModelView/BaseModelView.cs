@@ -121,7 +121,11 @@ namespace IRIS.ModelView
         /// </summary>
         public bool ReconectDevice()
         {
-            var d = deviceData_;
+            return ReconectDevice(deviceData_);
+        }
+
+        internal static bool ReconectDevice(DeviceDataModel d)
+        {
             if (d == null)
                 return false;
             for (int i = 0; i < 10; i++)
