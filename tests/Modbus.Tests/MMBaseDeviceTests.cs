@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using IrisTransport;
 using Modbus.MemoryMap;
 using Modbus.ModbusClientNS;
 using Xunit;
@@ -18,38 +17,26 @@ namespace ModbusTests
             return client;
         }
 
-        /// <summary>A map with a settings table of its own, as each family's map has.</summary>
-        private class SettingsMap : MMBaseDevice
-        {
-            public static readonly SettingsNew[] Table =
-            {
-                new SettingsNew(0x300, 0, 600, 1, 100),
-                null,
-                new SettingsNew(0x302, -6, 6, 1, 1000) { byteSize = 4 },
-            };
-
-            protected override SettingsNew[] UstTable => Table;
-        }
-
         [Fact]
         public void SettingWrittenIsReadBackWithinItsLimits()
         {
-            using (var dev = new Device())
+            using (var dev = new Device(id: 28))
             {
-                var map = new SettingsMap();
-                map.modbusTransport.SetSerial(new TcpTransport("127.0.0.1", dev.Port), 1);
+                var map = Connect(dev).GetMemMap();
+                int inp = (int)IrisNinjaIdUst.NINJA_ID_SET_In, u1n = (int)IrisNinjaIdUst.NINJA_ID_SET_U1n, low = (int)IrisNinjaIdUst.NINJA_ID_SET_I1n_low;
 
-                Assert.True(map.SetUst(0, 23000));
-                Assert.True(map.SetUst(2, -5500));
+                Assert.True(map.SetUst(inp, 3));
+                Assert.True(map.SetUst(u1n, 110000));
+                Assert.True(map.SetUst(low, -5500));
                 int[] values = map.GetSettings();
-                Assert.Equal(new[] { 23000, 0, -5500 }, values);
-                Assert.Equal(230.0, values[0] / (double)SettingsMap.Table[0].Divider);
-                Assert.Equal(0xFFFF, dev.State.Registers[0x302]);
+                Assert.Equal(new[] { 3, 110000, -5500 }, new[] { values[inp], values[u1n], values[low] });
+                Assert.Equal(110.0, values[u1n] / (double)map.GetSetting(u1n).Divider);
+                Assert.Equal(110000 >> 16, dev.State.Registers[map.GetSetting(u1n).AddrMb]);
 
-                Assert.False(map.SetUst(0, 60001));
-                Assert.False(map.SetUst(2, -6001));
-                Assert.False(map.SetUst(1, 1));
-                Assert.Equal(23000, map.GetSettings()[0]);
+                Assert.False(map.SetUst(inp, 6));
+                Assert.False(map.SetUst(u1n, 59));
+                Assert.False(map.SetUst(0, 1));
+                Assert.Equal(3, map.GetSettings()[inp]);
             }
         }
 

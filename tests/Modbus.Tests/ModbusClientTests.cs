@@ -63,6 +63,7 @@ namespace ModbusTests
             ITransport bad = new RtuLoop(device, true);
             var client = new ModbusClient();
 
+            Assert.Equal(0xCDC5, Crc.CRC16(new byte[] { 1, 3, 0, 0, 0, 10 }, 0, 6));
             Assert.True(client.CheckDevice(2, ref good));
             Assert.Equal(31u, client.GetMemMap().IdDevice);
             Assert.False(client.CheckDevice(2, ref bad));
