@@ -242,7 +242,7 @@ namespace SyteRio.App {
             _follow = new System.Windows.Forms.Timer { Interval = 1000 };
             _follow.Tick += delegate {
                 Backfill.Progress p = Backfill.Status();
-                if (p == null) return;
+                if (p == null || !p.Busy && p.Done + p.Failed == 0) return;   // nothing to report (the picker was cancelled)
                 _print.Text = p.Busy
                     ? "Building previews… " + (p.Done + p.Failed) + " of " + p.Total +
                       (string.IsNullOrEmpty(p.Current) ? "" : "\n" + System.IO.Path.GetFileName(p.Current) + "  ·  " + Io.Pretty(p.Size))
