@@ -189,7 +189,7 @@ namespace Modbus.MemoryMap
             return result;
         }
 
-        private byte[] ReadBytes(ushort addr, int count)
+        protected byte[] ReadBytes(ushort addr, int count)
         {
             ushort[] regs = ReadRegisters(addr, count);
             if (regs == null)
@@ -220,7 +220,7 @@ namespace Modbus.MemoryMap
             return regs == null ? null : Array.ConvertAll(regs, v => (int)v);
         }
 
-        private float[] ReadFloats(ushort addr, int count)
+        protected float[] ReadFloats(ushort addr, int count)
         {
             byte[] data = ReadBytes(addr, count * 2);
             if (data == null)
@@ -628,12 +628,12 @@ namespace Modbus.MemoryMap
             return WriteRegister(REG_TEST_DIODS, mode);
         }
 
-        public float[] GetAOSSecondary() => ReadFloats(REG_AO_SECONDARY, CountAo);
-        public float[] GetAOSPrimary() => ReadFloats(REG_AO_PRIMARY, CountAo);
+        public virtual float[] GetAOSSecondary() => ReadFloats(REG_AO_SECONDARY, CountAo);
+        public virtual float[] GetAOSPrimary() => ReadFloats(REG_AO_PRIMARY, CountAo);
         public int[] GetAosValues() => ReadInts(REG_AOS_VALUES, CountAo);
         public int[] GetAosBpSettings() => ReadInts(REG_AOS_BP_SETTINGS, CountAo);
 
-        public List<Maximetr> GetMaximetrs()
+        public virtual List<Maximetr> GetMaximetrs()
         {
             byte[] data = ReadBytes(REG_MAXIM, CountMaxim * (int)Maximetr.CountByteMaxim / 2);
             if (data == null)
@@ -809,9 +809,9 @@ namespace Modbus.MemoryMap
             return true;
         }
 
-        public EthBpInfo GetEthDiag()
+        public EthBpInfo GetEthDiag(ushort addr = REG_ETH_DIAG)
         {
-            ushort[] r = ReadRegisters(REG_ETH_DIAG, 14);
+            ushort[] r = ReadRegisters(addr, 14);
             if (r == null)
                 return null;
             var info = new EthBpInfo();
@@ -832,6 +832,84 @@ namespace Modbus.MemoryMap
             if (r == null)
                 return null;
             return new HwInOutInfo { countDi = r[0], countDo = r[1], countAi = r[2], countAo = r[3] };
+        }
+        #endregion
+
+        #region Measurement, module and flexible-logic blocks (IRIS-DIN)
+        /// <summary>The second Ethernet port's diagnostics (ETH2_DIAG_ADDR of the IRIS-DIN update code).</summary>
+        public const ushort REG_ETH2_DIAG = 2352;
+        // The code gives no address for the blocks below: each has its own span from 0x0E00.
+        public const ushort REG_DI_V2 = 0x0E00;
+        public const ushort REG_DO_V2 = 0x0E10;
+        /// <summary>Outside the limits (0/1), then the share of bad-quality time in 0.01 %.</summary>
+        public const ushort REG_PQ_STATE = 0x0E20;
+        public const ushort REG_KEY_CHANGE_COUNTER = 0x0E22;
+        public const ushort REG_VERSION_ETH = 0x0E23;
+        /// <summary>Ten values: oscillogram start, maximeter reset, then the reset of each output module.</summary>
+        public const ushort REG_MAXIM_SETTINGS = 0x0E24;
+        /// <summary>Six energy counters (Wh, 4 registers each): P+, P-, Q+, Q-, S, S2.</summary>
+        public const ushort REG_COUNTERS = 0x0E30;
+        /// <summary>Nine vectors, magnitude and angle each, as floats.</summary>
+        public const ushort REG_PHASES = 0x0E50;
+        public const ushort REG_AI_VALUES = 0x0E80;
+        public const string FL_IMAGE_FILE = "/s/flimg";
+
+        /// <summary>count bits, the first in the lowest bit of the first register.</summary>
+        private bool[] ReadBits(ushort addr, int count)
+        {
+            ushort[] regs = ReadRegisters(addr, (count + 15) / 16);
+            if (regs == null)
+                return null;
+            bool[] bits = new bool[count];
+            for (int i = 0; i < count; i++)
+                bits[i] = (regs[i / 16] & (1 << (i % 16))) != 0;
+            return bits;
+        }
+
+        public bool[] GetDIv2(int count) => ReadBits(REG_DI_V2, count);
+        public bool[] GetDOv2(int count) => ReadBits(REG_DO_V2, count);
+        public ushort[] GetPowerQualityState() => ReadRegisters(REG_PQ_STATE, 2);
+        public float[] ReadPhases() => ReadFloats(REG_PHASES, 18);
+        public float[] GetAisValuesFloat() => ReadFloats(REG_AI_VALUES, 8);
+        public int[] GetMaximetersSetting() => ReadInts(REG_MAXIM_SETTINGS, 10);
+        public EthBpInfo GetEthDiag2() => GetEthDiag(REG_ETH2_DIAG);
+
+        public string GetVersionEth()
+        {
+            ushort? rev = ReadRegister(REG_VERSION_ETH);
+            return rev == null ? null : VersionText(rev.Value);
+        }
+
+        public ulong[] GetCounterPrimary()
+        {
+            byte[] data = ReadBytes(REG_COUNTERS, 24);
+            if (data == null)
+                return null;
+            ulong[] values = new ulong[6];
+            for (int i = 0; i < values.Length; i++)
+                values[i] = Convert.GetDDWord(data, i * 8);
+            return values;
+        }
+
+        /// <summary>Counts the changes of the flexible-logic switch; bit 8 is its position (1 = on).</summary>
+        public bool GetKeyChangeCounter(ref ushort cnt)
+        {
+            ushort? v = ReadRegister(REG_KEY_CHANGE_COUNTER);
+            if (v == null)
+                return false;
+            cnt = v.Value;
+            return true;
+        }
+
+        /// <summary>count bytes at offset of the running flexible-logic image, as a file block: [handle][offset, 4 bytes][data].</summary>
+        public byte[] GetFlexLogicImage(int offset, byte count)
+        {
+            FileInfomations f = OpenFileInf(2, FL_IMAGE_FILE);
+            if (f == null)
+                return null;
+            byte[] r = GetBlockFile(f.id, offset, count);
+            CloseFile(f.id);
+            return r;
         }
         #endregion
     }

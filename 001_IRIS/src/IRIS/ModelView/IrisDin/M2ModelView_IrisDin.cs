@@ -1,24 +1,15 @@
 using IRIS.Controls;
 using IRIS.Model;
-using IRIS.Modeli;
 using IRIS.Utilites;
-using IRIS.View;
-using IRIS.View.LogicView;
 using Modbus.ModbusClientNS;
-using Modbus.SimTask;
-using Modbus.TCPClientNS;
 using NLog;
-using NonEditableModbusMemoryMap;
 using OxyPlot;
 using OxyPlot.Series;
-using PdfSharp.Drawing;
-using PdfSharp.Pdf;
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows.Forms;
-using Tumbleweed;
 using static IRIS.ViewModel.IrisNetViewModel;
 using static Modbus.MemoryMap.MemoryMapDevice;
 using MessageBox = System.Windows.MessageBox;
@@ -340,7 +331,7 @@ namespace IRIS.ModelView.IrisDin
         /// values go through the converter, while the secondary ones are plain number strings. It
         /// always returns true.
         /// </summary>
-        public bool UpdateDataTest(ref M3_SettingsModelView m3)
+        public bool UpdateDataTest(ref M3_SettingsModelView_IrisDin m3)
         {
             //    1.	при запросе показаний вкладки “Мощность и cos” на экран выводятся тестовые данные (имитация работы устройства):
             float[] values = { 100, 1000, 10000, 0.3f };
@@ -486,7 +477,7 @@ namespace IRIS.ModelView.IrisDin
             UpdateM2I();
             #endregion
             #region Max, Cur "Текущие измерения"
-            var maxBufs = Global.modbusClient.GetMemMap((DeviceId)(-1)).GetMaximetrs();//здесь идет получение максиметров
+            var maxBufs = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetMaximetrs();//здесь идет получение максиметров
             if (maxBufs != null && maxBufs.Count > 0)
             {
                 // The loop covers indices 0–4 (Count - 1 = 5), which reads maxBufs[0..4]. Index 4
@@ -531,8 +522,8 @@ namespace IRIS.ModelView.IrisDin
 
             // Both the primary and secondary arrays must be non-empty. Each entry is read by its
             // IdIrisDinReadSign position, so a shorter array throws rather than returning false.
-            float[] bufCur = Global.modbusClient.GetMemMap((DeviceId)(-1)).GetAOSPrimary();
-            float[] bufCur2 = Global.modbusClient.GetMemMap((DeviceId)(-1)).GetAOSSecondary();
+            float[] bufCur = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetAOSPrimary();
+            float[] bufCur2 = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetAOSSecondary();
             if (bufCur != null && bufCur2 != null && bufCur.Length != 0 && bufCur2.Length != 0)
             {
                 int i = 0;
@@ -604,7 +595,7 @@ namespace IRIS.ModelView.IrisDin
             }
             #endregion
             #region Счетчики
-            var bufCounter = Global.modbusClient.GetMemMap((DeviceId)(-1)).GetCounterPrimary();
+            var bufCounter = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetCounterPrimary();
             if (bufCounter != null && bufCounter.Length != 0)
             {
                 // Counters are divided by 1000, formatted with group separators, and commas are

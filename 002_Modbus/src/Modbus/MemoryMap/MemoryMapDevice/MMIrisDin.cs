@@ -1,10 +1,30 @@
+using System.Collections.Generic;
+
 namespace Modbus.MemoryMap
 {
     public static partial class MemoryMapDevice
     {
-        /// <summary>Map of the IRIS-DIN (id 33).</summary>
+        /// <summary>
+        /// Map of the IRIS-DIN (id 33). Its measurement block holds 58 floats (the indices of
+        /// IdIrisDinReadSign), its maxima 14 records, and its protections 21 bits for each of the
+        /// 8 output modules; the code gives no address for them, so each has its own span.
+        /// </summary>
         public class MMIrisDin : MMBaseDevice
         {
+            public const ushort REG_DIN_AOS_SECONDARY = 0x0C00;
+            public const ushort REG_DIN_AOS_PRIMARY = 0x0C80;
+            public const int COUNT_DIN_AOS = 58;
+            public const ushort REG_DIN_MAXIM = 0x0D00;
+            public const int COUNT_DIN_MAXIM = 14;
+            /// <summary>8 modules of 21 protection bits, then the reason the cos φ protection is blocked.</summary>
+            public const ushort REG_DIN_PO = 0x0D80;
+            public const int COUNT_DIN_PO = 8 * 21;
+            public const ushort REG_DIN_COSFI_BLOCK = REG_DIN_PO + (COUNT_DIN_PO + 15) / 16;
+            /// <summary>The interface the configurator talks through: 0 RS-485 1, 1 RS-485 2, 2 Ethernet.</summary>
+            public const ushort REG_DIN_CUR_IFACE = 0x0D90;
+            public const ushort REG_DIN_APPLY_RS485 = 0x0D91;
+            public const ushort REG_DIN_APPLY_RS485_2 = 0x0D92;
+
             public MMIrisDin()
             {
                 IdDevice = 33;
@@ -12,9 +32,80 @@ namespace Modbus.MemoryMap
 
             protected override SettingsNew[] UstTable => IrisDinUst.GetSettings();
 
+            /// <summary>Only the quick settings, indexed by id, as the device search picks them.</summary>
+            public override int[] GetFastSettings(ref IrisTransport.ITransport transport, uint addrMb)
+            {
+                int[] values = GetFastSettingsInOrder(transport, addrMb, IrisDinUst.FastSettings);
+                if (values == null)
+                    return null;
+                int[] byId = new int[IrisDinUst.COUNT_USTS];
+                for (int i = 0; i < IrisDinUst.FastSettings.Length; i++)
+                    byId[IrisDinUst.FastSettings[i]] = values[i];
+                return byId;
+            }
+
             protected override TypeDeviceIris GetTypeOsc(bool isNewVer)
             {
                 return TypeDeviceIris.TDI_IRISDIN;
+            }
+
+            public override float[] GetAOSSecondary() => ReadFloats(REG_DIN_AOS_SECONDARY, COUNT_DIN_AOS);
+            public override float[] GetAOSPrimary() => ReadFloats(REG_DIN_AOS_PRIMARY, COUNT_DIN_AOS);
+
+            public override List<Maximetr> GetMaximetrs()
+            {
+                byte[] data = ReadBytes(REG_DIN_MAXIM, COUNT_DIN_MAXIM * (int)Maximetr.CountByteMaxim / 2);
+                if (data == null)
+                    return null;
+                var list = new List<Maximetr>();
+                for (int i = 0; i < COUNT_DIN_MAXIM; i++)
+                    list.Add(new Maximetr(data, i * (int)Maximetr.CountByteMaxim));
+                return list;
+            }
+
+            /// <summary>The protection bits of all modules; cosFiBlock is the cos φ block reason read with them.</summary>
+            public bool[] GetPO(out int cosFiBlock)
+            {
+                cosFiBlock = 0;
+                ushort[] regs = ReadRegisters(REG_DIN_PO, REG_DIN_COSFI_BLOCK - REG_DIN_PO + 1);
+                if (regs == null)
+                    return null;
+                bool[] bits = new bool[COUNT_DIN_PO];
+                for (int i = 0; i < bits.Length; i++)
+                    bits[i] = (regs[i / 16] & (1 << (i % 16))) != 0;
+                cosFiBlock = regs[regs.Length - 1];
+                return bits;
+            }
+
+            public int GetCosFiBlockReason()
+            {
+                return ReadRegister(REG_DIN_COSFI_BLOCK) ?? 0;
+            }
+
+            public int GetCurrentInterfaceIdx()
+            {
+                return ReadRegister(REG_DIN_CUR_IFACE) ?? -1;
+            }
+
+            public bool ApplyConnectionSettings()
+            {
+                return WriteRegisters(REG_DIN_APPLY_RS485, new ushort[] { 1 });
+            }
+
+            public bool ApplyConnectionSettings2()
+            {
+                return WriteRegisters(REG_DIN_APPLY_RS485_2, new ushort[] { 1 });
+            }
+
+            /// <summary>Reads the settings ids lists into values, each at its id.</summary>
+            public bool GetSettingsArray(int[] ids, ref int[] values)
+            {
+                int[] read = GetUstsCons(ids);
+                if (read == null)
+                    return false;
+                for (int i = 0; i < ids.Length; i++)
+                    values[ids[i]] = read[i];
+                return true;
             }
         }
     }
