@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using static Modbus.MemoryMap.MemoryMapDevice;
 using System.Threading;
-using ModbusLib.ModbusClient.MemoryMapDevice;
+using Param = ModbusLib.ModbusClient.MemoryMapDevice.Param;
 
 namespace IRIS.Model
 {

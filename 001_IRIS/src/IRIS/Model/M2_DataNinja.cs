@@ -5,11 +5,9 @@ using System.ComponentModel;
 using Modbus.MemoryMap;
 using Modbus.Utility;
 
-using IRIS.View;
 using IRIS.ModelView;
 using IRIS.Model;
 using IRIS.Utilites;
-using System.Windows.Interactivity;
 
 
 using IRIS;

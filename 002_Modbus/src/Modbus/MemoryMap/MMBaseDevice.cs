@@ -455,6 +455,24 @@ namespace Modbus.MemoryMap
             return true;
         }
 
+        /// <summary>Settings whose registers lie anywhere: one request for each (as GetUstsConsReadEachAddr).</summary>
+        public int[] GetUstsAnyAddr<T>(IList<T> ids)
+        {
+            return GetUstsConsReadEachAddr(ids);
+        }
+
+        /// <summary>Writes values[i] into setting ids[i] (names kept in several 4-byte settings); false at the first refusal.</summary>
+        public bool SetMultipleSettingsDWords(int[] ids, int[] values)
+        {
+            for (int i = 0; i < ids.Length; i++)
+            {
+                SettingsNew s = GetSetting(ids[i]);
+                if (s == null || !WriteRegisters(s.AddrMb, Encode(s, values[i])))
+                    return false;
+            }
+            return true;
+        }
+
         public bool ApplyUsts()
         {
             return WriteRegister(REG_APPLY_USTS, 1);

@@ -22,6 +22,9 @@ public static partial class MemoryMapDevice
     /// </summary>
     public static class IrisNinjaUst {
         public static IrisNinjaIdUst[] FastSettings;
+        public static IrisNinjaIdUst[] s_pSETTINGS_PO_DO1;
+        public static IrisNinjaIdUst[] s_pSETTINGS_PO_DO2;
+        public static IrisNinjaIdUst[] s_pSETTINGS_PO_DO3;
 
         #region Comp Data
 
@@ -29,6 +32,10 @@ public static partial class MemoryMapDevice
 
         public static SettingsNew GetSetting(IrisNinjaIdUst ivaId) {
             return AddrToUst[(int)ivaId];
+        }
+
+        public static SettingsNew GetSetting(int ivaId) {
+            return AddrToUst[ivaId];
         }
 
         /// <summary>
@@ -64,7 +71,7 @@ public static partial class MemoryMapDevice
 
             #region Compile Data
 
-            AddrToUst = new SettingsNew[(int)IrisNinjaIdUst.NINJA_ID_SET_DISP_P_1I + 1];
+            AddrToUst = new SettingsNew[(int)IrisNinjaIdUst.IRIS_USTD_MOD_BK_DO3_PO_MAX_I + 1];
 
             // Group -1 is always shown; its value picks the group of the others.
             AddrToUst[(UInt16)IrisNinjaIdUst.NINJA_ID_SET_In] = new SettingsNew(0x316, 0, 5, 1, 1) { ShortName = "Вход", groupID = -1, TypeUst = 4, ParamForCB = new string[] { "U1", "U2", "I1", "I2", "U2+I2" } }; // #
@@ -83,6 +90,27 @@ public static partial class MemoryMapDevice
             AddrToUst[(UInt16)IrisNinjaIdUst.NINJA_ID_SET_I2n] = new SettingsNew(0x412, 1, 40000, 1, 1) { byteSize = 4, ShortName = "I2", Dimension = "А", groupID = 3, DopTexBefore = " /" }; // #
             // The lower end of I1, signed.
             AddrToUst[(UInt16)IrisNinjaIdUst.NINJA_ID_SET_I1n_low] = new SettingsNew(0x420, -40000, 40000, 1, 100) { byteSize = 4, ShortName = "I1min", groupID = 2, DopTexBefore = "..." }; // #
+
+            // The discrete outputs, laid out as the DO blocks of the O2 map (IrisO2Ust): DO n at
+            // 0x500 + 0x10 * n in the order of ListSettingsDo, the masks 4 bytes; its thresholds at
+            // 0x480 + 8 * n, signed 4 bytes at a factor of 1000.
+            s_pSETTINGS_PO_DO1 = new[] { IrisNinjaIdUst.IRIS_USTD_MOD_BK_DO1_PO_MIN_U, IrisNinjaIdUst.IRIS_USTD_MOD_BK_DO1_PO_MIN_I, IrisNinjaIdUst.IRIS_USTD_MOD_BK_DO1_PO_MAX_U, IrisNinjaIdUst.IRIS_USTD_MOD_BK_DO1_PO_MAX_I };
+            s_pSETTINGS_PO_DO2 = new[] { IrisNinjaIdUst.IRIS_USTD_MOD_BK_DO2_PO_MIN_U, IrisNinjaIdUst.IRIS_USTD_MOD_BK_DO2_PO_MIN_I, IrisNinjaIdUst.IRIS_USTD_MOD_BK_DO2_PO_MAX_U, IrisNinjaIdUst.IRIS_USTD_MOD_BK_DO2_PO_MAX_I };
+            s_pSETTINGS_PO_DO3 = new[] { IrisNinjaIdUst.IRIS_USTD_MOD_BK_DO3_PO_MIN_U, IrisNinjaIdUst.IRIS_USTD_MOD_BK_DO3_PO_MIN_I, IrisNinjaIdUst.IRIS_USTD_MOD_BK_DO3_PO_MAX_U, IrisNinjaIdUst.IRIS_USTD_MOD_BK_DO3_PO_MAX_I };
+            string[] doNames = { "Логика", "Тип срабатывания", "Тип возврата", "Инверсия", "Время срабатывания", "Время возврата", "Маска ПО", "Телеуправление", "Маска DI", "Инверсия DI" };
+            for (int n = 0; n < 3; n++)
+            {
+                int id = (int)IrisNinjaIdUst.IRIS_USTD_MOD_BK_DO1_LOGIC2 + 10 * n, addr = 0x500 + 0x10 * n;
+                for (int k = 0; k < 10; k++)
+                {
+                    bool mask = k == 6 || k == 8 || k == 9, time = k == 4 || k == 5;
+                    AddrToUst[id + k] = new SettingsNew((ushort)(addr + k + (k > 6 ? 1 : 0)), 0, mask ? 0xFFFF : time ? 9999 : 1, 1, time ? 100u : 1u)
+                        { byteSize = k == 6 ? 4 : 2, TypeUst = mask || time ? 0 : 1, LongName = doNames[k], ShortName = doNames[k], Dimension = time ? "с" : "" };
+                }
+                string[] po = { "Umin", "Imin", "Umax", "Imax" };
+                for (int k = 0; k < 4; k++)
+                    AddrToUst[(int)IrisNinjaIdUst.IRIS_USTD_MOD_BK_DO1_PO_MIN_U + 4 * n + k] = new SettingsNew((ushort)(0x480 + 8 * n + 2 * k), -600, 600, 1, 1000) { byteSize = 4, ShortName = po[k], LongName = po[k] };
+            }
 
             #endregion
         }
