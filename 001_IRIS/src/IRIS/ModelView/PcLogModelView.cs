@@ -13,8 +13,6 @@ using OxyPlot.Series;
 using OxyPlot;
 
 
-using CustomPlot.ViewModels;
-using CustomPlot.Models;
 using System.Windows.Forms;
 using System.Globalization;
 using System.Collections.ObjectModel;

@@ -14,6 +14,7 @@ using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 using System.Windows.Input;
+using TickStyle = OxyPlot.Axes.TickStyle;
 
 namespace IRIS.ModelView
 {

@@ -62,6 +62,8 @@ namespace Modbus.MemoryMap
         public const ushort REG_AOS_VALUES = 152;
         public const ushort REG_AOS_BP_SETTINGS = 160;
         public const ushort REG_MAXIM = 168;
+        /// <summary>Power quality: outside (0/1), share of bad time in 0.01 %, time of the last record (2, low word first).</summary>
+        public const ushort REG_PQ_STATE = 232;
         /// <summary>Identity block: id, serial number (2), production date of device (2) and of
         /// software (2, seconds since 1970), software revision, Bluetooth software revision.</summary>
         public const ushort REG_IDENT = 256;
@@ -650,6 +652,8 @@ namespace Modbus.MemoryMap
         public float[] GetAOSPrimary() => ReadFloats(REG_AO_PRIMARY, CountAo);
         public int[] GetAosValues() => ReadInts(REG_AOS_VALUES, CountAo);
         public int[] GetAosBpSettings() => ReadInts(REG_AOS_BP_SETTINGS, CountAo);
+
+        public ushort[] GetPowerQualityState() => ReadRegisters(REG_PQ_STATE, 4);
 
         public List<Maximetr> GetMaximetrs()
         {

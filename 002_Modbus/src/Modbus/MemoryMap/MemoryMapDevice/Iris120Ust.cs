@@ -59,6 +59,11 @@ public static partial class MemoryMapDevice
             AddrToUst[300] = new SettingsNew((ushort)(976 + 2), int.MinValue, int.MaxValue, 1, 1) { byteSize = 4, TypeUst = 3 }; // #
             AddrToUst[301] = new SettingsNew((ushort)(976 + 4), int.MinValue, int.MaxValue, 1, 1) { byteSize = 4, TypeUst = 3 }; // #
 
+            // The log switches the shared log views read (PcLogModelView 0x12F, ElModelView 304): on/off.
+            System.Array.Resize(ref AddrToUst, System.Math.Max(AddrToUst.Length, 305));
+            AddrToUst[303] = new SettingsNew(Addr(303), 0, 1, 1, 1) { TypeUst = 1 }; // # counter log on
+            AddrToUst[304] = new SettingsNew(Addr(304), 0, 1, 1, 1) { TypeUst = 1 }; // # event log on
+
             #endregion
         }
 

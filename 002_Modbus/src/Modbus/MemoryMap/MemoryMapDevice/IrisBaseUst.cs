@@ -10,6 +10,18 @@ namespace Modbus.MemoryMap
         public static class IrisBaseUst
         {
             public static int[] FastSettings = IvaUst.FastSettings;
+
+            // The counter log switch PcLogModelView reads (0x101): on/off, at 0x300 + 2 * id as
+            // the other families' settings.
+            private static SettingsNew[] AddrToUst = new SettingsNew[0x102];
+
+            public static SettingsNew GetSetting(int ivaId) {
+                return AddrToUst[ivaId];
+            }
+
+            static IrisBaseUst() {
+                AddrToUst[0x101] = new SettingsNew(0x300 + 2 * 0x101, 0, 1, 1, 1) { TypeUst = 1 }; // # counter log on
+            }
         }
     }
 }

@@ -56,6 +56,10 @@ public static partial class MemoryMapDevice
             AddrToUst[330] = new SettingsNew((ushort)(976 + 2), int.MinValue, int.MaxValue, 1, 1) { byteSize = 4, TypeUst = 3 }; // #
             AddrToUst[331] = new SettingsNew((ushort)(976 + 4), int.MinValue, int.MaxValue, 1, 1) { byteSize = 4, TypeUst = 3 }; // #
 
+            // The counter log switch PcLogModelView reads (0x14D): on/off.
+            System.Array.Resize(ref AddrToUst, System.Math.Max(AddrToUst.Length, 0x14E));
+            AddrToUst[0x14D] = new SettingsNew(Addr(0x14D), 0, 1, 1, 1) { TypeUst = 1 }; // # counter log on
+
             #endregion
         }
 

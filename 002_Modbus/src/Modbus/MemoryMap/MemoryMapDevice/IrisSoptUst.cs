@@ -29,6 +29,13 @@ public static partial class MemoryMapDevice
 
             AddrToUst[16] = new SettingsNew(0x300 + 2 * 16, 0, 65535, 1, 1); // # ModeView
             AddrToUst[17] = new SettingsNew(0x300 + 2 * 17, 1, 65535, 1, 1); // # ViewsEnabled
+
+            // The log settings the shared log views read (MLogModelView 115, 116; ElModelView 218):
+            // the switches on/off, the measurement log's window in minutes up to a day.
+            System.Array.Resize(ref AddrToUst, System.Math.Max(AddrToUst.Length, 219));
+            AddrToUst[115] = new SettingsNew(0x300 + 2 * 115, 0, 1, 1, 1) { TypeUst = 1 }; // # measurement log on
+            AddrToUst[116] = new SettingsNew(0x300 + 2 * 116, 1, 1440, 1, 1) { Dimension = "мин" }; // # its window
+            AddrToUst[218] = new SettingsNew(0x300 + 2 * 218, 0, 1, 1, 1) { TypeUst = 1 }; // # event log on
         }
 
         #endregion

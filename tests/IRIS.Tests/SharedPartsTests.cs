@@ -1,0 +1,152 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Text;
+using IrisDevice;
+using IRIS.Model;
+using IRIS.ModelView;
+using static Modbus.MemoryMap.MemoryMapDevice;
+using Xunit;
+
+namespace IRIS.Tests
+{
+    [Collection("Global state")]
+    public class SharedPartsTests
+    {
+        static readonly DateTime Epoch = new DateTime(1970, 1, 1);
+
+        static TcpSlave Connect(IrisDevice.IrisDevice device)
+        {
+            var slave = new TcpSlave(device, 0);
+            slave.Start();
+            BaseModelView.IsOffline = false;
+            Assert.True(Global.modbusClient.CheckDevice("127.0.0.1:" + slave.Port, 1, 0));
+            Global.modbusClient.SetHandlePort("127.0.0.1:" + slave.Port, 1, 0);
+            return slave;
+        }
+
+        // The pages' log download (Iris120View.DoWork_pclog): open, read in blocks of 241 bytes
+        // after the 5-byte header, close.
+        static byte[] Download(string name)
+        {
+            var mm = Global.modbusClient.GetMemMap();
+            FileInfomations f = mm.OpenFileInf(2, name);
+            byte[] data = new byte[f.sizeFile];
+            for (int i = 0; i < data.Length;)
+            {
+                byte[] res = mm.GetBlockFile(f.id, i, Math.Min(241, data.Length - i));
+                Array.Copy(res, 5, data, i, res.Length - 5);
+                i += res.Length - 5;
+            }
+            mm.CloseFile(f.id, false);
+            return data;
+        }
+
+        static byte[] PcLogFile(params (uint num, DateTime start, uint wp)[] recs)
+        {
+            var w = new BinaryWriter(new MemoryStream());
+            w.Write(2u); w.Write(0xFEEDF00Du);
+            foreach (var r in recs)
+            {
+                w.Write(r.num); w.Write(0u);
+                w.Write((uint)(r.start - Epoch).TotalSeconds); w.Write((uint)(r.start.AddHours(1) - Epoch).TotalSeconds - 1);
+                w.Write(r.wp);
+                for (int j = 1; j < 6; j++) w.Write(0u);
+            }
+            return ((MemoryStream)w.BaseStream).ToArray();
+        }
+
+        static byte[] EventLogFile(params (uint num, DateTime time, byte type, byte[] payload, bool goodCrc)[] recs)
+        {
+            var w = new BinaryWriter(new MemoryStream());
+            w.Write(1u); w.Write(0xFEED0EDAu);
+            foreach (var r in recs)
+            {
+                byte[] rec = new byte[32];
+                BitConverter.GetBytes(r.num).CopyTo(rec, 0);
+                BitConverter.GetBytes((ulong)(r.time - Epoch).TotalMilliseconds).CopyTo(rec, 4);
+                rec[12] = 1; rec[13] = r.type;
+                r.payload.CopyTo(rec, 14);
+                ushort crc = Modbus.Utility.Crc.CRC16(rec, 0, 30);
+                rec[30] = (byte)crc; rec[31] = (byte)(crc >> 8 ^ (r.goodCrc ? 0 : 1));
+                w.Write(rec);
+            }
+            return ((MemoryStream)w.BaseStream).ToArray();
+        }
+
+        // The counter logs and the event log of an IRIS-120 read from the device, as the page does
+        // it, and parsed by their view models: daily counters summed into the shown days, events
+        // newest first, a record with a bad CRC left out.
+        [Fact]
+        public void CounterAndEventLogsDownloadedFromTheDeviceAreParsedIntoRows()
+        {
+            var day = new DateTime(2026, 3, 10);
+            var device = new IrisDevice.IrisDevice(29, 1, 5, 0);
+            device.Files["/s/pclh"] = PcLogFile((1, day.AddHours(9), 1500), (2, day.AddHours(10), 2500));
+            device.Files["/s/pcld"] = PcLogFile(Enumerable.Range(0, 40).Select(i => ((uint)i, day.AddDays(i - 39), (uint)(1000 * i))).ToArray());
+            device.Files["/s/el"] = EventLogFile(
+                (7, day.AddHours(8), (byte)ElRecord.EventType.EL_TYPE_SET_DI, new byte[] { 2, 1 }, true),
+                (8, day.AddHours(9), (byte)ElRecord.EventType.EL_TYPE_POWER_OFF, new byte[0], false),
+                (9, day.AddHours(9), (byte)ElRecord.EventType.EL_TYPE_CHANGE_UST, new byte[] { 5, 0, 0, 0, 42, 0, 0, 0 }, true));
+            using (Connect(device))
+            {
+                var pc = new PcLogModelView(29);
+                pc.pclog_rawData.pclh_raw = Download("/s/pclh");
+                pc.pclog_rawData.pcld_raw = Download("/s/pcld");
+                pc.ParseRawData();
+                Assert.Equal(day, pc.StopDateTime.Date);
+                // The last 31 days: records 9..39, in kW·h.
+                Assert.Equal(Enumerable.Range(9, 31).Sum(), pc.MinMax_Sum, 6);
+                pc.PowerTimeRadioGroup = 0;
+                Assert.Equal(4.0, pc.MinMax_Sum, 6);
+
+                var el = new ElModelView(29) { rawData = Download("/s/el") };
+                el.ParseRawData(new List<string> { "DI1", "DI2", "Ввод" }, null, 29);
+                Assert.Equal(new[] { "Уставка: 5 Значение: 42 (RS-485)", "Дискретный вход №2: 1 (Ввод)" },
+                    el.Records.Select(r => r.Description));
+                Assert.Equal("10.03.2026 08:00:00", el.Records[1].DateTimeStr);
+            }
+        }
+
+        // The event report: ElModelView.Save lays the records out as lines of a FlowDocument that
+        // WPF prints to XPS (WPF does not run here, so the XPS page is written as WPF writes its text:
+        // Glyphs in a moved Canvas); ReportHelper hands the package to XpsConverter, whose PDF holds
+        // the event's line.
+        [Fact]
+        public void EventReportIsWrittenAsPdfHoldingTheEvent()
+        {
+            var rec = new ElModelView.ElRecordView(new ElRecord { datetime = new DateTime(2026, 3, 10, 8, 0, 0),
+                eType = ElRecord.EventType.EL_TYPE_SET_DO, idx = 1, val = 1 }, null, new List<string> { "DO1", "Выключатель" });
+            string line = rec.DateTimeStr + " " + rec.Description;
+            const string ns = "xmlns=\"http://schemas.microsoft.com/xps/2005/06\"";
+            var xps = new MemoryStream();
+            using (var zip = new ZipArchive(xps, ZipArchiveMode.Create, true))
+            {
+                void Part(string name, string xml)
+                {
+                    using (var w = new StreamWriter(zip.CreateEntry(name).Open(), Encoding.UTF8)) w.Write(xml);
+                }
+                Part("FixedDocumentSequence.fdseq", $"<FixedDocumentSequence {ns}><DocumentReference Source=\"/Documents/1/FixedDocument.fdoc\"/></FixedDocumentSequence>");
+                Part("Documents/1/FixedDocument.fdoc", $"<FixedDocument {ns}><PageContent Source=\"Pages/1.fpage\"/></FixedDocument>");
+                Part("Documents/1/Pages/1.fpage", $"<FixedPage Width=\"1056\" Height=\"816\" {ns}><Canvas RenderTransform=\"1,0,0,1,50,50\">"
+                    + $"<Glyphs OriginX=\"0\" OriginY=\"20\" FontRenderingEmSize=\"16\" UnicodeString=\"{line}\"/></Canvas></FixedPage>");
+            }
+            xps.Position = 0;
+            string pdf = Path.GetTempFileName();
+            try
+            {
+                PdfSharp.Xps.XpsConverter.Convert(PdfSharp.Xps.XpsModel.XpsDocument.Open(xps), pdf, 0);
+                using (var doc = UglyToad.PdfPig.PdfDocument.Open(pdf))
+                {
+                    var page = doc.GetPage(1);
+                    Assert.Equal(792, page.Width, 0);
+                    Assert.Equal("10.03.2026 08:00:00 Дискретный выход №1: 1 (Выключатель)",
+                        string.Join(" ", page.GetWords().Select(w => w.Text)));
+                }
+            }
+            finally { File.Delete(pdf); }
+        }
+    }
+}
