@@ -62,6 +62,8 @@ namespace Modbus.MemoryMap
         public const ushort REG_AOS_VALUES = 152;
         public const ushort REG_AOS_BP_SETTINGS = 160;
         public const ushort REG_MAXIM = 168;
+        /// <summary>Power quality: outside (0/1), share of bad time in 0.01 %, time of the last record (2, low word first).</summary>
+        public const ushort REG_PQ_STATE = 232;
         /// <summary>Identity block: id, serial number (2), production date of device (2) and of
         /// software (2, seconds since 1970), software revision, Bluetooth software revision.</summary>
         public const ushort REG_IDENT = 256;
@@ -651,13 +653,20 @@ namespace Modbus.MemoryMap
         public int[] GetAosValues() => ReadInts(REG_AOS_VALUES, CountAo);
         public int[] GetAosBpSettings() => ReadInts(REG_AOS_BP_SETTINGS, CountAo);
 
+        public ushort[] GetPowerQualityState() => ReadRegisters(REG_PQ_STATE, 4);
+
         public virtual List<Maximetr> GetMaximetrs()
         {
-            byte[] data = ReadBytes(REG_MAXIM, CountMaxim * (int)Maximetr.CountByteMaxim / 2);
+            return ReadMaximetrs(REG_MAXIM, CountMaxim);
+        }
+
+        protected List<Maximetr> ReadMaximetrs(ushort addr, int count)
+        {
+            byte[] data = ReadBytes(addr, count * (int)Maximetr.CountByteMaxim / 2);
             if (data == null)
                 return null;
             var list = new List<Maximetr>();
-            for (int i = 0; i < CountMaxim; i++)
+            for (int i = 0; i < count; i++)
                 list.Add(new Maximetr(data, i * (int)Maximetr.CountByteMaxim));
             return list;
         }
@@ -666,6 +675,44 @@ namespace Modbus.MemoryMap
         {
             return WriteRegister(REG_MAXIM_RESET, 1);
         }
+
+        #region Counters, calibration flag and settings read as a group (IRIS-96)
+        /// <summary>Energy counters: active, reactive and apparent, each forward and reverse, 4 registers each.</summary>
+        public const ushort REG_COUNTERS = 232;
+        public const int COUNT_COUNTERS = 6;
+        /// <summary>1 when the calibration takes ADC values rather than measured ones.</summary>
+        public const ushort REG_ADC_FCIC = 115;
+
+        /// <summary>Ids of the voltage thresholds U1..U4, then of the colours U1..U5, in the family's table.</summary>
+        protected virtual int[] VoltageColorIds => new int[0];
+        /// <summary>Ids of the DI bindings: oscillogram start, maximeter reset, DO1..DO3 reset, main DO reset.</summary>
+        protected virtual int[] MaximetersSettingIds => new int[0];
+
+        public int[] GetVoltageColors() => GetUstsCons(VoltageColorIds);
+        public int[] GetMaximetersSetting() => GetUstsCons(MaximetersSettingIds);
+
+        public ulong[] GetCounterPrimary()
+        {
+            byte[] data = ReadBytes(REG_COUNTERS, COUNT_COUNTERS * 4);
+            if (data == null)
+                return null;
+            ulong[] values = new ulong[COUNT_COUNTERS];
+            for (int i = 0; i < COUNT_COUNTERS; i++)
+                values[i] = Convert.GetDDWord(data, i * 8);
+            return values;
+        }
+
+        public bool IsAdcValFCiC()
+        {
+            return ReadRegister(REG_ADC_FCIC) == 1;
+        }
+
+        /// <summary>The measurement an analogue output of the backpack is bound to.</summary>
+        public int GetAosTypeBind(int index)
+        {
+            return ReadRegister((ushort)(REG_AOS_BP_SETTINGS + index)) ?? 0;
+        }
+        #endregion
         #endregion
 
         #region Time
@@ -859,14 +906,8 @@ namespace Modbus.MemoryMap
         // The code gives no address for the blocks below: each has its own span from 0x0E00.
         public const ushort REG_DI_V2 = 0x0E00;
         public const ushort REG_DO_V2 = 0x0E10;
-        /// <summary>Outside the limits (0/1), then the share of bad-quality time in 0.01 %.</summary>
-        public const ushort REG_PQ_STATE = 0x0E20;
         public const ushort REG_KEY_CHANGE_COUNTER = 0x0E22;
         public const ushort REG_VERSION_ETH = 0x0E23;
-        /// <summary>Ten values: oscillogram start, maximeter reset, then the reset of each output module.</summary>
-        public const ushort REG_MAXIM_SETTINGS = 0x0E24;
-        /// <summary>Six energy counters (Wh, 4 registers each): P+, P-, Q+, Q-, S, S2.</summary>
-        public const ushort REG_COUNTERS = 0x0E30;
         /// <summary>Nine vectors, magnitude and angle each, as floats.</summary>
         public const ushort REG_PHASES = 0x0E50;
         public const ushort REG_AI_VALUES = 0x0E80;
@@ -886,27 +927,14 @@ namespace Modbus.MemoryMap
 
         public bool[] GetDIv2(int count) => ReadBits(REG_DI_V2, count);
         public bool[] GetDOv2(int count) => ReadBits(REG_DO_V2, count);
-        public ushort[] GetPowerQualityState() => ReadRegisters(REG_PQ_STATE, 2);
         public float[] ReadPhases() => ReadFloats(REG_PHASES, 18);
         public float[] GetAisValuesFloat() => ReadFloats(REG_AI_VALUES, 8);
-        public int[] GetMaximetersSetting() => ReadInts(REG_MAXIM_SETTINGS, 10);
         public EthBpInfo GetEthDiag2() => GetEthDiag(REG_ETH2_DIAG);
 
         public string GetVersionEth()
         {
             ushort? rev = ReadRegister(REG_VERSION_ETH);
             return rev == null ? null : VersionText(rev.Value);
-        }
-
-        public ulong[] GetCounterPrimary()
-        {
-            byte[] data = ReadBytes(REG_COUNTERS, 24);
-            if (data == null)
-                return null;
-            ulong[] values = new ulong[6];
-            for (int i = 0; i < values.Length; i++)
-                values[i] = Convert.GetDDWord(data, i * 8);
-            return values;
         }
 
         /// <summary>Counts the changes of the flexible-logic switch; bit 8 is its position (1 = on).</summary>

@@ -32,6 +32,9 @@ namespace Modbus.MemoryMap
 
             protected override SettingsNew[] UstTable => IrisDinUst.GetSettings();
 
+            /// <summary>The DI bindings: oscillogram start, maximeter reset, then the reset of output modules 1..8.</summary>
+            protected override int[] MaximetersSettingIds => new[] { 96, 97, 98, 99, 100, 101, 102, 103, 104, 105 };
+
             /// <summary>Only the quick settings, indexed by id, as the device search picks them.</summary>
             public override int[] GetFastSettings(ref IrisTransport.ITransport transport, uint addrMb)
             {
@@ -54,13 +57,7 @@ namespace Modbus.MemoryMap
 
             public override List<Maximetr> GetMaximetrs()
             {
-                byte[] data = ReadBytes(REG_DIN_MAXIM, COUNT_DIN_MAXIM * (int)Maximetr.CountByteMaxim / 2);
-                if (data == null)
-                    return null;
-                var list = new List<Maximetr>();
-                for (int i = 0; i < COUNT_DIN_MAXIM; i++)
-                    list.Add(new Maximetr(data, i * (int)Maximetr.CountByteMaxim));
-                return list;
+                return ReadMaximetrs(REG_DIN_MAXIM, COUNT_DIN_MAXIM);
             }
 
             /// <summary>The protection bits of all modules; cosFiBlock is the cos φ block reason read with them.</summary>
