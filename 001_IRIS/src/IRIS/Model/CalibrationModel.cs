@@ -95,10 +95,10 @@ namespace IRIS.Model
                 leftGran_ = value;
                 if(IdxChan != 6)
                 {
-                    Global.modbusClient.GetMemMap((DeviceId)(-1)).SetLeftGranRange((int)IdxChan, (int)IdxRange, leftGran_);
+                    Global.modbusClient.GetMemMap(unchecked((DeviceId)(-1))).SetLeftGranRange((int)IdxChan, (int)IdxRange, leftGran_);
                 } else
                 {
-                    Global.modbusClient.GetMemMap((DeviceId)(-1)).SetLeftGranRangeCos((int)IdxRange, leftGran_);
+                    Global.modbusClient.GetMemMap(unchecked((DeviceId)(-1))).SetLeftGranRangeCos((int)IdxRange, leftGran_);
                 }
                 NotifyPropertyChangedNew("LeftGranView");
             }
@@ -115,7 +115,7 @@ namespace IRIS.Model
                 koefK_ = value;
                 // Unlike the boundary and B, K has no separate path for channel 6, so channel 6
                 // also goes through SetKoefKRange.
-                Global.modbusClient.GetMemMap((DeviceId)(-1)).SetKoefKRange((int)IdxChan, (int)IdxRange, koefK_);
+                Global.modbusClient.GetMemMap(unchecked((DeviceId)(-1))).SetKoefKRange((int)IdxChan, (int)IdxRange, koefK_);
                 NotifyPropertyChangedNew("KoefKView");
             }
         }
@@ -179,11 +179,11 @@ namespace IRIS.Model
 
                 if (IdxChan != 6)
                 {
-                    Global.modbusClient.GetMemMap((DeviceId)(-1)).SetKoefBRange((int)IdxChan, (int)IdxRange, koefB_);
+                    Global.modbusClient.GetMemMap(unchecked((DeviceId)(-1))).SetKoefBRange((int)IdxChan, (int)IdxRange, koefB_);
                 }
                 else
                 {
-                    Global.modbusClient.GetMemMap((DeviceId)(-1)).SetKoefBRangeCos((int)IdxRange, koefB_);
+                    Global.modbusClient.GetMemMap(unchecked((DeviceId)(-1))).SetKoefBRangeCos((int)IdxRange, koefB_);
                 }
                 NotifyPropertyChangedNew("KoefBView");
             }
@@ -469,7 +469,7 @@ namespace IRIS.Model
             set
             {
                 offsetKoef_ = value;
-                Global.modbusClient.GetMemMap((DeviceId)(-1)).SetKoef((int)IdxChan, offsetKoef_);
+                Global.modbusClient.GetMemMap(unchecked((DeviceId)(-1))).SetKoef((int)IdxChan, offsetKoef_);
                 NotifyPropertyChangedNew("OffsetKoefView");
             }
         }
@@ -484,7 +484,7 @@ namespace IRIS.Model
             set
             {
                 offsetKoefT_ = value;
-                Global.modbusClient.GetMemMap((DeviceId)(-1)).SetKoefT((int)IdxChan, offsetKoefT_);
+                Global.modbusClient.GetMemMap(unchecked((DeviceId)(-1))).SetKoefT((int)IdxChan, offsetKoefT_);
                 NotifyPropertyChangedNew("OffsetKoefTView");
             }
         }
@@ -501,7 +501,7 @@ namespace IRIS.Model
                 ku1_ = value;
                 NotifyPropertyChangedNew("Ku1View");
                 // The 0 passed as the last argument here is the same on every call.
-                Global.modbusClient.GetMemMap((DeviceId)(-1)).SetKoefGarmonic((int)IdxChan, ku1_, 0);
+                Global.modbusClient.GetMemMap(unchecked((DeviceId)(-1))).SetKoefGarmonic((int)IdxChan, ku1_, 0);
             }
         }
 
@@ -515,7 +515,7 @@ namespace IRIS.Model
             {
                 kuT_ = value;
                 NotifyPropertyChangedNew("KuTView");
-                Global.modbusClient.GetMemMap((DeviceId)(-1)).SetKoefTransformT((int)IdxChan, kuT_);
+                Global.modbusClient.GetMemMap(unchecked((DeviceId)(-1))).SetKoefTransformT((int)IdxChan, kuT_);
             }
         }
 

@@ -12,7 +12,6 @@ using System.Threading;
 using Modbus.MemoryMap;
 using Modbus.ModbusClient;
 using IRIS.Utilites;
-using IRIS.Services;
 using System.Windows.Forms;
 
 
@@ -170,7 +169,7 @@ namespace IRIS.ModelView
         public M7_CalibrModelView()
         {
             UInt16 id = 28;
-            Modbus.MemoryMap.MemoryMapDevice.Settings settings = Modbus.MemoryMap.MemoryMapDevice.IvaUst.GetSetting(id);
+            Modbus.MemoryMap.MemoryMapDevice.SettingsNew settings = Modbus.MemoryMap.MemoryMapDevice.IvaUst.GetSetting(id);
             Tcomp_ = new ModelSetting(id, settings.Min, settings.Max, settings.Step, settings.Divider, false, "", 0);
 
             id = 29;

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Text;
 using static Modbus.MemoryMap.MemoryMapDevice;
 using Convert = Modbus.Utility.Convert;
+using Modbus.ModbusClient.MemoryMapDevice;
 
 namespace Modbus.MemoryMap
 {
@@ -570,6 +571,22 @@ namespace Modbus.MemoryMap
             return r == null || r.Length < 5 ? null : r;
         }
 
+        /// <summary>The whole of an opened file, read in blocks of 241 bytes as the pages read theirs; null if a block fails.</summary>
+        public byte[] GetFile(FileInfomations f)
+        {
+            byte[] data = new byte[f.sizeFile];
+            for (int i = 0; i < data.Length;)
+            {
+                byte[] res = GetBlockFile(f.id, i, Math.Min(241, data.Length - i));
+                if (res == null || res.Length <= 5)
+                    return null;
+                Array.Copy(res, 5, data, i, res.Length - 5);
+                i += res.Length - 5;
+            }
+            CloseFile(f.id);
+            return data;
+        }
+
         public bool CloseFile(byte id, bool isRepeat = true)
         {
             return FileRequest(new byte[] { FILE_CLOSE, id }, isRepeat) != null;
@@ -624,6 +641,91 @@ namespace Modbus.MemoryMap
         {
             return (ReadRegister(REG_OSC_DURATION) ?? 0) / 1000.0;
         }
+        #endregion
+
+        #region Calibration
+        /// <summary>
+        /// The calibration table (M7_CalibrModelView, CalibrationModel), in floats of two registers:
+        /// for each of the 6 channels OffsetAdc, Ku1, OffsetAdcT, KuT, Ku2_20, then 20 ranges of
+        /// (LeftGran, KoefK, KoefB); the cos table's 30 ranges alike; for each channel the live
+        /// ADC data: constant, min, max, then 20 harmonics of (value, angle). Commands: the value
+        /// type (1 ADC codes, 0 secondary values), refresh the live data, save to flash, restore
+        /// the factory table.
+        /// </summary>
+        public const ushort REG_CALIBR_ADC_VAL = 236, REG_CALIBR_REFRESH = 237, REG_CALIBR_SAVE = 238, REG_CALIBR_FACTORY = 239;
+        public const ushort REG_CALIBR_TABLE = 0x3000, REG_CALIBR_COS = 0x3400, REG_CALIBR_DATA = 0x3600;
+        public const int CalibrChannels = 6, CalibrRanges = 20, CalibrRangesCos = 30, CalibrHarmonics = 20;
+        private const int CalibrChanFloats = 5 + 3 * CalibrRanges, CalibrDataFloats = 3 + 2 * CalibrHarmonics;
+
+        private bool WriteFloat(int addr, float value)
+        {
+            int v = BitConverter.ToInt32(BitConverter.GetBytes(value), 0);
+            return WriteRegisters((ushort)addr, new[] { (ushort)(v >> 16), (ushort)v });
+        }
+
+        private static int ChanFloat(int chan, int idx) => REG_CALIBR_TABLE + 2 * (chan * CalibrChanFloats + idx);
+
+        public bool SetKoef(int chan, float value) => WriteFloat(ChanFloat(chan, 0), value);
+        public bool SetKoefGarmonic(int chan, float value, int garmonic) => WriteFloat(ChanFloat(chan, garmonic == 0 ? 1 : 4), value);
+        public bool SetKoefT(int chan, float value) => WriteFloat(ChanFloat(chan, 2), value);
+        public bool SetKoefTransformT(int chan, float value) => WriteFloat(ChanFloat(chan, 3), value);
+        public bool SetLeftGranRange(int chan, int range, float value) => WriteFloat(ChanFloat(chan, 5 + 3 * range), value);
+        public bool SetKoefKRange(int chan, int range, float value) => WriteFloat(ChanFloat(chan, 6 + 3 * range), value);
+        public bool SetKoefBRange(int chan, int range, float value) => WriteFloat(ChanFloat(chan, 7 + 3 * range), value);
+        public bool SetLeftGranRangeCos(int range, float value) => WriteFloat(REG_CALIBR_COS + 6 * range, value);
+        public bool SetKoefBRangeCos(int range, float value) => WriteFloat(REG_CALIBR_COS + 6 * range + 4, value);
+
+        private static RangeCalibrSetting[] Ranges(float[] f, int start, int count)
+        {
+            var r = new RangeCalibrSetting[count];
+            for (int i = 0; i < count; i++)
+                r[i] = new RangeCalibrSetting(f[start + 3 * i], f[start + 3 * i + 1], f[start + 3 * i + 2]);
+            return r;
+        }
+
+        public AdcChanelsSettings[] GetAdcChanelsSettings()
+        {
+            float[] f = ReadFloats(REG_CALIBR_TABLE, CalibrChannels * CalibrChanFloats);
+            if (f == null)
+                return null;
+            var list = new AdcChanelsSettings[CalibrChannels];
+            for (int c = 0; c < CalibrChannels; c++)
+            {
+                int b = c * CalibrChanFloats;
+                list[c] = new AdcChanelsSettings(f[b], f[b + 1], f[b + 4], CalibrRanges) { OffsetAdcT = f[b + 2], KuT = f[b + 3] };
+                list[c].Ranges = Ranges(f, b + 5, CalibrRanges);
+            }
+            return list;
+        }
+
+        public AdcChanelsSettings GetAdcChanelsSettingsCos()
+        {
+            float[] f = ReadFloats(REG_CALIBR_COS, 3 * CalibrRangesCos);
+            return f == null ? null : new AdcChanelsSettings(CalibrRangesCos) { Ranges = Ranges(f, 0, CalibrRangesCos) };
+        }
+
+        public AdcChanelsData[] GetAdcChanelsData()
+        {
+            float[] f = ReadFloats(REG_CALIBR_DATA, CalibrChannels * CalibrDataFloats);
+            if (f == null)
+                return null;
+            var list = new AdcChanelsData[CalibrChannels];
+            for (int c = 0; c < CalibrChannels; c++)
+            {
+                int b = c * CalibrDataFloats;
+                var g = new Garmonica[CalibrHarmonics];
+                for (int k = 0; k < CalibrHarmonics; k++)
+                    g[k] = new Garmonica(f[b + 3 + 2 * k], f[b + 4 + 2 * k]);
+                list[c] = new AdcChanelsData(f[b], g, f[b + 1], f[b + 2]);
+            }
+            return list;
+        }
+
+        public bool get4toto() => WriteRegister(REG_CALIBR_REFRESH, 1);
+        public bool IsAdcValFCiC() => (ReadRegister(REG_CALIBR_ADC_VAL) ?? 0) != 0;
+        public bool SetTypeValueFCiC(bool isAdc) => WriteRegister(REG_CALIBR_ADC_VAL, isAdc ? 1 : 0);
+        public bool SaveTableCalibr() => WriteRegister(REG_CALIBR_SAVE, 1);
+        public bool RecoveryFactoryTableCalibr() => WriteRegister(REG_CALIBR_FACTORY, 1);
         #endregion
 
         #region DI, DO, PO, AO

@@ -57,6 +57,13 @@ public static partial class MemoryMapDevice
             AddrToUst[168] = new SettingsNew((ushort)(976 + 2), int.MinValue, int.MaxValue, 1, 1) { byteSize = 4, TypeUst = 3 }; // #
             AddrToUst[169] = new SettingsNew((ushort)(976 + 4), int.MinValue, int.MaxValue, 1, 1) { byteSize = 4, TypeUst = 3 }; // #
 
+            // The temperature coefficients the calibration view reads (M7_CalibrModelView 28..31):
+            // the code gives no range, so one register's.
+            AddrToUst[28] = new SettingsNew(Addr(28), 0, 65535, 1, 1); // # Tcomp
+            AddrToUst[29] = new SettingsNew(Addr(29), 0, 65535, 1, 1); // # Sec_sign
+            AddrToUst[30] = new SettingsNew(Addr(30), 0, 65535, 1, 1); // # ADCcomp
+            AddrToUst[31] = new SettingsNew(Addr(31), 0, 65535, 1, 1); // # Pcomp
+
             #endregion
         }
 
