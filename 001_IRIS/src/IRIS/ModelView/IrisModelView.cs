@@ -1,9 +1,7 @@
 using IRIS.Model;
-using IRIS.ModelsClasses;
 using Microsoft.Win32;
 using Modbus.MemoryMap;
 using MemoryMapDevice = Modbus.MemoryMap.MemoryMapDevice;
-using PdfSharp.Xps;
 using System;
 using System.IO;
 using System.IO.Compression;
@@ -21,9 +19,6 @@ using System.Windows.Media.Effects;
 using System.Windows.Threading;
 using System.Xml;
 using System.Xml.Serialization;
-using ToggleAnimation;
-using TT.ValCh;
-using ModbusLib.SettingsMB60870;
 using System.Runtime.Remoting.Messaging;
 using System.Windows.Documents.DocumentStructures;
 using System.Runtime.CompilerServices;
@@ -32,18 +27,12 @@ using System.Windows.Interop;
 using System.Windows.Forms;
 using System.Windows.Media.TextFormatting;
 using Ionic.Zip;
-using ModbusLib;
-using ModbusLib.SettingsMB104;
-using TT.Dialogs;
 using System.Windows.Media.Media3D;
 using Modbus.ModbusClientNS;
 
 using OxyPlot;
 using OxyPlot.Wpf;
-using IRIS.View.Modebus;
 using IrisTransport;
-using IRIS.View;
-using IRIS.ViewLib;
 
 namespace IRIS.ModelView
 {
@@ -1276,7 +1265,7 @@ namespace IRIS.ModelView
 			// The settings are read before the dialog opens. Each Setting element pairs the
 			// metadata entry i with ust[i], so settings must not be longer than ust.
 			Int32[] ust = Global.IsNewVer105 ? Global.modbusClient.GetMemMap().GetSettingsNew1064() : Global.modbusClient.GetMemMap().GetSettings();
-			MemoryMapDevice.Settings[] settings = MemoryMapDevice.IvaUst.GetSettings();
+			MemoryMapDevice.SettingsNew[] settings = MemoryMapDevice.IvaUst.GetSettings();
 			string fileName = "Settings";
 			// A failed read returns false. Cancelling the dialog returns true, the same as a good
 			// save.

@@ -32,7 +32,7 @@ namespace IRIS.ModelView
         /// </summary>
         public M8_ServicesData()
         {
-            Devices.Settings ds;
+            Devices.SettingsNew ds;
             int addr;
 
 
@@ -97,7 +97,7 @@ namespace IRIS.ModelView
                 NotifyPropertyChangedNew("SerialNumView");
                 // The memory map is looked up on each write, so it must already exist for the main
                 // device when the user edits the field.
-                var mm104 = Global.modbusClient.GetMemMap(ModbusClientNS.DeviceId.UNKNOWN);
+                var mm104 = Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.UNKNOWN);
                 mm104.SetSerialNum(SerialNum_);
             }
 
@@ -129,7 +129,7 @@ namespace IRIS.ModelView
                 if (value == DateProduction_) return;
                 DateProduction_ = value;
                 NotifyPropertyChangedNew("DateProductionView");
-                var mm104 = Global.modbusClient.GetMemMap(ModbusClientNS.DeviceId.UNKNOWN);
+                var mm104 = Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.UNKNOWN);
                 mm104.SetDateTimeProductionDevice(DateProduction_);
             }
         }
@@ -252,7 +252,7 @@ namespace IRIS.ModelView
             get { return BlName_; }
             set
             {
-                byte? acces = Global.modbusClient.GetMemMap(ModbusClientNS.DeviceId.UNKNOWN).GetAccess();
+                byte? acces = Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.UNKNOWN).GetAccess();
 
                 // With no access level, or a level of zero or below, the device is not written
                 // until authorization succeeds; the check is skipped when access is already
@@ -275,7 +275,7 @@ namespace IRIS.ModelView
                 // The field is updated before the device write, so the view shows the new name
                 // even if the write fails.
                 BlName_ = value;
-                var mm104 = Global.modbusClient.GetMemMap(ModbusClientNS.DeviceId.UNKNOWN);
+                var mm104 = Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.UNKNOWN);
                 mm104.SetBluetothName(BlName_);
                 NotifyPropertyChanged("BlName");
             }
@@ -309,7 +309,7 @@ namespace IRIS.ModelView
         /// </summary>
         public M6_CommunModelView()
         {
-            Devices.Settings ds;
+            Devices.SettingsNew ds;
             int addr;
             #region md
             addr = 103;

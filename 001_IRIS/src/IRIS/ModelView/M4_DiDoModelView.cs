@@ -41,7 +41,7 @@ namespace IRIS.ModelView
 
             int id_val = 70;
 
-            MemoryMapDevice.Settings temp_settings = MemoryMapDevice.IvaUst.GetSetting(id_val);
+            MemoryMapDevice.SettingsNew temp_settings = MemoryMapDevice.IvaUst.GetSetting(id_val);
             DiLogic_ = new Model.ModelSetting(id_val, temp_settings.Min, temp_settings.Max, temp_settings.Step, temp_settings.Divider, false, "", 0);
             id_val = 60;
             temp_settings = MemoryMapDevice.IvaUst.GetSetting(id_val);
@@ -93,7 +93,7 @@ namespace IRIS.ModelView
             }
 
             int id_val = 71;
-            MemoryMapDevice.Settings temp_settings = MemoryMapDevice.IvaUst.GetSetting(id_val);
+            MemoryMapDevice.SettingsNew temp_settings = MemoryMapDevice.IvaUst.GetSetting(id_val);
             // NumBitPo is cast to MemoryMapDevice.IdPo in UpdateData and UpdateSettings. Each
             // value must therefore match the device's bit number for that element, and no two
             // elements may share one.
@@ -302,7 +302,7 @@ namespace IRIS.ModelView
                 id_val = 163;
                 temp_settings = MemoryMapDevice.IvaUst.GetSetting(id_val);
                 int id_val1 = 164;
-                MemoryMapDevice.Settings temp_settings1 = MemoryMapDevice.IvaUst.GetSetting(id_val1);
+                MemoryMapDevice.SettingsNew temp_settings1 = MemoryMapDevice.IvaUst.GetSetting(id_val1);
                 PoDo.Add(new Model.M4_PoSign()
                 {
                     DopSettings = new ObservableCollection<Model.ModelSetting>() {
@@ -327,7 +327,7 @@ namespace IRIS.ModelView
                 id_val1 = 159;
                 // The second DopSettings entry here is the dead zone, as a percentage of the
                 // device rating. Only the first entry is the pickup threshold.
-                MemoryMapDevice.Settings temp_settings2 = MemoryMapDevice.IvaUst.GetSetting(id_val1);
+                MemoryMapDevice.SettingsNew temp_settings2 = MemoryMapDevice.IvaUst.GetSetting(id_val1);
                 PoDo.Add(new Model.M4_PoSign()
                 {
                     DopSettings = new ObservableCollection<Model.ModelSetting>() {

@@ -13,9 +13,6 @@ using static Modbus.MemoryMap.MemoryMapDevice;
 using System.Windows.Media.Media3D;
 using System.Collections.ObjectModel;
 using IRIS.ModelView;
-using IRIS.EmergLogsModelView;
-using static NLog.LayoutRenderers.Wrappers.ReplaceRenderer;
-using IRIS.EmergLogsModelView.Emerg;
 
 namespace IRIS.ModelView
 {
@@ -54,7 +51,7 @@ namespace IRIS.ModelView
             // Each setting is built from the limits the memory map gives for its id. The id
             // decides which device register the setting edits.
             int id = 34;
-            MemoryMapDevice.Settings settings = Modbus.MemoryMap.MemoryMapDevice.IvaUst.GetSetting(id);
+            MemoryMapDevice.SettingsNew settings = Modbus.MemoryMap.MemoryMapDevice.IvaUst.GetSetting(id);
             oscD_ =  new ModelSetting(id, settings.Min, settings.Max, settings.Step, settings.Divider);
             id = 37;
             settings = Modbus.MemoryMap.MemoryMapDevice.IvaUst.GetSetting(id);
@@ -89,7 +86,7 @@ namespace IRIS.ModelView
             }
 
             int id = 85;
-            MemoryMapDevice.Settings settings = Modbus.MemoryMap.MemoryMapDevice.IvaUst.GetSetting(id);
+            MemoryMapDevice.SettingsNew settings = Modbus.MemoryMap.MemoryMapDevice.IvaUst.GetSetting(id);
             // Every trigger shares PoFlagsOsc as its enable-flag setting and uses its NumBitPo as
             // the bit in that setting and in the state array read by Update.
             PoOsc.Add(new M4_PoSign()
@@ -282,7 +279,7 @@ namespace IRIS.ModelView
                 id = 165;
                 settings = Modbus.MemoryMap.MemoryMapDevice.IvaUst.GetSetting(id);
                 int id2 = 166;
-                MemoryMapDevice.Settings settings2 = Modbus.MemoryMap.MemoryMapDevice.IvaUst.GetSetting(id2);
+                MemoryMapDevice.SettingsNew settings2 = Modbus.MemoryMap.MemoryMapDevice.IvaUst.GetSetting(id2);
 
                 // This trigger has separate pickup and reset thresholds in DopSettings instead of
                 // a single GranSignPo. Its tip requires pickup to be below reset.
@@ -601,19 +598,19 @@ namespace IRIS.ModelView
                     case MemoryMapDevice.IdPo.ImaxOcs: 
                         // With three currents connected the largest of A, B and C is shown.
                         // Otherwise B is left out, for example A=4.1, C=3.9 shows 4.1.
-                        PoOsc[i].CurValueSign= isModify2? Math.Max(Math.Max(valMP[(int)MemoryMapDevice.ACVelMP1.IA1Cur], valMP[(int)MemoryMapDevice.ACVelMP1.IB1Cur]), 
-                            valMP[(int)MemoryMapDevice.ACVelMP1.IC1Cur]) : 
-                            Math.Max(valMP[(int)MemoryMapDevice.ACVelMP1.IA1Cur], valMP[(int)MemoryMapDevice.ACVelMP1.IC1Cur]);
+                        PoOsc[i].CurValueSign= isModify2? Math.Max(Math.Max(valMP[(int)MemoryMapDevice.IdReadSign.IA1Cur], valMP[(int)MemoryMapDevice.IdReadSign.IB1Cur]), 
+                            valMP[(int)MemoryMapDevice.IdReadSign.IC1Cur]) : 
+                            Math.Max(valMP[(int)MemoryMapDevice.IdReadSign.IA1Cur], valMP[(int)MemoryMapDevice.IdReadSign.IC1Cur]);
                         break;
                     case MemoryMapDevice.IdPo.IminOsc:
                         // Imin shows the largest connected phase current as well, because it fires
                         // only when every connected phase is below the threshold.
-                        PoOsc[i].CurValueSign = isModify2 ? Math.Max(Math.Max(valMP[(int)MemoryMapDevice.ACVelMP1.IA1Cur], valMP[(int)MemoryMapDevice.ACVelMP1.IB1Cur]), 
-                            valMP[(int)MemoryMapDevice.ACVelMP1.IC1Cur]) : 
-                            Math.Max(valMP[(int)MemoryMapDevice.ACVelMP1.IA1Cur], valMP[(int)MemoryMapDevice.ACVelMP1.IC1Cur]);
+                        PoOsc[i].CurValueSign = isModify2 ? Math.Max(Math.Max(valMP[(int)MemoryMapDevice.IdReadSign.IA1Cur], valMP[(int)MemoryMapDevice.IdReadSign.IB1Cur]), 
+                            valMP[(int)MemoryMapDevice.IdReadSign.IC1Cur]) : 
+                            Math.Max(valMP[(int)MemoryMapDevice.IdReadSign.IA1Cur], valMP[(int)MemoryMapDevice.IdReadSign.IC1Cur]);
                         break;
                     case MemoryMapDevice.IdPo.I0Ocs:
-                        PoOsc[i].CurValueSign = valMP[(int)MemoryMapDevice.ACVelMP1.I01Cur];
+                        PoOsc[i].CurValueSign = valMP[(int)MemoryMapDevice.IdReadSign.I01Cur];
                         // The zero-sequence current trigger is shown only when all three phase
                         // currents are connected.
                         if (!isModify2)
@@ -628,48 +625,48 @@ namespace IRIS.ModelView
                     case MemoryMapDevice.IdPo.UmaxOcs:
                         // With phase voltages connected the largest of UA, UB and UC is shown.
                         // Otherwise the larger of UAB and UBC is shown.
-                        PoOsc[i].CurValueSign = isModify1? Math.Max(Math.Max(valMP[(int)MemoryMapDevice.ACVelMP1.UA1Cur], valMP[(int)MemoryMapDevice.ACVelMP1.UB1Cur]), 
-                            valMP[(int)MemoryMapDevice.ACVelMP1.UC1Cur]) : 
-                            Math.Max(valMP[(int)MemoryMapDevice.ACVelMP1.UAB1Cur], valMP[(int)MemoryMapDevice.ACVelMP1.UBC1Cur]);
+                        PoOsc[i].CurValueSign = isModify1? Math.Max(Math.Max(valMP[(int)MemoryMapDevice.IdReadSign.UA1Cur], valMP[(int)MemoryMapDevice.IdReadSign.UB1Cur]), 
+                            valMP[(int)MemoryMapDevice.IdReadSign.UC1Cur]) : 
+                            Math.Max(valMP[(int)MemoryMapDevice.IdReadSign.UAB1Cur], valMP[(int)MemoryMapDevice.IdReadSign.UBC1Cur]);
                         break;
                     case MemoryMapDevice.IdPo.UminOcs:
                         // Umin shows the largest voltage because it fires only when every
                         // connected voltage is below the threshold.
-                        PoOsc[i].CurValueSign = isModify1? Math.Max(Math.Max(valMP[(int)MemoryMapDevice.ACVelMP1.UA1Cur], valMP[(int)MemoryMapDevice.ACVelMP1.UB1Cur]), 
-                            valMP[(int)MemoryMapDevice.ACVelMP1.UC1Cur]) : Math.Max(valMP[(int)MemoryMapDevice.ACVelMP1.UAB1Cur], 
-                            valMP[(int)MemoryMapDevice.ACVelMP1.UBC1Cur]);
+                        PoOsc[i].CurValueSign = isModify1? Math.Max(Math.Max(valMP[(int)MemoryMapDevice.IdReadSign.UA1Cur], valMP[(int)MemoryMapDevice.IdReadSign.UB1Cur]), 
+                            valMP[(int)MemoryMapDevice.IdReadSign.UC1Cur]) : Math.Max(valMP[(int)MemoryMapDevice.IdReadSign.UAB1Cur], 
+                            valMP[(int)MemoryMapDevice.IdReadSign.UBC1Cur]);
                         break;
                     case MemoryMapDevice.IdPo.U0Ocs:
-                        PoOsc[i].CurValueSign = valMP[(int)MemoryMapDevice.ACVelMP1.U01Cur];
+                        PoOsc[i].CurValueSign = valMP[(int)MemoryMapDevice.IdReadSign.U01Cur];
                         break;
                     case MemoryMapDevice.IdPo.I2Ocs:
-                        PoOsc[i].CurValueSign = valMP[(int)MemoryMapDevice.ACVelMP1.I21Cur];
+                        PoOsc[i].CurValueSign = valMP[(int)MemoryMapDevice.IdReadSign.I21Cur];
                         break;
                     case MemoryMapDevice.IdPo.U2Ocs:
-                        PoOsc[i].CurValueSign = valMP[(int)MemoryMapDevice.ACVelMP1.U21Cur];
+                        PoOsc[i].CurValueSign = valMP[(int)MemoryMapDevice.IdReadSign.U21Cur];
                         break;
                     case MemoryMapDevice.IdPo.PMAXOsc:
-                        PoOsc[i].CurValueSign = valMP[(int)MemoryMapDevice.ACVelMP1.Pin];
+                        PoOsc[i].CurValueSign = valMP[(int)MemoryMapDevice.IdReadSign.Pin];
                         break;
                     case MemoryMapDevice.IdPo.PMINOsc:
-                        PoOsc[i].CurValueSign = valMP[(int)MemoryMapDevice.ACVelMP1.Pin];
+                        PoOsc[i].CurValueSign = valMP[(int)MemoryMapDevice.IdReadSign.Pin];
                         break;
                     case MemoryMapDevice.IdPo.QMAXOsc:
-                        PoOsc[i].CurValueSign = valMP[(int)MemoryMapDevice.ACVelMP1.Qin];
+                        PoOsc[i].CurValueSign = valMP[(int)MemoryMapDevice.IdReadSign.Qin];
                         break;
                     case MemoryMapDevice.IdPo.QMINOsc:
-                        PoOsc[i].CurValueSign = valMP[(int)MemoryMapDevice.ACVelMP1.Qin];
+                        PoOsc[i].CurValueSign = valMP[(int)MemoryMapDevice.IdReadSign.Qin];
                         break;
                     case MemoryMapDevice.IdPo.SMAXOsc:
-                        PoOsc[i].CurValueSign = valMP[(int)MemoryMapDevice.ACVelMP1.Sin];
+                        PoOsc[i].CurValueSign = valMP[(int)MemoryMapDevice.IdReadSign.Sin];
                         break;
                     case MemoryMapDevice.IdPo.SMINOsc:
-                        PoOsc[i].CurValueSign = valMP[(int)MemoryMapDevice.ACVelMP1.Sin];
+                        PoOsc[i].CurValueSign = valMP[(int)MemoryMapDevice.IdReadSign.Sin];
                         break;
                     case MemoryMapDevice.IdPo.COSosd:
                         // The power factor trigger compares the modulus, so the sign of cos φ is
                         // dropped here to match its "|COSmin|" label.
-                        PoOsc[i].CurValueSign = Math.Abs(valMP[(int)MemoryMapDevice.ACVelMP1.COSFi]);
+                        PoOsc[i].CurValueSign = Math.Abs(valMP[(int)MemoryMapDevice.IdReadSign.COSFi]);
                         break;
                 }
                 // The on/off state of each trigger comes from the device bit array at the
@@ -683,16 +680,16 @@ namespace IRIS.ModelView
                 switch ((MemoryMapDevice.IdPo)PoOscPrimary[i].NumBitPo)
                 {
                     case MemoryMapDevice.IdPo.ImaxOcs:
-                        PoOscPrimary[i].CurValueSign = isModify2 ? Math.Max(Math.Max(valAP[(int)MemoryMapDevice.ACVelMP1.IA1Cur], valAP[(int)MemoryMapDevice.ACVelMP1.IB1Cur]), 
-                            valAP[(int)MemoryMapDevice.ACVelMP1.IC1Cur]) : 
-                            Math.Max(valAP[(int)MemoryMapDevice.ACVelMP1.IA1Cur], valAP[(int)MemoryMapDevice.ACVelMP1.IC1Cur]);
+                        PoOscPrimary[i].CurValueSign = isModify2 ? Math.Max(Math.Max(valAP[(int)MemoryMapDevice.IdReadSign.IA1Cur], valAP[(int)MemoryMapDevice.IdReadSign.IB1Cur]), 
+                            valAP[(int)MemoryMapDevice.IdReadSign.IC1Cur]) : 
+                            Math.Max(valAP[(int)MemoryMapDevice.IdReadSign.IA1Cur], valAP[(int)MemoryMapDevice.IdReadSign.IC1Cur]);
                         break;
                     case MemoryMapDevice.IdPo.IminOsc:
-                        PoOscPrimary[i].CurValueSign = isModify2 ? Math.Max(Math.Max(valAP[(int)MemoryMapDevice.ACVelMP1.IA1Cur], valAP[(int)MemoryMapDevice.ACVelMP1.IB1Cur]), valAP[(int)MemoryMapDevice.ACVelMP1.IC1Cur]) : 
-                            Math.Max(valAP[(int)MemoryMapDevice.ACVelMP1.IA1Cur], valAP[(int)MemoryMapDevice.ACVelMP1.IC1Cur]);
+                        PoOscPrimary[i].CurValueSign = isModify2 ? Math.Max(Math.Max(valAP[(int)MemoryMapDevice.IdReadSign.IA1Cur], valAP[(int)MemoryMapDevice.IdReadSign.IB1Cur]), valAP[(int)MemoryMapDevice.IdReadSign.IC1Cur]) : 
+                            Math.Max(valAP[(int)MemoryMapDevice.IdReadSign.IA1Cur], valAP[(int)MemoryMapDevice.IdReadSign.IC1Cur]);
                         break;
                     case MemoryMapDevice.IdPo.I0Ocs:
-                        PoOscPrimary[i].CurValueSign = valAP[(int)MemoryMapDevice.ACVelMP1.I01Cur];
+                        PoOscPrimary[i].CurValueSign = valAP[(int)MemoryMapDevice.IdReadSign.I01Cur];
                         if (!isModify2)
                         {
                             PoOscPrimary[i].IsVisible = false;
@@ -703,45 +700,45 @@ namespace IRIS.ModelView
                         }
                         break;
                     case MemoryMapDevice.IdPo.UmaxOcs:
-                        PoOscPrimary[i].CurValueSign = isModify1 ? Math.Max(Math.Max(valAP[(int)MemoryMapDevice.ACVelMP1.UA1Cur], valAP[(int)MemoryMapDevice.ACVelMP1.UB1Cur]),
-                            valAP[(int)MemoryMapDevice.ACVelMP1.UC1Cur]) : 
-                            Math.Max(valAP[(int)MemoryMapDevice.ACVelMP1.UAB1Cur], valAP[(int)MemoryMapDevice.ACVelMP1.UBC1Cur]);
+                        PoOscPrimary[i].CurValueSign = isModify1 ? Math.Max(Math.Max(valAP[(int)MemoryMapDevice.IdReadSign.UA1Cur], valAP[(int)MemoryMapDevice.IdReadSign.UB1Cur]),
+                            valAP[(int)MemoryMapDevice.IdReadSign.UC1Cur]) : 
+                            Math.Max(valAP[(int)MemoryMapDevice.IdReadSign.UAB1Cur], valAP[(int)MemoryMapDevice.IdReadSign.UBC1Cur]);
                         break;
                     case MemoryMapDevice.IdPo.UminOcs:
-                        PoOscPrimary[i].CurValueSign = isModify1 ? Math.Max(Math.Max(valAP[(int)MemoryMapDevice.ACVelMP1.UA1Cur], valAP[(int)MemoryMapDevice.ACVelMP1.UB1Cur]), valAP[(int)MemoryMapDevice.ACVelMP1.UC1Cur]) : 
-                            Math.Max(valAP[(int)MemoryMapDevice.ACVelMP1.UAB1Cur], valAP[(int)MemoryMapDevice.ACVelMP1.UBC1Cur]);
+                        PoOscPrimary[i].CurValueSign = isModify1 ? Math.Max(Math.Max(valAP[(int)MemoryMapDevice.IdReadSign.UA1Cur], valAP[(int)MemoryMapDevice.IdReadSign.UB1Cur]), valAP[(int)MemoryMapDevice.IdReadSign.UC1Cur]) : 
+                            Math.Max(valAP[(int)MemoryMapDevice.IdReadSign.UAB1Cur], valAP[(int)MemoryMapDevice.IdReadSign.UBC1Cur]);
                         break;
                     case MemoryMapDevice.IdPo.U0Ocs:
-                        PoOscPrimary[i].CurValueSign = valAP[(int)MemoryMapDevice.ACVelMP1.U01Cur];
+                        PoOscPrimary[i].CurValueSign = valAP[(int)MemoryMapDevice.IdReadSign.U01Cur];
                         break;
                     case MemoryMapDevice.IdPo.I2Ocs:
-                        PoOscPrimary[i].CurValueSign = valAP[(int)MemoryMapDevice.ACVelMP1.I21Cur];
+                        PoOscPrimary[i].CurValueSign = valAP[(int)MemoryMapDevice.IdReadSign.I21Cur];
                         break;
                     case MemoryMapDevice.IdPo.U2Ocs:
-                        PoOscPrimary[i].CurValueSign = valAP[(int)MemoryMapDevice.ACVelMP1.U21Cur];
+                        PoOscPrimary[i].CurValueSign = valAP[(int)MemoryMapDevice.IdReadSign.U21Cur];
                         break;
                     case MemoryMapDevice.IdPo.PMAXOsc:
                         // Primary power is divided by 1000 to match the кВт, квар and кВА units in
                         // the labels; for example 12500 becomes 12.5.
-                        PoOscPrimary[i].CurValueSign = valAP[(int)MemoryMapDevice.ACVelMP1.Pin] / 1000.0f;
+                        PoOscPrimary[i].CurValueSign = valAP[(int)MemoryMapDevice.IdReadSign.Pin] / 1000.0f;
                         break;
                     case MemoryMapDevice.IdPo.PMINOsc:
-                        PoOscPrimary[i].CurValueSign = valAP[(int)MemoryMapDevice.ACVelMP1.Pin] / 1000.0f;
+                        PoOscPrimary[i].CurValueSign = valAP[(int)MemoryMapDevice.IdReadSign.Pin] / 1000.0f;
                         break;
                     case MemoryMapDevice.IdPo.QMAXOsc:
-                        PoOscPrimary[i].CurValueSign = valAP[(int)MemoryMapDevice.ACVelMP1.Qin] / 1000.0f;
+                        PoOscPrimary[i].CurValueSign = valAP[(int)MemoryMapDevice.IdReadSign.Qin] / 1000.0f;
                         break;
                     case MemoryMapDevice.IdPo.QMINOsc:
-                        PoOscPrimary[i].CurValueSign = valAP[(int)MemoryMapDevice.ACVelMP1.Qin] / 1000.0f;
+                        PoOscPrimary[i].CurValueSign = valAP[(int)MemoryMapDevice.IdReadSign.Qin] / 1000.0f;
                         break;
                     case MemoryMapDevice.IdPo.SMAXOsc:
-                        PoOscPrimary[i].CurValueSign = valAP[(int)MemoryMapDevice.ACVelMP1.Sin] / 1000.0f;
+                        PoOscPrimary[i].CurValueSign = valAP[(int)MemoryMapDevice.IdReadSign.Sin] / 1000.0f;
                         break;
                     case MemoryMapDevice.IdPo.SMINOsc:
-                        PoOscPrimary[i].CurValueSign = valAP[(int)MemoryMapDevice.ACVelMP1.Sin] / 1000.0f;
+                        PoOscPrimary[i].CurValueSign = valAP[(int)MemoryMapDevice.IdReadSign.Sin] / 1000.0f;
                         break;
                     case MemoryMapDevice.IdPo.COSosd:
-                        PoOsc[i].CurValueSign = Math.Abs(valMP[(int)MemoryMapDevice.ACVelMP1.COSFi]);
+                        PoOsc[i].CurValueSign = Math.Abs(valMP[(int)MemoryMapDevice.IdReadSign.COSFi]);
                         break;
                 }
                 PoOscPrimary[i].Po = po[PoOscPrimary[i].NumBitPo]; 

@@ -22,7 +22,7 @@ namespace IRIS.ModelView
 		private bool isStartUpdate = false;
 		private BackgroundWorker TaskSaveJournal;
 
-		private BaseIrisModelView parent;		
+		private IrisModelView parent;		
 
 		public delegate bool dEvent(int percent);
         
@@ -67,9 +67,9 @@ namespace IRIS.ModelView
 		{
 			// The PO revision goes to slot 0 (STM32) and the BLE revision to slot 1 (ESP32). The
 			// two lists must stay in this order.
-			int verFw = IRIS.Global.modbusClient.GetMemMap((DeviceId)(-1)).GetVersionPORev();
+			int verFw = IRIS.Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetVersionPORev();
 			Files[0].CurrentVershion = verFw;
-			Files[1].CurrentVershion = IRIS.Global.modbusClient.GetMemMap((DeviceId)(-1)).GetVersionBLERev();
+			Files[1].CurrentVershion = IRIS.Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetVersionBLERev();
 			UpdateSettingsNewFiles();
 			IsReconnectDevice = false;
 			return true;
@@ -99,14 +99,14 @@ namespace IRIS.ModelView
 		}
 		public bool UpdateData()
 		{
-			int verFw = IRIS.Global.modbusClient.GetMemMap((DeviceId)(-1)).GetVersionPORev();
+			int verFw = IRIS.Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetVersionPORev();
 			// A PO version of 0 makes this return false before anything else is updated.
 			if (verFw == 0)
 			{
 				return false;
 			}
 			Files[0].CurrentVershion = verFw;
-			Files[1].CurrentVershion = IRIS.Global.modbusClient.GetMemMap((DeviceId)(-1)).GetVersionBLERev();
+			Files[1].CurrentVershion = IRIS.Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetVersionBLERev();
 			if (IsReconnectDevice)
 				if (!UpdateSettings())
 					return false;
@@ -150,10 +150,10 @@ namespace IRIS.ModelView
 		/// <param name="offsetPercent">out progress bar offset</param>
 		private int UpdateStm32(ulong commonLenFiles, ref int offsetPercent)
 		{
-			Global.modbusClient.GetMemMap((DeviceId)(-1)).SetAccessAll(true);
+			Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).SetAccessAll(true);
 			Stream streamFileStm32 = EncryptDecrypt.DecryptFile(Files[0].PathToNewFIle, EncryptDecrypt.GenerateKey());
 			int res = 0;
-			byte[] arrHandlSTM = Global.modbusClient.GetMemMap((DeviceId)(-1)).OpenFile((byte)0, "/r/stm32.bin", true, 5000);
+			byte[] arrHandlSTM = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).OpenFile((byte)0, "/r/stm32.bin", true, 5000);
 			byte[] arrByte = new byte[235];
 			int offsetFile = 0;
 			ulong offsetByte = 0;
@@ -180,7 +180,7 @@ namespace IRIS.ModelView
 				// file is never closed.
 				for (int i = 1; i <= tryWriteSend; i++)
 				{
-					var arrTempStm = Global.modbusClient.GetMemMap((DeviceId)(-1)).SetBlockFile(arrHandlSTM[0], offsetFile, arrByte, lenSend);
+					var arrTempStm = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).SetBlockFile(arrHandlSTM[0], offsetFile, arrByte, lenSend);
 					if (arrTempStm != null)
 					{
 						break;
@@ -197,11 +197,11 @@ namespace IRIS.ModelView
 				offsetFile += lenSend;
 				offsetByte += (ulong)lenSend;
 			}
-			Global.modbusClient.GetMemMap((DeviceId)(-1)).CloseFile((byte)arrHandlSTM[0], true);
+			Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).CloseFile((byte)arrHandlSTM[0], true);
 			streamFileStm32.Close();
 			// After the file is closed, the STM32 is told to apply it. The 600 × 100 ms loop then
 			// waits about 60 seconds while the bar keeps moving.
-			Global.modbusClient.GetMemMap((DeviceId)(-1)).UpdatePOStm();
+			Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).UpdatePOStm();
 			var uploadProgress = progress;
 			for (int i = 0; i < 600; i++)
 			{
@@ -225,7 +225,7 @@ namespace IRIS.ModelView
 				{
 					parent.ReconectDevice();
 				}
-				res = Global.modbusClient.GetMemMap((DeviceId)(-1)).GetResUpdateStm32();
+				res = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetResUpdateGD();
 			}
 			else
 			{
@@ -243,12 +243,12 @@ namespace IRIS.ModelView
 		private int UpdateEsp32(ulong commonLenFiles, ref int offsetPercent)
 		{
 			int res = 0;
-			Global.modbusClient.GetMemMap((DeviceId)(-1)).SetAccessAll(true);
+			Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).SetAccessAll(true);
 			Stream streamFileEsp32 = EncryptDecrypt.DecryptFile(Files[1].PathToNewFIle, EncryptDecrypt.GenerateKey());
 
 			try
 			{
-				byte[] arrHandlESP = Global.modbusClient.GetMemMap((DeviceId)(-1)).OpenFile((byte)0, "/u/iris_esp32.bin", true, 5000);
+				byte[] arrHandlESP = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).OpenFile((byte)0, "/u/iris_esp32.bin", true, 5000);
 				byte[] arrByte = new byte[235];
 				int offsetFile = 0;
 				ulong offsetByte = 0;
@@ -260,7 +260,7 @@ namespace IRIS.ModelView
 					int tryWriteSend = 3;
 					for (int i = 1; i <= tryWriteSend; i++)
 					{
-						var arrTempStm = Global.modbusClient.GetMemMap((DeviceId)(-1)).SetBlockFile(arrHandlESP[0], offsetFile, arrByte, lenSend);
+						var arrTempStm = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).SetBlockFile(arrHandlESP[0], offsetFile, arrByte, lenSend);
 						if (arrTempStm != null)
 						{
 							break;
@@ -280,14 +280,14 @@ namespace IRIS.ModelView
 				// offsetPercent grows by this file's share of the total bytes, so the STM32 stage
 				// that follows starts its bar from there.
 				offsetPercent = (offsetPercent) + (int)(((ulong)100 * offsetByte / (commonLenFiles)));
-				Global.modbusClient.GetMemMap((DeviceId)(-1)).CloseFile((byte)arrHandlESP[0], true);
+				Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).CloseFile((byte)arrHandlESP[0], true);
 				streamFileEsp32.Close();
-				res = Global.modbusClient.GetMemMap((DeviceId)(-1)).GetResUpdateEsp32();
+				res = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetResUpdateEsp32();
 				// If the first result read is not 2, the code reads once more. 2 is the only value
 				// DoWork accepts as success for ESP32.
 				if (res != 2)
 				{
-					res = Global.modbusClient.GetMemMap((DeviceId)(-1)).GetResUpdateEsp32();
+					res = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetResUpdateEsp32();
 
 				}
 
@@ -334,7 +334,7 @@ namespace IRIS.ModelView
 		{
 			// BLE is switched on only for addresses other than 248 and 249.
 			if (parent.DeviceData.AddrMb != 248 && parent.DeviceData.AddrMb != 249)
-				Global.modbusClient.GetMemMap((DeviceId)(-1)).OnBle();
+				Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).OnBle();
 			bool dlgRes = true;
 			if (parent.M6.TimeBtMin.Value > 0 && parent.M6.TimeBtMin.Value < 5 && parent.DeviceData.AddrMb != 249)
 				dlgRes = MessageWindow.ShowDialogMessageYesNo("Для коректного обновления убедитесь что уставка \"Вермя отлючения BLE\" больше 5 или равна 0. \nПродолжить обновление?", "Предупреждение");
@@ -451,7 +451,7 @@ namespace IRIS.ModelView
 				MessageWindow.ShowDialogMessage("Не удалось выполнить обновление, произошло исключение", "Предупреждение");
 			}
 		}
-		public void SetParent(BaseIrisModelView irisModel)
+		public void SetParent(IrisModelView irisModel)
 		{
 			parent = irisModel;
 		}

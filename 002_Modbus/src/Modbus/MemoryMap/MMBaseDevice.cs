@@ -220,7 +220,7 @@ namespace Modbus.MemoryMap
             return regs == null ? null : Array.ConvertAll(regs, v => (int)v);
         }
 
-        private float[] ReadFloats(ushort addr, int count)
+        protected float[] ReadFloats(ushort addr, int count)
         {
             byte[] data = ReadBytes(addr, count * 2);
             if (data == null)
@@ -646,18 +646,23 @@ namespace Modbus.MemoryMap
             return WriteRegister(REG_TEST_DIODS, mode);
         }
 
-        public float[] GetAOSSecondary() => ReadFloats(REG_AO_SECONDARY, CountAo);
-        public float[] GetAOSPrimary() => ReadFloats(REG_AO_PRIMARY, CountAo);
+        public virtual float[] GetAOSSecondary() => ReadFloats(REG_AO_SECONDARY, CountAo);
+        public virtual float[] GetAOSPrimary() => ReadFloats(REG_AO_PRIMARY, CountAo);
         public int[] GetAosValues() => ReadInts(REG_AOS_VALUES, CountAo);
         public int[] GetAosBpSettings() => ReadInts(REG_AOS_BP_SETTINGS, CountAo);
 
-        public List<Maximetr> GetMaximetrs()
+        public virtual List<Maximetr> GetMaximetrs()
         {
-            byte[] data = ReadBytes(REG_MAXIM, CountMaxim * (int)Maximetr.CountByteMaxim / 2);
+            return ReadMaximetrs(REG_MAXIM, CountMaxim);
+        }
+
+        protected List<Maximetr> ReadMaximetrs(ushort addr, int count)
+        {
+            byte[] data = ReadBytes(addr, count * (int)Maximetr.CountByteMaxim / 2);
             if (data == null)
                 return null;
             var list = new List<Maximetr>();
-            for (int i = 0; i < CountMaxim; i++)
+            for (int i = 0; i < count; i++)
                 list.Add(new Maximetr(data, i * (int)Maximetr.CountByteMaxim));
             return list;
         }
@@ -850,6 +855,49 @@ namespace Modbus.MemoryMap
             if (r == null)
                 return null;
             return new HwInOutInfo { countDi = r[0], countDo = r[1], countAi = r[2], countAo = r[3] };
+        }
+        #endregion
+        #region IRIS-MI: settings layouts, energy counters, calibration table, service data
+        /// <summary>Energy counters (Wp+, Wp-, Wq+, Wq-, Ws+, Ws-), 4 registers each, high word first.</summary>
+        public const ushort REG_COUNTERS = 232;
+        public const ushort REG_CALIBR_FACTORY = 115;
+        public const ushort REG_CALIBR_SAVE = 548;
+        public const ushort REG_TECH_RESET = 549;
+        /// <summary>1: the calibration screen shows ADC values, 0: secondary values.</summary>
+        public const ushort REG_ADC_VALUES = 550;
+
+        /// <summary>The settings of firmware 1.0.6.4 and later: the map's one table.</summary>
+        public int[] GetSettingsNew1064() => GetSettings();
+        public bool SetSettingsNew(int[] values, bool checkAccess = false) => SetSettings(values, checkAccess);
+        public bool SetSettingsNew1064(int[] values, bool checkAccess = false) => SetSettings(values, checkAccess);
+
+        public ulong[] GetCounterPrimary()
+        {
+            byte[] data = ReadBytes(REG_COUNTERS, 24);
+            if (data == null)
+                return null;
+            ulong[] values = new ulong[6];
+            for (int i = 0; i < values.Length; i++)
+                values[i] = Convert.GetDDWord(data, i * 8);
+            return values;
+        }
+
+        public bool RecoveryFactoryTableCalibr() => WriteRegister(REG_CALIBR_FACTORY, 1);
+        public bool SaveTableCalibr() => WriteRegister(REG_CALIBR_SAVE, 1);
+        public bool ResetTechRegistration() => WriteRegister(REG_TECH_RESET, 1);
+        public bool SetTypeValueFCiC(bool isAdc) => WriteRegister(REG_ADC_VALUES, isAdc ? 1 : 0);
+        public bool IsAdcValFCiC() => ReadRegister(REG_ADC_VALUES) == 1;
+
+        public bool SetSerialNum(string serialNum)
+        {
+            uint sn;
+            return uint.TryParse(serialNum, out sn) && WriteRegisters(REG_IDENT + 1, new[] { (ushort)(sn >> 16), (ushort)sn });
+        }
+
+        public bool SetDateTimeProductionDevice(DateTime date)
+        {
+            uint sec = (uint)(date.ToUniversalTime() - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds;
+            return WriteRegisters(REG_IDENT + 3, new[] { (ushort)(sec >> 16), (ushort)sec });
         }
         #endregion
     }
