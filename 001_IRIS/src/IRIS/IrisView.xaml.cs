@@ -271,7 +271,7 @@ namespace IRIS
             irisModelView.IsPauseThreadUpdate1 = true;
             if (!isOfflineMode)
             {
-                if (!irisModelView.DeviceData.IsNotBle)
+                if (!ddd.IsNotBle)
                 {
                     ddd.SerialNum = Global.modbusClient.GetMemMap().GetSerialNum();
                 }
