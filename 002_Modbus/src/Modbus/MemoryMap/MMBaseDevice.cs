@@ -779,9 +779,6 @@ namespace Modbus.MemoryMap
         }
 
         #region Counters, calibration flag and settings read as a group (IRIS-96)
-        /// <summary>Energy counters: active, reactive and apparent, each forward and reverse, 4 registers each.</summary>
-        public const ushort REG_COUNTERS = 0x0E30;
-        public const int COUNT_COUNTERS = 6;
 
         /// <summary>Ids of the voltage thresholds U1..U4, then of the colours U1..U5, in the family's table.</summary>
         protected virtual int[] VoltageColorIds => new int[0];
@@ -790,17 +787,6 @@ namespace Modbus.MemoryMap
 
         public int[] GetVoltageColors() => GetUstsCons(VoltageColorIds);
         public int[] GetMaximetersSetting() => GetUstsCons(MaximetersSettingIds);
-
-        public ulong[] GetCounterPrimary()
-        {
-            byte[] data = ReadBytes(REG_COUNTERS, COUNT_COUNTERS * 4);
-            if (data == null)
-                return null;
-            ulong[] values = new ulong[COUNT_COUNTERS];
-            for (int i = 0; i < COUNT_COUNTERS; i++)
-                values[i] = Convert.GetDDWord(data, i * 8);
-            return values;
-        }
 
         /// <summary>The measurement an analogue output of the backpack is bound to.</summary>
         public int GetAosTypeBind(int index)
@@ -992,6 +978,41 @@ namespace Modbus.MemoryMap
             if (r == null)
                 return null;
             return new HwInOutInfo { countDi = r[0], countDo = r[1], countAi = r[2], countAo = r[3] };
+        }
+        #endregion
+        #region IRIS-MI: settings layouts, energy counters, technical metering, service data
+        /// <summary>Energy counters (Wp+, Wp-, Wq+, Wq-, Ws+, Ws-), 4 registers each, high word first.</summary>
+        public const ushort REG_COUNTERS = 552;
+        public const ushort REG_TECH_RESET = 548;
+
+        /// <summary>The settings of firmware 1.0.6.4 and later: the map's one table.</summary>
+        public int[] GetSettingsNew1064() => GetSettings();
+        public bool SetSettingsNew(int[] values, bool checkAccess = false) => SetSettings(values, checkAccess);
+        public bool SetSettingsNew1064(int[] values, bool checkAccess = false) => SetSettings(values, checkAccess);
+
+        public ulong[] GetCounterPrimary()
+        {
+            byte[] data = ReadBytes(REG_COUNTERS, 24);
+            if (data == null)
+                return null;
+            ulong[] values = new ulong[6];
+            for (int i = 0; i < values.Length; i++)
+                values[i] = Convert.GetDDWord(data, i * 8);
+            return values;
+        }
+
+        public bool ResetTechRegistration() => WriteRegister(REG_TECH_RESET, 1);
+
+        public bool SetSerialNum(string serialNum)
+        {
+            uint sn;
+            return uint.TryParse(serialNum, out sn) && WriteRegisters(REG_IDENT + 1, new[] { (ushort)(sn >> 16), (ushort)sn });
+        }
+
+        public bool SetDateTimeProductionDevice(DateTime date)
+        {
+            uint sec = (uint)(date.ToUniversalTime() - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds;
+            return WriteRegisters(REG_IDENT + 3, new[] { (ushort)(sec >> 16), (ushort)sec });
         }
         #endregion
 
