@@ -26,7 +26,6 @@ using Tumbleweed.Controls;
 using Tumbleweed.Models;
 using IRIS.ModelView;
 using IRIS.Resources;
-using System.Windows.Interactivity;
 using System.Printing;
 using System.Windows.Xps.Packaging;
 using IRIS.ModelView.IrisDin;
@@ -262,7 +261,7 @@ namespace IRIS
                 }
                 foreach (var item in Configuration.TeleOutput.GroupInfo)
                 {
-                    if (item.Type == Configuration.TeleOutput.OutTypes.BINARY)
+                    if (item.Type == Configuration.TeleOutput.OutTypes.DISCRETE)
                     {
                         foreach (var model in this.irisModelView.TeleOutputModels_[item.GroupIdx])
                         {

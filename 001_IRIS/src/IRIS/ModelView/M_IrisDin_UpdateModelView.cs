@@ -81,7 +81,7 @@ namespace IRIS.ModelView
 
         public bool ShouldStopUpdateThreads = false;
         private BackgroundWorker TaskSaveJournal;
-        private BaseIrisModelView parent = null;
+        private IrisDinModelView parent = null;
 
         public bool UpdateSettings(bool isOffline)
         {
@@ -999,7 +999,7 @@ namespace IRIS.ModelView
 
         }
 
-        public void SetParent(BaseIrisModelView irisModel)
+        public void SetParent(IrisDinModelView irisModel)
         {
             parent = irisModel;
         }

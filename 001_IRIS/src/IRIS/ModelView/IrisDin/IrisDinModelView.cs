@@ -19,7 +19,6 @@ using System.Xml.Serialization;
 using Microsoft.Win32;
 using OxyPlot;
 using Tumbleweed.Models;
-using IRIS.View.UstWindows;
 using Tumbleweed.Views;
 using TortaNex;
 
@@ -1272,7 +1271,7 @@ namespace IRIS.ModelView.IrisDin
                             // diagnostics report a version byte of 2 or more.
                             if (isChangedModel)
                             {
-                                isSuccess = isSuccess ? MUpdate.UpdateSettings() : false;
+                                isSuccess = isSuccess ? MUpdate.UpdateSettings(IsOffline) : false;
                                 var eth_diag = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetEthDiag();
                                 HasEth = (eth_diag != null && eth_diag.Version[0] >= 2);
                             }
@@ -3584,7 +3583,7 @@ namespace IRIS.ModelView.IrisDin
                     tmpSet.PropertyChanged += OnConfigChanged;
                     listUserNames.Add(tmpSet);
                     listTI.Add(new TeleInModel(groupInfo.BaseAddr, z1, groupInfo.GetSignalDefaultName(z1), tmpSet,
-                        groupInfo.Group == global::Configuration.TeleInput.InGroups.MB_RTU || groupInfo.Group == global::Configuration.TeleInput.InGroups.MBTCP));
+                        groupInfo.Group == global::Configuration.TeleInput.InGroups.MBRTU || groupInfo.Group == global::Configuration.TeleInput.InGroups.MBTCP));
                 }
                 TiUserNames_.Add(listUserNames);
                 TeleInputModels_.Add(listTI);
@@ -3596,7 +3595,7 @@ namespace IRIS.ModelView.IrisDin
                 for (uint z1 = 0; z1 < groupInfo.GetSignalCount(); ++z1)
                 {
                     var tmp = new TeleOutModel(groupInfo,
-                        z1, groupInfo.Group == global::Configuration.TeleOutput.OutGroups.MB_RTU || groupInfo.Group == global::Configuration.TeleOutput.OutGroups.MB_ANALOG);
+                        z1, groupInfo.Group == global::Configuration.TeleOutput.OutGroups.MB_BINARY || groupInfo.Group == global::Configuration.TeleOutput.OutGroups.MB_ANALOG);
                     tmp.PropertyChanged += OnConfigChanged;
                     listTI.Add(tmp);
                 }
