@@ -4,6 +4,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Text;
+using Configuration;
 using IrisDevice;
 using IRIS.Model;
 using IRIS.ModelView;
@@ -42,6 +43,19 @@ namespace IRIS.Tests
             }
             mm.CloseFile(f.id, false);
             return data;
+        }
+
+        // The pages' file write (Iris120View.func65WriteFile): new file, blocks of 235 bytes, close.
+        static void Upload(string name, byte[] data)
+        {
+            var mm = Global.modbusClient.GetMemMap();
+            byte h = mm.OpenFile(0, name, false, 10000)[0];
+            for (int i = 0; i < data.Length; i += 235)
+            {
+                int n = Math.Min(235, data.Length - i);
+                Assert.NotNull(mm.SetBlockFile(h, i, data.Skip(i).Take(n).ToArray(), n, false));
+            }
+            mm.CloseFile(h, false);
         }
 
         static byte[] PcLogFile(params (uint num, DateTime start, uint wp)[] recs)
@@ -147,6 +161,54 @@ namespace IRIS.Tests
                 }
             }
             finally { File.Delete(pdf); }
+        }
+
+        // The configuration file: the IRIS-120's user Modbus map and the IRIS-DIN's input and
+        // telecontrol names set through ConfigHelper, written to the device's /s/cfg.bin and read
+        // back into a new Config from its bytes; damaged bytes are refused and change nothing.
+        [Fact]
+        public void ConfigurationWrittenThroughConfigHelperComesBackFromTheDevice()
+        {
+            var cfg = new DeviceConfiguration.Config(29);
+            var fmm = new FmmViewModel();
+            ConfigHelper.GetFmm(cfg, fmm);
+            fmm.IsEnabled = true;
+            fmm.BaseAddr = 1000;
+            fmm.ByteOrderIdx = 2;
+            fmm.CoeffList[1].fval = 0.5f;
+            fmm.AddrList.Add(new FmmAddrViewModel { AddrOffset = 4, DataIdx = 3, DataTypeIdx = 1 });
+            ConfigHelper.SetFmm(cfg, fmm);
+            var ti = TeleInput.GroupInfo.Select(g => new List<string>()).ToList();
+            ti[2].AddRange(new[] { "Ввод 1", "СВ" });
+            var to = TeleOutput.GroupInfo.Select(g => new List<uint>()).ToList();
+            to[1].AddRange(new[] { uint.MaxValue, 77u });
+            ConfigHelper.UpdateForIrisDin(cfg, new List<string> { "DI A", "DI B" }, new List<string> { "DO A" }, null, null, ti, to);
+
+            var device = new IrisDevice.IrisDevice(29, 1, 5, 0);
+            using (Connect(device))
+            {
+                Upload("/s/cfg.bin", cfg.ToByteArray());
+                byte[] bytes = Download("/s/cfg.bin");
+                var back = new DeviceConfiguration.Config(29);
+                Assert.Equal(DeviceConfiguration.CfgResultCode.OK, back.ParseConfig(bytes));
+
+                var fmm2 = new FmmViewModel();
+                ConfigHelper.GetFmm(back, fmm2);
+                Assert.True(fmm2.IsEnabled);
+                Assert.Equal(1000, fmm2.BaseAddr);
+                Assert.Equal(fmm.ByteOrderId, fmm2.ByteOrderId);
+                Assert.Equal(new[] { 0.001f, 0.5f, 0.1f, 0.001f, 0.001f }, fmm2.CoeffList.Select(c => c.fval));
+                var a = Assert.Single(fmm2.AddrList);
+                Assert.Equal((4, fmm.AddrList[0].DataId, fmm.AddrList[0].DataTypeId), (a.AddrOffset, a.DataId, a.DataTypeId));
+                Assert.Equal(new[] { "DI A", "DI B" }, ConfigHelper.GetDiNames(back));
+                Assert.Equal(new[] { "Ввод 1", "СВ" }, ConfigHelper.GetTiNames(back)[2]);
+                Assert.Equal(77u, ConfigHelper.GetToIds(back)[1][1]);
+                Assert.Equal(uint.MaxValue, ConfigHelper.GetToIds(back)[1][0]);
+
+                bytes[bytes.Length / 2] ^= 0x10;
+                Assert.Equal(DeviceConfiguration.CfgResultCode.CrcError, back.ParseConfig(bytes));
+                Assert.Equal("DI A", ConfigHelper.GetDiNames(back)[0]);
+            }
         }
     }
 }

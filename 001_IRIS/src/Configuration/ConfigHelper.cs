@@ -4,11 +4,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
-using System.Windows;
-using System.Windows.Threading;
 using Tumbleweed.Models;
-using Tumbleweed.ViewModels;
-using static Configuration.Sections.FLDiagram;
+using Sections = DeviceConfiguration.Sections;
 using static Tumbleweed.Models.Project;
 
 namespace Configuration

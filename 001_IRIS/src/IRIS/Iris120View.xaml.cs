@@ -3079,7 +3079,7 @@ namespace IRIS
 							configFile.ParseConfig(content);
 						}
 					}
-					IRIS.Configuration.ConfigHelper.GetFmm(configFile, irisModelView.Fmm);
+					global::Configuration.ConfigHelper.GetFmm(configFile, irisModelView.Fmm);
 				}
 			}
 		}
