@@ -210,5 +210,32 @@ namespace IRIS.Tests
                 Assert.Equal("DI A", ConfigHelper.GetDiNames(back)[0]);
             }
         }
+
+        // A Ninja output's settings read from the device (DoModel, as the DO tab polls it): the
+        // bits of its trigger mask become the checked triggers, those of its input mask and input
+        // inversion the checked and inverted inputs; the coil mode shows only the current
+        // triggers, a backpack of type 2 the inputs.
+        [Fact]
+        public void DoModelTurnsTheDevicesBitsIntoTriggersAndInputs()
+        {
+            var device = new IrisDevice.IrisDevice(28, 1, 5, 0);
+            ushort Addr(IrisNinjaIdUst id) => IrisNinjaUst.GetSetting(id).AddrMb;
+            device.Registers[Addr(IrisNinjaIdUst.IRIS_USTD_MOD_BK_DO1_NEG2) + 1] = 0b1001;
+            device.Registers[Addr(IrisNinjaIdUst.IRIS_USTD_MOD_BK_DO1_DI1)] = 0b10;
+            device.Registers[Addr(IrisNinjaIdUst.IRIS_USTD_MOD_BK_DO1_INVERTDI1)] = 0b1;
+            device.Registers[Addr(IrisNinjaIdUst.IRIS_USTD_MOD_COIL)] = (ushort)BaseModelView.ListUstLn.LUL_I1;
+            device.Registers[Modbus.MemoryMap.MMBaseDevice.REG_TYPE_RUKZAK] = 2;
+            using (Connect(device))
+            {
+                var m = new DoModel(0);
+                Assert.True(m.UpdateSettingsPublic(System.Threading.CancellationToken.None));
+                Assert.Equal(new[] { true, false, false, true }, m.PoDo.Take(4).Select(p => p.IsEnabled));
+                Assert.Equal(new[] { false, true, false, true, true }, m.PoDo.Take(5).Select(p => p.IsVisible));
+                var di = m.PoDo.Skip(5).ToList();
+                Assert.Equal(8, di.Count(p => p.IsVisible));
+                Assert.Equal(new[] { false, true, false }, di.Take(3).Select(p => p.IsEnabled));
+                Assert.Equal(new[] { true, false, false }, di.Take(3).Select(p => p.IsInverted));
+            }
+        }
     }
 }
