@@ -647,7 +647,7 @@ namespace IRIS
 
             if (!isOfflineMode)
             {
-                if (!irisModelView.DeviceData.IsNotBle)
+                if (!dm.IsNotBle)
                     dm.SerialNum = Global.modbusClient.GetMemMap().GetSerialNum();
 
                 irisModelView.SetDeviceData(dm);

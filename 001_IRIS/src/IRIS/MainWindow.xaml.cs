@@ -48,6 +48,10 @@ namespace IRIS
 
         public void GoToIrisDinPage(DeviceDataModel item, bool isOfflineMode = false)
         {
+            var page = new IrisDinView();
+            page.SaveDataDev(item, isOfflineMode);
+            Global.IsIrisWindow = true;
+            MainFrame.Navigate(page);
         }
 
         public void GoToIris120Page(DeviceDataModel item, bool isOfflineMode = false)

@@ -19,7 +19,6 @@ using System.Xml.Serialization;
 using Microsoft.Win32;
 using OxyPlot;
 using Tumbleweed.Models;
-using Tumbleweed.Views;
 using TortaNex;
 
 namespace IRIS.ModelView.IrisDin
