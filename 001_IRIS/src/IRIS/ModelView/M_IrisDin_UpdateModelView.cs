@@ -996,7 +996,7 @@ namespace IRIS.ModelView
 
         public void TestReload()
         {
-
+            Global.modbusClient.GetMemMap().RestartDevice();
         }
 
         public void SetParent(IrisDinModelView irisModel)

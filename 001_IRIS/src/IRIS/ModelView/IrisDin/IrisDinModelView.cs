@@ -1761,7 +1761,7 @@ namespace IRIS.ModelView.IrisDin
             m1ParamInfo.I2nom = allUstValue[14];
             m1ParamInfo.Rs485Count = 2;
             m1ParamInfo.EthCount = 1;
-            m1ParamInfo.deviceId = (DeviceId)(int)DevicesIris.IrisDin;
+            m1ParamInfo.deviceId = DeviceId.irdin;
 
             m1ParamInfo.devFuncType = allUstValue[558];
             IsDevFuncCodeTelemetry = (allUstValue[558] != 0);
@@ -2824,7 +2824,7 @@ namespace IRIS.ModelView.IrisDin
                     m1ParamInfo.I2nom = 1;
                     m1ParamInfo.Rs485Count = 2;
                     m1ParamInfo.EthCount = 1;
-                    m1ParamInfo.deviceId = (DeviceId)(int)DevicesIris.IrisDin;
+                    m1ParamInfo.deviceId = DeviceId.irdin;
                     M1.SetInfoDevice(m1ParamInfo, true);
                     allUstValue = new int[561];
                     for (int i = 0; i < allUstValue.Length; ++i) allUstValue[i] = 0;
@@ -3510,7 +3510,7 @@ namespace IRIS.ModelView.IrisDin
 
         // PcLogModelView
 
-        private PcLogModelView PcLogModelView_ = new PcLogModelView((int)DevicesIris.IrisDin);
+        private PcLogModelView PcLogModelView_ = new PcLogModelView((int)DeviceId.irdin);
 
         public PcLogModelView PcLogModelView
         {
@@ -3524,7 +3524,7 @@ namespace IRIS.ModelView.IrisDin
 
         // PqModelView
 
-        private PqModelView PqModelView_ = new PqModelView((int)DevicesIris.IrisDin);
+        private PqModelView PqModelView_ = new PqModelView((int)DeviceId.irdin);
 
         public PqModelView PqModelView
         {
