@@ -134,9 +134,10 @@ namespace IrisDevice
                     if (p.Length < 7 || !handles.TryGetValue(p[1], out name)) return Error(FN_FILE, EX_FAILURE);
                     int offset = (p[2] << 24) | (p[3] << 16) | (p[4] << 8) | p[5];
                     byte[] file = Files[name];
+                    if (offset < 0 || offset > file.Length) return Error(FN_FILE, EX_ADDRESS);
                     if (p[0] == 2)
                     {
-                        int n = Math.Max(0, Math.Min(p[6], file.Length - offset));
+                        int n = Math.Min(p[6], file.Length - offset);
                         reply = new byte[5 + n];
                         Array.Copy(file, offset, reply, 5, n);
                     }
