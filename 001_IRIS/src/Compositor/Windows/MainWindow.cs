@@ -194,7 +194,7 @@ public partial class MainWindow : Window
             if (list.SelectedItem is not ListBoxItem { Tag: ValueTuple<string, MenuItem?, string> selected }) return;
             // The action runs only after the modal dialog closes, so menu handlers that open their
             // own dialogs do not nest inside the search window.
-            selectedAction = selected.Item2 is { } menu ? () => menu.RaiseEvent(new RoutedEventArgs(MenuItem.ClickEvent)) : () => SetTool(selected.Item3);
+            selectedAction = selected.Item2 is { } menu ? () => { if (menu.IsCheckable) menu.IsChecked = !menu.IsChecked; menu.RaiseEvent(new RoutedEventArgs(MenuItem.ClickEvent)); } : () => SetTool(selected.Item3);
             dialog.Close();
         }
         search.TextChanged += (_, _) => Filter();

@@ -131,7 +131,7 @@ public partial class MainWindow : System.Windows.Window
             var stroke=Read(width,0,0,5000);
             copy.StrokeWidth=stroke<=0?null:stroke;
         }
-        Change("形状样式",()=>{layer.Shape=copy;StatusLabel.Text="已更新形状样式";});
+        Change("形状样式",()=>{layer.Shape=copy;RedrawShape(layer);StatusLabel.Text="已更新形状样式";});
 
         void Caption(string text,bool hint)=>panel.Children.Add(new TextBlock{Text=text,TextWrapping=TextWrapping.Wrap,Opacity=hint?.65:1,Margin=new System.Windows.Thickness(0,0,0,8)});
         System.Windows.Controls.TextBox Field(string label,double value)
