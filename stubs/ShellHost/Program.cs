@@ -26,35 +26,38 @@ namespace ShellHost {
             string file = Path.GetFullPath(args[0]);
             uint size = args.Length > 1 ? uint.Parse(args[1]) : 256;
 
-            // Thumbnail: one instance, one size; the bitmap handle is the host's to free.
+            // Thumbnail: one instance, one size; the bitmap handle is the host's to free. A call that
+            // fails is reported and the preview is still asked for, as Explorer does.
+            int failed = 0;
             object thumb = Create();
-            Check(((IInitializeWithStream)thumb).Initialize(new FileIStream(file), 0), "Initialize");
             IntPtr hbmp; WTS_ALPHATYPE alpha;
-            Check(((IThumbnailProvider)thumb).GetThumbnail(size, out hbmp, out alpha), "GetThumbnail");
-            using (Bitmap b = Image.FromHbitmap(hbmp)) {
-                b.Save(file + ".thumb.png", ImageFormat.Png);
-                Console.WriteLine("thumbnail " + b.Width + "x" + b.Height + " " + alpha + " -> " + file + ".thumb.png");
-            }
-            Native.DeleteObject(hbmp);
+            if (Check(((IInitializeWithStream)thumb).Initialize(new FileIStream(file), 0), "Initialize")
+                && Check(((IThumbnailProvider)thumb).GetThumbnail(size, out hbmp, out alpha), "GetThumbnail")) {
+                using (Bitmap b = Image.FromHbitmap(hbmp)) {
+                    b.Save(file + ".thumb.png", ImageFormat.Png);
+                    Console.WriteLine("thumbnail " + b.Width + "x" + b.Height + " " + alpha + " -> " + file + ".thumb.png");
+                }
+                Native.DeleteObject(hbmp);
+            } else failed++;
 
             // Preview: the handler draws into a window of the host, sized by the host.
             object preview = Create();
-            Check(((IInitializeWithStream)preview).Initialize(new FileIStream(file), 0), "Initialize");
             var handler = (IPreviewHandler)preview;
             using (var pane = new Form { ClientSize = new Size(480, 640), Text = Path.GetFileName(file) }) {
                 var rect = new RECT { right = 480, bottom = 640 };
-                Check(handler.SetWindow(pane.Handle, ref rect), "SetWindow");
-                Check(handler.DoPreview(), "DoPreview");
-                pane.Show();
-                for (int i = 0; i < 20; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(10); }
-                using (var shot = new Bitmap(480, 640)) {
-                    using (Graphics g = Graphics.FromImage(shot)) g.CopyFromScreen(pane.PointToScreen(Point.Empty), Point.Empty, shot.Size);
-                    shot.Save(file + ".preview.png", ImageFormat.Png);
-                }
-                Check(handler.Unload(), "Unload");
+                if (Check(((IInitializeWithStream)preview).Initialize(new FileIStream(file), 0), "Initialize")
+                    && Check(handler.SetWindow(pane.Handle, ref rect), "SetWindow") && Check(handler.DoPreview(), "DoPreview")) {
+                    pane.Show();
+                    for (int i = 0; i < 20; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(10); }
+                    using (var shot = new Bitmap(480, 640)) {
+                        using (Graphics g = Graphics.FromImage(shot)) g.CopyFromScreen(pane.PointToScreen(Point.Empty), Point.Empty, shot.Size);
+                        shot.Save(file + ".preview.png", ImageFormat.Png);
+                    }
+                    Check(handler.Unload(), "Unload");
+                    Console.WriteLine("preview -> " + file + ".preview.png");
+                } else failed++;
             }
-            Console.WriteLine("preview -> " + file + ".preview.png");
-            return 0;
+            return failed == 0 ? 0 : 1;
         }
 
         // What COM does with the CLSID: creates the class registered for it (in Iris.exe).
@@ -62,8 +65,9 @@ namespace ShellHost {
             return Activator.CreateInstance(typeof(IThumbnailProvider).Assembly.GetTypes().First(t => t.IsClass && t.GUID == Clsid));
         }
 
-        static void Check(int hr, string call) {
-            if (hr != 0) throw new InvalidOperationException(call + " returned 0x" + hr.ToString("X8"));
+        static bool Check(int hr, string call) {
+            if (hr != 0) Console.Error.WriteLine(call + " returned 0x" + hr.ToString("X8"));
+            return hr == 0;
         }
     }
 

@@ -70,7 +70,7 @@ namespace SyteRio
             catch (Exception ex) { Log.Error("Initialize " + pszFilePath, ex); return E_FAIL; }
         }
 
-        private static bool Allowed()
+        internal static bool Allowed()
         {
             License.Status s = License.Current();
             return s.Licensed || s.TrialDaysLeft > 0;

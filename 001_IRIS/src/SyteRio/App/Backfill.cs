@@ -390,6 +390,7 @@ namespace SyteRio.App {
                         Build(file);
                     } catch (Exception ex) {
                         Log.Error("Backfill " + file, ex);
+                        Interlocked.Increment(ref _fail);
                     }
                 } finally {
                     if (isAep) {
@@ -453,6 +454,7 @@ namespace SyteRio.App {
                 }
                 if (existing != null) {
                     Log.Info("backfill: kept the older preview for " + Path.GetFileName(file) + " (" + reason + ")");
+                    Interlocked.Increment(ref _done);
                     return;
                 }
                 MarkFailed(key, reason);

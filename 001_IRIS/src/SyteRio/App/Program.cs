@@ -24,15 +24,16 @@ namespace SyteRio.App {
             else Application.Run(new InstallForm());
         }
 
-        // One agent at a time. It runs until it is no longer the recorded agent (uninstall or a
-        // newer agent took over), resuming the remembered folders once, then ticking Backfill.
+        // One agent at a time, behind the licence or trial check the preview handler uses. It runs
+        // until it is no longer the recorded agent (uninstall or a newer agent took over) or the
+        // check fails, resuming the remembered folders once, then ticking Backfill.
         static void Agent() {
             int me = Process.GetCurrentProcess().Id;
-            if (FrameStore.AgentAlive() && FrameStore.AgentPid() != me) return;
+            if (!PreviewHandler.Allowed() || FrameStore.AgentAlive() && FrameStore.AgentPid() != me) return;
             FrameStore.AgentStarted(me);
             Log.Info("agent started");
             Backfill.Resume();
-            while (FrameStore.AgentPid() == me) {
+            while (FrameStore.AgentPid() == me && PreviewHandler.Allowed()) {
                 Backfill.Tick();
                 Thread.Sleep(500);
             }
@@ -42,11 +43,13 @@ namespace SyteRio.App {
         static void Uninstall() {
             string self = Assembly.GetExecutingAssembly().Location;
             // The installed exe can't remove its own folder while it runs, so a copy in the temp
-            // folder does the work.
+            // folder, with its .config and the native stand-in beside it, does the work.
             if (string.Equals(Path.GetFullPath(self), Path.GetFullPath(Setup.ExePath), StringComparison.OrdinalIgnoreCase)) {
                 string tmp = Path.Combine(Path.GetTempPath(), Brand.Slug + "-uninstall.exe");
                 File.Copy(self, tmp, true);
                 if (File.Exists(self + ".config")) File.Copy(self + ".config", tmp + ".config", true);
+                foreach (string so in Directory.GetFiles(Path.GetDirectoryName(self), "lib*.so"))
+                    File.Copy(so, Path.Combine(Path.GetTempPath(), Path.GetFileName(so)), true);
                 Process.Start(tmp, "--uninstall").Dispose();
                 return;
             }
