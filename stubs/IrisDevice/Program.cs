@@ -1,5 +1,6 @@
 // Starts the IRIS device stand-in:
-//   IrisDevice.exe <tcp port> [device id=28] [Modbus address=1] [serial number=1] [password=0]
+//   IrisDevice.exe <tcp port> [device id=28] [Modbus address=1] [serial number=1] [password=0] [files folder]
+// The files of the folder (e.g. s/pclh, s/el, s/cfg.bin) become the device's files (/s/pclh, ...).
 using System;
 using System.Threading;
 
@@ -11,7 +12,7 @@ namespace IrisDevice
         {
             if (args.Length < 1)
             {
-                Console.WriteLine("IrisDevice <tcp port> [device id=28] [Modbus address=1] [serial number=1] [password=0]");
+                Console.WriteLine("IrisDevice <tcp port> [device id=28] [Modbus address=1] [serial number=1] [password=0] [files folder]");
                 return 1;
             }
             int port = int.Parse(args[0]);
@@ -20,7 +21,11 @@ namespace IrisDevice
             uint serial = args.Length > 3 ? uint.Parse(args[3]) : 1;
             ushort password = args.Length > 4 ? ushort.Parse(args[4]) : (ushort)0;
 
-            var slave = new TcpSlave(new IrisDevice(id, addr, serial, password), port);
+            var device = new IrisDevice(id, addr, serial, password);
+            if (args.Length > 5)
+                foreach (string f in System.IO.Directory.GetFiles(args[5], "*", System.IO.SearchOption.AllDirectories))
+                    device.Files["/" + f.Substring(args[5].TrimEnd('/', '\\').Length + 1).Replace('\\', '/')] = System.IO.File.ReadAllBytes(f);
+            var slave = new TcpSlave(device, port);
             slave.Start();
             Console.WriteLine("IRIS device id {0}, address {1}, S/N {2} on 127.0.0.1:{3}", id, addr, serial, slave.Port);
             Thread.Sleep(Timeout.Infinite);
