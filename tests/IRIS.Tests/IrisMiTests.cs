@@ -128,6 +128,15 @@ namespace IRIS.Tests
 
             umax.pPoFlagsDo.MaskValue = 1u << umax.NumBitPo;
             Assert.Equal(1 << umax.NumBitPo, device.Registers[IvaUst.GetSetting(66).AddrMb]);
+
+            // Newer firmware adds the elements with two thresholds, read in one block on the
+            // screen's first poll.
+            Global.IsNewVer105 = true;
+            device.Registers[IvaUst.GetSetting(163).AddrMb] = 85;
+            m4.ReinitSettings();
+            Assert.True(m4.UpdateSettings());
+            var cos = m4.PoDo.Single(p => p.NumBitPo == (int)IdPo.Pocos_for_cosmin);
+            Assert.Equal(85, cos.DopSettings[0].Value);
         }
 
         // An oscillogram is downloaded from /OSC/NNNN.gzi in blocks, unpacked and written as

@@ -665,6 +665,7 @@ namespace IRIS
 
         private void TabItem_Loaded(object sender, RoutedEventArgs e)
         {
+            TabItem_Loaded();
         }
 
         private void Btn_ResetDV_Click(object sender, RoutedEventArgs e)
