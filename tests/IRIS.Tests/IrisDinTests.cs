@@ -50,6 +50,19 @@ namespace IRIS.Tests
 
         private static ushort Addr(int id) => IrisDinUst.GetSetting(id).AddrMb;
 
+        // The device search lists the device as an IRIS-DIN with its quick settings, read by id
+        // (MainPage then opens it with GoToIrisDinPage).
+        [Fact]
+        public void SearchFindsTheDinWithItsQuickSettings()
+        {
+            device.Registers[Addr(10) + 1] = 10000;
+            device.Registers[Addr(13)] = 600;
+            var dev = new Modbus.ModbusClientNS.ModbusClient().CheckDeviceAndGetDataEth("127.0.0.1", slave.Port);
+            Assert.Equal(33u, dev.Id);
+            Assert.Equal(3301, dev.SerialNum);
+            Assert.Equal(new[] { 10000, 0, 600 }, dev.FastSettings.Take(3));
+        }
+
         // Settings load reads all 561 settings; a setting edited on the settings screen is written.
         [Fact]
         public void SettingsAreReadAndAnEditIsWritten()
