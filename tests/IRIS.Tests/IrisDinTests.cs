@@ -80,13 +80,16 @@ namespace IRIS.Tests
             Assert.Equal(1, device.Registers[Addr(7)]);
         }
 
-        // The measurements tab shows the device's primary and secondary values at their places.
+        // The measurements tab shows the device's primary and secondary values at their places and
+        // the energy counters in kW·h.
         [Fact]
         public void MeasurementsShowTheDeviceValues()
         {
             SetFloat(MMIrisDin.REG_DIN_AOS_PRIMARY + 2 * (int)IdIrisDinReadSign.I_a, 250f);
             SetFloat(MMIrisDin.REG_DIN_AOS_SECONDARY + 2 * (int)IdIrisDinReadSign.I_a, 2.5f);
             SetFloat(MMIrisDin.REG_DIN_AOS_PRIMARY + 2 * (int)IdIrisDinReadSign.Freq, 50f);
+            device.Registers[MMIrisDin.REG_DIN_COUNTERS + 2] = 0x0012;
+            device.Registers[MMIrisDin.REG_DIN_COUNTERS + 3] = 0xD687;
             var m2 = new M2ModelView_IrisDin();
             var m3 = new M3_SettingsModelView_IrisDin();
 
@@ -94,6 +97,7 @@ namespace IRIS.Tests
             Assert.Contains("250", m2.M2I[0].ValCur1);
             Assert.Contains("2", m2.M2I[0].ValCur2);
             Assert.Equal(50f, m2.M2Power.Freq);
+            Assert.Contains("234 кВт*ч", m2.M2PowerDop[0].Val1);
         }
 
         // An output module shows its operated protection with the value it compares, and the

@@ -990,7 +990,7 @@ namespace Modbus.MemoryMap
         public bool SetSettingsNew(int[] values, bool checkAccess = false) => SetSettings(values, checkAccess);
         public bool SetSettingsNew1064(int[] values, bool checkAccess = false) => SetSettings(values, checkAccess);
 
-        public ulong[] GetCounterPrimary()
+        public virtual ulong[] GetCounterPrimary()
         {
             byte[] data = ReadBytes(REG_COUNTERS, 24);
             if (data == null)
@@ -1001,7 +1001,7 @@ namespace Modbus.MemoryMap
             return values;
         }
 
-        public bool ResetTechRegistration() => WriteRegister(REG_TECH_RESET, 1);
+        public virtual bool ResetTechRegistration() => WriteRegister(REG_TECH_RESET, 1);
 
         public bool SetSerialNum(string serialNum)
         {

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Modbus.MemoryMap
 {
@@ -24,6 +25,10 @@ namespace Modbus.MemoryMap
             public const ushort REG_DIN_CUR_IFACE = 0x0D90;
             public const ushort REG_DIN_APPLY_RS485 = 0x0D91;
             public const ushort REG_DIN_APPLY_RS485_2 = 0x0D92;
+            /// <summary>The energy counters (as MMBaseDevice's) and the technical-metering reset: the
+            /// IRIS-DIN keeps its add-on modules' state at 547..552, where the others have them.</summary>
+            public const ushort REG_DIN_COUNTERS = 0x0DA0;
+            public const ushort REG_DIN_TECH_RESET = 0x0D93;
 
             public MMIrisDin()
             {
@@ -54,6 +59,17 @@ namespace Modbus.MemoryMap
 
             public override float[] GetAOSSecondary() => ReadFloats(REG_DIN_AOS_SECONDARY, COUNT_DIN_AOS);
             public override float[] GetAOSPrimary() => ReadFloats(REG_DIN_AOS_PRIMARY, COUNT_DIN_AOS);
+
+            public override ulong[] GetCounterPrimary()
+            {
+                byte[] data = ReadBytes(REG_DIN_COUNTERS, 24);
+                return data == null ? null : Enumerable.Range(0, 6).Select(i => Utility.Convert.GetDDWord(data, i * 8)).ToArray();
+            }
+
+            public override bool ResetTechRegistration()
+            {
+                return WriteRegisters(REG_DIN_TECH_RESET, new ushort[] { 1 });
+            }
 
             public override List<Maximetr> GetMaximetrs()
             {
