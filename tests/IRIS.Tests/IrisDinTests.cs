@@ -219,14 +219,18 @@ namespace IRIS.Tests
             Assert.Equal(0x0A01, m6.DHCP_ip2);
         }
 
-        // The AI/AO tab reads which modules are fitted and the inputs' values.
+        // The AI/AO tab reads which modules are fitted and the inputs' values; the update tab
+        // reads the first module's version at 547 and still finds the device in its firmware.
         [Fact]
         public void AnalogModulesAndInputsAreRead()
         {
             device.Registers[MMBaseDevice.REG_HW_INFO + 2] = 4;
             SetFloat(MMBaseDevice.REG_AI_VALUES + 2 * 3, 12.5f);
+            device.Registers[547] = 3;
             Assert.Equal(4, Map.GetHwInfo().countAi);
             Assert.Equal(12.5f, Map.GetAisValuesFloat()[3]);
+            Assert.Equal(3, Map.ReadRegisters(547, 4)[0]);
+            Assert.True(Map.checkIsFirmware());
         }
 
         // The counter log of the logs tab is switched on through the IRIS-DIN table's log switch.

@@ -857,7 +857,7 @@ namespace Modbus.MemoryMap
         }
 
         /// <summary>True when the device runs its firmware, not the bootloader.</summary>
-        public bool checkIsFirmware()
+        public virtual bool checkIsFirmware()
         {
             return ReadRegister(REG_BOOTLOADER) == 0;
         }

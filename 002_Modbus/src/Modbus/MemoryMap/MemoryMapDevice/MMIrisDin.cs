@@ -29,6 +29,8 @@ namespace Modbus.MemoryMap
             /// IRIS-DIN keeps its add-on modules' state at 547..552, where the others have them.</summary>
             public const ushort REG_DIN_COUNTERS = 0x0DA0;
             public const ushort REG_DIN_TECH_RESET = 0x0D93;
+            /// <summary>1 while the device runs its bootloader (547, where the others keep it, is the first add-on module's version).</summary>
+            public const ushort REG_DIN_BOOTLOADER = 0x0D94;
 
             public MMIrisDin()
             {
@@ -64,6 +66,11 @@ namespace Modbus.MemoryMap
             {
                 byte[] data = ReadBytes(REG_DIN_COUNTERS, 24);
                 return data == null ? null : Enumerable.Range(0, 6).Select(i => Utility.Convert.GetDDWord(data, i * 8)).ToArray();
+            }
+
+            public override bool checkIsFirmware()
+            {
+                return ReadRegister(REG_DIN_BOOTLOADER) == 0;
             }
 
             public override bool ResetTechRegistration()
