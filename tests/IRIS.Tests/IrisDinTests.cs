@@ -242,12 +242,16 @@ namespace IRIS.Tests
             Assert.Equal(1, device.Registers[Addr(0x14D)]);
         }
 
-        // A wrong password opens nothing; with no answer the settings load gets nothing.
+        // A wrong password opens nothing; the password change takes four digits only; with no
+        // answer the settings load gets nothing.
         [Fact]
         public void WrongPasswordAndNoAnswerAreRefused()
         {
             Assert.False(Map.SetAccess(1111));
             Assert.True(Map.SetAccess(4321));
+            Assert.False(Map.SetUst(15, 12345));
+            Assert.True(Map.SetUst(15, 1234));
+            Assert.Equal(1234, device.Registers[Addr(15) + 1]);
             slave.Dispose();
             Assert.Null(Map.GetSettings());
             Assert.Null(Map.GetPO(out _));

@@ -10,7 +10,8 @@ public static partial class MemoryMapDevice
     /// 1 А), Tn too (UstTn: 0 line, 1 phase); the name is three ints of four CP866 characters in the
     /// registers the device list writes it to (976). The code gives nothing more: the limits of U1n and
     /// I1n are those of the primary values of the O2 map (1..750000 В, 1..40000 А), the step of each is
-    /// 1. The model views read 561 settings (ids 0..560); every other one is a signed 4-byte value,
+    /// 1. The password (15) takes four digits (IrisDinView's password change). The model views read
+    /// 561 settings (ids 0..560); every other one is a signed 4-byte value,
     /// step and divider 1, in the two registers at 0x2000 + 2 * id. The three blocks the DO models
     /// read are the ids they use: the first module's, the other modules', and the last ones.
     /// </summary>
@@ -72,6 +73,8 @@ public static partial class MemoryMapDevice
             // The counter log switch PcLogModelView reads (0x14D): on/off.
             System.Array.Resize(ref AddrToUst, System.Math.Max(AddrToUst.Length, 0x14E));
             AddrToUst[0x14D] = new SettingsNew(Addr(0x14D), 0, 1, 1, 1) { TypeUst = 1 }; // # counter log on
+            // The password the page changes: four digits.
+            AddrToUst[15] = new SettingsNew((ushort)(0x2000 + 2 * 15), 0, 9999, 1, 1) { byteSize = 4 }; // # password
             for (int id = 0; id < COUNT_USTS; id++)
                 if (AddrToUst[id] == null)
                     AddrToUst[id] = new SettingsNew((ushort)(0x2000 + 2 * id), int.MinValue, int.MaxValue, 1, 1) { byteSize = 4 };
