@@ -39,16 +39,16 @@ public static partial class MemoryMapDevice
 
         /// <summary>
         /// Looks up a setting by identifier. The enum value is used directly as the array index, so
-        /// any identifier of 160 or more throws IndexOutOfRangeException, and an identifier with no
-        /// entry below returns null.
+        /// any identifier past the table throws IndexOutOfRangeException; every identifier the
+        /// groups and pages name has an entry.
         /// </summary>
         public static SettingsNew GetSetting(IrisO2IdUst ivaId) {
             return AddrToUst[(int)ivaId];
         }
 
         /// <summary>
-        /// Same lookup by raw index. The caller must keep the index in 0..159 and handle null for
-        /// slots that were never filled.
+        /// Same lookup by raw index. The caller must keep the index inside the table and handle null
+        /// for slots that were never filled.
         /// </summary>
         public static SettingsNew GetSetting(int ivaId) {
             return AddrToUst[ivaId];
@@ -64,7 +64,7 @@ public static partial class MemoryMapDevice
 
         /// <summary>
         /// Returns 0 when the identifier has no entry. Every filled entry below has an address of
-        /// 0x300 or higher, so 0 can only mean "not mapped". An identifier of 160 or more still
+        /// 0x300 or higher, so 0 can only mean "not mapped". An identifier past the table still
         /// throws before the null check runs.
         /// </summary>
         public static UInt16 GetAddrSetting(IrisO2IdUst ivaId) {
@@ -150,7 +150,24 @@ public static partial class MemoryMapDevice
                 IrisO2IdUst.IRISO2_ID_SET_OSCd,
                 IrisO2IdUst.IRISO2_ID_SET_OSCch,
                 IrisO2IdUst.IRISO2_ID_SET_DISP_P_1U,
-                IrisO2IdUst.IRISO2_ID_SET_DISP_P_1I
+                IrisO2IdUst.IRISO2_ID_SET_DISP_P_1I,
+                // The settings page's own settings, read with this group.
+                IrisO2IdUst.s_SAMPL_FREQ,
+                IrisO2IdUst.BOARD_SOGL_ANALOG_OUTPUT_I,
+                IrisO2IdUst.BOARD_INVERT_FAZI_AI1,
+                IrisO2IdUst.BOARD_RESET_MODE_K,
+                IrisO2IdUst.BOARD_RESET_MODE_M,
+                IrisO2IdUst.BOARD_MODE_OFF_FAULT_CONTROL,
+                IrisO2IdUst.DISP__COSPHI,
+                IrisO2IdUst.DISP_RES_1,
+                IrisO2IdUst.DISP_RES_2,
+                IrisO2IdUst.DISP_RES_3,
+                IrisO2IdUst.DISP_RES_4,
+                IrisO2IdUst.DISP_MIN_RANGE_U_WARN,
+                IrisO2IdUst.DISP_MAX_RANGE_U_WARN,
+                IrisO2IdUst.DISP_MIN_RANGE_U_ALARM,
+                IrisO2IdUst.DISP_MAX_RANGE_U_ALARM,
+                IrisO2IdUst.DISP_DIMENSION_I1_B
             };
 
             s_pSETTINGS_3 = new IrisO2IdUst[] {
@@ -196,7 +213,16 @@ public static partial class MemoryMapDevice
                 IrisO2IdUst.IRISO2_ID_SET_stopbits,
                 IrisO2IdUst.IRISO2_ID_SET_time_bt_min,
                 IrisO2IdUst.IRISO2_ID_SET_bt_off,
-                IrisO2IdUst.IRISO2_ID_SET_OSC_length
+                IrisO2IdUst.IRISO2_ID_SET_OSC_length,
+                // The connection page's own settings, read with this group.
+                IrisO2IdUst.SET_SCHEM, IrisO2IdUst.DValue, IrisO2IdUst.N2,
+                IrisO2IdUst.ALR_L, IrisO2IdUst.KALR_L, IrisO2IdUst.TZAD_L, IrisO2IdUst.KOUT_L1, IrisO2IdUst.KOUT_L2,
+                IrisO2IdUst.KIN_FA_R1, IrisO2IdUst.KIN_FA_R2,
+                IrisO2IdUst.ALR_H, IrisO2IdUst.KALR_H, IrisO2IdUst.TZAD_H, IrisO2IdUst.KOUT_H1,
+                (IrisO2IdUst)110, (IrisO2IdUst)111,
+                IrisO2IdUst.KOUT_H2, IrisO2IdUst.KIN_FA_V1, IrisO2IdUst.KIN_FA_V2,
+                IrisO2IdUst.Y1, IrisO2IdUst.X1, IrisO2IdUst.Y2, IrisO2IdUst.X2, IrisO2IdUst.Y3, IrisO2IdUst.X3, IrisO2IdUst.KTH,
+                IrisO2IdUst.MODE_DINDOUT, IrisO2IdUst.FACTORYNAME_MODULE
             };
 
             // This group also repeats the dummy identifier, at several positions. The trailing
@@ -358,7 +384,7 @@ public static partial class MemoryMapDevice
             // Indexed by identifier value, so the size must stay greater than the largest
             // identifier stored below. Slots that are never assigned stay null, and the getters
             // pass that null on to the caller.
-            AddrToUst = new SettingsNew[160];
+            AddrToUst = new SettingsNew[(int)IrisO2IdUst.s_SAMPL_FREQ + 1]; // s_SAMPL_FREQ is the highest id
 
             AddrToUst[(UInt16)IrisO2IdUst.IVA_ID_SET_dummy] = new SettingsNew(0x300, 0, 1, 1, 1); // #
             AddrToUst[(UInt16)IrisO2IdUst.IVA_ID_SET_SYS_size] = new SettingsNew(0x3A4, 0, 720, 1, 1); // #
@@ -368,15 +394,17 @@ public static partial class MemoryMapDevice
             AddrToUst[(UInt16)IrisO2IdUst.IRISO2_ID_SET_f] = new SettingsNew(0x307, 1, 180, 1, 1); // #
             AddrToUst[(UInt16)IrisO2IdUst.IRISO2_ID_SET_m] = new SettingsNew(0x308, 1, 180, 1, 1); // #
             AddrToUst[(UInt16)IrisO2IdUst.IRISO2_ID_SET_k] = new SettingsNew(0x309, 60, 200, 1, 1); // #
+            // In is the input, the same setting as SYS_RS485, whose entry below takes this slot.
             AddrToUst[(UInt16)IrisO2IdUst.IRISO2_ID_SET_In] = new SettingsNew(0x30A, 60, 1200, 1, 1); // #
             // For this entry and the next three, the allowed value is an index into ParamForCB.
-            // Here 0..5 covers the 6 strings. For the next three, U1n 0..7 covers 8 strings, In2
-            // 0..4 covers 5 and I1n 0..1 covers 2. Adding a choice means raising the maximum
-            // together with the list.
-            AddrToUst[(UInt16)IrisO2IdUst.IRISO2_ID_SET_I1n_low] = new SettingsNew(0x311, 0, 5, 1, 1) { ShortName = "U1", Dimension = "мВ", groupID = 0, TypeUst = 4, ParamForCB = new string[] { "60", "75", "100", "150", "300", "500" } }; // #
-            AddrToUst[(UInt16)IrisO2IdUst.IRISO2_ID_SET_U1n] = new SettingsNew(0x312, 0, 7, 1, 1) { ShortName = "U1", Dimension = "В", groupID = 1, TypeUst = 4, ParamForCB = new string[] { "5", "10", "20", "50", "100", "200", "250", "500" } }; // #
+            // Here 0..5 covers the 6 strings. For the next three, u2_nom 0..7 covers 8 strings, i1_nom
+            // 0..4 covers 5 and i2_nom 0..1 covers 2. Adding a choice means raising the maximum
+            // together with the list. These are the input ranges (u1_nom..i2_nom, as the quick
+            // settings and group 1_1 name them); I1n_low, U1n and I1n are the primary values below.
+            AddrToUst[(UInt16)IrisO2IdUst.IRISO2_ID_SET_u1_nom] = new SettingsNew(0x311, 0, 5, 1, 1) { ShortName = "U1", Dimension = "мВ", groupID = 0, TypeUst = 4, ParamForCB = new string[] { "60", "75", "100", "150", "300", "500" } }; // #
+            AddrToUst[(UInt16)IrisO2IdUst.IRISO2_ID_SET_u2_nom] = new SettingsNew(0x312, 0, 7, 1, 1) { ShortName = "U1", Dimension = "В", groupID = 1, TypeUst = 4, ParamForCB = new string[] { "5", "10", "20", "50", "100", "200", "250", "500" } }; // #
             AddrToUst[(UInt16)IrisO2IdUst.IVA_ID_SET_In2] = new SettingsNew(0x313, 0, 4, 1, 1) { ShortName = "U1", Dimension = "мА", groupID = 2, TypeUst = 4, ParamForCB = new string[] { "20", "4..20", "100", "200", "500" } }; // #
-            AddrToUst[(UInt16)IrisO2IdUst.IRISO2_ID_SET_I1n] = new SettingsNew(0x314, 0, 1, 1, 1) { ShortName = "U1", Dimension = "А", groupID = 3, TypeUst = 4, ParamForCB = new string[] { "1", "5" } }; // #
+            AddrToUst[(UInt16)IrisO2IdUst.IRISO2_ID_SET_i2_nom] = new SettingsNew(0x314, 0, 1, 1, 1) { ShortName = "U1", Dimension = "А", groupID = 3, TypeUst = 4, ParamForCB = new string[] { "1", "5" } }; // #
             AddrToUst[(UInt16)IrisO2IdUst.IRISO2_ID_SET_SYS_RS485] = new SettingsNew(0x316, 0, 5, 1, 1) { ShortName = "Вход", TypeUst = 4, ParamForCB = new string[] { "U1", "U2", "I1", "I2", "U2+I2" } }; // #
             AddrToUst[(UInt16)IrisO2IdUst.IRISO2_ID_SET_address] = new SettingsNew(0x329, 0, 9999, 1, 1); // #
             AddrToUst[(UInt16)IrisO2IdUst.IRISO2_ID_SET_time_bt] = new SettingsNew(0x329, 0, 9999, 1, 1); // #
@@ -572,8 +600,47 @@ public static partial class MemoryMapDevice
             AddrToUst[(UInt16)IrisO2IdUst.IRISO2_ID_SET_DOmatDi1] = new SettingsNew(0x41C, 0, 0x7FFFFFFF, 1, 1) { byteSize = 4 }; // #
             AddrToUst[(UInt16)IrisO2IdUst.IRISO2_ID_SET_DOmatDi2] = new SettingsNew(0x41E, 0, 0x7FFFFFFF, 1, 1) { byteSize = 4 }; // #
 
+            // The Bluetooth name, four characters each, where SetBluetothName writes it (REG_BT_NAME).
+            AddrToUst[(UInt16)IrisO2IdUst.IRISO2_ID_SET_btname0] = new SettingsNew(0x3D0, int.MinValue, int.MaxValue, 1, 1) { byteSize = 4, TypeUst = 3 };
+            AddrToUst[(UInt16)IrisO2IdUst.IRISO2_ID_SET_btname1] = new SettingsNew(0x3D2, int.MinValue, int.MaxValue, 1, 1) { byteSize = 4, TypeUst = 3 };
+            AddrToUst[(UInt16)IrisO2IdUst.IRISO2_ID_SET_btname2] = new SettingsNew(0x3D4, int.MinValue, int.MaxValue, 1, 1) { byteSize = 4, TypeUst = 3 };
+            // The password, written by number (SettingsO2View), four digits.
+            AddrToUst[20] = new SettingsNew(0x3BD, 0, 9999, 1, 1);
+
+            // The settings the groups and pages name that the entries above don't place: two
+            // registers each at 0x600 + 2 * id, step and divider 1; flags 0..1, lists by their
+            // length, borders of the scale in % 0..100, other values 0..65535.
+            Fill(1, 1, IrisO2IdUst.IRISO2_ID_SET_useSingleCharACK, IrisO2IdUst.IRISO2_ID_SET_useSpontaneous, IrisO2IdUst.IRISO2_ID_SET_101_clearbuf,
+                IrisO2IdUst.IRISO2_ID_SET_db_u_flag, IrisO2IdUst.IRISO2_ID_SET_db_f_flag, IrisO2IdUst.IRISO2_ID_SET_SYS_ADCcomp,
+                IrisO2IdUst.BOARD_INVERT_FAZI_AI1, IrisO2IdUst.BOARD_RESET_MODE_K, IrisO2IdUst.BOARD_RESET_MODE_M,
+                IrisO2IdUst.BOARD_MODE_OFF_FAULT_CONTROL, IrisO2IdUst.DISP__COSPHI, IrisO2IdUst.MODE_DINDOUT);
+            Fill(3, 0, IrisO2IdUst.s_SAMPL_FREQ);
+            Fill(2, 0, IrisO2IdUst.DISP_DIMENSION_I1_B);
+            Fill(100, 0, IrisO2IdUst.IRISO2_ID_SET_i_stp1, IrisO2IdUst.IRISO2_ID_SET_i_stp2, IrisO2IdUst.IRISO2_ID_SET_u_stp1,
+                IrisO2IdUst.IRISO2_ID_SET_u_stp2, IrisO2IdUst.IRISO2_ID_SET_u_stp3, IrisO2IdUst.IRISO2_ID_SET_u_stp4);
+            Fill(65535, 0, IrisO2IdUst.IRISO2_ID_SET_d_c, IrisO2IdUst.IRISO2_ID_SET_chAd, IrisO2IdUst.IRISO2_ID_SET_asduAd,
+                IrisO2IdUst.IRISO2_ID_SET_chL, IrisO2IdUst.IRISO2_ID_SET_asduL, IrisO2IdUst.IRISO2_ID_SET_cotL, IrisO2IdUst.IRISO2_ID_SET_ioaL,
+                IrisO2IdUst.IRISO2_ID_SET_acceptTimeout, IrisO2IdUst.IRISO2_ID_SET_repeatTimeout, IrisO2IdUst.IRISO2_ID_SET_linkTimeout,
+                IrisO2IdUst.IRISO2_ID_SET_db_power, IrisO2IdUst.IRISO2_ID_SET_101_AOS_type, IrisO2IdUst.IRISO2_ID_SET_101_backgroundPeriodSec,
+                IrisO2IdUst.IRISO2_ID_SET_101_timesyncPeriodMin, IrisO2IdUst.IRISO2_ID_SET_parity, IrisO2IdUst.IRISO2_ID_SET_SYS_doutCount,
+                IrisO2IdUst.IRISO2_ID_SET_SYS_d_b, IrisO2IdUst.IRISO2_ID_SET_bg_i1, IrisO2IdUst.IRISO2_ID_SET_bg_i2,
+                IrisO2IdUst.IRISO2_ID_SET_db_i_rel, IrisO2IdUst.IRISO2_ID_SET_db_u_rel, IrisO2IdUst.IRISO2_ID_SET_db_f_rel,
+                IrisO2IdUst.BOARD_SOGL_ANALOG_OUTPUT_I, IrisO2IdUst.DISP_RES_1, IrisO2IdUst.DISP_RES_2, IrisO2IdUst.DISP_RES_3, IrisO2IdUst.DISP_RES_4,
+                IrisO2IdUst.DISP_MIN_RANGE_U_WARN, IrisO2IdUst.DISP_MAX_RANGE_U_WARN, IrisO2IdUst.DISP_MIN_RANGE_U_ALARM, IrisO2IdUst.DISP_MAX_RANGE_U_ALARM,
+                IrisO2IdUst.SET_SCHEM, IrisO2IdUst.DValue, IrisO2IdUst.N2, IrisO2IdUst.ALR_L, IrisO2IdUst.KALR_L, IrisO2IdUst.TZAD_L,
+                IrisO2IdUst.KOUT_L1, IrisO2IdUst.KOUT_L2, IrisO2IdUst.KIN_FA_R1, IrisO2IdUst.KIN_FA_R2, IrisO2IdUst.ALR_H, IrisO2IdUst.KALR_H,
+                IrisO2IdUst.TZAD_H, IrisO2IdUst.KOUT_H1, (IrisO2IdUst)110, (IrisO2IdUst)111, IrisO2IdUst.KOUT_H2, IrisO2IdUst.KIN_FA_V1,
+                IrisO2IdUst.KIN_FA_V2, IrisO2IdUst.Y1, IrisO2IdUst.X1, IrisO2IdUst.Y2, IrisO2IdUst.X2, IrisO2IdUst.Y3, IrisO2IdUst.X3,
+                IrisO2IdUst.KTH, IrisO2IdUst.FACTORYNAME_MODULE);
+
             #endregion
 
+        }
+
+        private static void Fill(double max, int typeUst, params IrisO2IdUst[] ids)
+        {
+            foreach (IrisO2IdUst id in ids)
+                AddrToUst[(int)id] = new SettingsNew((ushort)(0x600 + 2 * (int)id), 0, max, 1, 1) { TypeUst = typeUst };
         }
 
 
