@@ -8,7 +8,6 @@ using IRIS.ModelView;
 using System.Threading.Tasks;
 using System.Threading;
 using System.Windows.Media;
-using static IRIS.View.ErrorO2Document;
 
 namespace IRIS
 {

@@ -56,6 +56,10 @@ namespace IRIS
 
         public void GoToIrisO2Page(DeviceDataModel item, bool isOfflineMode = false)
         {
+            var page = new IrisO2View();
+            page.SaveDataDev(item, isOfflineMode);
+            Global.IsIrisWindow = true;
+            MainFrame.Navigate(page);
         }
 
         public void GoToIrisSoptPage(DeviceDataModel item, bool isOfflineMode = false)

@@ -1,7 +1,6 @@
 using IRIS.Model;
 using IRIS.Utilites;
 using Modbus.MemoryMap;
-using ModbusLib.ModbusClient.ModbusIrisO2;
 using System.Threading;
 using System.Windows;
 using System.Windows.Media;

@@ -144,7 +144,7 @@ namespace IRIS.ModelView.IrisO2
                     if (MessageWindow.ShowDialogMessageYesNo("Уставки были изменены и будут применены после перезагрузки устройства. Применить сейчас?",
                     "Предупреждение"))
                     {
-                        IModbusClient.Global.modbusClient.GetMemMap().ApplyUsts();
+                        Global.modbusClient.GetMemMap().ApplyUsts();
                         IsNeedApplySettings = false;
                     }
                 }));
@@ -161,7 +161,7 @@ namespace IRIS.ModelView.IrisO2
             // hooks, and a fresh load must not look like an edit.
             IsNeedApplySettings = false;
             var ustData = MemoryMapDevice.IrisO2Ust.s_pSETTINGS_3_1;
-            var ustsCons = IModbusClient.Global.modbusClient.GetMemMap().GetUstsCons(ustData);
+            var ustsCons = Global.modbusClient.GetMemMap().GetUstsCons(ustData);
             if (ustsCons == null) return false;
 
             // ustsCons is indexed in step with ustData. Ids in a block that this view does not
@@ -176,7 +176,7 @@ namespace IRIS.ModelView.IrisO2
 
 
             ustData = MemoryMapDevice.IrisO2Ust.s_pSETTINGS_4;
-            ustsCons = IModbusClient.Global.modbusClient.GetMemMap().GetUstsCons(ustData);
+            ustsCons = Global.modbusClient.GetMemMap().GetUstsCons(ustData);
             if (ustsCons == null) return false;
 
             for (int i = 0; i < ustData.Length; i++)
@@ -188,7 +188,7 @@ namespace IRIS.ModelView.IrisO2
             }
 
             ustData = MemoryMapDevice.IrisO2Ust.s_pSETTINGS_6;
-            ustsCons = IModbusClient.Global.modbusClient.GetMemMap().GetUstsCons(ustData);
+            ustsCons = Global.modbusClient.GetMemMap().GetUstsCons(ustData);
             if (ustsCons == null) return false;
 
             for (int i = 0; i < ustData.Length; i++)
@@ -200,7 +200,7 @@ namespace IRIS.ModelView.IrisO2
             }
 
             ustData = MemoryMapDevice.IrisO2Ust.s_pSETTINGS_101addition;
-            ustsCons = IModbusClient.Global.modbusClient.GetMemMap().GetUstsCons(ustData);
+            ustsCons = Global.modbusClient.GetMemMap().GetUstsCons(ustData);
             if (ustsCons == null) return false;
 
             for (int i = 0; i < ustData.Length; i++)
@@ -247,7 +247,7 @@ namespace IRIS.ModelView.IrisO2
                 }
                 BlName_ = value;
                 // The name is written to the device at once, without waiting for the apply prompt.
-                IModbusClient.Global.modbusClient.GetMemMap().SetBluetothName(BlName_); //записываем значение ModBus сразу, не дожидшись ответа от пользователя
+                Global.modbusClient.GetMemMap().SetBluetothName(BlName_); //записываем значение ModBus сразу, не дожидшись ответа от пользователя
                 NotifyPropertyChanged("BlName");
             }
         }

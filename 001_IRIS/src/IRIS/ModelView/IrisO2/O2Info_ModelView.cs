@@ -218,7 +218,7 @@ namespace IRIS.ModelView.IrisO2
         protected override bool UpdateSettings(CancellationToken cancellationToken)
         {
             int[] res = null;
-            res = IModbusClient.Global.modbusClient.GetMemMap().GetSettings();
+            res = Global.modbusClient.GetMemMap().GetSettings();
             if (res == null)
             {
                 return false;
@@ -237,10 +237,10 @@ namespace IRIS.ModelView.IrisO2
             SetInfoDevice(maskInfo_);
             // The dates and versions are read after the mask and are not checked for failure, so
             // false comes only from a null settings array.
-            SetDTProductionDevice(IModbusClient.Global.modbusClient.GetMemMap().GetDateTimeProductionDevice());
-            SetDTProductionPO(IModbusClient.Global.modbusClient.GetMemMap().GetDateTimeProductionPO());
-            VershionPo = IModbusClient.Global.modbusClient.GetMemMap().GetVersionPO();
-            VershionBle = IModbusClient.Global.modbusClient.GetMemMap().GetVersionBLE();
+            SetDTProductionDevice(Global.modbusClient.GetMemMap().GetDateTimeProductionDevice());
+            SetDTProductionPO(Global.modbusClient.GetMemMap().GetDateTimeProductionPO());
+            VershionPo = Global.modbusClient.GetMemMap().GetVersionPO();
+            VershionBle = Global.modbusClient.GetMemMap().GetVersionBLE();
             return true;
         }
     }

@@ -518,7 +518,7 @@ namespace IRIS.ModelView.IrisO2
         public void updateDuration()
         {
             if(!IsOffline)
-                DurationOscill = Global.modbusClient.GetMemMap(unchecked((DeviceId)(-1))).GetDurationOsc();
+                DurationOscill = (int)Global.modbusClient.GetMemMap(unchecked((DeviceId)(-1))).GetDurationOsc();
             else
                 NotifyPropertyChangedNew("DurationOscill");
         }

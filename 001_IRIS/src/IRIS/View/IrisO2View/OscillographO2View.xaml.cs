@@ -16,7 +16,6 @@ using System.Windows.Markup;
 using System.CodeDom.Compiler;
 using IRIS.ModelView.IrisO2;
 using System.Windows.Controls.Primitives;
-using IRIS.View.MainFuncView;
 using System.IO;
 
 namespace IRIS.View.IrisO2View
@@ -223,7 +222,7 @@ namespace IRIS.View.IrisO2View
             {
                 curOsc = j;
                 // offset is 1-based, so the list element is offset - 1. It is advanced after each
-                // saved file; a skipped file leaves offset unchanged.
+                // file, saved or skipped.
                 modelView.OscillsInfo.ElementAt((int)wp.offset - 1).IsStartDonwloadOsc = true;
                 uint i = modelView.OscillsInfo.ElementAt((int)wp.offset - 1).IdOsc;
                 // The device path is "/OSC/" plus the oscillogram id padded to four digits, e.g.
@@ -236,6 +235,7 @@ namespace IRIS.View.IrisO2View
                 {
                     MessageWindow.ShowDialogMessage("Не удалось сохранить файл осциллограммы: " + numOsc, "Предупреждение");
                     modelView.OscillsInfo.ElementAt((int)wp.offset - 1).IsStartDonwloadOsc = false;
+                    wp.offset++;
                     continue;
                 }
 
@@ -323,7 +323,7 @@ namespace IRIS.View.IrisO2View
         {
             // Reads HKCU\MT\KIWI\Path; returns null when the value is absent, and the dialogs then
             // start at c:\.
-            object res = Registry.CurrentUser.OpenSubKey("MT").OpenSubKey("KIWI").GetValue("Path");
+            object res = Registry.CurrentUser.OpenSubKey("MT")?.OpenSubKey("KIWI")?.GetValue("Path");
             if (res == null)
                 return null;
             return res.ToString();
@@ -331,8 +331,8 @@ namespace IRIS.View.IrisO2View
 
         private void SetPathToReg(string path)
         {
-            // Opens the key writable to store the last folder chosen.
-            Registry.CurrentUser.OpenSubKey("MT").OpenSubKey("KIWI", true).SetValue("Path", path);
+            // Opens the key writable (made when absent) to store the last folder chosen.
+            Registry.CurrentUser.CreateSubKey(@"MT\KIWI").SetValue("Path", path);
         }
     }
 }
