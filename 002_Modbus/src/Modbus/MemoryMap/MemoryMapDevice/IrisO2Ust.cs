@@ -394,7 +394,7 @@ public static partial class MemoryMapDevice
             AddrToUst[(UInt16)IrisO2IdUst.IRISO2_ID_SET_f] = new SettingsNew(0x307, 1, 180, 1, 1); // #
             AddrToUst[(UInt16)IrisO2IdUst.IRISO2_ID_SET_m] = new SettingsNew(0x308, 1, 180, 1, 1); // #
             AddrToUst[(UInt16)IrisO2IdUst.IRISO2_ID_SET_k] = new SettingsNew(0x309, 60, 200, 1, 1); // #
-            // In is the input, the same setting as SYS_RS485, whose entry below takes this slot.
+            // In is the input: its entry is the one below at 0x316, which takes this slot.
             AddrToUst[(UInt16)IrisO2IdUst.IRISO2_ID_SET_In] = new SettingsNew(0x30A, 60, 1200, 1, 1); // #
             // For this entry and the next three, the allowed value is an index into ParamForCB.
             // Here 0..5 covers the 6 strings. For the next three, u2_nom 0..7 covers 8 strings, i1_nom
@@ -405,7 +405,7 @@ public static partial class MemoryMapDevice
             AddrToUst[(UInt16)IrisO2IdUst.IRISO2_ID_SET_u2_nom] = new SettingsNew(0x312, 0, 7, 1, 1) { ShortName = "U1", Dimension = "В", groupID = 1, TypeUst = 4, ParamForCB = new string[] { "5", "10", "20", "50", "100", "200", "250", "500" } }; // #
             AddrToUst[(UInt16)IrisO2IdUst.IVA_ID_SET_In2] = new SettingsNew(0x313, 0, 4, 1, 1) { ShortName = "U1", Dimension = "мА", groupID = 2, TypeUst = 4, ParamForCB = new string[] { "20", "4..20", "100", "200", "500" } }; // #
             AddrToUst[(UInt16)IrisO2IdUst.IRISO2_ID_SET_i2_nom] = new SettingsNew(0x314, 0, 1, 1, 1) { ShortName = "U1", Dimension = "А", groupID = 3, TypeUst = 4, ParamForCB = new string[] { "1", "5" } }; // #
-            AddrToUst[(UInt16)IrisO2IdUst.IRISO2_ID_SET_SYS_RS485] = new SettingsNew(0x316, 0, 5, 1, 1) { ShortName = "Вход", TypeUst = 4, ParamForCB = new string[] { "U1", "U2", "I1", "I2", "U2+I2" } }; // #
+            AddrToUst[(UInt16)IrisO2IdUst.IRISO2_ID_SET_In] = new SettingsNew(0x316, 0, 5, 1, 1) { ShortName = "Вход", TypeUst = 4, ParamForCB = new string[] { "U1", "U2", "I1", "I2", "U2+I2" } }; // #
             AddrToUst[(UInt16)IrisO2IdUst.IRISO2_ID_SET_address] = new SettingsNew(0x329, 0, 9999, 1, 1); // #
             AddrToUst[(UInt16)IrisO2IdUst.IRISO2_ID_SET_time_bt] = new SettingsNew(0x329, 0, 9999, 1, 1); // #
             AddrToUst[(UInt16)IrisO2IdUst.IRISO2_ID_SET_speed] = new SettingsNew(0x317, 0, 3, 1, 1); // #
@@ -610,7 +610,7 @@ public static partial class MemoryMapDevice
             // The settings the groups and pages name that the entries above don't place: two
             // registers each at 0x600 + 2 * id, step and divider 1; flags 0..1, lists by their
             // length, borders of the scale in % 0..100, other values 0..65535.
-            Fill(1, 1, IrisO2IdUst.IRISO2_ID_SET_useSingleCharACK, IrisO2IdUst.IRISO2_ID_SET_useSpontaneous, IrisO2IdUst.IRISO2_ID_SET_101_clearbuf,
+            Fill(1, 1, IrisO2IdUst.IRISO2_ID_SET_SYS_RS485, IrisO2IdUst.IRISO2_ID_SET_SYS_d_b, IrisO2IdUst.IRISO2_ID_SET_useSingleCharACK, IrisO2IdUst.IRISO2_ID_SET_useSpontaneous, IrisO2IdUst.IRISO2_ID_SET_101_clearbuf,
                 IrisO2IdUst.IRISO2_ID_SET_db_u_flag, IrisO2IdUst.IRISO2_ID_SET_db_f_flag, IrisO2IdUst.IRISO2_ID_SET_SYS_ADCcomp,
                 IrisO2IdUst.BOARD_INVERT_FAZI_AI1, IrisO2IdUst.BOARD_RESET_MODE_K, IrisO2IdUst.BOARD_RESET_MODE_M,
                 IrisO2IdUst.BOARD_MODE_OFF_FAULT_CONTROL, IrisO2IdUst.DISP__COSPHI, IrisO2IdUst.MODE_DINDOUT);
@@ -623,7 +623,7 @@ public static partial class MemoryMapDevice
                 IrisO2IdUst.IRISO2_ID_SET_acceptTimeout, IrisO2IdUst.IRISO2_ID_SET_repeatTimeout, IrisO2IdUst.IRISO2_ID_SET_linkTimeout,
                 IrisO2IdUst.IRISO2_ID_SET_db_power, IrisO2IdUst.IRISO2_ID_SET_101_AOS_type, IrisO2IdUst.IRISO2_ID_SET_101_backgroundPeriodSec,
                 IrisO2IdUst.IRISO2_ID_SET_101_timesyncPeriodMin, IrisO2IdUst.IRISO2_ID_SET_parity, IrisO2IdUst.IRISO2_ID_SET_SYS_doutCount,
-                IrisO2IdUst.IRISO2_ID_SET_SYS_d_b, IrisO2IdUst.IRISO2_ID_SET_bg_i1, IrisO2IdUst.IRISO2_ID_SET_bg_i2,
+                IrisO2IdUst.IRISO2_ID_SET_bg_i1, IrisO2IdUst.IRISO2_ID_SET_bg_i2,
                 IrisO2IdUst.IRISO2_ID_SET_db_i_rel, IrisO2IdUst.IRISO2_ID_SET_db_u_rel, IrisO2IdUst.IRISO2_ID_SET_db_f_rel,
                 IrisO2IdUst.BOARD_SOGL_ANALOG_OUTPUT_I, IrisO2IdUst.DISP_RES_1, IrisO2IdUst.DISP_RES_2, IrisO2IdUst.DISP_RES_3, IrisO2IdUst.DISP_RES_4,
                 IrisO2IdUst.DISP_MIN_RANGE_U_WARN, IrisO2IdUst.DISP_MAX_RANGE_U_WARN, IrisO2IdUst.DISP_MIN_RANGE_U_ALARM, IrisO2IdUst.DISP_MAX_RANGE_U_ALARM,
