@@ -64,6 +64,14 @@ namespace IRIS.Tests
                 Assert.True(IrisO2Ust.GetSetting(id) != null, id.ToString());
             foreach (int id in new[] { 20, 43 })
                 Assert.NotNull(IrisO2Ust.GetSetting(id));
+            // Each page reads its settings with the groups it reads from the device, each once.
+            var settingsGroups = new[] { IrisO2Ust.s_pSETTINGS_2, IrisO2Ust.s_pSETTINGS_1_1, IrisO2Ust.s_pSETTINGS_2_1,
+                IrisO2Ust.s_pSETTINGS_3, IrisO2Ust.s_pSETTINGS_3_1, IrisO2Ust.s_pSETTINGS_7, IrisO2Ust.s_pSETTINGS_8 }.SelectMany(g => g);
+            var connectGroups = new[] { IrisO2Ust.s_pSETTINGS_3_1, IrisO2Ust.s_pSETTINGS_4, IrisO2Ust.s_pSETTINGS_6,
+                IrisO2Ust.s_pSETTINGS_101addition }.SelectMany(g => g);
+            Assert.Empty(O2Settings_ModelView.ListEnumSettings.Except(settingsGroups));
+            Assert.Empty(O2Connect_ModelView.ListEnumSettings.Except(connectGroups));
+            Assert.Equal(O2Settings_ModelView.ListEnumSettings.Length, O2Settings_ModelView.ListEnumSettings.Distinct().Count());
             // The device list writes the O2's quick settings by the Ninja's ids: the same registers.
             foreach (var id in IrisNinjaUst.FastSettings)
                 Assert.Equal(IrisNinjaUst.GetSetting(id).AddrMb, IrisO2Ust.GetSetting((int)id).AddrMb);
