@@ -10,7 +10,8 @@ namespace Modbus.MemoryMap
         /// - 73 and 74: the current limits of the oscillograph triggers (O2Oscilograph_ModelView);
         /// - 19, 91..120 and 152..158: the numbers the connection page gives beside each name (O2Connect_ModelView);
         /// - the others are numbered in the order IrisO2Ust names them, then the pages.
-        /// The names the pages use for a setting that the map already names are aliases of it (end of the list).
+        /// The names the pages use for a setting that the map already names are aliases of it (end of the list);
+        /// the monitoring page reads group 2 by place, so its s_w* names are that group's entries in order.
         /// </summary>
         public enum IrisO2IdUst
         {
@@ -235,8 +236,16 @@ namespace Modbus.MemoryMap
             DISP_MIN_RANGE_U_ALARM = 221,
             DISP_RES_4 = 222,
             DISP_MAX_RANGE_U_ALARM = 223,
-            DISP_DIMENSION_I1_B = 224,
-            s_SAMPL_FREQ = 225,
+            DISP_MIN_RANGE_I_NOT_ALARM = 224,
+            DISP_MAX_RANGE_I_NOT_ALARM = 225,
+            DISP_MIN_RANGE_I_WARN = 226,
+            DISP_DIMENSION_I1_B = 227,
+            DISP_MAX_RANGE_I_WARN = 228,
+            DISP_MIN_RANGE_I_ALARM = 229,
+            DISP_MAX_RANGE_I_ALARM = 230,
+            DISP_MIN_RANGE_U_NOT_ALARM = 231,
+            DISP_MAX_RANGE_U_NOT_ALARM = 232,
+            s_SAMPL_FREQ = 233,
 
             // The input: U1, U2, I1, I2, U2+I2 (0..5)
             BOARD_KOL_INPUTI_TOK_U = IRISO2_ID_SET_In,
@@ -290,7 +299,7 @@ namespace Modbus.MemoryMap
             s_wAvtomatik = IRISO2_ID_SET_auto,
             // Algorithm of the automatic dimension
             s_wTypAlg = IRISO2_ID_SET_SYS_d_nm_auto,
-            // The fifth entry of group 2
+            // The last entry of group 2
             s_wNumSorce = IRISO2_ID_SET_OSCt_a,
             // Display mode
             DISP_MODE = IRISO2_ID_SET_disp,
@@ -316,33 +325,12 @@ namespace Modbus.MemoryMap
             BLENAME_3_0 = IRISO2_ID_SET_btname1,
             // Bluetooth name, characters 8..11
             BLENAME_11_8 = IRISO2_ID_SET_btname2,
-            // Colour of a range of the scale
-            DISP_MIN_RANGE_I_NOT_ALARM = IRISO2_ID_SET_d_ic1,
-            // Colour of a range of the scale
-            DISP_MAX_RANGE_I_NOT_ALARM = IRISO2_ID_SET_d_ic2,
-            // Colour of a range of the scale
-            DISP_MIN_RANGE_I_WARN = IRISO2_ID_SET_d_ic3,
-            // Colour of a range of the scale
-            DISP_MAX_RANGE_I_WARN = IRISO2_ID_SET_d_uc1,
-            // Colour of a range of the scale
-            DISP_MIN_RANGE_I_ALARM = IRISO2_ID_SET_d_uc2,
-            // Colour of a range of the scale
-            DISP_MAX_RANGE_I_ALARM = IRISO2_ID_SET_d_uc3,
-            // Colour of a range of the scale
-            DISP_MIN_RANGE_U_NOT_ALARM = IRISO2_ID_SET_d_uc4,
-            // Colour of a range of the scale
-            DISP_MAX_RANGE_U_NOT_ALARM = IRISO2_ID_SET_d_uc5,
             // Border of a range of the scale, %
             DISP_MIN_I1 = IRISO2_ID_SET_i_stp1,
-            // Border of a range of the scale, %
             DISP_NOMINAL_I1_B = IRISO2_ID_SET_i_stp2,
-            // Border of a range of the scale, %
             DISP_MIN_I1_USTVAL = IRISO2_ID_SET_u_stp1,
-            // Border of a range of the scale, %
             DISP__UOUT = IRISO2_ID_SET_u_stp2,
-            // Border of a range of the scale, %
             DISP_MIN_RANGE_U_I1 = IRISO2_ID_SET_u_stp3,
-            // Border of a range of the scale, %
             DISP_NOMINAL_I1_USTVAL_B = IRISO2_ID_SET_u_stp4,
         }
     }

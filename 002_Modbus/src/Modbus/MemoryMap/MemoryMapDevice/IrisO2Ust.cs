@@ -5,6 +5,12 @@ namespace Modbus.MemoryMap
 {
 public static partial class MemoryMapDevice
 {
+    /// <summary>
+    /// Register map of the IRIS-O2 settings (MMIrisO2), indexed by IrisO2IdUst. The entries and
+    /// groups are the first commit's; the entries at the end of the table (Bluetooth name where
+    /// SetBluetothName writes it, password, and the settings placed by Fill) and the pages' own
+    /// settings at the end of groups 2_1 and 4 are added, as said there.
+    /// </summary>
     public static class IrisO2Ust {
         public static IrisO2IdUst[] FastSettings;
         public static IrisO2IdUst[] s_pSETTINGS_1;
@@ -167,7 +173,15 @@ public static partial class MemoryMapDevice
                 IrisO2IdUst.DISP_MAX_RANGE_U_WARN,
                 IrisO2IdUst.DISP_MIN_RANGE_U_ALARM,
                 IrisO2IdUst.DISP_MAX_RANGE_U_ALARM,
-                IrisO2IdUst.DISP_DIMENSION_I1_B
+                IrisO2IdUst.DISP_DIMENSION_I1_B,
+                IrisO2IdUst.DISP_MIN_RANGE_I_NOT_ALARM,
+                IrisO2IdUst.DISP_MAX_RANGE_I_NOT_ALARM,
+                IrisO2IdUst.DISP_MIN_RANGE_I_WARN,
+                IrisO2IdUst.DISP_MAX_RANGE_I_WARN,
+                IrisO2IdUst.DISP_MIN_RANGE_I_ALARM,
+                IrisO2IdUst.DISP_MAX_RANGE_I_ALARM,
+                IrisO2IdUst.DISP_MIN_RANGE_U_NOT_ALARM,
+                IrisO2IdUst.DISP_MAX_RANGE_U_NOT_ALARM
             };
 
             s_pSETTINGS_3 = new IrisO2IdUst[] {
@@ -609,13 +623,16 @@ public static partial class MemoryMapDevice
 
             // The settings the groups and pages name that the entries above don't place: two
             // registers each at 0x600 + 2 * id, step and divider 1; flags 0..1, lists by their
-            // length, borders of the scale in % 0..100, other values 0..65535.
+            // length, colours of the scale's ranges 0..2 (yellow, green, red: SettingsRangeCharact),
+            // borders of the scale in % 0..100, other values 0..65535.
             Fill(1, 1, IrisO2IdUst.IRISO2_ID_SET_SYS_RS485, IrisO2IdUst.IRISO2_ID_SET_SYS_d_b, IrisO2IdUst.IRISO2_ID_SET_useSingleCharACK, IrisO2IdUst.IRISO2_ID_SET_useSpontaneous, IrisO2IdUst.IRISO2_ID_SET_101_clearbuf,
                 IrisO2IdUst.IRISO2_ID_SET_db_u_flag, IrisO2IdUst.IRISO2_ID_SET_db_f_flag, IrisO2IdUst.IRISO2_ID_SET_SYS_ADCcomp,
                 IrisO2IdUst.BOARD_INVERT_FAZI_AI1, IrisO2IdUst.BOARD_RESET_MODE_K, IrisO2IdUst.BOARD_RESET_MODE_M,
                 IrisO2IdUst.BOARD_MODE_OFF_FAULT_CONTROL, IrisO2IdUst.DISP__COSPHI, IrisO2IdUst.MODE_DINDOUT);
             Fill(3, 0, IrisO2IdUst.s_SAMPL_FREQ);
-            Fill(2, 0, IrisO2IdUst.DISP_DIMENSION_I1_B);
+            Fill(2, 0, IrisO2IdUst.DISP_DIMENSION_I1_B, IrisO2IdUst.DISP_MIN_RANGE_I_NOT_ALARM, IrisO2IdUst.DISP_MAX_RANGE_I_NOT_ALARM,
+                IrisO2IdUst.DISP_MIN_RANGE_I_WARN, IrisO2IdUst.DISP_MAX_RANGE_I_WARN, IrisO2IdUst.DISP_MIN_RANGE_I_ALARM,
+                IrisO2IdUst.DISP_MAX_RANGE_I_ALARM, IrisO2IdUst.DISP_MIN_RANGE_U_NOT_ALARM, IrisO2IdUst.DISP_MAX_RANGE_U_NOT_ALARM);
             Fill(100, 0, IrisO2IdUst.IRISO2_ID_SET_i_stp1, IrisO2IdUst.IRISO2_ID_SET_i_stp2, IrisO2IdUst.IRISO2_ID_SET_u_stp1,
                 IrisO2IdUst.IRISO2_ID_SET_u_stp2, IrisO2IdUst.IRISO2_ID_SET_u_stp3, IrisO2IdUst.IRISO2_ID_SET_u_stp4);
             Fill(65535, 0, IrisO2IdUst.IRISO2_ID_SET_d_c, IrisO2IdUst.IRISO2_ID_SET_chAd, IrisO2IdUst.IRISO2_ID_SET_asduAd,
