@@ -153,6 +153,7 @@ namespace IRIS.Tests
                 Assert.True(mm.SetUst((int)IrisO2IdUst.BOARD_SOGL_KANALOV_U1, 3));
                 Assert.False(mm.SetUst((int)IrisO2IdUst.BOARD_SOGL_KANALOV_U1, 6));
                 Assert.True(mm.SetUst((int)IrisO2IdUst.DISP_NOMINAL_U1, 150000));
+                Assert.True(mm.SetUst((int)IrisO2IdUst.BOARD_DISP_MODE, 2) && mm.SetUst((int)IrisO2IdUst.BOARD_DISP_MODE, 0));
                 saved = mm.GetSettings();
                 Assert.True(mm.SetUst(20, 4321));
                 Assert.Equal(4321, from.Registers[0x3BD]);

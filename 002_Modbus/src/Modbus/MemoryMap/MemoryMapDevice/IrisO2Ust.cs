@@ -405,7 +405,8 @@ public static partial class MemoryMapDevice
 
             AddrToUst[(UInt16)IrisO2IdUst.IRISO2_ID_SET_auto] = new SettingsNew(0x305, 1, 180, 1, 1); // #
             AddrToUst[(UInt16)IrisO2IdUst.IRISO2_ID_SET_dP] = new SettingsNew(0x306, 1, 180, 1, 1); // #
-            AddrToUst[(UInt16)IrisO2IdUst.IRISO2_ID_SET_f] = new SettingsNew(0x307, 1, 180, 1, 1); // #
+            // The kind of signal: the pages write 0 (AC) and 2 (DC) to it (BOARD_DISP_MODE).
+            AddrToUst[(UInt16)IrisO2IdUst.IRISO2_ID_SET_f] = new SettingsNew(0x307, 0, 2, 1, 1); // #
             AddrToUst[(UInt16)IrisO2IdUst.IRISO2_ID_SET_m] = new SettingsNew(0x308, 1, 180, 1, 1); // #
             AddrToUst[(UInt16)IrisO2IdUst.IRISO2_ID_SET_k] = new SettingsNew(0x309, 60, 200, 1, 1); // #
             // In is the input: its entry is the one below at 0x316, which takes this slot.
