@@ -58,7 +58,6 @@ namespace IRIS
         {
             var page = new IrisO2View();
             page.SaveDataDev(item, isOfflineMode);
-            Global.IsIrisWindow = true;
             MainFrame.Navigate(page);
         }
 
