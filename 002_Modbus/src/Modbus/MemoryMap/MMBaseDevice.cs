@@ -189,7 +189,7 @@ namespace Modbus.MemoryMap
             return result;
         }
 
-        private byte[] ReadBytes(ushort addr, int count)
+        protected byte[] ReadBytes(ushort addr, int count)
         {
             ushort[] regs = ReadRegisters(addr, count);
             if (regs == null)
@@ -220,7 +220,7 @@ namespace Modbus.MemoryMap
             return regs == null ? null : Array.ConvertAll(regs, v => (int)v);
         }
 
-        private float[] ReadFloats(ushort addr, int count)
+        protected float[] ReadFloats(ushort addr, int count)
         {
             byte[] data = ReadBytes(addr, count * 2);
             if (data == null)
@@ -628,18 +628,23 @@ namespace Modbus.MemoryMap
             return WriteRegister(REG_TEST_DIODS, mode);
         }
 
-        public float[] GetAOSSecondary() => ReadFloats(REG_AO_SECONDARY, CountAo);
-        public float[] GetAOSPrimary() => ReadFloats(REG_AO_PRIMARY, CountAo);
+        public virtual float[] GetAOSSecondary() => ReadFloats(REG_AO_SECONDARY, CountAo);
+        public virtual float[] GetAOSPrimary() => ReadFloats(REG_AO_PRIMARY, CountAo);
         public int[] GetAosValues() => ReadInts(REG_AOS_VALUES, CountAo);
         public int[] GetAosBpSettings() => ReadInts(REG_AOS_BP_SETTINGS, CountAo);
 
-        public List<Maximetr> GetMaximetrs()
+        public virtual List<Maximetr> GetMaximetrs()
         {
-            byte[] data = ReadBytes(REG_MAXIM, CountMaxim * (int)Maximetr.CountByteMaxim / 2);
+            return ReadMaximetrs(REG_MAXIM, CountMaxim);
+        }
+
+        protected List<Maximetr> ReadMaximetrs(ushort addr, int count)
+        {
+            byte[] data = ReadBytes(addr, count * (int)Maximetr.CountByteMaxim / 2);
             if (data == null)
                 return null;
             var list = new List<Maximetr>();
-            for (int i = 0; i < CountMaxim; i++)
+            for (int i = 0; i < count; i++)
                 list.Add(new Maximetr(data, i * (int)Maximetr.CountByteMaxim));
             return list;
         }
@@ -648,6 +653,44 @@ namespace Modbus.MemoryMap
         {
             return WriteRegister(REG_MAXIM_RESET, 1);
         }
+
+        #region Counters, calibration flag and settings read as a group (IRIS-96)
+        /// <summary>Energy counters: active, reactive and apparent, each forward and reverse, 4 registers each.</summary>
+        public const ushort REG_COUNTERS = 232;
+        public const int COUNT_COUNTERS = 6;
+        /// <summary>1 when the calibration takes ADC values rather than measured ones.</summary>
+        public const ushort REG_ADC_FCIC = 115;
+
+        /// <summary>Ids of the voltage thresholds U1..U4, then of the colours U1..U5, in the family's table.</summary>
+        protected virtual int[] VoltageColorIds => new int[0];
+        /// <summary>Ids of the DI bindings: oscillogram start, maximeter reset, DO1..DO3 reset, main DO reset.</summary>
+        protected virtual int[] MaximetersSettingIds => new int[0];
+
+        public int[] GetVoltageColors() => GetUstsCons(VoltageColorIds);
+        public int[] GetMaximetersSetting() => GetUstsCons(MaximetersSettingIds);
+
+        public ulong[] GetCounterPrimary()
+        {
+            byte[] data = ReadBytes(REG_COUNTERS, COUNT_COUNTERS * 4);
+            if (data == null)
+                return null;
+            ulong[] values = new ulong[COUNT_COUNTERS];
+            for (int i = 0; i < COUNT_COUNTERS; i++)
+                values[i] = Convert.GetDDWord(data, i * 8);
+            return values;
+        }
+
+        public bool IsAdcValFCiC()
+        {
+            return ReadRegister(REG_ADC_FCIC) == 1;
+        }
+
+        /// <summary>The measurement an analogue output of the backpack is bound to.</summary>
+        public int GetAosTypeBind(int index)
+        {
+            return ReadRegister((ushort)(REG_AOS_BP_SETTINGS + index)) ?? 0;
+        }
+        #endregion
         #endregion
 
         #region Time

@@ -249,7 +249,7 @@ namespace IRIS.ModelView.IrisBase
         /// Заполняем информацию  Напряжения, токи  для тестирования
         /// </summary>
         /// <returns></returns>
-        public bool UpdateDataTest(ref M3_SettingsModelView m3)
+        public bool UpdateDataTest(ref Base_M3_SettingsModelView m3)
         {
             float[] arrData = new float[4]
             { 
