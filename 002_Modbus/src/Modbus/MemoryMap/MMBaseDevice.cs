@@ -62,6 +62,8 @@ namespace Modbus.MemoryMap
         public const ushort REG_AOS_VALUES = 152;
         public const ushort REG_AOS_BP_SETTINGS = 160;
         public const ushort REG_MAXIM = 168;
+        /// <summary>Power quality: outside (0/1), share of bad time in 0.01 %, time of the last record (2, low word first).</summary>
+        public const ushort REG_PQ_STATE = 232;
         /// <summary>Identity block: id, serial number (2), production date of device (2) and of
         /// software (2, seconds since 1970), software revision, Bluetooth software revision.</summary>
         public const ushort REG_IDENT = 256;
@@ -651,6 +653,8 @@ namespace Modbus.MemoryMap
         public int[] GetAosValues() => ReadInts(REG_AOS_VALUES, CountAo);
         public int[] GetAosBpSettings() => ReadInts(REG_AOS_BP_SETTINGS, CountAo);
 
+        public ushort[] GetPowerQualityState() => ReadRegisters(REG_PQ_STATE, 4);
+
         public virtual List<Maximetr> GetMaximetrs()
         {
             return ReadMaximetrs(REG_MAXIM, CountMaxim);
@@ -674,7 +678,7 @@ namespace Modbus.MemoryMap
 
         #region Counters, calibration flag and settings read as a group (IRIS-96)
         /// <summary>Energy counters: active, reactive and apparent, each forward and reverse, 4 registers each.</summary>
-        public const ushort REG_COUNTERS = 232;
+        public const ushort REG_COUNTERS = 512;
         public const int COUNT_COUNTERS = 6;
         /// <summary>1 when the calibration takes ADC values rather than measured ones.</summary>
         public const ushort REG_ADC_FCIC = 115;
