@@ -1,17 +1,13 @@
 using Modbus.ModbusClientNS;
-using Modbus.ModbusTcp;
 using IrisTransport;
 using TortaNex;
-using TortaNex.DgmmIo;
 using IRIS.Controls;
 using IRIS.Helpers;
-using IRIS.Menu;
 using IRIS.Model;
 using IRIS.ModelView;
 using IRIS.ModelView.IrisBase;
 using IRIS.Properties;
 using IRIS.Resources;
-using IRIS.Setting.Protocol;
 using IRIS.Utilites;
 using Microsoft.Win32;
 using OxyPlot.Axes;
@@ -33,6 +29,7 @@ using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
+using UIElement = System.Windows.UIElement;
 
 namespace IRIS
 {
@@ -391,7 +388,7 @@ namespace IRIS
             {
                 // Online, settings are read on a pool thread through BeginInvoke. The custom views
                 // are built in the completion callback, so they never see half-read settings.
-                new IrisModelView.dEvent1(irisModelView.InitValueUst).BeginInvoke(false, InitCustomControlsViewFromModel, null);   //чтение уставок в параллельном потоке!!!
+                new IrisBaseModelView.dEvent1(irisModelView.InitValueUst).BeginInvoke(false, InitCustomControlsViewFromModel, null);   //чтение уставок в параллельном потоке!!!
             }
 
             // Access is read again after the settings start loading. The switch below sets the
@@ -643,7 +640,7 @@ namespace IRIS
                 return;
 
             irisModelView.CloseThreadUpdate();
-            if (Global.modbusClient.GetMemMap((DeviceId)255).SetSettings(setModbus, true, Modbus.MemoryMap.MMBaseDevice.ACCESS_LEVEL.a1))
+            if (Global.modbusClient.GetMemMap((DeviceId)255).SetSettings(setModbus, true, Modbus.MemoryMap.MMBaseDevice.ACCESS_LEVEL.USER))
                 MessageWindow.ShowDialogMessage("Уставки успешно записаны на устройство", "Предупреждение");
             else
                 MessageWindow.ShowDialogMessage("Ошибка записи уставок на устройство", "Предупреждение");

@@ -549,7 +549,7 @@ namespace IRIS.ModelView
         public void UpdateFilesOffline()
         {
             // The user's answer is discarded here, so the offline flow always continues.
-            if ((parent.M6.TimeBtMin.Value > 0) && (parent.M6.TimeBtMin.Value < 5) && (parent.DeviceData.AddrMb != 249))
+            if ((modelView.M6.TimeBtMin.Value > 0) && (modelView.M6.TimeBtMin.Value < 5) && (parent.DeviceData.AddrMb != 249))
             {
                 MessageWindow.ShowDialogMessageYesNo("Для коректного обновления убедитесь что уставка \"Вермя отлючения BLE\" больше 5 или равна 0. \nПродолжить обновление?", "Предупреждение");
             }
@@ -582,7 +582,7 @@ namespace IRIS.ModelView
 
             bool IsYes = true;
 
-            if ((parent.M6.TimeBtMin.Value > 0) && (parent.M6.TimeBtMin.Value < 5) && (parent.DeviceData.AddrMb != 249))
+            if ((modelView.M6.TimeBtMin.Value > 0) && (modelView.M6.TimeBtMin.Value < 5) && (parent.DeviceData.AddrMb != 249))
             {
                 IsYes = MessageWindow.ShowDialogMessageYesNo("Для коректного обновления убедитесь что уставка \"Вермя отлючения BLE\" больше 5 или равна 0. \nПродолжить обновление?", "Предупреждение");
 

@@ -59,9 +59,7 @@ namespace IRIS.ModelView
 
             oscD_ = CreateSetting(33);
             listChannels_ = CreateSetting(36);
-            // The flags mask is described from the Iris120Ust map, while every other setting here
-            // comes from IrisBaseUst.
-            MemoryMapDevice.SettingsNew flagsSetting = MemoryMapDevice.Iris120Ust.GetSetting(32);
+            MemoryMapDevice.SettingsNew flagsSetting = MemoryMapDevice.IrisBaseUst.GetSetting(32);
             PoFlagsOsc_ = new ModelSetting(32, flagsSetting.Min, flagsSetting.Max, flagsSetting.Step, flagsSetting.Divider, false, "", 0);
             OscLength_ = CreateSetting(228);
 

@@ -676,7 +676,7 @@ namespace Modbus.MemoryMap
             return WriteRegister(REG_MAXIM_RESET, 1);
         }
 
-        #region Counters, calibration flag and settings read as a group (IRIS-96)
+        #region Counters, calibration and settings read as a group (IRIS-96)
         /// <summary>Energy counters: active, reactive and apparent, each forward and reverse, 4 registers each.</summary>
         public const ushort REG_COUNTERS = 512;
         public const int COUNT_COUNTERS = 6;
@@ -706,6 +706,22 @@ namespace Modbus.MemoryMap
         {
             return ReadRegister(REG_ADC_FCIC) == 1;
         }
+
+        public bool SetTypeValueFCiC(bool isAdc)
+        {
+            return WriteRegister(REG_ADC_FCIC, isAdc ? 1 : 0);
+        }
+
+        /// <summary>1 restores the factory calibration table.</summary>
+        public const ushort REG_CALIBR_FACTORY = 13;
+        /// <summary>1 saves the calibration table to flash.</summary>
+        public const ushort REG_CALIBR_SAVE = 14;
+        /// <summary>1 resets the technical accounting (energy counters).</summary>
+        public const ushort REG_TECH_RESET = 15;
+
+        public bool RecoveryFactoryTableCalibr() => WriteRegister(REG_CALIBR_FACTORY, 1);
+        public bool SaveTableCalibr() => WriteRegister(REG_CALIBR_SAVE, 1);
+        public bool ResetTechRegistration() => WriteRegister(REG_TECH_RESET, 1);
 
         /// <summary>The measurement an analogue output of the backpack is bound to.</summary>
         public int GetAosTypeBind(int index)

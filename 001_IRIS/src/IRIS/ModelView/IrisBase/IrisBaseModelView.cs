@@ -1,8 +1,6 @@
-using IRIS.Communication;
 using IRIS.Model;
 using IRIS.Controls;
 using IRIS.ModelView.IrisBase;
-using IRIS.Services;
 using Microsoft.Win32;
 using Modbus.ModbusClientNS;
 using Modbus.MemoryMap;
@@ -1397,7 +1395,7 @@ namespace IRIS.ModelView.IrisBase
                 // oscillogram view has entries.
                 for (uint i = 1; i < 6; i++)
                 {
-                    M5.addOscillInfo(i, i, "Осциллограмма " + i.ToString(), 1.0f, DateTime.Now, "причина", "прчн");
+                    M5.addOscillInfo(i, i, "Осциллограмма " + i.ToString(), 1.0f, DateTime.Now, "причина", "прчн", M6.BlName, DeviceData.SerialNum.ToString());
                 }
             }
 
@@ -1487,7 +1485,7 @@ namespace IRIS.ModelView.IrisBase
 
             if (!isOffline)
             {
-                MUpdate.UpdateSettings();
+                MUpdate.UpdateSettings(isOffline);
             }
             else
             {
@@ -1858,6 +1856,6 @@ namespace IRIS.ModelView.IrisBase
                 NotifyPropertyChanged("PcLogModelView");
             }
         }
-        private PcLogModelView PcLogModelView_ = new PcLogModelView(Modbus.ModbusClientNS.DeviceId.ir306);
+        private PcLogModelView PcLogModelView_ = new PcLogModelView((int)Modbus.ModbusClientNS.DeviceId.ir306);
     }
 }

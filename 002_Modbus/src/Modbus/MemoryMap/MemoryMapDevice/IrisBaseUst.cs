@@ -6,7 +6,8 @@ namespace Modbus.MemoryMap
         // Ids the IRIS-96 view models name. Those the family's files also give as numbers keep
         // them (M3: 4, 13, 14, 16..27, 37..58, 137, 240; M5: 32, 33, 36, 228; M6: 3, 99..101,
         // 114..136, 229, 241, 243..252; M7: 28..30; the six DI bindings next to the DO resets 104..107,
-        // in the order GetMaximetersSetting hands them over). The others take free ids.
+        // in the order GetMaximetersSetting hands them over; the counter log switch 0x101 PcLogModelView
+        // reads). The others take free ids.
         public const int SETTING_TIME_BT_MIN = 3, SETTING_TIME2 = 4, SETTING_TN = 13, SETTING_TT = 14;
         public const int SETTING_U1N = 16, SETTING_U2N = 17, SETTING_U2N_DOP = 18, SETTING_I1N = 19, SETTING_I2N = 20;
         public const int SETTING_MODE_VIEW = 22, SETTING_POS_SEP = 23, SETTING_FREQ_SETTING = 24, SETTING_MUL_M = 25,
@@ -34,14 +35,14 @@ namespace Modbus.MemoryMap
             SETTING_POLARITY_PO_COSFI_MIN = 144, SETTING_POLARITY_PO_I_MAX_1 = 145, SETTING_POLARITY_PO_I_MAX_2 = 232,
             SETTING_POLARITY_PO_I_MIN_1 = 233, SETTING_POLARITY_PO_I_MIN_2 = 234, SETTING_POLARITY_PO_U_MAX_1 = 235,
             SETTING_POLARITY_PO_U_MAX_2 = 236, SETTING_POLARITY_PO_U_MIN_1 = 237, SETTING_POLARITY_PO_I_2_MAX = 238;
-        public const int SETTING_IND_BRIGHT = 226, SETTING_LOG_PC_DIAG = 227, SETTING_BT_OFF = 229, SETTING_MENU_AUTO_ROLL = 240,
+        public const int SETTING_IND_BRIGHT = 226, SETTING_LOG_PC_DIAG = 0x101, SETTING_BT_OFF = 229, SETTING_MENU_AUTO_ROLL = 240,
             SETTING_101_FLAG_CLEAR = 241;
         public const int SETTING_101_DELTA_I_RELATIVE = 243, SETTING_101_DELTA_U_RELATIVE = 244, SETTING_101_DELTA_F_RELATIVE = 245,
             SETTING_101_DELTA_P_RELATIVE = 246, SETTING_101_DELTA_COSFI_RELATIVE = 247, SETTING_101_DELTA_I_RELATIVE_FLAG = 248,
             SETTING_101_DELTA_U_RELATIVE_FLAG = 249, SETTING_101_DELTA_F_RELATIVE_FLAG = 250,
             SETTING_101_DELTA_P_RELATIVE_FLAG = 251, SETTING_101_DELTA_COSFI_RELATIVE_FLAG = 252;
         public const int SETTING_RUZUAK = 253, SETTING_PRIMARY_SECONDARY = 254, SETTING_PRESENCE_INTERFACE = 255,
-            SETTING_DEVICE_DISCRETE_INPUT_COUNT = 256, SETTING_DEVICE_MEASURE_OUTPUT_COUNT = 257, SETTING_DEVICE_POWER = 258,
+            SETTING_DEVICE_DISCRETE_INPUT_COUNT = 256, SETTING_DEVICE_MEASURE_OUTPUT_COUNT = 227, SETTING_DEVICE_POWER = 258,
             SETTING_DEVICE_TYPE_SIZE = 259, SETTING_DEVFUNC_TYPE = 5;
         #endregion
 
@@ -144,6 +145,7 @@ namespace Modbus.MemoryMap
                 AddrToUst[SETTING_U2N].Max = 1; // # U2n: 0 = 100 В, 1 = 400 В
                 AddrToUst[SETTING_I1N] = new SettingsNew(Addr(SETTING_I1N), 1, 40000, 1, 1); // # I1n
                 AddrToUst[SETTING_I2N].Max = 1; // # I2n: 0 = 5 А, 1 = 1 А
+                AddrToUst[SETTING_LOG_PC_DIAG] = new SettingsNew(Addr(SETTING_LOG_PC_DIAG), 0, 1, 1, 1) { TypeUst = 1 }; // # counter log on
                 // The Bluetooth name, in text order.
                 for (int i = 0; i < 3; i++)
                     AddrToUst[COUNT + i] = new SettingsNew((ushort)(976 + 2 * i), int.MinValue, int.MaxValue, 1, 1) { byteSize = 4, TypeUst = 3 };
