@@ -1,0 +1,229 @@
+using System;
+using System.IO;
+using System.Linq;
+using IrisDevice;
+using IRIS.Model;
+using IRIS.ModelView;
+using IRIS.ModelView.IrisBase;
+using Modbus.MemoryMap;
+using TortaNex;
+using Xunit;
+using static Modbus.MemoryMap.MemoryMapDevice;
+
+namespace IRIS.Tests
+{
+    // The IRIS-96 (id 31) jobs below the page, against the stand-in device: the page's model view
+    // itself needs a WPF application (its M5 and its UI context), so each job runs through the
+    // view model or the map calls the page makes.
+    [Collection("Global state")]
+    public class IrisBaseTests
+    {
+        static TcpSlave Connect(IrisDevice.IrisDevice device)
+        {
+            var slave = new TcpSlave(device, 0);
+            slave.Start();
+            BaseModelView.IsOffline = false;
+            Assert.True(Global.modbusClient.CheckDevice("127.0.0.1:" + slave.Port, 1, 0));
+            Global.modbusClient.SetHandlePort("127.0.0.1:" + slave.Port, 1, 0);
+            return slave;
+        }
+
+        static void PutFloat(IrisDevice.IrisDevice d, int addr, float v)
+        {
+            uint b = BitConverter.ToUInt32(BitConverter.GetBytes(v), 0);
+            d.Registers[addr] = (ushort)(b >> 16);
+            d.Registers[addr + 1] = (ushort)b;
+        }
+
+        static ushort Addr(int id) => IrisBaseUst.GetSetting(id).AddrMb;
+
+        // InitValueUst: the settings read from the device go into M3 by their SETTING_* ids; an
+        // edited setting is written to its register, one out of range is not.
+        [Fact]
+        public void SettingsAreReadIntoM3AndAnEditIsWritten()
+        {
+            var device = new IrisDevice.IrisDevice(31, 1, 96, 0);
+            device.Registers[Addr(SETTING_U1N)] = 600000 >> 16;
+            device.Registers[Addr(SETTING_U1N) + 1] = 600000 & 0xFFFF;
+            device.Registers[Addr(SETTING_I1N)] = 150;
+            device.Registers[Addr(SETTING_TN)] = 1;
+            using (Connect(device))
+            {
+                var mm = Global.modbusClient.GetMemMap();
+                Assert.IsType<MMIrisBase>(mm);
+                int[] settings = mm.GetSettings();
+                var m3 = new M3_SettingsModelView_IrisBase();
+                m3.U1n.Value = settings[SETTING_U1N];
+                m3.I1n.Value = settings[SETTING_I1N];
+                m3.Tn.Value = settings[SETTING_TN];
+                Assert.Equal(6000, m3.U1n.DoubleActualValue);
+                Assert.Equal(150, m3.I1n.IntActualValue);
+                Assert.Equal(1, m3.Tn.Value);
+
+                m3.I1n.ActualValue = "300";
+                Assert.Equal(300, device.Registers[Addr(SETTING_I1N)]);
+                m3.I1n.ActualValue = "50000";
+                Assert.Equal(300, device.Registers[Addr(SETTING_I1N)]);
+                Assert.Equal(300, m3.I1n.Value);
+            }
+        }
+
+        // The measurements tab (M2.UpdateData): the 64-value buffers, the 14 maximeters, DI/DO
+        // and the energy counters of the IRIS-96; no answer gives a failed update.
+        [Fact]
+        public void MeasurementsAreReadIntoM2AndNoAnswerFailsTheUpdate()
+        {
+            var device = new IrisDevice.IrisDevice(31, 1, 96, 0);
+            PutFloat(device, MMIrisBase.REG_AO_PRIMARY_96 + 2 * 34, 49.98f);
+            PutFloat(device, MMIrisBase.REG_AO_PRIMARY_96 + 2 * 42, 0.87f);
+            device.Registers[MMBaseDevice.REG_DI] = 1;
+            device.Registers[MMBaseDevice.REG_COUNTERS + 3] = 5000;
+            var m3 = new M3_SettingsModelView_IrisBase();
+            var m2 = new M2ModelView_IrisBase();
+            m2.ReinitSettings();
+            using (Connect(device))
+            {
+                Assert.True(m2.UpdateData(ref m3));
+                Assert.Equal(49.98, m2.M2Power.Freq, 3);
+                Assert.Equal(0.87f, m2.M2Power.Cos, 3);
+                Assert.True(m2.M2Power.DIMon);
+                Assert.False(m2.M2Power.DOMon);
+                Assert.StartsWith("5 ", m2.M2PowerDop[0].Val1);
+            }
+            Global.modbusClient.GetMemMap().modbusTransport.ResetSerial();
+            Assert.False(m2.UpdateData(ref m3));
+        }
+
+        // The DO tab (UpdateDiDoModel → M4.UpdateData): the trigger bits with the |cos φ| block
+        // reason, DI and DO reach the output's model; "Сбросить" (DoIrisBase.Btn_ResetDV_Click)
+        // sets the output.
+        [Fact]
+        public void OutputStateIsReadAndTheOutputIsSet()
+        {
+            var device = new IrisDevice.IrisDevice(31, 1, 96, 0);
+            device.Registers[MMBaseDevice.REG_PO] = 1 << (int)IdPo.PO_PO_UMAX;
+            device.Registers[MMBaseDevice.REG_DI] = 1;
+            device.Registers[MMBaseDevice.REG_DO] = 1;
+            device.Registers[MMIrisBase.REG_COSFI_BLOCK] = 3;
+            var m4 = new M4_DoModelView_IrisBase(0);
+            m4.ReinitSettings();
+            using (Connect(device))
+            {
+                var mm = (MMIrisBase)Global.modbusClient.GetMemMap();
+                bool[] po = mm.GetPO(out int block);
+                Assert.Equal(3, block);
+                Assert.True(m4.UpdateData(po, mm.GetDI(), mm.GetDO()[0], true, true, mm.GetAOSSecondary(), mm.GetAOSPrimary(), block, 0, 0));
+                Assert.True(m4.DIMon);
+                Assert.True(m4.DOMon);
+                Assert.Contains(m4.PoDo, p => p.NumBitPo == (int)IdPo.PO_PO_UMAX);
+                Assert.All(m4.PoDo.Where(p => p.NumBitPo == (int)IdPo.PO_PO_UMAX), p => Assert.True(p.Po));
+                Assert.All(m4.PoDo.Where(p => p.NumBitPo == (int)IdPo.PO_PO_IMIN), p => Assert.False(p.Po));
+
+                mm.SetDo(m4.DoIndex, true);
+                Assert.Equal(1, device.Registers[MMBaseDevice.REG_DO_RESET + m4.DoIndex]);
+            }
+        }
+
+        // Button_Click_4 → DoWork: an oscillogram file is read from /OSC in blocks of 241 bytes,
+        // parsed as the page parses it and written as COMTRADE .cfg/.dat.
+        [Fact]
+        public void OscillogramIsDownloadedAndWrittenAsComtrade()
+        {
+            const int analog = 2, records = 300;
+            var w = new BinaryWriter(new MemoryStream());
+            w.Write(0x05C17700u); w.Write((byte)10); w.Write((byte)analog); w.Write((byte)1); w.Write((byte)0);
+            w.Write(1_700_000_000_000_000L); w.Write((ushort)1000); w.Write((ushort)10); w.Write((ushort)0);
+            w.Write((ushort)0); w.Write(7);
+            for (int i = 0; i < 8; i++) w.Write((ushort)i);
+            for (int i = 0; i < 8; i++) w.Write(1f);
+            w.Write(new byte[256 - w.BaseStream.Position]);
+            for (int r = 0; r < records; r++)
+            {
+                w.Write((ushort)(r & 1)); w.Write((short)r); w.Write((short)-r); w.Write((ushort)0xABCD);
+            }
+            var device = new IrisDevice.IrisDevice(31, 1, 96, 0);
+            device.Files["/OSC/0007.cff"] = ((MemoryStream)w.BaseStream).ToArray();
+            string dir = Path.Combine(Path.GetTempPath(), "iris96-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            try
+            {
+                using (Connect(device))
+                {
+                    var mm = Global.modbusClient.GetMemMap();
+                    var file = mm.OpenFileInf(2, "/OSC/0007.cff");
+                    var osc = new byte[file.sizeFile];
+                    for (int i = 0; i < osc.Length;)
+                    {
+                        byte lte = (byte)(((osc.Length - i) / 241 > 0) ? 241 : ((osc.Length - i) % 241));
+                        byte[] dd = mm.GetBlockFile(file.id, i, lte);
+                        Array.Copy(dd, 5, osc, i, lte);
+                        i += lte;
+                    }
+                    Assert.True(mm.CloseFile(file.id, false));
+
+                    var lsj = new IvaOscill();
+                    lsj.Parse(osc, DevicesIris.Iris120);
+                    Assert.Equal(records, lsj.RecordsCount);
+                    Assert.Equal(7, lsj.OscNum);
+                    string fn = Path.Combine(dir, "osc7");
+                    OscillogramToComtradeConverter.CreateComtradeFiles(lsj, fn + ".cfg", fn + ".dat", 0);
+                    Assert.Contains("1000", File.ReadAllText(fn + ".cfg"));
+                    Assert.True(new FileInfo(fn + ".dat").Length > 0);
+                }
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+
+        // The communication tab: edited RS-485/IEC-101 settings go to their registers and
+        // applyConnectionSettings makes the device take them.
+        [Fact]
+        public void CommunicationSettingsAreWrittenAndApplied()
+        {
+            var device = new IrisDevice.IrisDevice(31, 1, 96, 0);
+            var m6 = new M6_IrisBase_CommModelView();
+            using (Connect(device))
+            {
+                m6.AddresMb.ActualValue = "7";
+                m6.TypeProtocol.ActualValue = "1";
+                Assert.Equal(7, device.Registers[Addr(SETTING_MODBUS_ADDR)]);
+                Assert.Equal(1, device.Registers[Addr(SETTING_ALGORITM)]);
+                Assert.True(((MMIrisBase)Global.modbusClient.GetMemMap()).ApplyConnectionSettings());
+                Assert.Equal(1, device.Registers[MMIrisBase.REG_APPLY_CONNECTION]);
+            }
+        }
+
+        // The counter log tab of an IRIS-96 takes its on/off switch from the family's table
+        // (PcLogModelView(31)), so switching it writes the device's setting.
+        [Fact]
+        public void CounterLogSwitchIsTheFamilysSetting()
+        {
+            var device = new IrisDevice.IrisDevice(31, 1, 96, 0);
+            var log = new PcLogModelView(31);
+            using (Connect(device))
+            {
+                log.IsPcLogEnabled.BoolActualValue = true;
+                Assert.Equal(1, device.Registers[Addr(SETTING_LOG_PC_DIAG)]);
+            }
+        }
+
+        // Password (NewEvetsAuthorization, Button_Click_5): a wrong password leaves access at 0,
+        // the page's "Пароль не верен"; the right one opens it and the new password is setting 21.
+        [Fact]
+        public void WrongPasswordIsRefusedAndTheNewPasswordIsWritten()
+        {
+            var device = new IrisDevice.IrisDevice(31, 1, 96, 1234);
+            using (Connect(device))
+            {
+                var mm = Global.modbusClient.GetMemMap();
+                Assert.False(mm.SetAccess(1111));
+                Assert.Equal((byte)0, mm.GetAccess());
+                Assert.True(mm.SetAccess(1234));
+                Assert.True(mm.SetUst(21, 4321));
+                Assert.Equal(4321, device.Registers[Addr(21)]);
+            }
+        }
+    }
+}
