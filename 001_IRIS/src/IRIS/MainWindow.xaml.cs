@@ -36,6 +36,10 @@ namespace IRIS
         // Each device family opens its own page; the family's page fills its method below.
         public void GoToIrisPage(DeviceDataModel item, bool isOfflineMode = false)
         {
+            var page = new IrisView();
+            page.SaveDataDev(item, isOfflineMode);
+            Global.IsIrisWindow = true;
+            MainFrame.Navigate(page);
         }
 
         public void GoToIrisNinjaPage(DeviceDataModel item, bool isOfflineMode = false)
@@ -52,6 +56,10 @@ namespace IRIS
 
         public void GoToIrisBasePage(DeviceDataModel item, bool isOfflineMode = false)
         {
+            var page = new IrisBaseView();
+            page.SaveDataDev(item, isOfflineMode);
+            Global.IsIrisWindow = true;
+            MainFrame.Navigate(page);
         }
 
         public void GoToIrisO2Page(DeviceDataModel item, bool isOfflineMode = false)

@@ -47,23 +47,6 @@ namespace Modbus.MemoryMap
         #endregion
 
         /// <summary>
-        /// Bits of the IRIS-96 trigger (PO) word under the names each view model gives them, in the
-        /// order of the M4/M5 lists' NumBitPo: 0 Imax, 1 Imin, 2 3I0max, 3 Umax, 4 Umin, 5 3U0max,
-        /// 6 I2max, 7 U2max, 8 dImax, 9 Pmax, 10 Pmin, 11 Qmax, 12 Qmin, 13 Smax, 14 Smin, 15 |COSmin|,
-        /// 16 dI2max, 17 d3I0max, 18 dUmax.
-        /// </summary>
-        public enum IdPo
-        {
-            PO_PO_IMAX = 0, PO_PO_IMIN, PO_PO_3I0MAX, PO_PO_UMAX, PO_PO_UMIN, PO_PO_3UOMAX, PO_PO_I2MAX, PO_PO_U2MAX,
-            PO_PO_DI_IMAX, PO_PO_PMAX, PO_PO_PMIN, PO_PO_QMAX, PO_PO_QMIN, PO_PO_SMAX, PO_PO_SMIN, PO_PO_COSm,
-            PO_PO_DI_I2MAX, PO_PO_DI_3I0MAX, PO_PO_Relay7,
-            Io_max = 0, Io_min, I0_max, Uo_max, Uo_min, U0_max, I2_max, U2_max,
-            P_max = 9, P_min, Q_max, Q_min, S_max, S_min, CosFi_min,
-            Ia_b = 0, Ia_m, Ib_b, Ua_b, Ua_m, Ub_b, Ic_b, Uc_b, Ii_b, F_b, F_m, Cosfi_m, Ib_m, Ic_m, Ub_m, Uc_m, Ati,
-            Атн, Ат, Расч_ТН,
-        }
-
-        /// <summary>
         /// Places of the IRIS-96 measurements in its measurement buffers (GetAOSPrimary/Secondary),
         /// as M5_OscillModelView_IrisBase reads them: 17, 18, 20 the phase currents, 19 the computed
         /// one, 21..23 the phase and 24..26 the line voltages, 27 3U0, 28 3I0, 34 f, 39..41 P, Q, S,
