@@ -225,5 +225,26 @@ namespace IRIS.Tests
                 Assert.Equal(4321, device.Registers[Addr(21)]);
             }
         }
+        // LoadSettings_Click: the settings of a file go to the device only when it grants user
+        // access, each to its register in the family's table (the 4-byte U1n high word first).
+        [Fact]
+        public void SettingsFromAFileAreWrittenOnlyWithAccess()
+        {
+            var device = new IrisDevice.IrisDevice(31, 1, 96, 1234);
+            int[] fromFile = new int[IrisBaseUst.GetSettings().Length];
+            fromFile[SETTING_U1N] = 1000000;
+            fromFile[SETTING_MODBUS_ADDR] = 9;
+            using (Connect(device))
+            {
+                var mm = Global.modbusClient.GetMemMap();
+                Assert.False(mm.SetSettings(fromFile, true, MMBaseDevice.ACCESS_LEVEL.USER));
+                Assert.Equal(0, device.Registers[Addr(SETTING_MODBUS_ADDR)]);
+                Assert.True(mm.SetAccess(1234));
+                Assert.True(mm.SetSettings(fromFile, true, MMBaseDevice.ACCESS_LEVEL.USER));
+                Assert.Equal(1000000 >> 16, device.Registers[Addr(SETTING_U1N)]);
+                Assert.Equal(1000000 & 0xFFFF, device.Registers[Addr(SETTING_U1N) + 1]);
+                Assert.Equal(9, device.Registers[Addr(SETTING_MODBUS_ADDR)]);
+            }
+        }
     }
 }
