@@ -246,5 +246,25 @@ namespace IRIS.Tests
                 Assert.Equal(9, device.Registers[Addr(SETTING_MODBUS_ADDR)]);
             }
         }
+        // The device search lists an IRIS-96 with its quick settings (U1n, U2n, I1n, I2n, display
+        // mode) and its Bluetooth name read from the family's table, in MainPage's order.
+        [Fact]
+        public void SearchListsTheQuickSettingsAndName()
+        {
+            var device = new IrisDevice.IrisDevice(31, 1, 96, 0);
+            device.Registers[Addr(SETTING_U1N) + 1] = 10000;
+            device.Registers[Addr(SETTING_I1N)] = 400;
+            device.Registers[Addr(SETTING_MODE_VIEW)] = 2;
+            device.Registers[976] = 'I' | 'R' << 8;
+            device.Registers[977] = '9' | '6' << 8;
+            using (var slave = new TcpSlave(device, 0))
+            {
+                slave.Start();
+                var dev = new Modbus.ModbusClientNS.ModbusClient().CheckDeviceAndGetDataEth("127.0.0.1", slave.Port);
+                Assert.Equal("ИРИС-96", dev.Name);
+                Assert.Equal(new[] { 10000, 0, 400, 0, 2 }, dev.FastSettings.Take(5));
+                Assert.Equal(BitConverter.ToInt32(System.Text.Encoding.ASCII.GetBytes("IR96"), 0), dev.FastSettings[5]);
+            }
+        }
     }
 }
