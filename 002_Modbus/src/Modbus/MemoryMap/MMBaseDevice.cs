@@ -192,7 +192,7 @@ namespace Modbus.MemoryMap
             return result;
         }
 
-        protected byte[] ReadBytes(ushort addr, int count)
+        private byte[] ReadBytes(ushort addr, int count)
         {
             ushort[] regs = ReadRegisters(addr, count);
             if (regs == null)
