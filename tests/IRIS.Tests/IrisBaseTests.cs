@@ -266,5 +266,28 @@ namespace IRIS.Tests
                 Assert.Equal(BitConverter.ToInt32(System.Text.Encoding.ASCII.GetBytes("IR96"), 0), dev.FastSettings[5]);
             }
         }
+        // The DI bindings of the DO tab (UpdateDiDoModel): oscillogram start, maximeter reset and the
+        // four outputs' resets come in that order; a bit switched in one (its Setting_Model, as
+        // the model view builds it) is written to the device.
+        [Fact]
+        public void DiBindingsAreReadInOrderAndOneIsWritten()
+        {
+            var device = new IrisDevice.IrisDevice(31, 1, 96, 0);
+            int[] ids = { SETTING_OSCIL_START_MAT_DISCRETE_INPUT, SETTING_OSCIL_MAXIMETR_RESET, 104, 105, 106, 107 };
+            for (int i = 0; i < ids.Length; i++)
+                device.Registers[Addr(ids[i])] = (ushort)(i + 1);
+            using (Connect(device))
+            {
+                Assert.Equal(new[] { 1, 2, 3, 4, 5, 6 }, Global.modbusClient.GetMemMap().GetMaximetersSetting());
+
+                var st = IrisBaseUst.GetSetting(SETTING_OSCIL_START_MAT_DISCRETE_INPUT);
+                var oscStart = new Setting_Model(SETTING_OSCIL_START_MAT_DISCRETE_INPUT, 0, "", st.LongName, 0, (int)st.Divider,
+                    (short)st.AddrMb, st.Dimension, (Setting_Model.EnumUstType)st.TypeUst);
+                oscStart.Value = 1;
+                oscStart.SimpleValue |= 1 << 2;
+                Assert.Equal(5, device.Registers[Addr(SETTING_OSCIL_START_MAT_DISCRETE_INPUT)]);
+                Assert.Equal(3, device.Registers[Addr(104)]);
+            }
+        }
     }
 }
