@@ -56,6 +56,10 @@ namespace IRIS
 
         public void GoToIrisBasePage(DeviceDataModel item, bool isOfflineMode = false)
         {
+            var page = new IrisBaseView();
+            page.SaveDataDev(item, isOfflineMode);
+            Global.IsIrisWindow = true;
+            MainFrame.Navigate(page);
         }
 
         public void GoToIrisO2Page(DeviceDataModel item, bool isOfflineMode = false)

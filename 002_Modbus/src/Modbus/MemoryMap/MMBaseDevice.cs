@@ -777,6 +777,22 @@ namespace Modbus.MemoryMap
         {
             return WriteRegister(REG_MAXIM_RESET, 1);
         }
+
+        #region Settings read as a group, backpack outputs (IRIS-96)
+        /// <summary>Ids of the voltage thresholds U1..U4, then of the colours U1..U5, in the family's table.</summary>
+        protected virtual int[] VoltageColorIds => new int[0];
+        /// <summary>Ids of the DI bindings: oscillogram start, maximeter reset, DO1..DO3 reset, main DO reset.</summary>
+        protected virtual int[] MaximetersSettingIds => new int[0];
+
+        public int[] GetVoltageColors() => GetUstsCons(VoltageColorIds);
+        public int[] GetMaximetersSetting() => GetUstsCons(MaximetersSettingIds);
+
+        /// <summary>The measurement an analogue output of the backpack is bound to.</summary>
+        public int GetAosTypeBind(int index)
+        {
+            return ReadRegister((ushort)(REG_AOS_BP_SETTINGS + index)) ?? 0;
+        }
+        #endregion
         #endregion
 
         #region Time

@@ -59,6 +59,14 @@ namespace Modbus.MemoryMap
             idK_dem15 = 16, dI2Ocs = 16,
             idK_dem30 = 17, d3I0Ocs = 17,
             idK_dem60 = 18, I0max_avar = 18, dUOcs = 18,
+            // The IRIS-96 view models name the same bits in their words (M4, M5, the settings load).
+            PO_PO_IMAX = 0, PO_PO_IMIN, PO_PO_3I0MAX, PO_PO_UMAX, PO_PO_UMIN, PO_PO_3UOMAX, PO_PO_I2MAX, PO_PO_U2MAX,
+            PO_PO_DI_IMAX, PO_PO_PMAX, PO_PO_PMIN, PO_PO_QMAX, PO_PO_QMIN, PO_PO_SMAX, PO_PO_SMIN, PO_PO_COSm,
+            PO_PO_DI_I2MAX, PO_PO_DI_3I0MAX, PO_PO_Relay7,
+            Io_max = 0, Io_min, I0_max, Uo_max, Uo_min, U0_max, I2_max, U2_max,
+            P_max = 9, P_min, Q_max, Q_min, S_max, S_min, CosFi_min,
+            Ia_b = 0, Ia_m, Ib_b, Ua_b, Ua_m, Ub_b, Ic_b, Uc_b, Ii_b, F_b, F_m, Cosfi_m, Ib_m, Ic_m, Ub_m, Uc_m, Ati,
+            Атн, Ат, Расч_ТН,
         }
 
         /// <summary>An IRIS-MI setting id (the index of IvaUst), as a type of its own.</summary>
