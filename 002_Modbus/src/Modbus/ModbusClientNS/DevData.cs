@@ -29,6 +29,7 @@ namespace Modbus.ModbusClientNS
                 case DeviceId.irdin: FastSettings = new int[MemoryMapDevice.IrisDinUst.FastSettings.Length]; break;
                 case DeviceId.ir129: FastSettings = new int[MemoryMapDevice.Iris120Ust.FastSettings.Length]; break;
                 case DeviceId.ir306: FastSettings = new int[MemoryMapDevice.IrisBaseUst.FastSettings.Length]; break;
+                case DeviceId.irsopt: FastSettings = new int[MemoryMapDevice.IrisSoptUst.FastSettings.Length]; break;
                 default: FastSettings = new int[CountFastSettingsNinja]; break;
             }
         }

@@ -34,7 +34,7 @@ namespace Modbus.ModbusClientNS
         {
             MMBaseDevices.Add(new MMIris());
             MMBaseDevices.Add(new MMIrisNinja());
-            MMBaseDevices.Add(new MMLutik());
+            MMBaseDevices.Add(new MMIrisSopt());
             MMBaseDevices.Add(new MMIrisDin());
             MMBaseDevices.Add(new MMIris120());
             MMBaseDevices.Add(new MMIrisBase());
@@ -488,6 +488,29 @@ namespace Modbus.ModbusClientNS
                         // Copied in order like the Ninja branch; st must hold at least
                         // FastSettings.Length items.
                         result.FastSettings[i] = st[i];
+                    }
+                }
+                else if (((MMBaseDevice)this.GetMemMap((DeviceId)idMM))?.IdDevice == 35)//IRIS SOPT
+                {
+                    byte[] buffer = this.MemoryMap_.modbusTransport.SendRequestToPort(ref SerialTransport, (uint)addrMb, MB_Functions.MB_READ_HOLDING_REGISTERS, 256, 64, null, timeoutMs, 3);
+                    if (buffer == null)
+                        return null;//не нашелся
+
+                    result = new DevData(DeviceId.irsopt)
+                    {
+                        Id = (uint)idMM,
+                        Name = "ИРИС-СОПТ",
+                        Baudrate = baudrate,
+                        AddrMb = addrMb,
+                        PortName = portName,
+                        Parity = parity,
+                        StopBit = stopBit,
+                        SerialNum = Utility.Convert.GetDWord(buffer, 2),
+                    };
+                    int[] st = this.MemoryMap_.GetFastSettings(ref SerialTransport, (uint)addrMb);
+                    for (int i = 0; i < result.FastSettings.Length; i++)
+                    {
+                        result.FastSettings[i] = st[(int)IrisSoptUst.FastSettings[i]];
                     }
                 }
             }

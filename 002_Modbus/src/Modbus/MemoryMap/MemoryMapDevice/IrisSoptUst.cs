@@ -3,11 +3,33 @@ namespace Modbus.MemoryMap
 public static partial class MemoryMapDevice
 {
     /// <summary>
-    /// Settings of the IRIS-SOPT, so far those the device list shows (FastSettingsModelView: 16 the
-    /// display mode, 17 the enabled views, of which a 0 is shown as 1). The code gives nothing more:
-    /// both take one register's range, step 1, at 0x300 + 2 * id.
+    /// Settings of the IRIS-SOPT, ids 0..318 (TOTAL_USTS).
+    /// Where the values come from: the ids from the family's model views (UstToUi/UiToUst of
+    /// IrisSoptModelView, M3, M4, M5, M6, SoptProtectDef); 16 the display mode and 17 the enabled
+    /// views (FastSettingsModelView), of which a 0 is shown as 1; 107..109 the Bluetooth name, three
+    /// ints of four CP866 characters in the registers the device list writes it to (976); 256, 260..262,
+    /// 312, 314..316 IPv4 addresses and masks, four bytes. The code gives nothing more: every setting
+    /// has the two registers at 0x300 + 2 * id, one register's range and step 1; the protection
+    /// thresholds and hysteresis (SoptProtectDef) and the zero references ΔU0, ΔUg0 (250, 251) are
+    /// in hundredths, the references and the time zone (254) signed; the DO settings (Items) take
+    /// the free ids from 122.
     /// </summary>
     public static class IrisSoptUst {
+        public const int TOTAL_USTS = 319;
+        public static int[] FastSettings;
+        /// <summary>The settings the DO page reads at once: the whole table.</summary>
+        public static int[] s_pSETTINGS_0x0400_;
+
+        /// <summary>Ids of the DO settings: ten a DO, then the RS-485 command and the DI mappings (four each).</summary>
+        public enum Items : short {
+            DO1_LOG = 122, DO1_TTYPE, DO1_RTYPE, DO1_TTIME, DO1_RTIME, PO_TO_DO_MAPPING_1, PO_TO_DO_MAPPING_SIGNALS_1, INV_DO1, DO1_RESET_BY_DI, PO_TO_RS485_MAPPING_1,
+            DO2_LOG, DO2_TTYPE, DO2_RTYPE, DO2_TTIME, DO2_RTIME, PO_TO_DO_MAPPING_2, PO_TO_DO_MAPPING_SIGNALS_2, INV_DO2, DO2_RESET_BY_DI, PO_TO_RS485_MAPPING_2,
+            DO3_LOG, DO3_TTYPE, DO3_RTYPE, DO3_TTIME, DO3_RTIME, PO_TO_DO_MAPPING_3, PO_TO_DO_MAPPING_SIGNALS_3, INV_DO3, DO3_RESET_BY_DI, PO_TO_RS485_MAPPING_3,
+            DO4_LOG, DO4_TTYPE, DO4_RTYPE, DO4_TTIME, DO4_RTIME, PO_TO_DO_MAPPING_4, PO_TO_DO_MAPPING_SIGNALS_4, INV_DO4, DO4_RESET_BY_DI, PO_TO_RS485_MAPPING_4,
+            PO_TO_RS485_MAPPING_5,
+            PO_TO_DI_MAPPING_1,
+            PO_TO_DI_MAPPING_1_INV = PO_TO_DI_MAPPING_1 + 4,
+        }
 
         #region Comp Data
 
@@ -24,14 +46,48 @@ public static partial class MemoryMapDevice
             return AddrToUst;
         }
 
-        static IrisSoptUst() {
-            AddrToUst = new SettingsNew[18];
+        private static ushort Addr(int id) {
+            return (ushort)(0x300 + 2 * id);
+        }
 
-            AddrToUst[16] = new SettingsNew(0x300 + 2 * 16, 0, 65535, 1, 1); // # ModeView
-            AddrToUst[17] = new SettingsNew(0x300 + 2 * 17, 1, 65535, 1, 1); // # ViewsEnabled
+        static IrisSoptUst() {
+            // The order of a search's DevData.FastSettings, as the device list reads it.
+            FastSettings = new int[] { 16, 17, 107, 108, 109 };
+
+            AddrToUst = new SettingsNew[TOTAL_USTS];
+            s_pSETTINGS_0x0400_ = new int[TOTAL_USTS];
+            for (int id = 0; id < TOTAL_USTS; id++) {
+                AddrToUst[id] = new SettingsNew(Addr(id), 0, 65535, 1, 1);
+                s_pSETTINGS_0x0400_[id] = id;
+            }
+            AddrToUst[17].Min = 1; // # ViewsEnabled
+            for (int id = 220; id <= 246; id += 5) {
+                AddrToUst[id].Divider = AddrToUst[id + 1].Divider = 100; // # protection threshold, hysteresis
+                AddrToUst[id].Max = AddrToUst[id + 1].Max = 655.35;
+            }
+            AddrToUst[250] = new SettingsNew(Addr(250), -327.68, 327.67, 1, 100); // # ΔU0
+            AddrToUst[251] = new SettingsNew(Addr(251), -327.68, 327.67, 1, 100); // # ΔUg0
+            AddrToUst[254] = new SettingsNew(Addr(254), -32768, 32767, 1, 1); // # time zone, minutes
+            foreach (int id in new[] { 256, 260, 261, 262, 312, 314, 315, 316 })
+                AddrToUst[id] = new SettingsNew(Addr(id), int.MinValue, int.MaxValue, 1, 1) { byteSize = 4 }; // # IPv4
+            // The Bluetooth name, in text order.
+            for (int i = 0; i < 3; i++)
+                AddrToUst[107 + i] = new SettingsNew((ushort)(976 + 2 * i), int.MinValue, int.MaxValue, 1, 1) { byteSize = 4, TypeUst = 3 };
         }
 
         #endregion
+    }
+
+    /// <summary>IRIS-SOPT protection pickups: bit numbers in PO_SIGNAL, in SoptProtectDef's order.</summary>
+    public enum IdPoIrisSopt {
+        HIGHT, LOW, DISCHARGE, PULSES, ASYMMETRY, SKEW,
+        ABC_HIGHT = HIGHT, ABC_LOW = LOW, ABC_DISCHARGE = DISCHARGE,
+    }
+
+    /// <summary>IRIS-SOPT registers the model views read directly (IrisSoptModelView reads 318 and 319).</summary>
+    public enum Registers : ushort {
+        PO_SIGNAL = 318,
+        PO_SIGNAL_UPN = 319,
     }
 }
 }
