@@ -1,11 +1,9 @@
-using Controls;
 using IRIS.Controls;
 using IRIS.Helpers;
 using IRIS.Model;
 using Modbus;
 using Modbus.MemoryMap;
 using Modbus.ModbusClientNS;
-using Modbus.MODBUS;
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
@@ -773,7 +771,7 @@ namespace IRIS.ModelView
         public void UpdateFilesOffline()
         {
 
-            if (parent.M6.TimeBtMin.Value > 0 && parent.M6.TimeBtMin.Value < 5 && parent.DeviceData.AddrMb != 249)
+            if (modelView.M6.TimeBtMin.Value > 0 && modelView.M6.TimeBtMin.Value < 5 && parent.DeviceData.AddrMb != 249)
             {
                 // The answer is ignored here, unlike in UpdateFiles, so the offline update always
                 // continues.
@@ -810,7 +808,7 @@ namespace IRIS.ModelView
             bool isContinue = true;
             // A BLE off time of 1 to 4 minutes can end the session during the update, so the user
             // is asked to confirm. Address 249 skips the question.
-            if (parent.M6.TimeBtMin.Value > 0 && parent.M6.TimeBtMin.Value < 5 && parent.DeviceData.AddrMb != 249)
+            if (modelView.M6.TimeBtMin.Value > 0 && modelView.M6.TimeBtMin.Value < 5 && parent.DeviceData.AddrMb != 249)
             {
                 isContinue = MessageWindow.ShowDialogMessageYesNo("Для коректного обновления убедитесь что уставка \"Вермя отлючения BLE\" больше 5 или равна 0. \nПродолжить обновление?", "Предупреждение");
             }

@@ -919,7 +919,7 @@ namespace IRIS.ModelView.IrisSopt
                             { // update params
                                 if (isNewModel)
                                 {
-                                    res = res && MUpdate.UpdateSettings();
+                                    res = res && MUpdate.UpdateSettings(IsOffline);
                                 }
                                 res = res && MUpdate.UpdateData();
                                 Thread.Sleep(1000);
@@ -2051,7 +2051,7 @@ namespace IRIS.ModelView.IrisSopt
             // used when no loaded values are passed in.
             if (isOffline)
             {
-                TypeRukzak = (int)BackPackHelper.BackPackType.VIEW_DIO;
+                TypeRukzak = (int)TYPE_RUKZAK.TR_DI_DO;
                 IsViewDiDo = true;
 
 
@@ -2361,9 +2361,9 @@ namespace IRIS.ModelView.IrisSopt
             {
                 // Only these three types count as a backpack; every other type, including unknown
                 // ones, reports none.
-                if (typeRukzak_ == (int)BackPackHelper.BackPackType.VIEW_DIO ||
-                    typeRukzak_ == (int)BackPackHelper.BackPackType.VIEW_AOS ||
-                    typeRukzak_ == (int)BackPackHelper.BackPackType.VIEW_DIN
+                if (typeRukzak_ == (int)TYPE_RUKZAK.TR_DI_DO ||
+                    typeRukzak_ == (int)TYPE_RUKZAK.TR_DI_AO ||
+                    typeRukzak_ == (int)TYPE_RUKZAK.TR_DI
                     )
                 {
                     return true;
@@ -2427,7 +2427,7 @@ namespace IRIS.ModelView.IrisSopt
             // device reported that many DO bits.
             switch (typeRukzak_)
             {
-                case (int)BackPackHelper.BackPackType.VIEW_DIO:
+                case (int)TYPE_RUKZAK.TR_DI_DO:
                     {
                         if (dataDo != null && dataDo.Length > 1)
                         {
@@ -2446,13 +2446,13 @@ namespace IRIS.ModelView.IrisSopt
                         break;
                     }
 
-                case (int)BackPackHelper.BackPackType.VIEW_AOS:
+                case (int)TYPE_RUKZAK.TR_DI_AO:
                     {
                         UpdateAosData();
                         break;
                     }
 
-                case (int)BackPackHelper.BackPackType.VIEW_DIN:
+                case (int)TYPE_RUKZAK.TR_DI:
                     {
 
                         break;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using IRIS.Utilites;
 using IRIS.Model;
-using IRIS.Model.Helpers;
 using Modbus.MemoryMap;
 using System.Windows;
 using IRIS.Helpers;
@@ -153,7 +152,7 @@ namespace IRIS.ModelView.IrisSopt
                     s = MemoryMapDevice.IrisSoptUst.GetSetting(num);
                     // The reset-by-DI setting is a Setting_Model, not a ModelSetting, so it is
                     // indexed by IdUst rather than Id in SetAllUstValues and GetAllUstValues.
-                    DO_reset_ = new Setting_Model(num, 0, "1234", s.LongName, 0, (int)s.Divider, s.AddrMb, s.Dimension, s.TypeUst);
+                    DO_reset_ = new Setting_Model(num, 0, "1234", s.LongName, 0, (int)s.Divider, (short)s.AddrMb, s.Dimension, (Setting_Model.EnumUstType)s.TypeUst);
                     num = (short)MemoryMapDevice.IrisSoptUst.Items.PO_TO_RS485_MAPPING_1;
                     s = MemoryMapDevice.IrisSoptUst.GetSetting(num);
                     RS485ControlPo_ = new ModelSetting(num, s.Min, s.Max, s.Step, s.Divider);
@@ -198,7 +197,7 @@ namespace IRIS.ModelView.IrisSopt
 
                     num = (short)MemoryMapDevice.IrisSoptUst.Items.DO2_RESET_BY_DI;
                     s = MemoryMapDevice.IrisSoptUst.GetSetting(num);
-                    DO_reset_ = new Setting_Model(num, 0, "1234", s.LongName, 0, (int)s.Divider, s.AddrMb, s.Dimension, s.TypeUst);
+                    DO_reset_ = new Setting_Model(num, 0, "1234", s.LongName, 0, (int)s.Divider, (short)s.AddrMb, s.Dimension, (Setting_Model.EnumUstType)s.TypeUst);
                     num = (short)MemoryMapDevice.IrisSoptUst.Items.PO_TO_RS485_MAPPING_2;
                     s = MemoryMapDevice.IrisSoptUst.GetSetting(num);
                     RS485ControlPo_ = new ModelSetting(num, s.Min, s.Max, s.Step, s.Divider);
@@ -241,7 +240,7 @@ namespace IRIS.ModelView.IrisSopt
                     isDO_default = false;
                     num = (short)MemoryMapDevice.IrisSoptUst.Items.DO3_RESET_BY_DI;
                     s = MemoryMapDevice.IrisSoptUst.GetSetting(num);
-                    DO_reset_ = new Setting_Model(num, 0, "1234", s.LongName, 0, (int)s.Divider, s.AddrMb, s.Dimension, s.TypeUst);
+                    DO_reset_ = new Setting_Model(num, 0, "1234", s.LongName, 0, (int)s.Divider, (short)s.AddrMb, s.Dimension, (Setting_Model.EnumUstType)s.TypeUst);
                     num = (short)MemoryMapDevice.IrisSoptUst.Items.PO_TO_RS485_MAPPING_3;
                     s = MemoryMapDevice.IrisSoptUst.GetSetting(num);
                     RS485ControlPo_ = new ModelSetting(num, s.Min, s.Max, s.Step, s.Divider);
@@ -282,7 +281,7 @@ namespace IRIS.ModelView.IrisSopt
 
                     num = (short)MemoryMapDevice.IrisSoptUst.Items.DO4_RESET_BY_DI;
                     s = MemoryMapDevice.IrisSoptUst.GetSetting(num);
-                    DO_reset_ = new Setting_Model(num, 0, "1234", s.LongName, 0, (int)s.Divider, s.AddrMb, s.Dimension, s.TypeUst);
+                    DO_reset_ = new Setting_Model(num, 0, "1234", s.LongName, 0, (int)s.Divider, (short)s.AddrMb, s.Dimension, (Setting_Model.EnumUstType)s.TypeUst);
                     num = (short)MemoryMapDevice.IrisSoptUst.Items.PO_TO_RS485_MAPPING_4;
                     s = MemoryMapDevice.IrisSoptUst.GetSetting(num);
                     RS485ControlPo_ = new ModelSetting(num, s.Min, s.Max, s.Step, s.Divider);
@@ -1091,7 +1090,7 @@ namespace IRIS.ModelView.IrisSopt
             byte? level = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetAccess();
             // Authorization is asked for when the access level is unknown or at USER level or
             // below. Without a parent, the check passes.
-            if (level == null || level <= (byte)EAccessLevel.USER)
+            if (level == null || level <= (byte)MMBaseDevice.ACCESS_LEVEL.USER)
                 if (parent != null)
                     if (!parent.startAuthorization())
                         return false;
