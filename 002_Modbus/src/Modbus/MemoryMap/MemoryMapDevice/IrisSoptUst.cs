@@ -73,6 +73,12 @@ public static partial class MemoryMapDevice
             // The Bluetooth name, in text order.
             for (int i = 0; i < 3; i++)
                 AddrToUst[107 + i] = new SettingsNew((ushort)(976 + 2 * i), int.MinValue, int.MaxValue, 1, 1) { byteSize = 4, TypeUst = 3 };
+
+            // The log settings the shared log views read (MLogModelView 115, 116; ElModelView 218):
+            // the switches on/off, the measurement log's window in minutes up to a day.
+            AddrToUst[115] = new SettingsNew(Addr(115), 0, 1, 1, 1) { TypeUst = 1 }; // # measurement log on
+            AddrToUst[116] = new SettingsNew(Addr(116), 1, 1440, 1, 1) { Dimension = "мин" }; // # its window
+            AddrToUst[218] = new SettingsNew(Addr(218), 0, 1, 1, 1) { TypeUst = 1 }; // # event log on
         }
 
         #endregion
