@@ -280,7 +280,7 @@ namespace IRIS
 
             if (!isOfflineMode)
             {
-                if (!irisModelView.DeviceData.IsNotBle)
+                if (!dev.IsNotBle)
                     dev.SerialNum = Global.modbusClient.GetMemMap(unchecked((Modbus.ModbusClientNS.DeviceId)(-1))).GetSerialNum();
 
                 irisModelView.SetDeviceData(dev);

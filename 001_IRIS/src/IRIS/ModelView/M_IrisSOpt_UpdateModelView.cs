@@ -1015,6 +1015,7 @@ namespace IRIS.ModelView
         }
         public void TestReload()
         {
+            Global.modbusClient.GetMemMap().RestartDevice();
         }
         BaseIrisModelView parent;
         public void SetParent(BaseIrisModelView irisModel)
