@@ -1,40 +1,212 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Text;
 using IrisDevice;
 using IRIS.ModelView;
+using IRIS.ModelView.IrisSopt;
+using IRIS.Utilites;
+using Modbus.MemoryMap;
 using Modbus.ModbusClientNS;
+using TortaNex;
 using Xunit;
 using static Modbus.MemoryMap.MemoryMapDevice;
 
 namespace IRIS.Tests
 {
-    // The IRIS-SOPT (id 35) against the device stand-in started with its id.
+    // The IRIS-SOPT (id 35) against the device stand-in started with its id. The page's view model
+    // needs WPF to start, so each job is followed through the SOPT models and map it calls.
     [Collection("Global state")]
     public class IrisSoptTests
     {
-        // MainPage's Ethernet search: a SOPT answering at an address is identified and listed with
-        // its serial number and the Bluetooth name of its quick settings.
+        private static ushort Reg(int id) => IrisSoptUst.GetSetting(id).AddrMb;
+
+        /// <summary>Finds the device as MainPage's Ethernet search does and opens it for the program.</summary>
+        private static TcpSlave Open(IrisDevice.IrisDevice device, out DevData dev)
+        {
+            var slave = new TcpSlave(device, 0);
+            slave.Start();
+            dev = new ModbusClient().CheckDeviceAndGetDataEth("127.0.0.1", slave.Port);
+            new MainPageModelView().addDevicesData(dev.Name, dev.AddrMb, dev.PortName, dev.Baudrate, dev.SerialNum,
+                new FastSettingsModelView(dev.Id), 1, 0, dev.Id).preload();
+            BaseModelView.IsOffline = false;
+            return slave;
+        }
+
+        // The search identifies a SOPT, lists it with its serial number and hands over the
+        // Bluetooth name MainPage reads from quick settings 2..4.
         [Fact]
         public void SearchListsSoptWithSerialNumberAndName()
         {
             var device = new IrisDevice.IrisDevice(35, 1, 3535, 0);
             device.Registers[976] = 'S' | 'O' << 8;
             device.Registers[977] = 'P' | 'T' << 8;
-            using (var slave = new TcpSlave(device, 0))
+            using (Open(device, out DevData dev))
             {
-                slave.Start();
-                DevData dev = new ModbusClient().CheckDeviceAndGetDataEth("127.0.0.1", slave.Port);
-                var list = new MainPageModelView();
-                var fs = new FastSettingsModelView(dev.Id);
-                var row = list.addDevicesData(dev.Name, dev.AddrMb, dev.PortName, dev.Baudrate, dev.SerialNum, fs, 1, 0, dev.Id);
-
-                Assert.Equal(1u, list.CountDev);
-                Assert.Equal(35u, row.DeviceData.Id);
-                Assert.Equal(3535, row.DeviceData.SerialNum);
-                // MainPage decodes the name from quick settings 2..4.
+                Assert.Equal(35u, dev.Id);
+                Assert.Equal(3535, dev.SerialNum);
                 Assert.Equal(BitConverter.ToInt32(Encoding.ASCII.GetBytes("SOPT"), 0), dev.FastSettings[2]);
-                Assert.True(fs.IsSopt);
+                Assert.True(new FastSettingsModelView(dev.Id).IsSopt);
+                Assert.IsType<MMIrisSopt>(Global.modbusClient.GetMemMap());
             }
+        }
+
+        // The settings page reads the whole table (an IPv4 address in two registers) and an
+        // edited protection threshold goes to its register in hundredths.
+        [Fact]
+        public void SettingsAreReadWholeAndAnEditedThresholdIsWritten()
+        {
+            var device = new IrisDevice.IrisDevice(35, 1, 1, 0);
+            device.Registers[Reg(38)] = 5;
+            device.Registers[Reg(256)] = 0xC0A8;
+            device.Registers[Reg(256) + 1] = 0x0001;
+            using (Open(device, out _))
+            {
+                int[] all = Global.modbusClient.GetMemMap().GetSettings();
+                Assert.Equal(IrisSoptUst.TOTAL_USTS, all.Length);
+                Assert.Equal(5, all[38]);
+                Assert.Equal(unchecked((int)0xC0A80001), all[256]);
+
+                var m3 = new M3_SettingsModelView_IrisSopt();
+                var high = m3.ProtectList[0];
+                Assert.Equal(SoptProtectDef.SoptProtectsList[0].UstId, high.Usrab.Id);
+                high.Usrab.ActualValue = "230,5";
+                Assert.Equal(23050, device.Registers[Reg(220)]);
+            }
+        }
+
+        // The DO page shows the pickup of a protection from the PO register and its measured
+        // value; the reset button sets the output.
+        [Fact]
+        public void DoPageShowsPickupsAndResetSetsTheOutput()
+        {
+            var device = new IrisDevice.IrisDevice(35, 1, 1, 0);
+            device.Registers[(ushort)MemoryMapDevice.Registers.PO_SIGNAL] = 1 << (int)IdPoIrisSopt.PULSES;
+            byte[] kp = BitConverter.GetBytes(4.5f);
+            device.Registers[MMBaseDevice.REG_AO_PRIMARY + 2 * (int)MeasIrisSopt.ISOPT_ID_MEASURE_kpUab_av] = (ushort)(kp[3] << 8 | kp[2]);
+            device.Registers[MMBaseDevice.REG_AO_PRIMARY + 2 * (int)MeasIrisSopt.ISOPT_ID_MEASURE_kpUab_av + 1] = (ushort)(kp[1] << 8 | kp[0]);
+            using (Open(device, out _))
+            {
+                var map = Global.modbusClient.GetMemMap();
+                var m4 = new M4_DoModelView_IrisSopt(0, new List<Model.Setting_Model>());
+                m4.ReinitSettings();
+                Assert.True(m4.UpdateData(map.ReadRegister(318), map.ReadRegister(319), map.GetDI(), map.GetDO()[0], map.GetAOSPrimary()));
+                var pulses = m4.PoDo.First(p => p.NumBitPo == (int)IdPoIrisSopt.PULSES);
+                Assert.True(pulses.Po);
+                Assert.Equal(4.5, pulses.CurValueSign, 3);
+
+                Assert.True(map.SetDo(m4.DoIndex, true));
+                Assert.Equal(1, device.Registers[MMBaseDevice.REG_DO_RESET]);
+            }
+        }
+
+        // Measurements: the values reach their rows, up to the ripple (index 11).
+        [Fact]
+        public void MeasurementsReachTheirRows()
+        {
+            var device = new IrisDevice.IrisDevice(35, 1, 1, 0);
+            int last = (int)MeasIrisSopt.ISOPT_ID_MEASURE_kpUab_av;
+            byte[] v = BitConverter.GetBytes(12.25f);
+            device.Registers[MMBaseDevice.REG_AO_PRIMARY + 2 * last] = (ushort)(v[3] << 8 | v[2]);
+            device.Registers[MMBaseDevice.REG_AO_PRIMARY + 2 * last + 1] = (ushort)(v[1] << 8 | v[0]);
+            using (Open(device, out _))
+            {
+                var m2 = new M2ModelView_IrisSopt();
+                var m3 = new M3_SettingsModelView_IrisSopt();
+                Assert.True(m2.UpdateData(ref m3));
+                Assert.Equal(12.25, m2.getM2U(MeasIrisSopt.ISOPT_ID_MEASURE_kpUab_av), 3);
+            }
+        }
+
+        /// <summary>An oscillogram file in the SOPT layout: 256-byte header, then records of one DI/DO word, two analog words and the 0xABCD mark.</summary>
+        private static byte[] SoptOscillogram(int records)
+        {
+            var data = new byte[256 + records * 8];
+            BitConverter.GetBytes(0x05C17700u).CopyTo(data, 0);
+            data[4] = 20;
+            data[5] = 2;
+            data[6] = 1;
+            data[7] = 1;
+            BitConverter.GetBytes((ushort)1000).CopyTo(data, 16);
+            for (int r = 0; r < records; r++)
+            {
+                int p = 256 + r * 8;
+                BitConverter.GetBytes((ushort)(r & 3)).CopyTo(data, p);
+                BitConverter.GetBytes((short)(100 * r)).CopyTo(data, p + 2);
+                BitConverter.GetBytes((short)(-50 * r)).CopyTo(data, p + 4);
+                BitConverter.GetBytes((ushort)0xABCD).CopyTo(data, p + 6);
+            }
+            return data;
+        }
+
+        // An oscillogram listed by the device is downloaded block by block as the page does and
+        // turned into COMTRADE .cfg/.dat.
+        [Fact]
+        public void OscillogramIsDownloadedAndTurnedIntoComtrade()
+        {
+            var device = new IrisDevice.IrisDevice(35, 1, 1, 0);
+            device.Registers[MMBaseDevice.REG_OSC_COUNT] = 1;
+            device.Files["/OSC/0001.cff"] = SoptOscillogram(100);
+            string name = Path.Combine(Path.GetTempPath(), "sopt" + Guid.NewGuid().ToString("N"));
+            using (Open(device, out _))
+            {
+                var map = Global.modbusClient.GetMemMap();
+                Assert.Equal((ushort)1, map.ReadCountOscill());
+                FileInfomations info = map.OpenFileInf(2, "/OSC/0001.cff");
+                var data = new byte[info.sizeFile];
+                for (int pos = 0; pos < data.Length;)
+                {
+                    byte size = (byte)Math.Min(241, data.Length - pos);
+                    Array.Copy(map.GetBlockFile(info.id, pos, size), 5, data, pos, size);
+                    pos += size;
+                }
+                map.CloseFile(info.id);
+
+                var osc = new IvaOscill();
+                osc.Parse(data, DevicesIris.IrisSopt);
+                Assert.Equal(100, osc.RecordsCount);
+                OscillogramToComtradeConverter.CreateComtradeFiles(osc, name + ".cfg", name + ".dat");
+            }
+            string[] cfg = File.ReadAllLines(name + ".cfg");
+            Assert.Equal("4,2A,2D", cfg[1]);
+            Assert.Equal(100, File.ReadAllLines(name + ".dat").Length);
+            File.Delete(name + ".cfg");
+            File.Delete(name + ".dat");
+        }
+
+        // RS-485 settings: an edited address goes to its register and the device is told to
+        // apply its settings.
+        [Fact]
+        public void CommunicationSettingsAreWrittenAndApplied()
+        {
+            var device = new IrisDevice.IrisDevice(35, 1, 1, 0);
+            using (Open(device, out _))
+            {
+                var m6 = new M6_IrisSopt_CommModelView();
+                m6.AddresMb.ActualValue = "17";
+                Assert.Equal(17, device.Registers[Reg(81)]);
+                Assert.True(((MMIrisSopt)Global.modbusClient.GetMemMap()).ApplyConnectionSettings());
+                Assert.Equal(1, device.Registers[MMBaseDevice.REG_APPLY_USTS]);
+            }
+        }
+
+        // The error paths the page checks: a wrong password opens no access, a new password is
+        // setting 14, and a device that stops answering gives no settings.
+        [Fact]
+        public void WrongPasswordAndLostDeviceAreReported()
+        {
+            var device = new IrisDevice.IrisDevice(35, 1, 1, 4321);
+            MMBaseDevice map;
+            using (Open(device, out _))
+            {
+                map = Global.modbusClient.GetMemMap();
+                Assert.False(map.SetAccess(1));
+                Assert.True(map.SetAccess(4321));
+                Assert.True(map.SetUst(14, 1234));
+                Assert.Equal(1234, device.Registers[Reg(14)]);
+            }
+            Assert.Null(map.GetSettings());
         }
     }
 }
