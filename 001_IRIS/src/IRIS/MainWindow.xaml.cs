@@ -64,6 +64,11 @@ namespace IRIS
 
         public void GoToIrisSoptPage(DeviceDataModel item, bool isOfflineMode = false)
         {
+            var page = new IrisSoptView();
+            Global.IsIrisWindow = true;
+            page.SaveDataDev(item, isOfflineMode);
+            MainFrame.Navigate(page);
+            page.TabItem_Loaded();
         }
 
         private void Window_Closing(object sender, CancelEventArgs e)
