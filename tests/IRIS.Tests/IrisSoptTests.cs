@@ -175,6 +175,52 @@ namespace IRIS.Tests
             File.Delete(name + ".dat");
         }
 
+        /// <summary>A measurement log: version, signature, then 30-byte records (number, skip flag, stop time, nine values in hundredths, CRC).</summary>
+        private static byte[] MeasurementLog(params (int num, DateTime stop, bool goodCrc)[] records)
+        {
+            var w = new BinaryWriter(new MemoryStream());
+            w.Write(1u);
+            w.Write(0xFEEDDADAu);
+            foreach (var r in records)
+            {
+                var rec = new byte[30];
+                BitConverter.GetBytes(r.num).CopyTo(rec, 0);
+                BitConverter.GetBytes((uint)(r.stop - new DateTime(1970, 1, 1)).TotalSeconds).CopyTo(rec, 6);
+                BitConverter.GetBytes((ushort)(Modbus.Utility.Crc.CRC16(rec, 0, 28) ^ (r.goodCrc ? 0 : 1))).CopyTo(rec, 28);
+                w.Write(rec);
+            }
+            return ((MemoryStream)w.BaseStream).ToArray();
+        }
+
+        // The measurement log /s/ml is downloaded as the logs tab does it (241-byte blocks, the
+        // payload after each reply's 5-byte head) and parsed: the chart spans its records and
+        // ends on the day of the last one; a record with a bad CRC is left out.
+        [Fact]
+        public void MeasurementLogIsDownloadedAndParsed()
+        {
+            var day = new DateTime(2026, 3, 10);
+            var device = new IrisDevice.IrisDevice(35, 1, 1, 0);
+            device.Files["/s/ml"] = MeasurementLog((2, day.AddMinutes(2), true), (1, day.AddMinutes(1), true), (3, day.AddDays(1), false));
+            using (Open(device, out _))
+            {
+                var map = Global.modbusClient.GetMemMap();
+                FileInfomations info = map.OpenFileInf(2, "/s/ml");
+                var raw = new List<byte>();
+                while (raw.Count < info.sizeFile)
+                {
+                    byte[] data = map.GetBlockFile(info.id, raw.Count, (byte)Math.Min(241, info.sizeFile - raw.Count));
+                    raw.AddRange(data.Skip(5));
+                }
+                map.CloseFile(info.id);
+
+                var ml = new MLogModelView(35) { MLog_rawData = raw.ToArray() };
+                ml.ParseRawData();
+                Assert.Equal(day.AddSeconds(86399), ml.StopDateTime);
+                Assert.Equal(1, ml.PlotModel.Axes[0].Minimum);
+                Assert.Equal(2, ml.PlotModel.Axes[0].Maximum);
+            }
+        }
+
         // RS-485 settings: an edited address goes to its register and the device is told to
         // apply its settings.
         [Fact]
