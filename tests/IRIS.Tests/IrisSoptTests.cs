@@ -77,7 +77,7 @@ namespace IRIS.Tests
         }
 
         // The DO page shows the pickup of a protection from the PO register and its measured
-        // value; the reset button sets the output.
+        // value; the reset button sets the output; the output's name is kept on the device.
         [Fact]
         public void DoPageShowsPickupsAndResetSetsTheOutput()
         {
@@ -98,6 +98,14 @@ namespace IRIS.Tests
 
                 Assert.True(map.SetDo(m4.DoIndex, true));
                 Assert.Equal(1, device.Registers[MMBaseDevice.REG_DO_RESET]);
+
+                // The output's name goes to its four text settings and reads back from them.
+                var names = Enumerable.Range(134, 4).Select(id => new Model.Setting_Model(id, 0, "", "", 0, 1, (short)Reg(id))).ToList();
+                new M4_DoModelView_IrisSopt(0, names).DoUserName = "Авария ввода";
+                int[] read = map.GetUstsCons(names.Select(n => n.IdUst).ToList());
+                for (int i = 0; i < 4; i++)
+                    names[i].Value = read[i];
+                Assert.Equal("Авария ввода", new M4_DoModelView_IrisSopt(0, names).DoUserName);
             }
         }
 

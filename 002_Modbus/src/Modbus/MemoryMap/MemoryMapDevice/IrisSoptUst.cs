@@ -7,13 +7,13 @@ public static partial class MemoryMapDevice
     /// Where the values come from: the ids from the family's model views (UstToUi/UiToUst of
     /// IrisSoptModelView, M3, M4, M5, M6, SoptProtectDef); 16 the display mode and 17 the enabled
     /// views (FastSettingsModelView), of which a 0 is shown as 1; 107..109 the Bluetooth name, three
-    /// ints of four CP866 characters in the registers the device list writes it to (976); 256, 260..262,
-    /// 312, 314..316 IPv4 addresses and masks, four bytes. The code gives nothing more: every setting
-    /// has the two registers at 0x300 + 2 * id, one register's range and step 1; the protection
-    /// thresholds and hysteresis (SoptProtectDef) and the zero references ΔU0, ΔUg0 (250, 251) are
-    /// in hundredths, the references and the time zone (254) signed; Min and Max also bound the
-    /// register's value, as the settings file load checks it; the DO settings (Items) take the free
-    /// ids from 122.
+    /// ints of four CP866 characters in the registers the device list writes it to (976); the DO
+    /// and DI names (134..209) four such ints each; 256, 260..262, 312, 314..316 IPv4 addresses and
+    /// masks, four bytes. The code gives nothing more: every setting has the two registers at
+    /// 0x300 + 2 * id, one register's range and step 1; the protection thresholds and hysteresis
+    /// (SoptProtectDef) and the zero references ΔU0, ΔUg0 (250, 251) are in hundredths, the
+    /// references and the time zone (254) signed; Min and Max also bound the register's value, as
+    /// the settings file load checks it.
     /// </summary>
     public static class IrisSoptUst {
         public const int TOTAL_USTS = 319;
@@ -21,15 +21,18 @@ public static partial class MemoryMapDevice
         /// <summary>The settings the DO page reads at once: the whole table.</summary>
         public static int[] s_pSETTINGS_0x0400_;
 
-        /// <summary>Ids of the DO settings: ten a DO, then the RS-485 command and the DI mappings (four each).</summary>
+        /// <summary>
+        /// Ids of the DO settings, in the ids the model views leave free: ten a DO, the RS-485
+        /// command, the DI mappings and their inversions (four each, one a DO).
+        /// </summary>
         public enum Items : short {
-            DO1_LOG = 122, DO1_TTYPE, DO1_RTYPE, DO1_TTIME, DO1_RTIME, PO_TO_DO_MAPPING_1, PO_TO_DO_MAPPING_SIGNALS_1, INV_DO1, DO1_RESET_BY_DI, PO_TO_RS485_MAPPING_1,
+            DO1_LOG = 43, DO1_TTYPE, DO1_RTYPE, DO1_TTIME, DO1_RTIME, PO_TO_DO_MAPPING_1, PO_TO_DO_MAPPING_SIGNALS_1, INV_DO1, DO1_RESET_BY_DI, PO_TO_RS485_MAPPING_1,
             DO2_LOG, DO2_TTYPE, DO2_RTYPE, DO2_TTIME, DO2_RTIME, PO_TO_DO_MAPPING_2, PO_TO_DO_MAPPING_SIGNALS_2, INV_DO2, DO2_RESET_BY_DI, PO_TO_RS485_MAPPING_2,
             DO3_LOG, DO3_TTYPE, DO3_RTYPE, DO3_TTIME, DO3_RTIME, PO_TO_DO_MAPPING_3, PO_TO_DO_MAPPING_SIGNALS_3, INV_DO3, DO3_RESET_BY_DI, PO_TO_RS485_MAPPING_3,
-            DO4_LOG, DO4_TTYPE, DO4_RTYPE, DO4_TTIME, DO4_RTIME, PO_TO_DO_MAPPING_4, PO_TO_DO_MAPPING_SIGNALS_4, INV_DO4, DO4_RESET_BY_DI, PO_TO_RS485_MAPPING_4,
             PO_TO_RS485_MAPPING_5,
             PO_TO_DI_MAPPING_1,
-            PO_TO_DI_MAPPING_1_INV = PO_TO_DI_MAPPING_1 + 4,
+            DO4_LOG = 122, DO4_TTYPE, DO4_RTYPE, DO4_TTIME, DO4_RTIME, PO_TO_DO_MAPPING_4, PO_TO_DO_MAPPING_SIGNALS_4, INV_DO4, DO4_RESET_BY_DI, PO_TO_RS485_MAPPING_4,
+            PO_TO_DI_MAPPING_1_INV = 210,
         }
 
         #region Comp Data
@@ -69,6 +72,9 @@ public static partial class MemoryMapDevice
             AddrToUst[254] = new SettingsNew(Addr(254), -32768, 32767, 1, 1); // # time zone, minutes
             foreach (int id in new[] { 256, 260, 261, 262, 312, 314, 315, 316 })
                 AddrToUst[id] = new SettingsNew(Addr(id), int.MinValue, int.MaxValue, 1, 1) { byteSize = 4 }; // # IPv4
+            // The DO names (134..149) and DI names (150..209), four ints of text each.
+            for (int id = 134; id < 210; id++)
+                AddrToUst[id] = new SettingsNew(Addr(id), int.MinValue, int.MaxValue, 1, 1) { byteSize = 4, TypeUst = 3 };
             // The Bluetooth name, in text order.
             for (int i = 0; i < 3; i++)
                 AddrToUst[107 + i] = new SettingsNew((ushort)(976 + 2 * i), int.MinValue, int.MaxValue, 1, 1) { byteSize = 4, TypeUst = 3 };
