@@ -65,6 +65,8 @@ namespace IRIS.Tests
             {
                 int[] all = Global.modbusClient.GetMemMap().GetSettings();
                 Assert.Equal(IrisSoptUst.TOTAL_USTS, all.Length);
+                // The settings file matches its entries to slots by address.
+                Assert.Equal(all.Length, IrisSoptUst.GetSettings().Select(x => x.AddrMb).Distinct().Count());
                 Assert.Equal(5, all[38]);
                 Assert.Equal(unchecked((int)0xC0A80001), all[256]);
 

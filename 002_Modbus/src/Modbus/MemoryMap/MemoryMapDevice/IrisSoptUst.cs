@@ -9,8 +9,8 @@ public static partial class MemoryMapDevice
     /// views (FastSettingsModelView), of which a 0 is shown as 1; 107..109 the Bluetooth name, three
     /// ints of four CP866 characters in the registers the device list writes it to (976); the DO
     /// and DI names (134..209) four such ints each; 256, 260..262, 312, 314..316 IPv4 addresses and
-    /// masks, four bytes. The code gives nothing more: every setting has the two registers at
-    /// 0x300 + 2 * id, one register's range and step 1; the protection thresholds and hysteresis
+    /// masks, four bytes. The code gives nothing more: every setting has two registers from 0x300
+    /// on (0x300 + 2 * id, those from 104 past the name's registers), one register's range and step 1; the protection thresholds and hysteresis
     /// (SoptProtectDef) and the zero references ΔU0, ΔUg0 (250, 251) are in hundredths, the
     /// references and the time zone (254) signed; Min and Max also bound the register's value, as
     /// the settings file load checks it.
@@ -50,8 +50,9 @@ public static partial class MemoryMapDevice
             return AddrToUst;
         }
 
+        /// <summary>Two registers a setting from 0x300, past the Bluetooth name's six (976..981).</summary>
         private static ushort Addr(int id) {
-            return (ushort)(0x300 + 2 * id);
+            return (ushort)(0x300 + 2 * id + (id >= 104 ? 6 : 0));
         }
 
         static IrisSoptUst() {
