@@ -23,13 +23,14 @@ namespace IRIS.Tests
         private static ushort Reg(int id) => IrisSoptUst.GetSetting(id).AddrMb;
 
         /// <summary>Finds the device as MainPage's Ethernet search does and opens it for the program.</summary>
-        private static TcpSlave Open(IrisDevice.IrisDevice device, out DevData dev)
+        private static TcpSlave Open(IrisDevice.IrisDevice device, out DevData dev, out DeviceModelView row)
         {
             var slave = new TcpSlave(device, 0);
             slave.Start();
             dev = new ModbusClient().CheckDeviceAndGetDataEth("127.0.0.1", slave.Port);
-            new MainPageModelView().addDevicesData(dev.Name, dev.AddrMb, dev.PortName, dev.Baudrate, dev.SerialNum,
-                new FastSettingsModelView(dev.Id), 1, 0, dev.Id).preload();
+            row = new MainPageModelView().addDevicesData(dev.Name, dev.AddrMb, dev.PortName, dev.Baudrate, dev.SerialNum,
+                new FastSettingsModelView(dev.Id), 1, 0, dev.Id);
+            row.preload();
             BaseModelView.IsOffline = false;
             return slave;
         }
@@ -42,10 +43,10 @@ namespace IRIS.Tests
             var device = new IrisDevice.IrisDevice(35, 1, 3535, 0);
             device.Registers[976] = 'S' | 'O' << 8;
             device.Registers[977] = 'P' | 'T' << 8;
-            using (Open(device, out DevData dev))
+            using (Open(device, out DevData dev, out DeviceModelView row))
             {
-                Assert.Equal(35u, dev.Id);
-                Assert.Equal(3535, dev.SerialNum);
+                Assert.Equal(35u, row.DeviceData.Id);
+                Assert.Equal(3535, row.DeviceData.SerialNum);
                 Assert.Equal(BitConverter.ToInt32(Encoding.ASCII.GetBytes("SOPT"), 0), dev.FastSettings[2]);
                 Assert.True(new FastSettingsModelView(dev.Id).IsSopt);
                 Assert.IsType<MMIrisSopt>(Global.modbusClient.GetMemMap());
@@ -61,7 +62,7 @@ namespace IRIS.Tests
             device.Registers[Reg(38)] = 5;
             device.Registers[Reg(256)] = 0xC0A8;
             device.Registers[Reg(256) + 1] = 0x0001;
-            using (Open(device, out _))
+            using (Open(device, out _, out _))
             {
                 int[] all = Global.modbusClient.GetMemMap().GetSettings();
                 Assert.Equal(IrisSoptUst.TOTAL_USTS, all.Length);
@@ -88,7 +89,7 @@ namespace IRIS.Tests
             byte[] kp = BitConverter.GetBytes(4.5f);
             device.Registers[MMBaseDevice.REG_AO_PRIMARY + 2 * (int)MeasIrisSopt.ISOPT_ID_MEASURE_kpUab_av] = (ushort)(kp[3] << 8 | kp[2]);
             device.Registers[MMBaseDevice.REG_AO_PRIMARY + 2 * (int)MeasIrisSopt.ISOPT_ID_MEASURE_kpUab_av + 1] = (ushort)(kp[1] << 8 | kp[0]);
-            using (Open(device, out _))
+            using (Open(device, out _, out _))
             {
                 var map = Global.modbusClient.GetMemMap();
                 var m4 = new M4_DoModelView_IrisSopt(0, new List<Model.Setting_Model>());
@@ -120,7 +121,7 @@ namespace IRIS.Tests
             byte[] v = BitConverter.GetBytes(12.25f);
             device.Registers[MMBaseDevice.REG_AO_PRIMARY + 2 * last] = (ushort)(v[3] << 8 | v[2]);
             device.Registers[MMBaseDevice.REG_AO_PRIMARY + 2 * last + 1] = (ushort)(v[1] << 8 | v[0]);
-            using (Open(device, out _))
+            using (Open(device, out _, out _))
             {
                 var m2 = new M2ModelView_IrisSopt();
                 var m3 = new M3_SettingsModelView_IrisSopt();
@@ -159,7 +160,7 @@ namespace IRIS.Tests
             device.Registers[MMBaseDevice.REG_OSC_COUNT] = 1;
             device.Files["/OSC/0001.cff"] = SoptOscillogram(100);
             string name = Path.Combine(Path.GetTempPath(), "sopt" + Guid.NewGuid().ToString("N"));
-            using (Open(device, out _))
+            using (Open(device, out _, out _))
             {
                 var map = Global.modbusClient.GetMemMap();
                 Assert.Equal((ushort)1, map.ReadCountOscill());
@@ -211,7 +212,7 @@ namespace IRIS.Tests
             var day = new DateTime(2026, 3, 10);
             var device = new IrisDevice.IrisDevice(35, 1, 1, 0);
             device.Files["/s/ml"] = MeasurementLog((2, day.AddMinutes(2), true), (1, day.AddMinutes(1), true), (3, day.AddDays(1), false));
-            using (Open(device, out _))
+            using (Open(device, out _, out _))
             {
                 var map = Global.modbusClient.GetMemMap();
                 FileInfomations info = map.OpenFileInf(2, "/s/ml");
@@ -237,7 +238,7 @@ namespace IRIS.Tests
         public void CommunicationSettingsAreWrittenAndApplied()
         {
             var device = new IrisDevice.IrisDevice(35, 1, 1, 0);
-            using (Open(device, out _))
+            using (Open(device, out _, out _))
             {
                 var m6 = new M6_IrisSopt_CommModelView();
                 m6.AddresMb.ActualValue = "17";
@@ -254,7 +255,7 @@ namespace IRIS.Tests
         {
             var device = new IrisDevice.IrisDevice(35, 1, 1, 4321);
             MMBaseDevice map;
-            using (Open(device, out _))
+            using (Open(device, out _, out _))
             {
                 map = Global.modbusClient.GetMemMap();
                 Assert.False(map.SetAccess(1));
