@@ -79,7 +79,7 @@ namespace Modbus.MemoryMap
 
         private const int MaxRegsInRequest = 120;
         private const int CountBits = 128;
-        private const int CountAo = 8;
+        protected virtual int CountAo => 8;
         private const int CountMaxim = 8;
         private const int FileTimeoutMs = 2000;
 
@@ -778,8 +778,7 @@ namespace Modbus.MemoryMap
             return WriteRegister(REG_MAXIM_RESET, 1);
         }
 
-        #region Counters, calibration flag and settings read as a group (IRIS-96)
-
+        #region Settings read as a group, backpack outputs (IRIS-96)
         /// <summary>Ids of the voltage thresholds U1..U4, then of the colours U1..U5, in the family's table.</summary>
         protected virtual int[] VoltageColorIds => new int[0];
         /// <summary>Ids of the DI bindings: oscillogram start, maximeter reset, DO1..DO3 reset, main DO reset.</summary>
