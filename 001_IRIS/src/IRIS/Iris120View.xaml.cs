@@ -640,7 +640,7 @@ namespace IRIS
 			irisModelView.CloseThreadUpdate(); //close for write setting
 			if (BaseModelView.IsOffline == false)
 			{
-				if (Global.modbusClient.GetMemMap().SetSettings(ust, true, MMBaseDevice.ACCESS_LEVEL.ACCESS_SIMPLE) == true)
+				if (Global.modbusClient.GetMemMap().SetSettings(ust, true, MMBaseDevice.ACCESS_LEVEL.USER) == true)
 					MessageWindow.ShowDialogMessage("Уставки успешно записаны на устройство", "Предупреждение");
 				else
 					MessageWindow.ShowDialogMessage("Ошибка записи уставок на устройство", "Предупреждение");
@@ -3079,7 +3079,7 @@ namespace IRIS
 							configFile.ParseConfig(content);
 						}
 					}
-					IRIS.Configuration.ConfigHelper.GetFmm(configFile, irisModelView.Fmm);
+					Configuration.ConfigHelper.GetFmm(configFile, irisModelView.Fmm);
 				}
 			}
 		}

@@ -589,22 +589,6 @@ namespace IRIS.ModelView
             set { durationOscills_ = value; NotifyPropertyChangedNew(nameof(DurationOscill)); }
         }
 
-        /// <summary>
-        /// Pairs a trigger element with a saved checked flag. UpdateSettings refreshes the flag
-        /// from the element.
-        /// </summary>
-        public class PoDoCheckedModel
-        {
-            public M4_PoSign po { get; set; }
-            public bool isChecked { get; set; } = false;
-
-            public PoDoCheckedModel(M4_PoSign po, bool isChecked)
-            {
-                this.po = po;
-                this.isChecked = isChecked;
-            }
-        }
-
         public List<PoDoCheckedModel> poOscCheckedList = new List<PoDoCheckedModel>();
         public List<PoDoCheckedModel> poOscPrimaryCheckedList = new List<PoDoCheckedModel>();
 

@@ -709,6 +709,22 @@ namespace Modbus.MemoryMap
             return ReadRegister((ushort)(REG_AOS_BP_SETTINGS + index)) ?? 0;
         }
         #endregion
+
+        #region Phases, technical accounting, calibration table (IRIS-120)
+        /// <summary>Magnitude and angle of Ia, Ib, Ic, then of the six voltages: 18 floats.</summary>
+        public const ushort REG_PHASES = 0x1F00;
+        public const int COUNT_PHASES = 18;
+        public const ushort REG_TECH_RESET = 0x1F34;
+        /// <summary>1 stores the calibration table in flash, 2 restores the factory table.</summary>
+        public const ushort REG_CALIBR_TABLE = 0x1F35;
+
+        public float[] ReadPhases() => ReadFloats(REG_PHASES, COUNT_PHASES);
+        public bool ResetTechRegistration() => WriteRegister(REG_TECH_RESET, 1);
+        public bool SaveTableCalibr() => WriteRegister(REG_CALIBR_TABLE, 1);
+        public bool RecoveryFactoryTableCalibr() => WriteRegister(REG_CALIBR_TABLE, 2);
+        /// <summary>Whether calibration takes ADC values (REG_ADC_FCIC, as IsAdcValFCiC reads it).</summary>
+        public bool SetTypeValueFCiC(bool isAdc) => WriteRegister(REG_ADC_FCIC, isAdc ? 1 : 0);
+        #endregion
         #endregion
 
         #region Time

@@ -3,19 +3,11 @@ using DeviceConfiguration;
 using IRIS.Helpers;
 using IRIS.Model;
 using TortaNex;
-using TortaNex.IO;
 using Modbus;
 using Modbus.MemoryMap;
-using Modbus.MemoryMap.Iris;
 using Modbus.ModbusClientNS;
-using Modbus.ModbusSubscriber.Core;
-using MtRdTools;
-using MvCommon;
-using MvCommon.Annotations;
 using NLog;
 using NLog.Common;
-using PdfSharp.Xps;
-using PdfSharp.Xps.XpsModel;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -35,13 +27,9 @@ using System.Windows.Documents.Serialization;
 using System.Windows.Markup;
 using System.Windows.Media;
 using System.Windows.Shapes;
-using System.Windows.Xps.Packaging;
 using System.Xml;
 using System.Xml.Serialization;
-using TumbleweedLib.Helpers;
 using Microsoft.Win32;
-using IRIS.ModelView.Iris130;
-using TumbleweedLib;
 using OxyPlot;
 using System.Windows.Media.Media3D;
 using System.Runtime.Remoting.Messaging;
@@ -1465,7 +1453,7 @@ namespace IRIS.ModelView.Iris120
                             {
                                 if (IsNew)
                                 {
-                                    isCriteriaUpdate = isCriteriaUpdate && MUpdate.UpdateSettings();
+                                    isCriteriaUpdate = isCriteriaUpdate && MUpdate.UpdateSettings(IsOffline);
                                 }
                                 isCriteriaUpdate = isCriteriaUpdate && MUpdate.UpdateData();
                                 System.Threading.Thread.Sleep(1000);

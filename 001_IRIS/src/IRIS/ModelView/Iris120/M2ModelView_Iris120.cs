@@ -516,7 +516,7 @@ namespace IRIS.ModelView.Iris120
             // Peak values come from the maximeter list read over Modbus; the code below indexes it
             // directly up to MaxBuf[13], so any non-empty list shorter than 14 entries throws an
             // out-of-range exception rather than returning false.
-            List<MemoryMapDevice.Maximetr> MaxBuf = Global.modbusClient.GetMemMap((DeviceId)(-1)).GetMaximetrs();
+            List<MemoryMapDevice.Maximetr> MaxBuf = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetMaximetrs();
 
             if ((MaxBuf != null) && (MaxBuf.Count > 0))
             {
@@ -564,8 +564,8 @@ namespace IRIS.ModelView.Iris120
             // Primary and secondary live values are two float arrays indexed by the same
             // IdIris120ReadSign position; both must be non-empty, otherwise the method returns
             // false and leaves the live values unchanged.
-            float[] BufVal = Global.modbusClient.GetMemMap((DeviceId)(-1)).GetAOSPrimary();
-            float[] BufValSecond = Global.modbusClient.GetMemMap((DeviceId)(-1)).GetAOSSecondary();
+            float[] BufVal = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetAOSPrimary();
+            float[] BufValSecond = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetAOSSecondary();
             if (BufVal != null && BufValSecond != null && BufVal.Length > 0 && BufValSecond.Length > 0) //проверка на коннект 
             { 
                 // The counter i walks M2U in the order set by InitModel2U (Ua, Ub, Uc, Uab, Ubc,
@@ -643,7 +643,7 @@ namespace IRIS.ModelView.Iris120
             // Energy counters arrive as six values ordered primary/secondary per quantity: 0 and 1
             // for Wp, 2 and 3 for Wq, 4 and 5 for Ws; a non-empty array with fewer than six
             // entries throws.
-            UInt64[] BufValU64 = Global.modbusClient.GetMemMap((DeviceId)(-1)).GetCounterPrimary();
+            UInt64[] BufValU64 = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetCounterPrimary();
             if (BufValU64 != null && BufValU64.Length > 0)
             {
                 int i = 0;

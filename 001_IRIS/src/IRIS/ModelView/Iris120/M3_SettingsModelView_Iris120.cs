@@ -2,15 +2,11 @@ using System;
 using System.Linq;
 using System.IO.Ports;
 using Modbus.ModbusClientNS;
-using Iris120NS;
 using Modbus.MemoryMap;
 using NLog;
 using IRIS;
-using IRIS.CustomDialog;
 using IRIS.View;
-using RevalApp.ModelView;
 using static Modbus.MemoryMap.MemoryMapDevice;
-using TranslationManager;
 using Settings = IRIS.Properties.Settings;
 
 using IRIS.Model;

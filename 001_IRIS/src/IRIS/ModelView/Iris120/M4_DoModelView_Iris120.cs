@@ -2,11 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
-using IRIS.Dependencies;
 using IRIS.Helpers;
 using IRIS.Model;
 using IRIS.Utilites;
-using IRIS.ViewModels;
 
 namespace IRIS.ModelView.Iris120
 {

@@ -1529,6 +1529,9 @@ namespace IRIS.ModelView.Iris120
         /// and MMS are enabled, the getter reports protocol 104. The first check is already covered
         /// by the final return, so removing it changes nothing.
         /// </summary>
+        /// <summary>The values of EthProtocol, as BACKPACK_ETH_PROTOCOL of the SOPT comm model.</summary>
+        private enum EthProtocolType { PROTOCOL_NONE = 0, PROTOCOL_104 = 1, PROTOCOL_MMS = 2 };
+
         public int EthProtocol
         {
             get

@@ -3,18 +3,57 @@ namespace Modbus.MemoryMap
 public static partial class MemoryMapDevice
 {
     /// <summary>
-    /// Settings of the IRIS-120, so far those the device list shows.
+    /// Settings of the IRIS-120, 476 slots indexed by id as Iris120ModelView's settings array.
     /// Where the values come from: the ids from FastSettingsModelView and the family's model views; U1n
     /// is kept in hundredths of a volt and takes 4 bytes (Base_M3_SettingsModelView: 10000 is 100,00 В,
     /// 600000 is 6000 В), I1n in amperes; U2n and I2n are codes (M1_Data: 0 = 100 В / 5 А, 1 = 400 В /
     /// 1 А), Tn too (UstTn: 0 line, 1 phase); a ViewsEnabled of 0 is shown as 1; the name is three ints
-    /// of four CP866 characters in the registers the device list writes it to (976). The code gives
-    /// nothing more: the limits of U1n and I1n are those of the primary values of the O2 map (1..750000
-    /// В, 1..40000 А), the display mode and views take one register's range, the step of each is 1, and
-    /// every other setting has the two registers at 0x300 + 2 * id.
+    /// of four CP866 characters in the registers the device list writes it to (976). The ids of the
+    /// communication settings are those UstToUi reads them from (AddrIndex.Iris120); the code names no
+    /// slot for the per-output and trigger settings (SETTINGS_*), so they take free slots in blocks.
+    /// The code gives nothing more: the limits of U1n and I1n are those of the primary values of the O2
+    /// map (1..750000 В, 1..40000 А), the display mode and views take one register's range; these
+    /// quick settings have the two registers at 0x300 + 2 * id. Every other setting is a 4-byte value
+    /// at 0x800 + 2 * id (clear of the name at 976) from 0 up, an IP address any 32 bits, step and
+    /// divider 1.
     /// </summary>
     public static class Iris120Ust {
         public static int[] FastSettings;
+
+        // Per output n (1..4): 10 settings from 190 + 10 * (n - 1).
+        public const int SETTINGS_DOLOG1 = 190, SETTINGS_DOTTYPE1 = 191, SETTINGS_DORTYPE1 = 192, SETTINGS_DOT_TIME1 = 193, SETTINGS_DOR_TIME1 = 194,
+            SETTINGS_POFLAGS_DO1 = 195, SETTINGS_DOINV1 = 196, SETTINGS_DORESETMASK1 = 197, SETTINGS_POFLAGSKO1 = 198, SETTINGS_PQU_CONTROL_DO1 = 199;
+        public const int SETTINGS_DOLOG2 = 200, SETTINGS_DOTTYPE2 = 201, SETTINGS_DORTYPE2 = 202, SETTINGS_DOT_TIME2 = 203, SETTINGS_DOR_TIME2 = 204,
+            SETTINGS_POFLAGS_DO2 = 205, SETTINGS_DOINV2 = 206, SETTINGS_DORESETMASK2 = 207, SETTINGS_POFLAGSKO2 = 208, SETTINGS_PQU_CONTROL_DO2 = 209;
+        public const int SETTINGS_DOLOG3 = 210, SETTINGS_DOTTYPE3 = 211, SETTINGS_DORTYPE3 = 212, SETTINGS_DOT_TIME3 = 213, SETTINGS_DOR_TIME3 = 214,
+            SETTINGS_POFLAGS_DO3 = 215, SETTINGS_DOINV3 = 216, SETTINGS_DORESETMASK3 = 217, SETTINGS_POFLAGSKO3 = 218, SETTINGS_PQU_CONTROL_DO3 = 219;
+        public const int SETTINGS_DOLOG4 = 220, SETTINGS_DOTTYPE4 = 221, SETTINGS_DORTYPE4 = 222, SETTINGS_DOT_TIME4 = 223, SETTINGS_DOR_TIME4 = 224,
+            SETTINGS_POFLAGS_DO4 = 225, SETTINGS_DOINV4 = 226, SETTINGS_DORESETMASK4 = 227, SETTINGS_POFLAGSKO4 = 228, SETTINGS_PQU_CONTROL_DO4 = 229;
+        // The flags of DI n and their inversion are SETTINGS_POFLAGS_DI1 + n - 1 and SETTINGS_POFLAGS_DI1_INVERSION + n - 1.
+        public const int SETTINGS_POFLAGS_DI1 = 230, SETTINGS_POFLAGS_DI1_INVERSION = 234;
+        // Trigger thresholds of output n: 18 settings from 389 + 18 * (n - 1).
+        public const int SETTINGS_IMAX_PO1 = 389, SETTINGS_IMIN_PO1 = 390, SETTINGS_3I0MAX_PO1 = 391, SETTINGS_UMAX_PO1 = 392, SETTINGS_UMIN_PO1 = 393, SETTINGS_3U0MAX_PO1 = 394, SETTINGS_I2MAX_PO1 = 395, SETTINGS_U2MAX_PO1 = 396, SETTINGS_P_MAX_PO1 = 397,
+            SETTINGS_P_MIN_PO1 = 398, SETTINGS_Q_MAX_PO1 = 399, SETTINGS_Q_MIN_PO1 = 400, SETTINGS_S_MAX_PO1 = 401, SETTINGS_S_MIN_PO1 = 402, SETTINGS_COSMIN_PO1c = 403, SETTINGS_COSMIN_PO1v = 404, SETTINGS_FMAX_PO1 = 405, SETTINGS_FMIN_PO1 = 406;
+        public const int SETTINGS_IMAX_PO2 = 407, SETTINGS_IMIN_PO2 = 408, SETTINGS_3I0MAX_PO2 = 409, SETTINGS_UMAX_PO2 = 410, SETTINGS_UMIN_PO2 = 411, SETTINGS_3U0MAX_PO2 = 412, SETTINGS_I2MAX_PO2 = 413, SETTINGS_U2MAX_PO2 = 414, SETTINGS_P_MAX_PO2 = 415,
+            SETTINGS_P_MIN_PO2 = 416, SETTINGS_Q_MAX_PO2 = 417, SETTINGS_Q_MIN_PO2 = 418, SETTINGS_S_MAX_PO2 = 419, SETTINGS_S_MIN_PO2 = 420, SETTINGS_COSMIN_PO2c = 421, SETTINGS_COSMIN_PO2v = 422, SETTINGS_FMAX_PO2 = 423, SETTINGS_FMIN_PO2 = 424;
+        public const int SETTINGS_IMAX_PO3 = 425, SETTINGS_IMIN_PO3 = 426, SETTINGS_3I0MAX_PO3 = 427, SETTINGS_UMAX_PO3 = 428, SETTINGS_UMIN_PO3 = 429, SETTINGS_3U0MAX_PO3 = 430, SETTINGS_I2MAX_PO3 = 431, SETTINGS_U2MAX_PO3 = 432, SETTINGS_P_MAX_PO3 = 433,
+            SETTINGS_P_MIN_PO3 = 434, SETTINGS_Q_MAX_PO3 = 435, SETTINGS_Q_MIN_PO3 = 436, SETTINGS_S_MAX_PO3 = 437, SETTINGS_S_MIN_PO3 = 438, SETTINGS_COSMIN_PO3c = 439, SETTINGS_COSMIN_PO3v = 440, SETTINGS_FMAX_PO3 = 441, SETTINGS_FMIN_PO3 = 442;
+        public const int SETTINGS_IMAX_PO4 = 443, SETTINGS_IMIN_PO4 = 444, SETTINGS_3I0MAX_PO4 = 445, SETTINGS_UMAX_PO4 = 446, SETTINGS_UMIN_PO4 = 447, SETTINGS_3U0MAX_PO4 = 448, SETTINGS_I2MAX_PO4 = 449, SETTINGS_U2MAX_PO4 = 450, SETTINGS_P_MAX_PO4 = 451,
+            SETTINGS_P_MIN_PO4 = 452, SETTINGS_Q_MAX_PO4 = 453, SETTINGS_Q_MIN_PO4 = 454, SETTINGS_S_MAX_PO4 = 455, SETTINGS_S_MIN_PO4 = 456, SETTINGS_COSMIN_PO4c = 457, SETTINGS_COSMIN_PO4v = 458, SETTINGS_FMAX_PO4 = 459, SETTINGS_FMIN_PO4 = 460;
+        public const int SETTINGS_IAB_PO1 = 461, SETTINGS_LAB_PO1 = 462, SETTINGS_3IAB_PO1 = 463, SETTINGS_L3IAB_PO1 = 464,
+            SETTINGS_I2AB_PO1 = 465, SETTINGS_L2AB_PO1 = 466, SETTINGS_UAB_PO1 = 467, SETTINGS_LUAB_PO1 = 468, SETTINGS_TUCONTROLSPOFLAGS = 469;
+
+        /// <summary>The trigger settings every output shares, and those of the outputs themselves (GetSettingsArray).</summary>
+        public static readonly int[] s_pSETTINGS_PO_DWORDLEN = Range(230, 9, 389, 81);
+        public static readonly int[] s_pSETTINGS_PO_DOS_DWORDLEN = Range(190, 40);
+
+        private static int[] Range(int first, int count, int first2 = 0, int count2 = 0) {
+            int[] ids = new int[count + count2];
+            for (int i = 0; i < ids.Length; i++)
+                ids[i] = i < count ? first + i : first2 + i - count;
+            return ids;
+        }
+
 
         #region Comp Data
 
@@ -31,6 +70,11 @@ public static partial class MemoryMapDevice
             return AddrToUst;
         }
 
+        private static bool IsIp(int id) {
+            string name = System.Enum.GetName(typeof(AddrIndex.Iris120), id) ?? "";
+            return name.EndsWith("_IP") || name.Contains("_IP_MASK") || name.Contains("_IP_GATEWAY") || name.EndsWith("_IP2");
+        }
+
         private static ushort Addr(int id) {
             return (ushort)(0x300 + 2 * id);
         }
@@ -45,7 +89,7 @@ public static partial class MemoryMapDevice
 
             #region Compile Data
 
-            AddrToUst = new SettingsNew[302];
+            AddrToUst = new SettingsNew[476];
 
             AddrToUst[16] = new SettingsNew(Addr(16), 1, 750000, 1, 100) { byteSize = 4 }; // # U1n
             AddrToUst[17] = new SettingsNew(Addr(17), 0, 1, 1, 1); // # U2n
@@ -58,6 +102,11 @@ public static partial class MemoryMapDevice
             AddrToUst[299] = new SettingsNew((ushort)(976 + 0), int.MinValue, int.MaxValue, 1, 1) { byteSize = 4, TypeUst = 3 }; // #
             AddrToUst[300] = new SettingsNew((ushort)(976 + 2), int.MinValue, int.MaxValue, 1, 1) { byteSize = 4, TypeUst = 3 }; // #
             AddrToUst[301] = new SettingsNew((ushort)(976 + 4), int.MinValue, int.MaxValue, 1, 1) { byteSize = 4, TypeUst = 3 }; // #
+
+            for (int id = 0; id < AddrToUst.Length; id++) {
+                if (AddrToUst[id] == null)
+                    AddrToUst[id] = new SettingsNew((ushort)(0x800 + 2 * id), IsIp(id) ? int.MinValue : 0, int.MaxValue, 1, 1) { byteSize = 4 };
+            }
 
             #endregion
         }
