@@ -147,6 +147,8 @@ namespace Modbus.MemoryMap
                 // The Bluetooth name, in text order.
                 for (int i = 0; i < 3; i++)
                     AddrToUst[COUNT + i] = new SettingsNew((ushort)(976 + 2 * i), int.MinValue, int.MaxValue, 1, 1) { byteSize = 4, TypeUst = 3 };
+                // The counter log switch PcLogModelView reads (0x101): on/off.
+                AddrToUst[0x101] = new SettingsNew(Addr(0x101), 0, 1, 1, 1) { TypeUst = 1 }; // # counter log on
             }
         }
     }
