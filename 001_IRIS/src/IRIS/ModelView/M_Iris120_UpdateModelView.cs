@@ -881,7 +881,7 @@ namespace IRIS.ModelView
 
         public void TestReload()
         {
-            
+            Global.modbusClient.GetMemMap(DeviceId.UNKNOWN)?.RestartDevice();
         }
 
         public void SetParent(BaseIrisModelView irisModel)

@@ -14,8 +14,8 @@ public static partial class MemoryMapDevice
     /// The code gives nothing more: the limits of U1n and I1n are those of the primary values of the O2
     /// map (1..750000 В, 1..40000 А), the display mode and views take one register's range; these
     /// quick settings have the two registers at 0x300 + 2 * id. Every other setting is a 4-byte value
-    /// at 0x800 + 2 * id (clear of the name at 976) from 0 up, an IP address any 32 bits, step and
-    /// divider 1.
+    /// at 0x800 + 2 * id (clear of the name at 976), any 32 bits (so an IP address too, and a slot a
+    /// settings file leaves out loads as the middle of its range, 0), step and divider 1.
     /// </summary>
     public static class Iris120Ust {
         public static int[] FastSettings;
@@ -70,11 +70,6 @@ public static partial class MemoryMapDevice
             return AddrToUst;
         }
 
-        private static bool IsIp(int id) {
-            string name = System.Enum.GetName(typeof(AddrIndex.Iris120), id) ?? "";
-            return name.EndsWith("_IP") || name.Contains("_IP_MASK") || name.Contains("_IP_GATEWAY") || name.EndsWith("_IP2");
-        }
-
         private static ushort Addr(int id) {
             return (ushort)(0x300 + 2 * id);
         }
@@ -109,7 +104,7 @@ public static partial class MemoryMapDevice
             AddrToUst[304] = new SettingsNew(Addr(304), 0, 1, 1, 1) { TypeUst = 1 }; // # event log on
             for (int id = 0; id < AddrToUst.Length; id++) {
                 if (AddrToUst[id] == null)
-                    AddrToUst[id] = new SettingsNew((ushort)(0x800 + 2 * id), IsIp(id) ? int.MinValue : 0, int.MaxValue, 1, 1) { byteSize = 4 };
+                    AddrToUst[id] = new SettingsNew((ushort)(0x800 + 2 * id), int.MinValue, int.MaxValue, 1, 1) { byteSize = 4 };
             }
 
             #endregion
