@@ -271,7 +271,7 @@ namespace IRIS
             irisModelView.IsPauseThreadUpdate1 = true;
             if (!isOfflineMode)
             {
-                if (!irisModelView.DeviceData.IsNotBle)
+                if (!ddd.IsNotBle)
                 {
                     ddd.SerialNum = Global.modbusClient.GetMemMap().GetSerialNum();
                 }
@@ -665,6 +665,7 @@ namespace IRIS
 
         private void TabItem_Loaded(object sender, RoutedEventArgs e)
         {
+            TabItem_Loaded();
         }
 
         private void Btn_ResetDV_Click(object sender, RoutedEventArgs e)
