@@ -52,6 +52,11 @@ namespace IRIS
 
         public void GoToIris120Page(DeviceDataModel item, bool isOfflineMode = false)
         {
+            var page = new Iris120View();
+            page.SaveDataDev(item, isOfflineMode);
+            Global.IsIrisWindow = true;
+            MainFrame.Navigate(page);
+            page.TabItem_Loaded();
         }
 
         public void GoToIrisBasePage(DeviceDataModel item, bool isOfflineMode = false)
