@@ -319,7 +319,7 @@ namespace IRIS
 
 			if (!isOfflineMode)
 			{
-                if (!irisModelView.DeviceData.IsNotBle) //not BLE bp
+                if (!dData.IsNotBle) //not BLE bp
                     dData.SerialNum = Global.modbusClient.GetMemMap().GetSerialNum();
 
                 irisModelView.SetDeviceData(dData);
@@ -394,9 +394,9 @@ namespace IRIS
 						irisModelView.M6.IsEthSettingsChanged = false;
 				})
 				);
-			// A missing memory map gives level 0 rather than null.
-			byte? accessLevel2 = Global.modbusClient?.GetMemMap()?.GetAccess() ?? 0;
-			Global.UD = accessLevel2.Value;
+			// With no level read (no device, as offline) UD is 0.
+			byte? accessLevel2 = Global.modbusClient?.GetMemMap()?.GetAccess();
+			Global.UD = accessLevel2 ?? 0;
 			// Offline with no level read, settings are editable at level 1.
 			if (isOfflineMode && accessLevel2 == null)
 				accessLevel2 = 1;
