@@ -64,7 +64,7 @@ namespace Modbus.MemoryMap
         public const ushort REG_AOS_BP_SETTINGS = 160;
         public const ushort REG_MAXIM = 168;
         /// <summary>Power quality: outside (0/1), share of bad time in 0.01 %, time of the last record (2, low word first).</summary>
-        public const ushort REG_PQ_STATE = 0x1F30;
+        public const ushort REG_PQ_STATE = 232;
         /// <summary>Identity block: id, serial number (2), production date of device (2) and of
         /// software (2, seconds since 1970), software revision, Bluetooth software revision.</summary>
         public const ushort REG_IDENT = 256;
@@ -192,7 +192,7 @@ namespace Modbus.MemoryMap
             return result;
         }
 
-        protected byte[] ReadBytes(ushort addr, int count)
+        private byte[] ReadBytes(ushort addr, int count)
         {
             ushort[] regs = ReadRegisters(addr, count);
             if (regs == null)
@@ -778,7 +778,7 @@ namespace Modbus.MemoryMap
             return WriteRegister(REG_MAXIM_RESET, 1);
         }
 
-        #region Settings read as a group (IRIS-96)
+        #region Settings read as a group, backpack outputs (IRIS-96)
         /// <summary>Ids of the voltage thresholds U1..U4, then of the colours U1..U5, in the family's table.</summary>
         protected virtual int[] VoltageColorIds => new int[0];
         /// <summary>Ids of the DI bindings: oscillogram start, maximeter reset, DO1..DO3 reset, main DO reset.</summary>

@@ -59,7 +59,7 @@ namespace Modbus.MemoryMap
             idK_dem15 = 16, dI2Ocs = 16,
             idK_dem30 = 17, d3I0Ocs = 17,
             idK_dem60 = 18, I0max_avar = 18, dUOcs = 18,
-            // The IRIS-96 view models' names of the same bits.
+            // The IRIS-96 view models name the same bits in their words (M4, M5, the settings load).
             PO_PO_IMAX = 0, PO_PO_IMIN, PO_PO_3I0MAX, PO_PO_UMAX, PO_PO_UMIN, PO_PO_3UOMAX, PO_PO_I2MAX, PO_PO_U2MAX,
             PO_PO_DI_IMAX, PO_PO_PMAX, PO_PO_PMIN, PO_PO_QMAX, PO_PO_QMIN, PO_PO_SMAX, PO_PO_SMIN, PO_PO_COSm,
             PO_PO_DI_I2MAX, PO_PO_DI_3I0MAX, PO_PO_Relay7,
