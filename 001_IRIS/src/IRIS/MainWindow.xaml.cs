@@ -69,6 +69,9 @@ namespace IRIS
 
         public void GoToIrisO2Page(DeviceDataModel item, bool isOfflineMode = false)
         {
+            var page = new IrisO2View();
+            page.SaveDataDev(item, isOfflineMode);
+            MainFrame.Navigate(page);
         }
 
         public void GoToIrisSoptPage(DeviceDataModel item, bool isOfflineMode = false)
