@@ -793,14 +793,6 @@ namespace Modbus.MemoryMap
             return ReadRegister((ushort)(REG_AOS_BP_SETTINGS + index)) ?? 0;
         }
         #endregion
-
-        #region Phases (IRIS-120)
-        /// <summary>Magnitude and angle of Ia, Ib, Ic, then of the six voltages: 18 floats.</summary>
-        public const ushort REG_PHASES = 0x1F00;
-        public const int COUNT_PHASES = 18;
-
-        public float[] ReadPhases() => ReadFloats(REG_PHASES, COUNT_PHASES);
-        #endregion
         #endregion
 
         #region Time

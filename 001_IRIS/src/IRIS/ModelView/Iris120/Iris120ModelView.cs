@@ -538,7 +538,7 @@ namespace IRIS.ModelView.Iris120
 
         public bool UpdatePhases()
         {
-            float[] floatArr = Global.modbusClient.GetMemMap().ReadPhases();
+            float[] floatArr = ((MemoryMapDevice.MMIris120)Global.modbusClient.GetMemMap()).ReadPhases();
             if (floatArr == null)
             {
                 return false;

@@ -1524,14 +1524,14 @@ namespace IRIS.ModelView.Iris120
         }
 
 
+        /// <summary>The values of EthProtocol, as BACKPACK_ETH_PROTOCOL of the SOPT comm model.</summary>
+        private enum EthProtocolType { PROTOCOL_NONE = 0, PROTOCOL_104 = 1, PROTOCOL_MMS = 2 };
+
         /// <summary>
         /// A view of two enable flags as one selector, not stored on its own. If both protocol 104
         /// and MMS are enabled, the getter reports protocol 104. The first check is already covered
         /// by the final return, so removing it changes nothing.
         /// </summary>
-        /// <summary>The values of EthProtocol, as BACKPACK_ETH_PROTOCOL of the SOPT comm model.</summary>
-        private enum EthProtocolType { PROTOCOL_NONE = 0, PROTOCOL_104 = 1, PROTOCOL_MMS = 2 };
-
         public int EthProtocol
         {
             get

@@ -17,6 +17,8 @@ namespace Modbus.MemoryMap
             public const ushort REG_COSFI_BLOCK = 0x2370;
             /// <summary>1 makes the device take its new RS-485 settings.</summary>
             public const ushort REG_APPLY_CONNECTION = 0x2371;
+            /// <summary>Magnitude and angle of Ia, Ib, Ic, then of the six voltages: 18 floats.</summary>
+            public const ushort REG_PHASES_120 = 0x2380;
             public const int COUNT_AO_120 = 58;
             public const int COUNT_MAXIM_120 = 14;
 
@@ -46,6 +48,8 @@ namespace Modbus.MemoryMap
             {
                 return ReadMaximetrs(REG_MAXIM_120, COUNT_MAXIM_120);
             }
+
+            public float[] ReadPhases() => ReadFloats(REG_PHASES_120, 18);
 
             public int GetCosFiBlockReason()
             {
