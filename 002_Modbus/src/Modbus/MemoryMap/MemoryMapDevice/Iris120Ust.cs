@@ -10,7 +10,7 @@ public static partial class MemoryMapDevice
     /// 1 А), Tn too (UstTn: 0 line, 1 phase); a ViewsEnabled of 0 is shown as 1; the name is three ints
     /// of four CP866 characters in the registers the device list writes it to (976). The ids of the
     /// communication settings are those UstToUi reads them from (AddrIndex.Iris120); the code names no
-    /// slot for the per-output and trigger settings (SETTINGS_*), so they take free slots in blocks.
+    /// slot for the per-output and trigger settings (SETTINGS_*), so they take slots no code names.
     /// The code gives nothing more: the limits of U1n and I1n are those of the primary values of the O2
     /// map (1..750000 В, 1..40000 А), the display mode and views take one register's range; these
     /// quick settings have the two registers at 0x300 + 2 * id. Every other setting is a 4-byte value
@@ -31,27 +31,35 @@ public static partial class MemoryMapDevice
             SETTINGS_POFLAGS_DO4 = 225, SETTINGS_DOINV4 = 226, SETTINGS_DORESETMASK4 = 227, SETTINGS_POFLAGSKO4 = 228, SETTINGS_PQU_CONTROL_DO4 = 229;
         // The flags of DI n and their inversion are SETTINGS_POFLAGS_DI1 + n - 1 and SETTINGS_POFLAGS_DI1_INVERSION + n - 1.
         public const int SETTINGS_POFLAGS_DI1 = 230, SETTINGS_POFLAGS_DI1_INVERSION = 234;
-        // Trigger thresholds of output n: 18 settings from 389 + 18 * (n - 1).
-        public const int SETTINGS_IMAX_PO1 = 389, SETTINGS_IMIN_PO1 = 390, SETTINGS_3I0MAX_PO1 = 391, SETTINGS_UMAX_PO1 = 392, SETTINGS_UMIN_PO1 = 393, SETTINGS_3U0MAX_PO1 = 394, SETTINGS_I2MAX_PO1 = 395, SETTINGS_U2MAX_PO1 = 396, SETTINGS_P_MAX_PO1 = 397,
-            SETTINGS_P_MIN_PO1 = 398, SETTINGS_Q_MAX_PO1 = 399, SETTINGS_Q_MIN_PO1 = 400, SETTINGS_S_MAX_PO1 = 401, SETTINGS_S_MIN_PO1 = 402, SETTINGS_COSMIN_PO1c = 403, SETTINGS_COSMIN_PO1v = 404, SETTINGS_FMAX_PO1 = 405, SETTINGS_FMIN_PO1 = 406;
-        public const int SETTINGS_IMAX_PO2 = 407, SETTINGS_IMIN_PO2 = 408, SETTINGS_3I0MAX_PO2 = 409, SETTINGS_UMAX_PO2 = 410, SETTINGS_UMIN_PO2 = 411, SETTINGS_3U0MAX_PO2 = 412, SETTINGS_I2MAX_PO2 = 413, SETTINGS_U2MAX_PO2 = 414, SETTINGS_P_MAX_PO2 = 415,
-            SETTINGS_P_MIN_PO2 = 416, SETTINGS_Q_MAX_PO2 = 417, SETTINGS_Q_MIN_PO2 = 418, SETTINGS_S_MAX_PO2 = 419, SETTINGS_S_MIN_PO2 = 420, SETTINGS_COSMIN_PO2c = 421, SETTINGS_COSMIN_PO2v = 422, SETTINGS_FMAX_PO2 = 423, SETTINGS_FMIN_PO2 = 424;
-        public const int SETTINGS_IMAX_PO3 = 425, SETTINGS_IMIN_PO3 = 426, SETTINGS_3I0MAX_PO3 = 427, SETTINGS_UMAX_PO3 = 428, SETTINGS_UMIN_PO3 = 429, SETTINGS_3U0MAX_PO3 = 430, SETTINGS_I2MAX_PO3 = 431, SETTINGS_U2MAX_PO3 = 432, SETTINGS_P_MAX_PO3 = 433,
-            SETTINGS_P_MIN_PO3 = 434, SETTINGS_Q_MAX_PO3 = 435, SETTINGS_Q_MIN_PO3 = 436, SETTINGS_S_MAX_PO3 = 437, SETTINGS_S_MIN_PO3 = 438, SETTINGS_COSMIN_PO3c = 439, SETTINGS_COSMIN_PO3v = 440, SETTINGS_FMAX_PO3 = 441, SETTINGS_FMIN_PO3 = 442;
-        public const int SETTINGS_IMAX_PO4 = 443, SETTINGS_IMIN_PO4 = 444, SETTINGS_3I0MAX_PO4 = 445, SETTINGS_UMAX_PO4 = 446, SETTINGS_UMIN_PO4 = 447, SETTINGS_3U0MAX_PO4 = 448, SETTINGS_I2MAX_PO4 = 449, SETTINGS_U2MAX_PO4 = 450, SETTINGS_P_MAX_PO4 = 451,
-            SETTINGS_P_MIN_PO4 = 452, SETTINGS_Q_MAX_PO4 = 453, SETTINGS_Q_MIN_PO4 = 454, SETTINGS_S_MAX_PO4 = 455, SETTINGS_S_MIN_PO4 = 456, SETTINGS_COSMIN_PO4c = 457, SETTINGS_COSMIN_PO4v = 458, SETTINGS_FMAX_PO4 = 459, SETTINGS_FMIN_PO4 = 460;
-        public const int SETTINGS_IAB_PO1 = 461, SETTINGS_LAB_PO1 = 462, SETTINGS_3IAB_PO1 = 463, SETTINGS_L3IAB_PO1 = 464,
-            SETTINGS_I2AB_PO1 = 465, SETTINGS_L2AB_PO1 = 466, SETTINGS_UAB_PO1 = 467, SETTINGS_LUAB_PO1 = 468, SETTINGS_TUCONTROLSPOFLAGS = 469;
+        // The trigger thresholds of output n (18 each), then the pickup/dead-zone pairs and the telecontrol
+        // flags, in the slots no code names, in order: 59..94, 100..103, 169..180, 239..253, 255..258,
+        // 260..263, 288, 302, 317..320.
+        public const int SETTINGS_IMAX_PO1 = 59, SETTINGS_IMIN_PO1 = 60, SETTINGS_3I0MAX_PO1 = 61, SETTINGS_UMAX_PO1 = 62, SETTINGS_UMIN_PO1 = 63, SETTINGS_3U0MAX_PO1 = 64,
+            SETTINGS_I2MAX_PO1 = 65, SETTINGS_U2MAX_PO1 = 66, SETTINGS_P_MAX_PO1 = 67, SETTINGS_P_MIN_PO1 = 68, SETTINGS_Q_MAX_PO1 = 69, SETTINGS_Q_MIN_PO1 = 70,
+            SETTINGS_S_MAX_PO1 = 71, SETTINGS_S_MIN_PO1 = 72, SETTINGS_COSMIN_PO1c = 73, SETTINGS_COSMIN_PO1v = 74, SETTINGS_FMAX_PO1 = 75, SETTINGS_FMIN_PO1 = 76;
+        public const int SETTINGS_IMAX_PO2 = 77, SETTINGS_IMIN_PO2 = 78, SETTINGS_3I0MAX_PO2 = 79, SETTINGS_UMAX_PO2 = 80, SETTINGS_UMIN_PO2 = 81, SETTINGS_3U0MAX_PO2 = 82,
+            SETTINGS_I2MAX_PO2 = 83, SETTINGS_U2MAX_PO2 = 84, SETTINGS_P_MAX_PO2 = 85, SETTINGS_P_MIN_PO2 = 86, SETTINGS_Q_MAX_PO2 = 87, SETTINGS_Q_MIN_PO2 = 88,
+            SETTINGS_S_MAX_PO2 = 89, SETTINGS_S_MIN_PO2 = 90, SETTINGS_COSMIN_PO2c = 91, SETTINGS_COSMIN_PO2v = 92, SETTINGS_FMAX_PO2 = 93, SETTINGS_FMIN_PO2 = 94;
+        public const int SETTINGS_IMAX_PO3 = 100, SETTINGS_IMIN_PO3 = 101, SETTINGS_3I0MAX_PO3 = 102, SETTINGS_UMAX_PO3 = 103, SETTINGS_UMIN_PO3 = 169, SETTINGS_3U0MAX_PO3 = 170,
+            SETTINGS_I2MAX_PO3 = 171, SETTINGS_U2MAX_PO3 = 172, SETTINGS_P_MAX_PO3 = 173, SETTINGS_P_MIN_PO3 = 174, SETTINGS_Q_MAX_PO3 = 175, SETTINGS_Q_MIN_PO3 = 176,
+            SETTINGS_S_MAX_PO3 = 177, SETTINGS_S_MIN_PO3 = 178, SETTINGS_COSMIN_PO3c = 179, SETTINGS_COSMIN_PO3v = 180, SETTINGS_FMAX_PO3 = 239, SETTINGS_FMIN_PO3 = 240;
+        public const int SETTINGS_IMAX_PO4 = 241, SETTINGS_IMIN_PO4 = 242, SETTINGS_3I0MAX_PO4 = 243, SETTINGS_UMAX_PO4 = 244, SETTINGS_UMIN_PO4 = 245, SETTINGS_3U0MAX_PO4 = 246,
+            SETTINGS_I2MAX_PO4 = 247, SETTINGS_U2MAX_PO4 = 248, SETTINGS_P_MAX_PO4 = 249, SETTINGS_P_MIN_PO4 = 250, SETTINGS_Q_MAX_PO4 = 251, SETTINGS_Q_MIN_PO4 = 252,
+            SETTINGS_S_MAX_PO4 = 253, SETTINGS_S_MIN_PO4 = 255, SETTINGS_COSMIN_PO4c = 256, SETTINGS_COSMIN_PO4v = 257, SETTINGS_FMAX_PO4 = 258, SETTINGS_FMIN_PO4 = 260;
+        public const int SETTINGS_IAB_PO1 = 261, SETTINGS_LAB_PO1 = 262, SETTINGS_3IAB_PO1 = 263, SETTINGS_L3IAB_PO1 = 288,
+            SETTINGS_I2AB_PO1 = 302, SETTINGS_L2AB_PO1 = 317, SETTINGS_UAB_PO1 = 318, SETTINGS_LUAB_PO1 = 319, SETTINGS_TUCONTROLSPOFLAGS = 320;
 
         /// <summary>The trigger settings every output shares, and those of the outputs themselves (GetSettingsArray).</summary>
-        public static readonly int[] s_pSETTINGS_PO_DWORDLEN = Range(230, 9, 389, 81);
+        public static readonly int[] s_pSETTINGS_PO_DWORDLEN = Range(230, 9, 59, 36, 100, 4, 169, 12, 239, 15, 255, 4, 260, 4, 288, 1, 302, 1, 317, 4);
         public static readonly int[] s_pSETTINGS_PO_DOS_DWORDLEN = Range(190, 40);
 
-        private static int[] Range(int first, int count, int first2 = 0, int count2 = 0) {
-            int[] ids = new int[count + count2];
-            for (int i = 0; i < ids.Length; i++)
-                ids[i] = i < count ? first + i : first2 + i - count;
-            return ids;
+        /// <summary>The ids of each (first, count) pair.</summary>
+        private static int[] Range(params int[] firstAndCount) {
+            var ids = new System.Collections.Generic.List<int>();
+            for (int i = 0; i < firstAndCount.Length; i += 2)
+                for (int k = 0; k < firstAndCount[i + 1]; k++)
+                    ids.Add(firstAndCount[i] + k);
+            return ids.ToArray();
         }
 
 
