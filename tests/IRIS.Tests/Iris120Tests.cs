@@ -38,6 +38,19 @@ namespace IRIS.Tests
 
         static ushort Addr(int id) => Iris120Ust.GetSetting(id).AddrMb;
 
+        // SaveDataDev: the software version M1 shows; the page takes its revision from the last
+        // dotted part (Global.GetRevision), so a revision above 584 reads the configuration file.
+        [Fact]
+        public void SoftwareRevisionIsTheOneThePageCompares()
+        {
+            var device = new IrisDevice.IrisDevice(29, 1, 120, 0);
+            device.Registers[MMBaseDevice.REG_IDENT + 7] = 626;
+            using (Connect(device))
+            {
+                Assert.Equal(626, Global.GetRevision(Global.modbusClient.GetMemMap().GetVersionPO()));
+            }
+        }
+
         // SaveDataDev → InitValueUst: the 476 settings read from the device go into the tabs' models
         // by id (U1n into M3, the DO settings into M4 through IdUstIris120); an edited setting is
         // written to its register, one out of range is not.

@@ -832,7 +832,7 @@ namespace Modbus.MemoryMap
             return ReadIdent()?[7] ?? 0;
         }
 
-        public string GetVersionPO()
+        public virtual string GetVersionPO()
         {
             ushort[] r = ReadIdent();
             return r == null ? null : VersionText(r[7]);
