@@ -3,18 +3,65 @@ namespace Modbus.MemoryMap
 public static partial class MemoryMapDevice
 {
     /// <summary>
-    /// Settings of the IRIS-120, so far those the device list shows.
+    /// Settings of the IRIS-120, 476 slots indexed by id as Iris120ModelView's settings array.
     /// Where the values come from: the ids from FastSettingsModelView and the family's model views; U1n
     /// is kept in hundredths of a volt and takes 4 bytes (Base_M3_SettingsModelView: 10000 is 100,00 В,
     /// 600000 is 6000 В), I1n in amperes; U2n and I2n are codes (M1_Data: 0 = 100 В / 5 А, 1 = 400 В /
     /// 1 А), Tn too (UstTn: 0 line, 1 phase); a ViewsEnabled of 0 is shown as 1; the name is three ints
-    /// of four CP866 characters in the registers the device list writes it to (976). The code gives
-    /// nothing more: the limits of U1n and I1n are those of the primary values of the O2 map (1..750000
-    /// В, 1..40000 А), the display mode and views take one register's range, the step of each is 1, and
-    /// every other setting has the two registers at 0x300 + 2 * id.
+    /// of four CP866 characters in the registers the device list writes it to (976). The ids of the
+    /// communication settings are those UstToUi reads them from (AddrIndex.Iris120); the code names no
+    /// slot for the per-output and trigger settings (SETTINGS_*), so they take slots no code names.
+    /// The code gives nothing more: the limits of U1n and I1n are those of the primary values of the O2
+    /// map (1..750000 В, 1..40000 А), the display mode and views take one register's range; these
+    /// quick settings have the two registers at 0x300 + 2 * id. Every other setting is a 4-byte value
+    /// at 0x800 + 2 * id (clear of the name at 976), any 32 bits (so an IP address too, and a slot a
+    /// settings file leaves out loads as the middle of its range, 0), step and divider 1.
     /// </summary>
     public static class Iris120Ust {
         public static int[] FastSettings;
+
+        // Per output n (1..4): 10 settings from 190 + 10 * (n - 1).
+        public const int SETTINGS_DOLOG1 = 190, SETTINGS_DOTTYPE1 = 191, SETTINGS_DORTYPE1 = 192, SETTINGS_DOT_TIME1 = 193, SETTINGS_DOR_TIME1 = 194,
+            SETTINGS_POFLAGS_DO1 = 195, SETTINGS_DOINV1 = 196, SETTINGS_DORESETMASK1 = 197, SETTINGS_POFLAGSKO1 = 198, SETTINGS_PQU_CONTROL_DO1 = 199;
+        public const int SETTINGS_DOLOG2 = 200, SETTINGS_DOTTYPE2 = 201, SETTINGS_DORTYPE2 = 202, SETTINGS_DOT_TIME2 = 203, SETTINGS_DOR_TIME2 = 204,
+            SETTINGS_POFLAGS_DO2 = 205, SETTINGS_DOINV2 = 206, SETTINGS_DORESETMASK2 = 207, SETTINGS_POFLAGSKO2 = 208, SETTINGS_PQU_CONTROL_DO2 = 209;
+        public const int SETTINGS_DOLOG3 = 210, SETTINGS_DOTTYPE3 = 211, SETTINGS_DORTYPE3 = 212, SETTINGS_DOT_TIME3 = 213, SETTINGS_DOR_TIME3 = 214,
+            SETTINGS_POFLAGS_DO3 = 215, SETTINGS_DOINV3 = 216, SETTINGS_DORESETMASK3 = 217, SETTINGS_POFLAGSKO3 = 218, SETTINGS_PQU_CONTROL_DO3 = 219;
+        public const int SETTINGS_DOLOG4 = 220, SETTINGS_DOTTYPE4 = 221, SETTINGS_DORTYPE4 = 222, SETTINGS_DOT_TIME4 = 223, SETTINGS_DOR_TIME4 = 224,
+            SETTINGS_POFLAGS_DO4 = 225, SETTINGS_DOINV4 = 226, SETTINGS_DORESETMASK4 = 227, SETTINGS_POFLAGSKO4 = 228, SETTINGS_PQU_CONTROL_DO4 = 229;
+        // The flags of DI n and their inversion are SETTINGS_POFLAGS_DI1 + n - 1 and SETTINGS_POFLAGS_DI1_INVERSION + n - 1.
+        public const int SETTINGS_POFLAGS_DI1 = 230, SETTINGS_POFLAGS_DI1_INVERSION = 234;
+        // The trigger thresholds of output n (18 each), then the pickup/dead-zone pairs and the telecontrol
+        // flags, in the slots no code names, in order: 59..94, 100..103, 169..180, 239..253, 255..258,
+        // 260..263, 288, 302, 317..320.
+        public const int SETTINGS_IMAX_PO1 = 59, SETTINGS_IMIN_PO1 = 60, SETTINGS_3I0MAX_PO1 = 61, SETTINGS_UMAX_PO1 = 62, SETTINGS_UMIN_PO1 = 63, SETTINGS_3U0MAX_PO1 = 64,
+            SETTINGS_I2MAX_PO1 = 65, SETTINGS_U2MAX_PO1 = 66, SETTINGS_P_MAX_PO1 = 67, SETTINGS_P_MIN_PO1 = 68, SETTINGS_Q_MAX_PO1 = 69, SETTINGS_Q_MIN_PO1 = 70,
+            SETTINGS_S_MAX_PO1 = 71, SETTINGS_S_MIN_PO1 = 72, SETTINGS_COSMIN_PO1c = 73, SETTINGS_COSMIN_PO1v = 74, SETTINGS_FMAX_PO1 = 75, SETTINGS_FMIN_PO1 = 76;
+        public const int SETTINGS_IMAX_PO2 = 77, SETTINGS_IMIN_PO2 = 78, SETTINGS_3I0MAX_PO2 = 79, SETTINGS_UMAX_PO2 = 80, SETTINGS_UMIN_PO2 = 81, SETTINGS_3U0MAX_PO2 = 82,
+            SETTINGS_I2MAX_PO2 = 83, SETTINGS_U2MAX_PO2 = 84, SETTINGS_P_MAX_PO2 = 85, SETTINGS_P_MIN_PO2 = 86, SETTINGS_Q_MAX_PO2 = 87, SETTINGS_Q_MIN_PO2 = 88,
+            SETTINGS_S_MAX_PO2 = 89, SETTINGS_S_MIN_PO2 = 90, SETTINGS_COSMIN_PO2c = 91, SETTINGS_COSMIN_PO2v = 92, SETTINGS_FMAX_PO2 = 93, SETTINGS_FMIN_PO2 = 94;
+        public const int SETTINGS_IMAX_PO3 = 100, SETTINGS_IMIN_PO3 = 101, SETTINGS_3I0MAX_PO3 = 102, SETTINGS_UMAX_PO3 = 103, SETTINGS_UMIN_PO3 = 169, SETTINGS_3U0MAX_PO3 = 170,
+            SETTINGS_I2MAX_PO3 = 171, SETTINGS_U2MAX_PO3 = 172, SETTINGS_P_MAX_PO3 = 173, SETTINGS_P_MIN_PO3 = 174, SETTINGS_Q_MAX_PO3 = 175, SETTINGS_Q_MIN_PO3 = 176,
+            SETTINGS_S_MAX_PO3 = 177, SETTINGS_S_MIN_PO3 = 178, SETTINGS_COSMIN_PO3c = 179, SETTINGS_COSMIN_PO3v = 180, SETTINGS_FMAX_PO3 = 239, SETTINGS_FMIN_PO3 = 240;
+        public const int SETTINGS_IMAX_PO4 = 241, SETTINGS_IMIN_PO4 = 242, SETTINGS_3I0MAX_PO4 = 243, SETTINGS_UMAX_PO4 = 244, SETTINGS_UMIN_PO4 = 245, SETTINGS_3U0MAX_PO4 = 246,
+            SETTINGS_I2MAX_PO4 = 247, SETTINGS_U2MAX_PO4 = 248, SETTINGS_P_MAX_PO4 = 249, SETTINGS_P_MIN_PO4 = 250, SETTINGS_Q_MAX_PO4 = 251, SETTINGS_Q_MIN_PO4 = 252,
+            SETTINGS_S_MAX_PO4 = 253, SETTINGS_S_MIN_PO4 = 255, SETTINGS_COSMIN_PO4c = 256, SETTINGS_COSMIN_PO4v = 257, SETTINGS_FMAX_PO4 = 258, SETTINGS_FMIN_PO4 = 260;
+        public const int SETTINGS_IAB_PO1 = 261, SETTINGS_LAB_PO1 = 262, SETTINGS_3IAB_PO1 = 263, SETTINGS_L3IAB_PO1 = 288,
+            SETTINGS_I2AB_PO1 = 302, SETTINGS_L2AB_PO1 = 317, SETTINGS_UAB_PO1 = 318, SETTINGS_LUAB_PO1 = 319, SETTINGS_TUCONTROLSPOFLAGS = 320;
+
+        /// <summary>The trigger settings every output shares, and those of the outputs themselves (GetSettingsArray).</summary>
+        public static readonly int[] s_pSETTINGS_PO_DWORDLEN = Range(230, 9, 59, 36, 100, 4, 169, 12, 239, 15, 255, 4, 260, 4, 288, 1, 302, 1, 317, 4);
+        public static readonly int[] s_pSETTINGS_PO_DOS_DWORDLEN = Range(190, 40);
+
+        /// <summary>The ids of each (first, count) pair.</summary>
+        private static int[] Range(params int[] firstAndCount) {
+            var ids = new System.Collections.Generic.List<int>();
+            for (int i = 0; i < firstAndCount.Length; i += 2)
+                for (int k = 0; k < firstAndCount[i + 1]; k++)
+                    ids.Add(firstAndCount[i] + k);
+            return ids.ToArray();
+        }
+
 
         #region Comp Data
 
@@ -45,7 +92,7 @@ public static partial class MemoryMapDevice
 
             #region Compile Data
 
-            AddrToUst = new SettingsNew[302];
+            AddrToUst = new SettingsNew[476];
 
             AddrToUst[16] = new SettingsNew(Addr(16), 1, 750000, 1, 100) { byteSize = 4 }; // # U1n
             AddrToUst[17] = new SettingsNew(Addr(17), 0, 1, 1, 1); // # U2n
@@ -63,6 +110,10 @@ public static partial class MemoryMapDevice
             System.Array.Resize(ref AddrToUst, System.Math.Max(AddrToUst.Length, 305));
             AddrToUst[303] = new SettingsNew(Addr(303), 0, 1, 1, 1) { TypeUst = 1 }; // # counter log on
             AddrToUst[304] = new SettingsNew(Addr(304), 0, 1, 1, 1) { TypeUst = 1 }; // # event log on
+            for (int id = 0; id < AddrToUst.Length; id++) {
+                if (AddrToUst[id] == null)
+                    AddrToUst[id] = new SettingsNew((ushort)(0x800 + 2 * id), int.MinValue, int.MaxValue, 1, 1) { byteSize = 4 };
+            }
 
             #endregion
         }
