@@ -35,7 +35,7 @@ namespace ModbusTests
 
                 Assert.False(map.SetUst(inp, 6));
                 Assert.False(map.SetUst(u1n, 59));
-                Assert.False(map.SetUst(0, 1));
+                Assert.False(map.SetUst(1000, 1));
                 Assert.Equal(3, map.GetSettings()[inp]);
             }
         }

@@ -617,10 +617,10 @@ namespace Modbus.MemoryMap
             return WriteRegister(REG_OSC_DELETE, 1);
         }
 
-        /// <summary>Length of an oscillogram in seconds.</summary>
-        public double GetDurationOsc()
+        /// <summary>Length of an oscillogram in ms (the pages show it as their DurationOscill, in ms).</summary>
+        public int GetDurationOsc()
         {
-            return (ReadRegister(REG_OSC_DURATION) ?? 0) / 1000.0;
+            return ReadRegister(REG_OSC_DURATION) ?? 0;
         }
         #endregion
 

@@ -17,6 +17,13 @@ namespace ModbusLib.ModbusClient.MemoryMapDevice.Param.ninja
 
 
         };
+
+        // The discrete inputs DI1..DI8 follow the rows above.
+        static InfoPo()
+        {
+            for (int i = 0; i < 8; i++)
+                mapPo[(IdPoNinja)(5 + i)] = new string[] { "", "Срабатывает при появлении сигнала на дискретном входе DI" + (i + 1), "" };
+        }
     }
     
 }
