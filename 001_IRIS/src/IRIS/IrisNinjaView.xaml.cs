@@ -2,7 +2,6 @@ using Microsoft.Win32;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using IRIS.View.IrisO2View;
 using IRIS.View.IrisNinjaView;
 using IRIS.Utilites;
 using IRIS.ModelView;

@@ -40,6 +40,10 @@ namespace IRIS
 
         public void GoToIrisNinjaPage(DeviceDataModel item, bool isOfflineMode = false)
         {
+            Global.IsIrisWindow = true;
+            var page = new IrisNinjaView();
+            page.SaveDataDev(item, isOfflineMode);
+            MainFrame.Navigate(page);
         }
 
         public void GoToIrisDinPage(DeviceDataModel item, bool isOfflineMode = false)

@@ -7,14 +7,7 @@ using System.Windows;
 using System.Windows.Threading;
 using Modbus.ModbusClientNS;
 using Modbus.MemoryMap;
-using IRIS.Utilites.Parser;
-using Tumbleweed.Wrappers;
-using IRIS.Services;
 using IRIS.Utilites;
-using IRIS.Power2;
-using IRIS.Model.HTask;
-using IRIS.Interface;
-using IRIS.Utilites.Proc;
 
 namespace IRIS.ModelView
 {

@@ -1,7 +1,6 @@
 using IRIS.Model;
 using Modbus.MemoryMap;
 using Modbus.ModbusClientNS;
-using JALMENEX.Utils;
 using System.Threading;
 using System.Windows.Media;
 

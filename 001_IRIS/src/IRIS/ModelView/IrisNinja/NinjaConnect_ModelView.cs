@@ -4,7 +4,6 @@ using Microsoft.Win32;
 using NLog;
 using Modbus.MemoryMap;
 using Modbus.ModbusClientNS;
-using JALMENEX.Utils;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -94,6 +93,10 @@ namespace IRIS.ModelView.IrisNinja
             MemoryMapDevice.IrisNinjaIdUst.MAC_Address_0,   // MAC-адрес сервера
             MemoryMapDevice.IrisNinjaIdUst.MAC_Address_1,   // MAC-адрес сервера
             MemoryMapDevice.IrisNinjaIdUst.MAC_Address_2,   // MAC-адрес сервера
+            MemoryMapDevice.IrisNinjaIdUst.eth0_ip_addr_static_uint32,  // the address, mask and gateway SaveIpParams writes
+            MemoryMapDevice.IrisNinjaIdUst.eth0_ip_addr_mask_uint32,
+            MemoryMapDevice.IrisNinjaIdUst.eth0_ip_addr_gateway_uint32,
+            MemoryMapDevice.IrisNinjaIdUst.netd_ipset_flag_uint8,
 
             MemoryMapDevice.IrisNinjaIdUst.Analog_Output,   // Включить/выключить выходной аналоговый сигнал
             MemoryMapDevice.IrisNinjaIdUst.Low_Transmitted_Value,   // Минимальное передаваемое значение

@@ -1,8 +1,6 @@
-using IRIS.Functions;
 using IRIS.Model;
 using Modbus.MemoryMap;
 using Modbus.ModbusClientNS;
-using JALMENEX.Utils;
 using System;
 using System.Threading;
 

@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows;
 using System.Threading.Tasks;
 using System.Threading;
-using IRIS.ModelView.IrisMT;
 
 namespace IRIS.View.IrisNinjaView
 {

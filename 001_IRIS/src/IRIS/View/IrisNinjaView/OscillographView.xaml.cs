@@ -16,7 +16,6 @@ using Modbus.ModbusClientNS;
 using Modbus.Utility;
 using Microsoft.Win32.SafeHandles;
 using Modbus.MemoryMap;
-using IRIS.ModelView.IrisMT;
 
 namespace IRIS.View.IrisNinjaView
 {

@@ -125,7 +125,7 @@ public static partial class MemoryMapDevice
             AddrToUst[1] = new SettingsNew(0x3BC, 0, 8, 1, 1) { ShortName = "DI" };
             AddrToUst[2] = new SettingsNew(0x3BD, 0, 3, 1, 1) { ShortName = "DO" };
             AddrToUst[5] = new SettingsNew(0x3BE, 0, 999, 1, 1) { ShortName = "Типоразмер" };
-            AddrToUst[6] = new SettingsNew(0x3BF, 0, 3, 1, 1) { ShortName = "Питание" };
+            AddrToUst[6] = new SettingsNew(0x3BF, 0, 220, 1, 1) { ShortName = "Питание", Dimension = "В" };
             AddrToUst[14] = new SettingsNew(0x3C0, 0, 1, 1, 1) { TypeUst = 1, ShortName = "Шкала" };
             AddrToUst[20] = new SettingsNew(0x3C1, 0, 9999, 1, 1) { ShortName = "Пароль" };
             AddrToUst[(int)NINJA_ID_SETTINGS.NINJA_ID_SET_REG_RUKZAK_BPDATASET] = new SettingsNew(0x3C2, 0, 5, 1, 1) { TypeUst = 4, ParamForCB = new[] { "U1", "U2", "I1", "I2", "U2+I2", "I2+U2" } };

@@ -1,0 +1,266 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using IrisDevice;
+using IRIS.Model;
+using IRIS.ModelView;
+using IRIS.ModelView.IrisNinja;
+using IRIS.Utilites;
+using Modbus.MemoryMap;
+using Modbus.ModbusClientNS;
+using TortaNex;
+using Xunit;
+using static Modbus.MemoryMap.MemoryMapDevice;
+
+namespace IRIS.Tests
+{
+    /// <summary>
+    /// The IRIS-O (Ninja) page's jobs against the device stand-in started with id 28, through the
+    /// tab view models as their views run them (one settings read and one poll while shown). What
+    /// the views do in their code-behind (WPF) is done here with the calls they make.
+    /// </summary>
+    [Collection("Global state")]
+    public class IrisNinjaTests
+    {
+        // MainPage's connection, then the page's SaveDataDev: the Ninja map.
+        static TcpSlave Open(IrisDevice.IrisDevice device)
+        {
+            var slave = new TcpSlave(device, 0);
+            slave.Start();
+            BaseModelView.IsOffline = false;
+            Assert.True(Global.modbusClient.CheckDevice("127.0.0.1:" + slave.Port, 1, 0));
+            Global.modbusClient.SetHandlePort("127.0.0.1:" + slave.Port, 1, 0);
+            Global.modbusClient.SelectMemMap(DeviceId.ir125);
+            return slave;
+        }
+
+        static IrisDevice.IrisDevice Ninja() => new IrisDevice.IrisDevice(28, 1, 1, 0);
+
+        static void Put(IrisDevice.IrisDevice d, int id, int value)
+        {
+            SettingsNew s = IrisNinjaUst.GetSetting(id);
+            if (s.byteSize == 4)
+                d.Registers[s.AddrMb + 1] = (ushort)value;
+            d.Registers[s.AddrMb] = (ushort)(s.byteSize == 4 ? value >> 16 : value);
+        }
+
+        static void PutFloat(IrisDevice.IrisDevice d, int addr, float v)
+        {
+            int bits = BitConverter.ToInt32(BitConverter.GetBytes(v), 0);
+            d.Registers[addr] = (ushort)(bits >> 16);
+            d.Registers[addr + 1] = (ushort)bits;
+        }
+
+        // A step of UpdateCurrentModel, the loop a tab's view runs while it is shown (its exit
+        // step asks through the WPF dispatcher).
+        static bool Step(BaseModelView vm, string step) =>
+            (bool)vm.GetType().GetMethod(step, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(vm, new object[] { CancellationToken.None });
+
+        // The tab's view model as its view's XAML creates it, its settings read and polled once.
+        static T Shown<T>(T vm) where T : BaseModelView
+        {
+            Assert.True(Step(vm, "UpdateSettings") && Step(vm, "UpdateData"));
+            return vm;
+        }
+
+        [Fact]
+        public void InfoTabShowsOrderCodeVersionsAndScreenColour()
+        {
+            var d = Ninja();
+            Put(d, 0, 1); Put(d, 5, 96); Put(d, 6, 220); Put(d, 14, 1); Put(d, 43, 2);
+            d.Registers[MMBaseDevice.REG_IDENT + 7] = 105;
+            d.Registers[MMBaseDevice.REG_IDENT + 8] = 203;
+            using (Open(d))
+            {
+                var info = Shown(new NinjaInfo_ModelView());
+                Assert.Equal("ИРИС-О-96Б-V-A-220V-RS", info.OrderFormula);
+                Assert.Equal(new[] { "1.05", "2.03" }, new[] { info.VershionPo, info.VershionBle });
+                Assert.Equal(2, info.TypeUstColor);
+            }
+        }
+
+        // The mode, read with the settings group the page maps by position, picks the channels
+        // shown; the values and maximeters are read from the device; the two buttons reach it.
+        [Fact]
+        public void MonitoringShowsTheModesChannelsWithValuesAndMaximeters()
+        {
+            var d = Ninja();
+            Put(d, (int)IrisNinjaIdUst.s2_pNINJA_MODE, 2);
+            PutFloat(d, MMBaseDevice.REG_AO_PRIMARY, 12.5f);
+            PutFloat(d, MMBaseDevice.REG_AO_SECONDARY, 0.25f);
+            PutFloat(d, MMBaseDevice.REG_MAXIM + 8 + 2, 40f);
+            using (Open(d))
+            {
+                var shown = Shown(new NinjaMonitoring_ModelView()).MeasureFilter;
+                Assert.Equal(new[] { "I1" }, shown.Select(c => c.Name));
+                Assert.Equal(ConverterMeasureNinja.get_meas_params(MeasNinja.NINJA_ID_MEASURE_i1, 12.5f, false, false, false, 0, 0), shown[0].ValCur1);
+                Assert.Equal(ConverterMeasureNinja.get_meas_params(MeasNinja.NINJA_ID_MEASURE_i1, 0.25f, false, false, false, 0, 0), shown[0].ValCur2);
+                Assert.Equal(ConverterMeasureNinja.get_meas_params(MeasNinja.NINJA_ID_MEASURE_i1, 40f, false, false, false, 0, 0), shown[0].ValMax1);
+
+                Assert.True(Global.modbusClient.GetMemMap().ResetMaxim());
+                Assert.True(Global.modbusClient.GetMemMap().SetTestDiods(1));
+                Assert.Equal(new ushort[] { 1, 1 }, new[] { d.Registers[MMBaseDevice.REG_MAXIM_RESET], d.Registers[MMBaseDevice.REG_TEST_DIODS] });
+            }
+        }
+
+        // The connection tab reads its groups and the Bluetooth name, an edit is written and asks
+        // for the apply, and the addresses SaveIpParams copies are settings of the tab.
+        [Fact]
+        public void ConnectionTabReadsItsSettingsAndWritesAnEdit()
+        {
+            var d = Ninja();
+            Put(d, (int)IrisNinjaIdUst.ModbusTCP_Mode, 1);
+            Put(d, (int)IrisNinjaIdUst.Rated_Primary_Current_AC__0x1, 600);
+            d.Registers[MMBaseDevice.REG_BT_NAME] = 'I' | 'R' << 8;
+            d.Registers[MMBaseDevice.REG_BT_NAME + 1] = 'I' | 'S' << 8;
+            d.Registers[MMBaseDevice.REG_BT_NAME + 2] = '-' | 'O' << 8;
+            d.Registers[MMBaseDevice.REG_ACCESS] = 1;
+            using (Open(d))
+            {
+                var con = Shown(new NinjaConnect_ModelView());
+                Assert.Equal("IRIS-O", con.BlName);
+                Assert.Equal(1, con.EthProtocol);
+                Assert.Equal(600, con.Settings[IrisNinjaIdUst.Rated_Primary_Current_AC__0x1].Value);
+                Assert.False(con.IsNeedApplySettings);
+
+                // The device grants access, as checkedPass asks it (its dialog is WPF).
+                foreach (var s in con.Settings.Values)
+                    s.authorization = () => Global.modbusClient.GetMemMap().GetAccess() > 0;
+                con.EthProtocol = 2;
+                con.Settings[IrisNinjaIdUst.eth0_ip_addr_static_uint32].StringActualValue = (0x7F000001).ToString();
+                Assert.Equal(new ushort[] { 0, 1 }, new[] { d.Registers[IrisNinjaUst.GetSetting(IrisNinjaIdUst.ModbusTCP_Mode).AddrMb], d.Registers[IrisNinjaUst.GetSetting(IrisNinjaIdUst.ETH_144).AddrMb] });
+                ushort ip = IrisNinjaUst.GetSetting(IrisNinjaIdUst.eth0_ip_addr_static_uint32).AddrMb;
+                Assert.Equal(new ushort[] { 0x7F00, 1 }, new[] { d.Registers[ip], d.Registers[ip + 1] });
+                Assert.True(con.IsNeedApplySettings);
+                Assert.True(Global.modbusClient.GetMemMap().ApplyUsts());
+                Assert.Equal(1, d.Registers[MMBaseDevice.REG_APPLY_USTS]);
+            }
+        }
+
+        // A device that stops answering: the tab's read fails and keeps what it showed.
+        [Fact]
+        public void ConnectionTabKeepsItsValuesWhenTheDeviceDoesNotAnswer()
+        {
+            var d = Ninja();
+            Put(d, (int)IrisNinjaIdUst.DHCP_Mode, 1);
+            var con = new NinjaConnect_ModelView();
+            using (Open(d))
+                Assert.True(Step(con, "UpdateSettings"));
+            Put(d, (int)IrisNinjaIdUst.DHCP_Mode, 0);
+            Assert.False(Step(con, "UpdateSettings"));
+            Assert.Equal(1, con.Settings[IrisNinjaIdUst.DHCP_Mode].Value);
+        }
+
+        // The outputs tab: an output's settings read by its DoModel, the inputs and outputs polled
+        // (DiDoModelView.UpdateData), and the output reset and switched on by telecontrol as the
+        // tab's buttons do it.
+        [Fact]
+        public void OutputsTabReadsAnOutputAndInputsAndSetsTheOutput()
+        {
+            var d = Ninja();
+            Put(d, (int)IrisNinjaIdUst.IRIS_USTD_MOD_BK_DO2_LOGIC2, 1);
+            Put(d, (int)IrisNinjaIdUst.IRIS_USTD_MOD_BK_DO2_DI1, 0b110);
+            d.Registers[MMBaseDevice.REG_DI] = 0b101;
+            d.Registers[MMBaseDevice.REG_DO] = 0b010;
+            d.Registers[MMBaseDevice.REG_DO_RESET + 1] = 1;
+            using (Open(d))
+            {
+                var output = new DoModel(1);
+                Assert.True(output.UpdateSettingsPublic(CancellationToken.None));
+                Assert.Equal(1, output.Settings[IRIS.Model.ListSettingsDo.LSD_DOlogic].Value);
+                Assert.Equal(0b110, output.Settings[IRIS.Model.ListSettingsDo.LSD_DI].Value);
+
+                var mm = Global.modbusClient.GetMemMap(DeviceId.ir125);
+                Assert.Equal(new[] { true, false, true }, mm.GetDI().Take(3));
+                Assert.Equal(new[] { false, true, false }, mm.GetDO().Take(3));
+                Assert.True(mm.SetDo(output.IdxDo, false) && mm.SetDoExt(output.IdxDo, true));
+                Assert.Equal(new ushort[] { 0, 1 }, new[] { d.Registers[MMBaseDevice.REG_DO_RESET + 1], d.Registers[MMBaseDevice.REG_DO_EXT + 1] });
+            }
+        }
+
+        // SaveSettingsToPK and LoadSettings (their file dialogs aside): every setting read from one
+        // device, written to another; the password is setting 20, four digits.
+        [Fact]
+        public void SettingsSavedFromOneDeviceLoadIntoAnother()
+        {
+            var from = Ninja();
+            int[] ids = { (int)IrisNinjaIdUst.TYPE_INPUT_SIGNAL, (int)IrisNinjaIdUst.RANGE_MIN_DISPLAY_I1_OFFSET, (int)IrisNinjaIdUst.OSC_SPEED, (int)IrisNinjaIdUst.NINJA_ID_SET_DI_StartOsc_mask, 20 };
+            int[] values = { 4, -5500, 3, 0x12345, 1234 };
+            for (int i = 0; i < ids.Length; i++)
+                Put(from, ids[i], values[i]);
+            int[] saved;
+            using (Open(from))
+                saved = Global.modbusClient.GetMemMap().GetSettings();
+            var to = Ninja();
+            using (Open(to))
+            {
+                var map = Global.modbusClient.GetMemMap();
+                Assert.True(map.SetSettings(saved));
+                int[] loaded = map.GetSettings();
+                Assert.Equal(values, ids.Select(id => loaded[id]));
+                Assert.False(map.SetUst(20, 12345));
+                Assert.True(map.SetUst(20, 4321));
+                Assert.Equal(4321, to.Registers[IrisNinjaUst.GetSetting(20).AddrMb]);
+            }
+        }
+
+        // A Ninja oscillogram (IvaOscill version 10, data from byte 256): listed, downloaded in
+        // blocks of 241 bytes as OscillographView's worker does, and written as COMTRADE.
+        [Fact]
+        public void OscillogramIsListedDownloadedAndSavedAsComtrade()
+        {
+            var w = new BinaryWriter(new MemoryStream());
+            w.Write(0x05C17700u); w.Write((byte)10); w.Write((byte)2); w.Write((byte)1); w.Write((byte)1);
+            w.Write(1_700_000_000_000_000L); w.Write((ushort)1000); w.Write((ushort)2); w.Write((ushort)0);
+            w.Write((ushort)0); w.Write(7);
+            w.BaseStream.Position = 256;
+            for (short i = 0; i < 300; i++)
+            {
+                w.Write((ushort)(i & 1)); w.Write(i); w.Write((short)-i); w.Write((ushort)0xABCD);
+            }
+            byte[] file = ((MemoryStream)w.BaseStream).ToArray();
+            var d = Ninja();
+            d.Files["/OSC/0007.cff"] = file;
+            d.Registers[MMBaseDevice.REG_OSC_COUNT] = 1;
+            var h = new byte[OscillInfomations.CountByteOscillograms];
+            BitConverter.GetBytes(1_700_000_000_000UL).CopyTo(h, 0);
+            BitConverter.GetBytes(300u).CopyTo(h, 8);
+            BitConverter.GetBytes((uint)file.Length).CopyTo(h, 12);
+            h[18] = 7;
+            for (int i = 0; i < h.Length; i += 2)
+                d.Registers[MMBaseDevice.REG_OSC_LIST + i / 2] = (ushort)(h[i] << 8 | (i + 1 < h.Length ? h[i + 1] : 0));
+            string dir = Path.Combine(Path.GetTempPath(), "ninja-osc-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            try
+            {
+                using (Open(d))
+                {
+                    var mm = Global.modbusClient.GetMemMap();
+                    var list = mm.GetOscillsList((int)mm.ReadCountOscill(), 0, false);
+                    Assert.Equal(7, list.Single().oscNum);
+                    FileInfomations f = mm.OpenFileInf(2, "/OSC/" + list[0].oscNum.ToString("0000") + ".cff");
+                    byte[] data = new byte[f.sizeFile];
+                    for (int cnt = 0; cnt < data.Length;)
+                    {
+                        byte n = (data.Length - cnt) / 241 > 0 ? (byte)241 : (byte)((data.Length - cnt) % 241);
+                        Array.Copy(mm.GetBlockFile(f.id, cnt, n), 5, data, cnt, n);
+                        cnt += n;
+                    }
+                    var iva = new IvaOscill();
+                    iva.Parse(data, DevicesIris.IrisNinja, -1);
+                    OscillogramToComtradeConverter.CreateComtradeFiles(iva, Path.Combine(dir, "osc.cfg"), Path.Combine(dir, "osc.dat"));
+                    Assert.True(mm.CloseFile(f.id));
+                }
+                string[] cfg = File.ReadAllLines(Path.Combine(dir, "osc.cfg"), System.Text.Encoding.GetEncoding(866));
+                Assert.Equal("4,2A,2D", cfg[1]);
+                Assert.Equal(300, File.ReadAllLines(Path.Combine(dir, "osc.dat")).Length);
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+    }
+}
