@@ -206,6 +206,37 @@ namespace IRIS.Tests
             }
         }
 
+        // The update tab's upload of the main firmware (UpdateEsp32, run by its worker): the file sent
+        // block by block to /u/iris2.enc, then the device's result; a result that is no success
+        // is handed back without starting the flashing.
+        [Fact]
+        public void FirmwareIsSentInBlocksAndAFailedResultReturned()
+        {
+            byte[] fw = Enumerable.Range(0, 600).Select(i => (byte)(i * 13)).ToArray();
+            string path = Path.GetTempFileName();
+            File.WriteAllBytes(path, fw);
+            var d = Ninja();
+            d.Registers[MMBaseDevice.REG_RES_UPDATE_ESP] = 5;
+            try
+            {
+                using (Open(d))
+                {
+                    var upd = new UpdateModelView();
+                    upd.Files[0].PathToNewFIle = path;
+                    typeof(UpdateModelView).GetField("TaskSaveJournal", BindingFlags.NonPublic | BindingFlags.Instance)
+                        .SetValue(upd, new System.ComponentModel.BackgroundWorker { WorkerReportsProgress = true });
+                    object[] args = { (ulong)fw.Length, 0 };
+                    Assert.Equal(5, typeof(UpdateModelView).GetMethod("UpdateEsp32", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(upd, args));
+                    Assert.Equal(fw, d.Files["/u/iris2.enc"]);
+                    Assert.Equal(0, d.Registers[MMBaseDevice.REG_UPDATE_ESP]);
+                }
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
         // A Ninja oscillogram (IvaOscill version 10, data from byte 256): listed, downloaded in
         // blocks of 241 bytes as OscillographView's worker does, and written as COMTRADE.
         [Fact]
