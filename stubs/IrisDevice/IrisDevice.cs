@@ -26,6 +26,14 @@ namespace IrisDevice
         public readonly Dictionary<string, byte[]> Files = new Dictionary<string, byte[]>();
         public byte AddrMb { get; }
 
+        /// <summary>
+        /// The Ethernet add-on module ("backpack") fitted to the device, null when there is none: it
+        /// answers at address 247 while the device holds its access open (register 90).
+        /// </summary>
+        public IrisDevice EthBackpack;
+        public const byte ADDR_ETH_BACKPACK = 247;
+        private const ushort REG_ETH_BP_ACCESS = 90;
+
         public IrisDevice(ushort id, byte addrMb, uint serialNum, ushort password)
         {
             AddrMb = addrMb;
@@ -39,6 +47,8 @@ namespace IrisDevice
         /// <summary>Answers one request PDU addressed to unit; null when it is not for this device.</summary>
         public byte[] Process(byte unit, byte[] pdu)
         {
+            if (unit == ADDR_ETH_BACKPACK && EthBackpack != null && Registers[REG_ETH_BP_ACCESS] != 0)
+                return EthBackpack.Process(unit, pdu);
             if (unit != AddrMb || pdu.Length == 0)
                 return null;
             lock (sync)
