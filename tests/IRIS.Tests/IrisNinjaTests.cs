@@ -41,9 +41,10 @@ namespace IRIS.Tests
         static void Put(IrisDevice.IrisDevice d, int id, int value)
         {
             SettingsNew s = IrisNinjaUst.GetSetting(id);
+            bool text = s.TypeUst == 3;
             if (s.byteSize == 4)
-                d.Registers[s.AddrMb + 1] = (ushort)value;
-            d.Registers[s.AddrMb] = (ushort)(s.byteSize == 4 ? value >> 16 : value);
+                d.Registers[s.AddrMb + 1] = (ushort)(text ? value >> 16 : value);
+            d.Registers[s.AddrMb] = (ushort)(s.byteSize == 4 && !text ? value >> 16 : value);
         }
 
         static void PutFloat(IrisDevice.IrisDevice d, int addr, float v)
@@ -178,6 +179,25 @@ namespace IRIS.Tests
                 Assert.True(mm.SetDo(output.IdxDo, false) && mm.SetDoExt(output.IdxDo, true));
                 Assert.Equal(new ushort[] { 0, 1 }, new[] { d.Registers[MMBaseDevice.REG_DO_RESET + 1], d.Registers[MMBaseDevice.REG_DO_EXT + 1] });
             }
+        }
+
+        // Every setting the tabs build rows for and read in groups is in the map, at registers of
+        // its own (the tabs take a missing one's name and address when they are created).
+        [Fact]
+        public void EverySettingTheTabsShowHoldsItsOwnValue()
+        {
+            IrisNinjaIdUst[] ids = new[] { NinjaSettings_ModelView.ListEnumSettings, NinjaConnect_ModelView.ListEnumSettings,
+                NinjaMonitoring_ModelView.ListEnumSettings, NinjaOscilograph_ModelView.ListEnumSettings, IrisNinjaUst.s_pSETTINGS_1_1,
+                IrisNinjaUst.s_pSETTINGS_2, IrisNinjaUst.s_pSETTINGS_2_1, IrisNinjaUst.s_pSETTINGS_3, IrisNinjaUst.s_pSETTINGS_3_1,
+                IrisNinjaUst.s_pSETTINGS_4, IrisNinjaUst.s_pSETTINGS_6, IrisNinjaUst.s_pSETTINGS_7, IrisNinjaUst.s_pSETTINGS_8,
+                IrisNinjaUst.s_pSETTINGS_101addition, IrisNinjaUst.s_pSETTINGS_ETH104, IrisNinjaUst.s_pSETTINGS_PO_OSC,
+                IrisNinjaUst.s_pSETTINGS_PO_DO1, IrisNinjaUst.s_pSETTINGS_MASKS_DI }.SelectMany(g => g).Distinct().ToArray();
+            Assert.All(ids, id => Assert.NotNull(IrisNinjaUst.GetSetting(id)));
+            var d = Ninja();
+            foreach (var id in ids)
+                Put(d, (int)id, (int)id + 1);
+            using (Open(d))
+                Assert.Equal(ids.Select(id => (int)id + 1), Global.modbusClient.GetMemMap().GetUstsCons(ids));
         }
 
         // SaveSettingsToPK and LoadSettings (their file dialogs aside): every setting read from one
