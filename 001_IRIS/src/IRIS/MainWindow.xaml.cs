@@ -36,6 +36,10 @@ namespace IRIS
         // Each device family opens its own page; the family's page fills its method below.
         public void GoToIrisPage(DeviceDataModel item, bool isOfflineMode = false)
         {
+            var page = new IrisView();
+            page.SaveDataDev(item, isOfflineMode);
+            Global.IsIrisWindow = true;
+            MainFrame.Navigate(page);
         }
 
         public void GoToIrisNinjaPage(DeviceDataModel item, bool isOfflineMode = false)
