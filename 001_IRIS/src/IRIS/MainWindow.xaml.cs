@@ -60,14 +60,26 @@ namespace IRIS
 
         public void GoToIrisBasePage(DeviceDataModel item, bool isOfflineMode = false)
         {
+            var page = new IrisBaseView();
+            page.SaveDataDev(item, isOfflineMode);
+            Global.IsIrisWindow = true;
+            MainFrame.Navigate(page);
         }
 
         public void GoToIrisO2Page(DeviceDataModel item, bool isOfflineMode = false)
         {
+            var page = new IrisO2View();
+            page.SaveDataDev(item, isOfflineMode);
+            MainFrame.Navigate(page);
         }
 
         public void GoToIrisSoptPage(DeviceDataModel item, bool isOfflineMode = false)
         {
+            var page = new IrisSoptView();
+            Global.IsIrisWindow = true;
+            page.SaveDataDev(item, isOfflineMode);
+            MainFrame.Navigate(page);
+            page.TabItem_Loaded();
         }
 
         private void Window_Closing(object sender, CancelEventArgs e)
