@@ -33,7 +33,7 @@ namespace IRIS
             }
         }
 
-        // Each device family opens its own page; the family's page fills its method below.
+        // Each device family opens its own page.
         public void GoToIrisPage(DeviceDataModel item, bool isOfflineMode = false)
         {
             var page = new IrisView();
@@ -56,6 +56,7 @@ namespace IRIS
             page.SaveDataDev(item, isOfflineMode);
             Global.IsIrisWindow = true;
             MainFrame.Navigate(page);
+            page.TabItem_Loaded(isOfflineMode);
         }
 
         public void GoToIris120Page(DeviceDataModel item, bool isOfflineMode = false)
@@ -73,6 +74,7 @@ namespace IRIS
             page.SaveDataDev(item, isOfflineMode);
             Global.IsIrisWindow = true;
             MainFrame.Navigate(page);
+            page.TabItem_Loaded();
         }
 
         public void GoToIrisO2Page(DeviceDataModel item, bool isOfflineMode = false)
