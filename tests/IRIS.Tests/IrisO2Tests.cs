@@ -128,6 +128,9 @@ namespace IRIS.Tests
                 Assert.True(ReadSettings(vm));
                 Assert.Equal(7, vm.Settings[IrisO2IdUst.ADR_MB].Value);
                 Assert.Equal("O2", vm.BlName);
+                // The rate and parity lists bind their index to the setting's value as is.
+                Assert.IsType<int>(vm.Settings[IrisO2IdUst.BAUD_MB].ActualValue);
+                Assert.IsType<int>(vm.Settings[IrisO2IdUst.PARITY_MB].ActualValue);
 
                 // The password dialog stands aside: access is granted.
                 var adr = vm.Settings[IrisO2IdUst.ADR_MB];

@@ -423,7 +423,7 @@ public static partial class MemoryMapDevice
             AddrToUst[(UInt16)IrisO2IdUst.IRISO2_ID_SET_In] = new SettingsNew(0x316, 0, 5, 1, 1) { ShortName = "Вход", TypeUst = 4, ParamForCB = new string[] { "U1", "U2", "I1", "I2", "U2+I2" } }; // #
             AddrToUst[(UInt16)IrisO2IdUst.IRISO2_ID_SET_address] = new SettingsNew(0x329, 0, 9999, 1, 1); // #
             AddrToUst[(UInt16)IrisO2IdUst.IRISO2_ID_SET_time_bt] = new SettingsNew(0x329, 0, 9999, 1, 1); // #
-            AddrToUst[(UInt16)IrisO2IdUst.IRISO2_ID_SET_speed] = new SettingsNew(0x317, 0, 3, 1, 1); // #
+            AddrToUst[(UInt16)IrisO2IdUst.IRISO2_ID_SET_speed] = new SettingsNew(0x317, 0, 3, 1, 1) { TypeUst = 4 }; // # the connection page's list of rates
             AddrToUst[(UInt16)IrisO2IdUst.IRISO2_ID_SET_stopbits] = new SettingsNew(0x318, 0, 2, 1, 1); // #
             AddrToUst[(UInt16)IrisO2IdUst.IRISO2_ID_SET_bt_off] = new SettingsNew(0x319, 0, 1, 1, 1) { TypeUst = 1 }; // #
             AddrToUst[(UInt16)IrisO2IdUst.IRISO2_ID_SET_dhcp_off] = new SettingsNew(0x31A, 0, 1, 1, 1) { TypeUst = 1 }; // #
@@ -631,6 +631,7 @@ public static partial class MemoryMapDevice
                 IrisO2IdUst.BOARD_INVERT_FAZI_AI1, IrisO2IdUst.BOARD_RESET_MODE_K, IrisO2IdUst.BOARD_RESET_MODE_M,
                 IrisO2IdUst.BOARD_MODE_OFF_FAULT_CONTROL, IrisO2IdUst.DISP__COSPHI, IrisO2IdUst.MODE_DINDOUT);
             Fill(3, 0, IrisO2IdUst.s_SAMPL_FREQ);
+            Fill(2, 4, IrisO2IdUst.IRISO2_ID_SET_parity);
             Fill(2, 0, IrisO2IdUst.DISP_DIMENSION_I1_B, IrisO2IdUst.DISP_MIN_RANGE_I_NOT_ALARM, IrisO2IdUst.DISP_MAX_RANGE_I_NOT_ALARM,
                 IrisO2IdUst.DISP_MIN_RANGE_I_WARN, IrisO2IdUst.DISP_MAX_RANGE_I_WARN, IrisO2IdUst.DISP_MIN_RANGE_I_ALARM,
                 IrisO2IdUst.DISP_MAX_RANGE_I_ALARM, IrisO2IdUst.DISP_MIN_RANGE_U_NOT_ALARM, IrisO2IdUst.DISP_MAX_RANGE_U_NOT_ALARM);
@@ -640,7 +641,7 @@ public static partial class MemoryMapDevice
                 IrisO2IdUst.IRISO2_ID_SET_chL, IrisO2IdUst.IRISO2_ID_SET_asduL, IrisO2IdUst.IRISO2_ID_SET_cotL, IrisO2IdUst.IRISO2_ID_SET_ioaL,
                 IrisO2IdUst.IRISO2_ID_SET_acceptTimeout, IrisO2IdUst.IRISO2_ID_SET_repeatTimeout, IrisO2IdUst.IRISO2_ID_SET_linkTimeout,
                 IrisO2IdUst.IRISO2_ID_SET_db_power, IrisO2IdUst.IRISO2_ID_SET_101_AOS_type, IrisO2IdUst.IRISO2_ID_SET_101_backgroundPeriodSec,
-                IrisO2IdUst.IRISO2_ID_SET_101_timesyncPeriodMin, IrisO2IdUst.IRISO2_ID_SET_parity, IrisO2IdUst.IRISO2_ID_SET_SYS_doutCount,
+                IrisO2IdUst.IRISO2_ID_SET_101_timesyncPeriodMin, IrisO2IdUst.IRISO2_ID_SET_SYS_doutCount,
                 IrisO2IdUst.IRISO2_ID_SET_bg_i1, IrisO2IdUst.IRISO2_ID_SET_bg_i2,
                 IrisO2IdUst.IRISO2_ID_SET_db_i_rel, IrisO2IdUst.IRISO2_ID_SET_db_u_rel, IrisO2IdUst.IRISO2_ID_SET_db_f_rel,
                 IrisO2IdUst.BOARD_SOGL_ANALOG_OUTPUT_I, IrisO2IdUst.DISP_RES_1, IrisO2IdUst.DISP_RES_2, IrisO2IdUst.DISP_RES_3, IrisO2IdUst.DISP_RES_4,
