@@ -30,8 +30,9 @@ namespace Tumbleweed.Models
         public int MaxTotalNumberOfFunctionalElements;
         public int MaxNumberOfFunctionalElementsPerSheet;
         public int DeviceCycleMs;
-        public byte[] Diagram;
-        public byte[] Bytecode;
+        // A project with no program holds none (empty, as the state poll's image read expects).
+        public byte[] Diagram = new byte[0];
+        public byte[] Bytecode = new byte[0];
         public List<AlgorithmBinaryOutputSignal> AlgorithmBinaryOutputSignals;
         public List<AlgorithmAnalogOutputSignal> AlgorithmAnalogOutputSignals;
         public List<DeviceAnalogInputSignal> DeviceAnalogInputSignals;

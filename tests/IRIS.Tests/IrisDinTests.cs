@@ -198,10 +198,12 @@ namespace IRIS.Tests
             Assert.Equal(DeviceConfiguration.CfgResultCode.OK, back.ParseConfig(ReadFile("/s/cfg.bin")));
             Assert.Equal(17u, ConfigHelper.GetDoSourceByDoIdx(back, 2));
             Assert.Equal(uint.MaxValue, ConfigHelper.GetDoSourceByDoIdx(back, 20));
+            // The editor gets no program from it: an empty image, which the tab's poll reads as none.
+            Assert.Empty(ConfigHelper.GetProject(back).Bytecode);
         }
 
         // The communication tab applies the port's settings and shows the second Ethernet port's
-        // addresses from its own diagnostics.
+        // addresses from its own diagnostics; its ICD export is then the two-port file.
         [Fact]
         public void CommunicationSettingsAreAppliedAndSecondPortShown()
         {
@@ -217,6 +219,7 @@ namespace IRIS.Tests
             m6.UpdateEthDiag();
             Assert.True(m6.ShowEthernet2Params);
             Assert.Equal(0x0A01, m6.DHCP_ip2);
+            Assert.Contains("AP2", System.Text.Encoding.UTF8.GetString(IRISResourcesLibrary.Resources.Resource1.IrisDin_2ETH));
         }
 
         // The AI/AO tab reads which modules are fitted and the inputs' values; the update tab
