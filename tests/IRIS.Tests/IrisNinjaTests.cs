@@ -155,8 +155,8 @@ namespace IRIS.Tests
         }
 
         // The outputs tab: an output's settings read by its DoModel, the inputs and outputs polled
-        // (DiDoModelView.UpdateData), and the output reset and switched on by telecontrol as the
-        // tab's buttons do it.
+        // (DiDoModelView.UpdateData), the output reset and switched on by telecontrol as the tab's
+        // buttons do it, and an analog output bound to a measurement.
         [Fact]
         public void OutputsTabReadsAnOutputAndInputsAndSetsTheOutput()
         {
@@ -178,6 +178,11 @@ namespace IRIS.Tests
                 Assert.Equal(new[] { false, true, false }, mm.GetDO().Take(3));
                 Assert.True(mm.SetDo(output.IdxDo, false) && mm.SetDoExt(output.IdxDo, true));
                 Assert.Equal(new ushort[] { 0, 1 }, new[] { d.Registers[MMBaseDevice.REG_DO_RESET + 1], d.Registers[MMBaseDevice.REG_DO_EXT + 1] });
+
+                // An analog output's measurement chosen on the tab is what the tab reads back for it.
+                var ao = new AosModel(1, "", new Setting_Model((int)IrisNinjaIdUst.NINJA_ID_SET_AO_meas_id2, 0, "", "", 0, 1), new Setting_Model()) { authorization = () => true };
+                ao.MeasIdWithBd = 3;
+                Assert.Equal(3, mm.GetAosBpSettings()[2]);
             }
         }
 

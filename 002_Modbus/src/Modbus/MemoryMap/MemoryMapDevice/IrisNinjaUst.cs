@@ -241,12 +241,13 @@ public static partial class MemoryMapDevice
             AddrToUst[(UInt16)IrisNinjaIdUst.Max_Output_Param_Value] = new SettingsNew(0x384, 0, 65535, 1, 1);
             AddrToUst[(UInt16)IrisNinjaIdUst.Min_Transmitted_Value] = new SettingsNew(0x385, -32768, 32767, 1, 1);
             AddrToUst[(UInt16)IrisNinjaIdUst.Max_Transmitted_Value] = new SettingsNew(0x386, -32768, 32767, 1, 1);
-            AddrToUst[(UInt16)IrisNinjaIdUst.NINJA_ID_SET_AO_meas_id1] = new SettingsNew(0x387, 0, 3, 1, 1) { TypeUst = 4, ParamForCB = new[] { "U1", "U2", "I1", "I2" } };
-            AddrToUst[(UInt16)IrisNinjaIdUst.NINJA_ID_SET_AO_meas_Range1] = new SettingsNew(0x388, 0, 1, 1, 1) { TypeUst = 4, ParamForCB = new[] { "4..20 мА", "0..20 мА" } };
-            AddrToUst[(UInt16)IrisNinjaIdUst.NINJA_ID_SET_AO_meas_id2] = new SettingsNew(0x389, 0, 3, 1, 1) { TypeUst = 4, ParamForCB = new[] { "U1", "U2", "I1", "I2" } };
-            AddrToUst[(UInt16)IrisNinjaIdUst.NINJA_ID_SET_AO_meas_Range2] = new SettingsNew(0x38A, 0, 1, 1, 1) { TypeUst = 4, ParamForCB = new[] { "4..20 мА", "0..20 мА" } };
-            AddrToUst[(UInt16)IrisNinjaIdUst.NINJA_ID_SET_AO_meas_id3] = new SettingsNew(0x38B, 0, 3, 1, 1) { TypeUst = 4, ParamForCB = new[] { "U1", "U2", "I1", "I2" } };
-            AddrToUst[(UInt16)IrisNinjaIdUst.NINJA_ID_SET_AO_meas_Range3] = new SettingsNew(0x38C, 0, 1, 1, 1) { TypeUst = 4, ParamForCB = new[] { "4..20 мА", "0..20 мА" } };
+            // The analog outputs' bindings lie where DiDoModelView reads them back (GetAosBpSettings, 160..).
+            AddrToUst[(UInt16)IrisNinjaIdUst.NINJA_ID_SET_AO_meas_id1] = new SettingsNew(0xA0, 0, 3, 1, 1) { TypeUst = 4, ParamForCB = new[] { "U1", "U2", "I1", "I2" } };
+            AddrToUst[(UInt16)IrisNinjaIdUst.NINJA_ID_SET_AO_meas_Range1] = new SettingsNew(0xA1, 0, 1, 1, 1) { TypeUst = 4, ParamForCB = new[] { "4..20 мА", "0..20 мА" } };
+            AddrToUst[(UInt16)IrisNinjaIdUst.NINJA_ID_SET_AO_meas_id2] = new SettingsNew(0xA2, 0, 3, 1, 1) { TypeUst = 4, ParamForCB = new[] { "U1", "U2", "I1", "I2" } };
+            AddrToUst[(UInt16)IrisNinjaIdUst.NINJA_ID_SET_AO_meas_Range2] = new SettingsNew(0xA3, 0, 1, 1, 1) { TypeUst = 4, ParamForCB = new[] { "4..20 мА", "0..20 мА" } };
+            AddrToUst[(UInt16)IrisNinjaIdUst.NINJA_ID_SET_AO_meas_id3] = new SettingsNew(0xA4, 0, 3, 1, 1) { TypeUst = 4, ParamForCB = new[] { "U1", "U2", "I1", "I2" } };
+            AddrToUst[(UInt16)IrisNinjaIdUst.NINJA_ID_SET_AO_meas_Range3] = new SettingsNew(0xA5, 0, 1, 1, 1) { TypeUst = 4, ParamForCB = new[] { "4..20 мА", "0..20 мА" } };
             AddrToUst[(UInt16)IrisNinjaIdUst.DHCP_Mode] = new SettingsNew(0x38D, 0, 1, 1, 1) { TypeUst = 1 };
             AddrToUst[(UInt16)IrisNinjaIdUst.ModbusTCP_Mode] = new SettingsNew(0x38E, 0, 1, 1, 1) { TypeUst = 1 };
             AddrToUst[(UInt16)IrisNinjaIdUst.ETH_144] = new SettingsNew(0x38F, 0, 1, 1, 1) { TypeUst = 1 };
