@@ -198,6 +198,18 @@ namespace IRIS.Tests
             Assert.Equal(777, Global.modbusClient.GetMemMap().GetSerialNum());
         }
 
+        // The page takes the build from the last dotted part of the versions: update from 1064
+        // with BLE 1046, technical reset from 1106.
+        [Fact]
+        public void VersionsGiveThePageTheirBuilds()
+        {
+            device.Registers[IrisDevice.IrisDevice.REG_IDENT + 7] = 1106;
+            device.Registers[IrisDevice.IrisDevice.REG_IDENT + 8] = 1046;
+            var map = Global.modbusClient.GetMemMap();
+            Assert.Equal(1106, Global.GetRevision(map.GetVersionPO()));
+            Assert.Equal(1046, Global.GetRevision(map.GetVersionBLE()));
+        }
+
         // With no answer from the device, the settings load gets nothing and the page's poll
         // counts a failure.
         [Fact]

@@ -838,7 +838,7 @@ namespace Modbus.MemoryMap
             return r == null ? null : VersionText(r[7]);
         }
 
-        public string GetVersionBLE()
+        public virtual string GetVersionBLE()
         {
             ushort[] r = ReadIdent();
             return r == null ? null : VersionText(r[8]);
