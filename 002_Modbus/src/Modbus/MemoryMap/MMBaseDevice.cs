@@ -984,7 +984,7 @@ namespace Modbus.MemoryMap
         public const ushort REG_COUNTERS = 552;
         public const ushort REG_TECH_RESET = 548;
 
-        /// <summary>The settings of firmware 1.0.6.4 and later: the map's one table.</summary>
+        /// <summary>The settings of firmware build 1064 and later: the map's one table.</summary>
         public int[] GetSettingsNew1064() => GetSettings();
         public bool SetSettingsNew(int[] values, bool checkAccess = false) => SetSettings(values, checkAccess);
         public bool SetSettingsNew1064(int[] values, bool checkAccess = false) => SetSettings(values, checkAccess);
