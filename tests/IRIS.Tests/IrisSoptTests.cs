@@ -87,8 +87,8 @@ namespace IRIS.Tests
             var device = new IrisDevice.IrisDevice(35, 1, 1, 0);
             device.Registers[(ushort)MemoryMapDevice.Registers.PO_SIGNAL] = 1 << (int)IdPoIrisSopt.PULSES;
             byte[] kp = BitConverter.GetBytes(4.5f);
-            device.Registers[MMBaseDevice.REG_AO_PRIMARY + 2 * (int)MeasIrisSopt.ISOPT_ID_MEASURE_kpUab_av] = (ushort)(kp[3] << 8 | kp[2]);
-            device.Registers[MMBaseDevice.REG_AO_PRIMARY + 2 * (int)MeasIrisSopt.ISOPT_ID_MEASURE_kpUab_av + 1] = (ushort)(kp[1] << 8 | kp[0]);
+            device.Registers[MMIrisSopt.REG_AO_PRIMARY_SOPT + 2 * (int)MeasIrisSopt.ISOPT_ID_MEASURE_kpUab_av] = (ushort)(kp[3] << 8 | kp[2]);
+            device.Registers[MMIrisSopt.REG_AO_PRIMARY_SOPT + 2 * (int)MeasIrisSopt.ISOPT_ID_MEASURE_kpUab_av + 1] = (ushort)(kp[1] << 8 | kp[0]);
             using (Open(device, out _, out _))
             {
                 var map = Global.modbusClient.GetMemMap();
@@ -119,8 +119,8 @@ namespace IRIS.Tests
             var device = new IrisDevice.IrisDevice(35, 1, 1, 0);
             int last = (int)MeasIrisSopt.ISOPT_ID_MEASURE_kpUab_av;
             byte[] v = BitConverter.GetBytes(12.25f);
-            device.Registers[MMBaseDevice.REG_AO_PRIMARY + 2 * last] = (ushort)(v[3] << 8 | v[2]);
-            device.Registers[MMBaseDevice.REG_AO_PRIMARY + 2 * last + 1] = (ushort)(v[1] << 8 | v[0]);
+            device.Registers[MMIrisSopt.REG_AO_PRIMARY_SOPT + 2 * last] = (ushort)(v[3] << 8 | v[2]);
+            device.Registers[MMIrisSopt.REG_AO_PRIMARY_SOPT + 2 * last + 1] = (ushort)(v[1] << 8 | v[0]);
             using (Open(device, out _, out _))
             {
                 var m2 = new M2ModelView_IrisSopt();

@@ -79,7 +79,7 @@ namespace Modbus.MemoryMap
 
         private const int MaxRegsInRequest = 120;
         private const int CountBits = 128;
-        protected virtual int CountAo => 8;
+        private const int CountAo = 8;
         private const int CountMaxim = 8;
         private const int FileTimeoutMs = 2000;
 

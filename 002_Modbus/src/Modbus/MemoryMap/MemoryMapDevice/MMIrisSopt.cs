@@ -12,8 +12,11 @@ namespace Modbus.MemoryMap
 
             protected override SettingsNew[] UstTable => IrisSoptUst.GetSettings();
 
-            /// <summary>The measurements, MeasIrisSopt's 14 floats.</summary>
-            protected override int CountAo => 14;
+            /// <summary>The measurements, MeasIrisSopt's 14 floats, in a block of their own (past the AO backpack's registers).</summary>
+            public const ushort REG_AO_PRIMARY_SOPT = 0x2080;
+            public const int COUNT_AO_SOPT = 14;
+
+            public override float[] GetAOSPrimary() => ReadFloats(REG_AO_PRIMARY_SOPT, COUNT_AO_SOPT);
 
             /// <summary>Reads the settings ids into values, each at its id.</summary>
             public bool GetSettingsArray(int[] ids, ref int[] values)
