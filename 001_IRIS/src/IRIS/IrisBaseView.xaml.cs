@@ -335,7 +335,7 @@ namespace IRIS
             if (!isOfflineMode)
             {
 
-                if (!irisModelView.DeviceData.IsNotBle)
+                if (!dataModel.IsNotBle)
                     dataModel.SerialNum = Global.modbusClient.GetMemMap((DeviceId)255).GetSerialNum();
                 irisModelView.SetDeviceData(dataModel);
                 irisModelView.M1.SetDTProductionDevice(Global.modbusClient.GetMemMap((DeviceId)255).GetDateTimeProductionDevice());
