@@ -32,12 +32,11 @@ namespace IRIS
             public const int UpdateEvents = 2;
         }
 
-        // Tabs of the IRIS-96 page whose data the poll thread reads (ActiveModel); its counters log
-        // is tab 5 (the page downloads it there), the oscillograms follow.
+        // Tabs of the device page whose data the poll thread reads (ActiveModel).
         public const int MODEL_INFO = 1;
         public const int MODEL_SETTINGS_BASE = 2;
         public const int MODEL_D0 = 4;
-        public const int MODEL_OSCIL = 6;
+        public const int MODEL_OSCIL = 5;
         public const int MODEL_UPDATE = 7;
 
         public const int DEV_IRIS = 31;
