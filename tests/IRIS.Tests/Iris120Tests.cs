@@ -105,8 +105,8 @@ namespace IRIS.Tests
         }
 
         // The DI/DO tab (UpdateDiDoModel → M4.UpdateData): the trigger bits with the |cos φ| block
-        // reason reach the output's model, with the live value from the IdCashIris120 slots;
-        // "Сбросить" (DoIris120.Btn_ResetDV_Click) sets the output.
+        // reason reach the output's model, with the live value from the IdCashIris120 slots; a
+        // threshold edited in DoIris120 goes to its slot; "Сбросить" (Btn_ResetDV_Click) sets the output.
         [Fact]
         public void OutputStateIsReadAndTheOutputIsSet()
         {
@@ -130,6 +130,8 @@ namespace IRIS.Tests
                 Assert.True(umax.Po);
                 Assert.Equal(57.5, umax.CurValueSign, 3);
                 Assert.False(m4.PoDo.First(p => p.Name == "Imax = ").Po);
+                umax.GranSignPo.ActualValue = "120";
+                Assert.Equal(120, device.Registers[Addr(Iris120Ust.SETTINGS_UMAX_PO1) + 1]);
 
                 mm.SetDo(m4.DoIndex, true);
                 Assert.Equal(1, device.Registers[MMBaseDevice.REG_DO_RESET + m4.DoIndex]);
