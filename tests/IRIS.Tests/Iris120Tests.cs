@@ -195,7 +195,8 @@ namespace IRIS.Tests
         }
 
         // The communication tab: an edited RS-485 setting goes to the slot UstToUi reads it from,
-        // and applyConnectionSettings makes the device take it.
+        // and applyConnectionSettings makes the device take it; the address the device got by DHCP
+        // (M6.UpdateEthDiag) is kept as its static one (SaveIpParams_Click).
         [Fact]
         public void CommunicationSettingsAreWrittenAndApplied()
         {
@@ -208,6 +209,14 @@ namespace IRIS.Tests
                 Assert.Equal(7, device.Registers[Addr(110) + 1]);
                 Assert.True(((MMIris120)Global.modbusClient.GetMemMap()).ApplyConnectionSettings());
                 Assert.Equal(1, device.Registers[MMIris120.REG_APPLY_CONNECTION]);
+
+                device.Registers[MMBaseDevice.REG_ETH_DIAG] = 2;
+                device.Registers[MMBaseDevice.REG_ETH_DIAG + 2] = 0xC0A8;
+                device.Registers[MMBaseDevice.REG_ETH_DIAG + 3] = 0x010A;
+                m6.UpdateEthDiag();
+                Assert.True(m6.ShowEthernet2Params);
+                m6.P104_ip.IntActualValue = m6.DHCP_ip;
+                Assert.Equal(new ushort[] { 0xC0A8, 0x010A }, device.Registers.Skip(Addr((int)AddrIndex.Iris120.ETH_P104_IP)).Take(2));
             }
         }
 
