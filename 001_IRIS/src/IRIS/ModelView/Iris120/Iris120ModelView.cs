@@ -394,6 +394,9 @@ namespace IRIS.ModelView.Iris120
             }
             M5.SetParent(this);
             this.MUpdate.SetParent(this);
+            // The user Modbus map starts as that of the empty configuration, so saving works before
+            // any configuration file is read (firmware up to 584 has none).
+            UpdateUiFromConfig();
 
             uiContext = SynchronizationContext.Current;
 
