@@ -105,8 +105,8 @@ namespace IRIS.Tests
         }
 
         // The DI/DO tab (UpdateDiDoModel → M4.UpdateData): the trigger bits with the |cos φ| block
-        // reason reach the output's model, with the live value from the IdCashIris120 slots;
-        // "Сбросить" (DoIris120.Btn_ResetDV_Click) sets the output.
+        // reason reach the output's model, with the live value from the IdCashIris120 slots; a
+        // threshold edited in DoIris120 goes to its slot; "Сбросить" (Btn_ResetDV_Click) sets the output.
         [Fact]
         public void OutputStateIsReadAndTheOutputIsSet()
         {
@@ -130,6 +130,8 @@ namespace IRIS.Tests
                 Assert.True(umax.Po);
                 Assert.Equal(57.5, umax.CurValueSign, 3);
                 Assert.False(m4.PoDo.First(p => p.Name == "Imax = ").Po);
+                umax.GranSignPo.ActualValue = "120";
+                Assert.Equal(120, device.Registers[Addr(Iris120Ust.SETTINGS_UMAX_PO1) + 1]);
 
                 mm.SetDo(m4.DoIndex, true);
                 Assert.Equal(1, device.Registers[MMBaseDevice.REG_DO_RESET + m4.DoIndex]);
@@ -193,7 +195,8 @@ namespace IRIS.Tests
         }
 
         // The communication tab: an edited RS-485 setting goes to the slot UstToUi reads it from,
-        // and applyConnectionSettings makes the device take it.
+        // and applyConnectionSettings makes the device take it; the address the device got by DHCP
+        // (M6.UpdateEthDiag) is kept as its static one (SaveIpParams_Click).
         [Fact]
         public void CommunicationSettingsAreWrittenAndApplied()
         {
@@ -206,6 +209,14 @@ namespace IRIS.Tests
                 Assert.Equal(7, device.Registers[Addr(110) + 1]);
                 Assert.True(((MMIris120)Global.modbusClient.GetMemMap()).ApplyConnectionSettings());
                 Assert.Equal(1, device.Registers[MMIris120.REG_APPLY_CONNECTION]);
+
+                device.Registers[MMBaseDevice.REG_ETH_DIAG] = 2;
+                device.Registers[MMBaseDevice.REG_ETH_DIAG + 2] = 0xC0A8;
+                device.Registers[MMBaseDevice.REG_ETH_DIAG + 3] = 0x010A;
+                m6.UpdateEthDiag();
+                Assert.True(m6.ShowEthernet2Params);
+                m6.P104_ip.IntActualValue = m6.DHCP_ip;
+                Assert.Equal(new ushort[] { 0xC0A8, 0x010A }, device.Registers.Skip(Addr((int)AddrIndex.Iris120.ETH_P104_IP)).Take(2));
             }
         }
 
