@@ -92,7 +92,7 @@ namespace IRIS.Tests
 
         // The counter logs and the event log of an IRIS-120 read from the device, as the page does
         // it, and parsed by their view models: daily counters summed into the shown days, events
-        // newest first, a record with a bad CRC left out.
+        // newest first, a record with a bad CRC left out; the newest one is the device's last.
         [Fact]
         public void CounterAndEventLogsDownloadedFromTheDeviceAreParsedIntoRows()
         {
@@ -121,6 +121,14 @@ namespace IRIS.Tests
                 Assert.Equal(new[] { "Уставка: 5 Значение: 42 (RS-485)", "Дискретный вход №2: 1 (Ввод)" },
                     el.Records.Select(r => r.Description));
                 Assert.Equal("10.03.2026 08:00:00", el.Records[1].DateTimeStr);
+
+                // The logs tab's poll: the power-quality state gives the time of the event log's
+                // last record, the newest one parsed, so the page does not read the log again.
+                uint last = (uint)(day.AddHours(9) - Epoch).TotalSeconds;
+                device.Registers[Modbus.MemoryMap.MMBaseDevice.REG_PQ_STATE + 4] = (ushort)last;
+                device.Registers[Modbus.MemoryMap.MMBaseDevice.REG_PQ_STATE + 5] = (ushort)(last >> 16);
+                new PqModelView(29).Update(out _, out uint elTime);
+                Assert.Equal(el.LastTimestamp, elTime);
             }
         }
 

@@ -63,7 +63,8 @@ namespace Modbus.MemoryMap
         public const ushort REG_AOS_VALUES = 152;
         public const ushort REG_AOS_BP_SETTINGS = 160;
         public const ushort REG_MAXIM = 168;
-        /// <summary>Power quality: outside (0/1), share of bad time in 0.01 %, time of the last record (2, low word first).</summary>
+        /// <summary>Power quality: outside (0/1), share of bad time in 0.01 %, time of its last record, time of
+        /// the event log's last record (2 each, low word first).</summary>
         public const ushort REG_PQ_STATE = 232;
         /// <summary>Identity block: id, serial number (2), production date of device (2) and of
         /// software (2, seconds since 1970), software revision, Bluetooth software revision.</summary>
@@ -652,7 +653,7 @@ namespace Modbus.MemoryMap
         /// type (1 ADC codes, 0 secondary values), refresh the live data, save to flash, restore
         /// the factory table.
         /// </summary>
-        public const ushort REG_CALIBR_ADC_VAL = 236, REG_CALIBR_REFRESH = 237, REG_CALIBR_SAVE = 238, REG_CALIBR_FACTORY = 239;
+        public const ushort REG_CALIBR_ADC_VAL = 240, REG_CALIBR_REFRESH = 241, REG_CALIBR_SAVE = 242, REG_CALIBR_FACTORY = 243;
         public const ushort REG_CALIBR_TABLE = 0x3000, REG_CALIBR_COS = 0x3400, REG_CALIBR_DATA = 0x3600;
         public const int CalibrChannels = 6, CalibrRanges = 20, CalibrRangesCos = 30, CalibrHarmonics = 20;
         private const int CalibrChanFloats = 5 + 3 * CalibrRanges, CalibrDataFloats = 3 + 2 * CalibrHarmonics;
@@ -755,7 +756,7 @@ namespace Modbus.MemoryMap
         public int[] GetAosValues() => ReadInts(REG_AOS_VALUES, CountAo);
         public int[] GetAosBpSettings() => ReadInts(REG_AOS_BP_SETTINGS, CountAo);
 
-        public ushort[] GetPowerQualityState() => ReadRegisters(REG_PQ_STATE, 4);
+        public ushort[] GetPowerQualityState() => ReadRegisters(REG_PQ_STATE, 6);
 
         public virtual List<Maximetr> GetMaximetrs()
         {
