@@ -77,7 +77,7 @@ namespace IRIS.Tests
             {
                 var info = Shown(new NinjaInfo_ModelView());
                 Assert.Equal("ИРИС-О-96Б-V-A-220V-RS", info.OrderFormula);
-                Assert.Equal(new[] { "1.05", "2.03" }, new[] { info.VershionPo, info.VershionBle });
+                Assert.Equal(new[] { "105", "203" }, new[] { info.VershionPo, info.VershionBle });
                 Assert.Equal(2, info.TypeUstColor);
             }
         }

@@ -90,7 +90,7 @@ namespace IRIS.Tests
                 Assert.True(ReadSettings(vm));
                 Assert.EndsWith("-RS", (string)Prop(vm, "OrderFormula"));
                 Assert.Equal("/Resources/Images/O2_Yellow.png", Prop(vm, "SostBackgrountImages"));
-                Assert.Equal("1.05", Prop(vm, "VershionPo"));
+                Assert.Equal("105", Prop(vm, "VershionPo"));
             }
         }
 

@@ -823,9 +823,11 @@ namespace Modbus.MemoryMap
             return ReadRegisters(REG_IDENT, 9);
         }
 
+        // The pages take the build from the last dotted part of the version text (offline
+        // "1.0.11.626"), so the text is the build the device reports.
         private static string VersionText(int rev)
         {
-            return (rev / 100) + "." + (rev % 100).ToString("D2");
+            return rev.ToString();
         }
 
         public int GetVersionPORev()
@@ -833,13 +835,13 @@ namespace Modbus.MemoryMap
             return ReadIdent()?[7] ?? 0;
         }
 
-        public virtual string GetVersionPO()
+        public string GetVersionPO()
         {
             ushort[] r = ReadIdent();
             return r == null ? null : VersionText(r[7]);
         }
 
-        public virtual string GetVersionBLE()
+        public string GetVersionBLE()
         {
             ushort[] r = ReadIdent();
             return r == null ? null : VersionText(r[8]);

@@ -27,13 +27,6 @@ namespace Modbus.MemoryMap
             public override float[] GetAOSSecondary() => ReadFloats(REG_MEAS_SECONDARY, CountMeas);
             public override float[] GetAOSPrimary() => ReadFloats(REG_MEAS_PRIMARY, CountMeas);
             public override List<Maximetr> GetMaximetrs() => ReadMaximetrs(REG_MAXIM_MI, CountMaximMI);
-
-            /// <summary>
-            /// The software and BLE versions as IrisView reads them: the last dotted part is the build
-            /// it compares (update from 1064 and BLE 1046, technical reset from 1106), here the build alone.
-            /// </summary>
-            public override string GetVersionPO() => ReadRegister(REG_IDENT + 7)?.ToString();
-            public override string GetVersionBLE() => ReadRegister(REG_IDENT + 8)?.ToString();
         }
     }
 }

@@ -51,15 +51,6 @@ namespace Modbus.MemoryMap
 
             public float[] ReadPhases() => ReadFloats(REG_PHASES_120, 18);
 
-            /// <summary>
-            /// The software version as the IRIS-120 pages read it: its last dot-separated part is the
-            /// revision (Global.GetRevision; offline "1.0.11.626"), here the revision alone.
-            /// </summary>
-            public override string GetVersionPO()
-            {
-                return ReadRegister(REG_IDENT + 7)?.ToString();
-            }
-
             public int GetCosFiBlockReason()
             {
                 return ReadRegister(REG_COSFI_BLOCK) ?? 0;
