@@ -1,6 +1,7 @@
 // Starts the IRIS device stand-in:
-//   IrisDevice.exe <tcp port> [device id=28] [Modbus address=1] [serial number=1] [password=0] [files folder]
+//   IrisDevice.exe <tcp port> [device id=28] [Modbus address=1] [serial number=1] [password=0] [files folder|-] [firmware build=1]
 // The files of the folder (e.g. s/pclh, s/el, s/cfg.bin) become the device's files (/s/pclh, ...).
+// The build is the firmware and Bluetooth build the device reports (the pages take 0 for no answer).
 using System;
 using System.Threading;
 
@@ -12,7 +13,7 @@ namespace IrisDevice
         {
             if (args.Length < 1)
             {
-                Console.WriteLine("IrisDevice <tcp port> [device id=28] [Modbus address=1] [serial number=1] [password=0] [files folder]");
+                Console.WriteLine("IrisDevice <tcp port> [device id=28] [Modbus address=1] [serial number=1] [password=0] [files folder|-] [firmware build=1]");
                 return 1;
             }
             int port = int.Parse(args[0]);
@@ -22,7 +23,8 @@ namespace IrisDevice
             ushort password = args.Length > 4 ? ushort.Parse(args[4]) : (ushort)0;
 
             var device = new IrisDevice(id, addr, serial, password);
-            if (args.Length > 5)
+            device.Registers[IrisDevice.REG_IDENT + 7] = device.Registers[IrisDevice.REG_IDENT + 8] = args.Length > 6 ? ushort.Parse(args[6]) : (ushort)1;
+            if (args.Length > 5 && args[5] != "-")
                 foreach (string f in System.IO.Directory.GetFiles(args[5], "*", System.IO.SearchOption.AllDirectories))
                     device.Files["/" + f.Substring(args[5].TrimEnd('/', '\\').Length + 1).Replace('\\', '/')] = System.IO.File.ReadAllBytes(f);
             var slave = new TcpSlave(device, port);

@@ -3,6 +3,8 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 
+using EthProtocolType = IRIS.ModelView.IrisSopt.M6_IrisSopt_CommModelView.BACKPACK_ETH_PROTOCOL;
+
 namespace IRIS.ModelView.Iris120
 {
     public class M6_Iris120_CommModelView : Model.Notifier
@@ -1524,9 +1526,6 @@ namespace IRIS.ModelView.Iris120
         }
 
 
-        /// <summary>The values of EthProtocol, as BACKPACK_ETH_PROTOCOL of the SOPT comm model.</summary>
-        private enum EthProtocolType { PROTOCOL_NONE = 0, PROTOCOL_104 = 1, PROTOCOL_MMS = 2 };
-
         /// <summary>
         /// A view of two enable flags as one selector, not stored on its own. If both protocol 104
         /// and MMS are enabled, the getter reports protocol 104. The first check is already covered
@@ -1539,18 +1538,18 @@ namespace IRIS.ModelView.Iris120
 
                 if (!P104_enabled.BoolActualValue && !MMS_enabled.BoolActualValue)
                 {
-                    return (int)EthProtocolType.PROTOCOL_NONE;
+                    return (int)EthProtocolType.NONE;
                 }
 
                 if (P104_enabled.BoolActualValue)
                 {
-                    return (int)EthProtocolType.PROTOCOL_104;
+                    return (int)EthProtocolType.Protocol104;
                 }
                 if (MMS_enabled.BoolActualValue)
                 {
-                    return (int)EthProtocolType.PROTOCOL_MMS;
+                    return (int)EthProtocolType.ProtocolMMS;
                 }
-                return (int)EthProtocolType.PROTOCOL_NONE;
+                return (int)EthProtocolType.NONE;
             }
 
             // Setting a value keeps the two flags mutually exclusive. Any value other than 104 or
@@ -1559,11 +1558,11 @@ namespace IRIS.ModelView.Iris120
             {
                 switch(value)
                 {
-                    case(int)EthProtocolType.PROTOCOL_104:
+                    case(int)EthProtocolType.Protocol104:
                         P104_enabled.BoolActualValue = true;
                         MMS_enabled.BoolActualValue = false;
                         break;
-                    case (int)EthProtocolType.PROTOCOL_MMS:
+                    case (int)EthProtocolType.ProtocolMMS:
                         P104_enabled.BoolActualValue = false;
                         MMS_enabled.BoolActualValue = true; 
                         break;

@@ -431,7 +431,7 @@ namespace IRIS.ModelView.IrisSopt
         /// Values exposed to the view through EthProtocol; Protocol104 and ProtocolMMS stand for
         /// the two enable registers.
         /// </summary>
-        private enum BACKPACK_ETH_PROTOCOL { NONE = 0, Protocol104 = 1, ProtocolMMS = 2 };
+        internal enum BACKPACK_ETH_PROTOCOL { NONE = 0, Protocol104 = 1, ProtocolMMS = 2 };
         /// <summary>
         /// Maps two enable registers onto one selector: setting 1 or 2 turns on one protocol and
         /// off the other, and any other value turns both off.
