@@ -10,6 +10,7 @@ using Modbus.MemoryMap;
 using TortaNex;
 using Xunit;
 using static Modbus.MemoryMap.MemoryMapDevice;
+using static IRIS.Tests.StandIn;
 
 namespace IRIS.Tests
 {
@@ -19,23 +20,6 @@ namespace IRIS.Tests
     [Collection("Global state")]
     public class Iris120Tests
     {
-        static TcpSlave Connect(IrisDevice.IrisDevice device)
-        {
-            var slave = new TcpSlave(device, 0);
-            slave.Start();
-            BaseModelView.IsOffline = false;
-            Assert.True(Global.modbusClient.CheckDevice("127.0.0.1:" + slave.Port, 1, 0));
-            Global.modbusClient.SetHandlePort("127.0.0.1:" + slave.Port, 1, 0);
-            return slave;
-        }
-
-        static void PutFloat(IrisDevice.IrisDevice d, int addr, float v)
-        {
-            uint b = BitConverter.ToUInt32(BitConverter.GetBytes(v), 0);
-            d.Registers[addr] = (ushort)(b >> 16);
-            d.Registers[addr + 1] = (ushort)b;
-        }
-
         static ushort Addr(int id) => Iris120Ust.GetSetting(id).AddrMb;
 
         // SaveDataDev: the software version M1 shows; the page takes its revision from the last

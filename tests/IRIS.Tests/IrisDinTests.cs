@@ -28,24 +28,12 @@ namespace IRIS.Tests
 
         public IrisDinTests()
         {
-            slave = new TcpSlave(device, 0);
-            slave.Start();
-            string port = "127.0.0.1:" + slave.Port;
-            Assert.True(Global.modbusClient.CheckDevice(port, 1, 0));
-            Global.modbusClient.SetHandlePort(port, 1, 0);
-            BaseModelView.IsOffline = false;
+            slave = StandIn.Connect(device);
         }
 
         public void Dispose()
         {
             slave.Dispose();
-        }
-
-        private void SetFloat(int reg, float value)
-        {
-            byte[] b = BitConverter.GetBytes(value);
-            device.Registers[reg] = (ushort)(b[3] << 8 | b[2]);
-            device.Registers[reg + 1] = (ushort)(b[1] << 8 | b[0]);
         }
 
         private static ushort Addr(int id) => IrisDinUst.GetSetting(id).AddrMb;
@@ -85,9 +73,9 @@ namespace IRIS.Tests
         [Fact]
         public void MeasurementsShowTheDeviceValues()
         {
-            SetFloat(MMIrisDin.REG_DIN_AOS_PRIMARY + 2 * (int)IdIrisDinReadSign.I_a, 250f);
-            SetFloat(MMIrisDin.REG_DIN_AOS_SECONDARY + 2 * (int)IdIrisDinReadSign.I_a, 2.5f);
-            SetFloat(MMIrisDin.REG_DIN_AOS_PRIMARY + 2 * (int)IdIrisDinReadSign.Freq, 50f);
+            StandIn.PutFloat(device, MMIrisDin.REG_DIN_AOS_PRIMARY + 2 * (int)IdIrisDinReadSign.I_a, 250f);
+            StandIn.PutFloat(device, MMIrisDin.REG_DIN_AOS_SECONDARY + 2 * (int)IdIrisDinReadSign.I_a, 2.5f);
+            StandIn.PutFloat(device, MMIrisDin.REG_DIN_AOS_PRIMARY + 2 * (int)IdIrisDinReadSign.Freq, 50f);
             device.Registers[MMIrisDin.REG_DIN_COUNTERS + 2] = 0x0012;
             device.Registers[MMIrisDin.REG_DIN_COUNTERS + 3] = 0xD687;
             var m2 = new M2ModelView_IrisDin();
@@ -107,7 +95,7 @@ namespace IRIS.Tests
         {
             int bit = 1 * 21 + (int)IdPoIrisDin.Umax;
             device.Registers[MMIrisDin.REG_DIN_PO + bit / 16] = (ushort)(1 << bit % 16);
-            SetFloat(MMIrisDin.REG_DIN_AOS_SECONDARY + 2 * (int)IdIrisDinReadSign.U_ab, 105f);
+            StandIn.PutFloat(device, MMIrisDin.REG_DIN_AOS_SECONDARY + 2 * (int)IdIrisDinReadSign.U_ab, 105f);
             var m4 = new M4_DoModelView_IrisDin(1);
             m4.ReinitSettings();
 
@@ -228,7 +216,7 @@ namespace IRIS.Tests
         public void AnalogModulesAndInputsAreRead()
         {
             device.Registers[MMBaseDevice.REG_HW_INFO + 2] = 4;
-            SetFloat(MMBaseDevice.REG_AI_VALUES + 2 * 3, 12.5f);
+            StandIn.PutFloat(device, MMBaseDevice.REG_AI_VALUES + 2 * 3, 12.5f);
             device.Registers[547] = 3;
             Assert.Equal(4, Map.GetHwInfo().countAi);
             Assert.Equal(12.5f, Map.GetAisValuesFloat()[3]);

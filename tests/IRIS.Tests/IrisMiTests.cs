@@ -24,25 +24,13 @@ namespace IRIS.Tests
 
         public IrisMiTests()
         {
-            slave = new TcpSlave(device, 0);
-            slave.Start();
-            string port = "127.0.0.1:" + slave.Port;
-            Assert.True(Global.modbusClient.CheckDevice(port, 1, 0));
-            Global.modbusClient.SetHandlePort(port, 1, 0);
-            BaseModelView.IsOffline = false;
+            slave = StandIn.Connect(device);
             Global.IsNewVer105 = false;
         }
 
         public void Dispose()
         {
             slave.Dispose();
-        }
-
-        private void SetFloat(int reg, float value)
-        {
-            byte[] b = BitConverter.GetBytes(value);
-            device.Registers[reg] = (ushort)(b[3] << 8 | b[2]);
-            device.Registers[reg + 1] = (ushort)(b[1] << 8 | b[0]);
         }
 
         // Settings load (InitValueUst) reads the device's settings array and puts each value into
@@ -97,8 +85,8 @@ namespace IRIS.Tests
         [Fact]
         public void LiveValuesShowTheMeasurements()
         {
-            SetFloat(MMIris.REG_MEAS_PRIMARY + 2 * (int)IdReadSign.IdMeasure_Uan_sec_av, 5800f);
-            SetFloat(MMIris.REG_MEAS_SECONDARY + 2 * (int)IdReadSign.IdMeasure_Uan_sec_av, 58f);
+            StandIn.PutFloat(device, MMIris.REG_MEAS_PRIMARY + 2 * (int)IdReadSign.IdMeasure_Uan_sec_av, 5800f);
+            StandIn.PutFloat(device, MMIris.REG_MEAS_SECONDARY + 2 * (int)IdReadSign.IdMeasure_Uan_sec_av, 58f);
             device.Registers[Modbus.MemoryMap.MMBaseDevice.REG_DI] = 1;
             var m2 = new M2ModelView();
             object m3 = new M3_SettingsModelView();
@@ -116,7 +104,7 @@ namespace IRIS.Tests
         {
             device.Registers[Modbus.MemoryMap.MMBaseDevice.REG_PO] = 1 << (int)IdPo.U1_3;
             device.Registers[IvaUst.GetSetting(13).AddrMb] = 1;
-            SetFloat(MMIris.REG_MEAS_SECONDARY + 2 * (int)IdReadSign.UB1Cur, 61f);
+            StandIn.PutFloat(device, MMIris.REG_MEAS_SECONDARY + 2 * (int)IdReadSign.UB1Cur, 61f);
             var m4 = new M4_DiDoModelView();
             m4.SetParent(new BaseIrisModelView());
             m4.ReinitSettings();

@@ -13,6 +13,7 @@ using Modbus.ModbusClientNS;
 using TortaNex;
 using Xunit;
 using static Modbus.MemoryMap.MemoryMapDevice;
+using static IRIS.Tests.StandIn;
 
 namespace IRIS.Tests
 {
@@ -27,11 +28,7 @@ namespace IRIS.Tests
         // MainPage's connection, then the page's SaveDataDev: the Ninja map.
         static TcpSlave Open(IrisDevice.IrisDevice device)
         {
-            var slave = new TcpSlave(device, 0);
-            slave.Start();
-            BaseModelView.IsOffline = false;
-            Assert.True(Global.modbusClient.CheckDevice("127.0.0.1:" + slave.Port, 1, 0));
-            Global.modbusClient.SetHandlePort("127.0.0.1:" + slave.Port, 1, 0);
+            var slave = StandIn.Connect(device);
             Global.modbusClient.SelectMemMap(DeviceId.ir125);
             return slave;
         }
@@ -45,13 +42,6 @@ namespace IRIS.Tests
             if (s.byteSize == 4)
                 d.Registers[s.AddrMb + 1] = (ushort)(text ? value >> 16 : value);
             d.Registers[s.AddrMb] = (ushort)(s.byteSize == 4 && !text ? value >> 16 : value);
-        }
-
-        static void PutFloat(IrisDevice.IrisDevice d, int addr, float v)
-        {
-            int bits = BitConverter.ToInt32(BitConverter.GetBytes(v), 0);
-            d.Registers[addr] = (ushort)(bits >> 16);
-            d.Registers[addr + 1] = (ushort)bits;
         }
 
         // A step of UpdateCurrentModel, the loop a tab's view runs while it is shown (its exit

@@ -13,6 +13,7 @@ using Modbus.MemoryMap;
 using TortaNex;
 using Xunit;
 using static Modbus.MemoryMap.MemoryMapDevice;
+using static IRIS.Tests.StandIn;
 
 namespace IRIS.Tests
 {
@@ -20,16 +21,6 @@ namespace IRIS.Tests
     [Collection("Global state")]
     public class IrisO2Tests
     {
-        static TcpSlave Connect(IrisDevice.IrisDevice device)
-        {
-            var slave = new TcpSlave(device, 0);
-            slave.Start();
-            BaseModelView.IsOffline = false;
-            Assert.True(Global.modbusClient.CheckDevice("127.0.0.1:" + slave.Port, 1, 0));
-            Global.modbusClient.SetHandlePort("127.0.0.1:" + slave.Port, 1, 0);
-            return slave;
-        }
-
         static ushort Addr(IrisO2IdUst id) => IrisO2Ust.GetSetting(id).AddrMb;
 
         // The tab views start their model's polling; one settings read as they do it.

@@ -10,6 +10,7 @@ using IRIS.Model;
 using IRIS.ModelView;
 using static Modbus.MemoryMap.MemoryMapDevice;
 using Xunit;
+using static IRIS.Tests.StandIn;
 
 namespace IRIS.Tests
 {
@@ -17,16 +18,6 @@ namespace IRIS.Tests
     public class SharedPartsTests
     {
         static readonly DateTime Epoch = new DateTime(1970, 1, 1);
-
-        static TcpSlave Connect(IrisDevice.IrisDevice device)
-        {
-            var slave = new TcpSlave(device, 0);
-            slave.Start();
-            BaseModelView.IsOffline = false;
-            Assert.True(Global.modbusClient.CheckDevice("127.0.0.1:" + slave.Port, 1, 0));
-            Global.modbusClient.SetHandlePort("127.0.0.1:" + slave.Port, 1, 0);
-            return slave;
-        }
 
         // The pages' log download (Iris120View.DoWork_pclog): open, read in blocks of 241 bytes
         // after the 5-byte header, close.
