@@ -67,19 +67,6 @@ namespace Modbus.MemoryMap
             {
                 return WriteRegisters(REG_APPLY_CONNECTION, new ushort[] { 1 });
             }
-
-            /// <summary>Reads the settings of ids into values[id], trying up to tries times.</summary>
-            public bool GetSettingsArray(int[] ids, ref int[] values, int tries = 1)
-            {
-                int[] read = null;
-                for (int i = 0; i < tries && read == null; i++)
-                    read = GetUstsCons(ids);
-                if (read == null)
-                    return false;
-                for (int i = 0; i < ids.Length; i++)
-                    values[ids[i]] = read[i];
-                return true;
-            }
         }
     }
 }

@@ -116,17 +116,6 @@ namespace Modbus.MemoryMap
             {
                 return WriteRegisters(REG_DIN_APPLY_RS485_2, new ushort[] { 1 });
             }
-
-            /// <summary>Reads the settings ids lists into values, each at its id.</summary>
-            public bool GetSettingsArray(int[] ids, ref int[] values)
-            {
-                int[] read = GetUstsCons(ids);
-                if (read == null)
-                    return false;
-                for (int i = 0; i < ids.Length; i++)
-                    values[ids[i]] = read[i];
-                return true;
-            }
         }
     }
 }

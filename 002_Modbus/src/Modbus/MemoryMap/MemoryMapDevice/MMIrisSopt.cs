@@ -18,17 +18,6 @@ namespace Modbus.MemoryMap
 
             public override float[] GetAOSPrimary() => ReadFloats(REG_AO_PRIMARY_SOPT, COUNT_AO_SOPT);
 
-            /// <summary>Reads the settings ids into values, each at its id.</summary>
-            public bool GetSettingsArray(int[] ids, ref int[] values)
-            {
-                int[] read = GetUstsCons(ids);
-                if (read == null)
-                    return false;
-                for (int i = 0; i < ids.Length; i++)
-                    values[ids[i]] = read[i];
-                return true;
-            }
-
             /// <summary>The RS-485 settings written take effect when the device applies its settings.</summary>
             public bool ApplyConnectionSettings()
             {
