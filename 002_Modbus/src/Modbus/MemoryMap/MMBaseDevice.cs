@@ -88,8 +88,8 @@ namespace Modbus.MemoryMap
         {
             NONE = 0,
             USER = 1,
-            SYSTEM = 2,
-            CALIBR_AND_SETTINGS = 3,
+            CALIBR_AND_SETTINGS = 2,
+            SYSTEM = 3,
         }
 
         public class DevState
