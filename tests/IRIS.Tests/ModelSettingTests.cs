@@ -1,6 +1,7 @@
 using IRIS.Model;
 using IRIS.ModelView;
 using Xunit;
+using static Modbus.MemoryMap.MemoryMapDevice;
 
 namespace IRIS.Tests
 {
@@ -46,6 +47,48 @@ namespace IRIS.Tests
             Assert.Equal(0b0101, s.Value);
             s.MaskValue = 0b0100;
             Assert.Equal(0b0001, s.Value);
+        }
+
+        // A value typed on a settings tab goes to the register rounded, not truncated.
+        [Fact]
+        public void TypedValueIsRoundedToTheRegister()
+        {
+            var s = new Setting_Model { Divider = 100 };
+            s.ActualValue = 1.15;
+            Assert.Equal(115, s.Value);
+        }
+
+        // A link setting that the device applies only after a restart, once written, makes the
+        // page ask to restart when the link tab is left; other settings do not.
+        [Fact]
+        public void WrittenLinkSettingAsksToApply()
+        {
+            var page = new BaseIrisModelView();
+            var m6 = new M6_CommunModelView();
+            m6.SpeedMb.SetMvCommon(page);
+            m6.AddresMb.SetMvCommon(page);
+            m6.SpeedMb.ActualValue = "5";
+            Assert.False(page.IsNeedApplySettings);
+            m6.AddresMb.ActualValue = "5";
+            Assert.True(page.IsNeedApplySettings);
+        }
+
+        // The IRIS-O2 oscillograph unboxes its start thresholds, which may be negative, as ints,
+        // and the signal type as a uint.
+        [Fact]
+        public void SignedSettingsAreBoxedAsInts()
+        {
+            var device = new IrisDevice.IrisDevice(30, 1, 5, 0);
+            ushort a = IrisO2Ust.GetSetting(IrisO2IdUst.IRISO2_ID_SET_OSC_min_u).AddrMb;
+            device.Registers[a] = 0xFFFF;
+            device.Registers[a + 1] = unchecked((ushort)-5000);
+            device.Registers[IrisO2Ust.GetSetting(IrisO2IdUst.s_SignalType).AddrMb] = 2;
+            using (StandIn.Connect(device))
+            {
+                var map = Global.modbusClient.GetMemMap();
+                Assert.Equal(-5000, (int)map.GetUstObj((int)IrisO2IdUst.IRISO2_ID_SET_OSC_min_u));
+                Assert.Equal(2u, (uint)map.GetUstObj((int)IrisO2IdUst.s_SignalType));
+            }
         }
     }
 }

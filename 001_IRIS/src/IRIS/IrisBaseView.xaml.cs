@@ -1513,7 +1513,7 @@ namespace IRIS
 
         private void SecVal_Checked(object sender, RoutedEventArgs e)
         {
-            // Calls made while InitDevice is not running are ignored.
+            // Calls made while InitValueUst initialises the device are ignored.
             if (Global.IsInitDevice)  //фикс ошибка, которая обрабатывается во время выполнияя метода InitDevice(), т.к. она вызывает перезагрузку дочерней вкладки!!!!
                 Global.modbusClient.GetMemMap((DeviceId)255)?.SetTypeValueFCiC(false);
         }

@@ -55,8 +55,8 @@ namespace IRIS
             var page = new IrisDinView();
             page.SaveDataDev(item, isOfflineMode);
             Global.IsIrisWindow = true;
+            page.Loaded += (s, e) => page.TabItem_Loaded(isOfflineMode);
             MainFrame.Navigate(page);
-            page.TabItem_Loaded(isOfflineMode);
         }
 
         public void GoToIris120Page(DeviceDataModel item, bool isOfflineMode = false)
@@ -64,8 +64,8 @@ namespace IRIS
             var page = new Iris120View();
             page.SaveDataDev(item, isOfflineMode);
             Global.IsIrisWindow = true;
+            page.Loaded += (s, e) => page.TabItem_Loaded();
             MainFrame.Navigate(page);
-            page.TabItem_Loaded();
         }
 
         public void GoToIrisBasePage(DeviceDataModel item, bool isOfflineMode = false)
@@ -73,8 +73,8 @@ namespace IRIS
             var page = new IrisBaseView();
             page.SaveDataDev(item, isOfflineMode);
             Global.IsIrisWindow = true;
+            page.Loaded += (s, e) => page.TabItem_Loaded();
             MainFrame.Navigate(page);
-            page.TabItem_Loaded();
         }
 
         public void GoToIrisO2Page(DeviceDataModel item, bool isOfflineMode = false)
@@ -89,8 +89,8 @@ namespace IRIS
             var page = new IrisSoptView();
             Global.IsIrisWindow = true;
             page.SaveDataDev(item, isOfflineMode);
+            page.Loaded += (s, e) => page.TabItem_Loaded();
             MainFrame.Navigate(page);
-            page.TabItem_Loaded();
         }
 
         private void Window_Closing(object sender, CancelEventArgs e)

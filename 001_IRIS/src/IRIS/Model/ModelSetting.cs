@@ -189,6 +189,8 @@ namespace IRIS.Model
                 Value = newValue;
                 if (!SetUstValToModbus())
                     Value = prevValue;
+                else if (IsNeedApply && irisModel_ != null)
+                    irisModel_.IsNeedApplySettings = true;
             }
             else
                 Update();

@@ -287,8 +287,8 @@ namespace IRIS.Model
                         case 0:
                         case 4:
                             // The value is parsed from its string form, so a non-numeric input
-                            // throws here. Scaling truncates toward zero.
-                            Value_ = (int)(double.Parse(value.ToString()) * Divider);
+                            // throws here. Scaling rounds to the nearest stored unit.
+                            Value_ = (int)System.Math.Round(double.Parse(value.ToString()) * Divider);
                             if (IRIS.ModelView.BaseModelView.IsOffline == false)
                                 modbusSuccess &= Global.modbusClient.GetMemMap().SetUst(IdUst, Value_);
                             break;

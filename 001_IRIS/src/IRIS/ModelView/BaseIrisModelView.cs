@@ -25,7 +25,7 @@ namespace IRIS.ModelView
 
         public bool IsPauseThreadUpdate { get; set; }
         public bool IsPauseThreadUpdate1 { get; set; }
-        public bool IsStopThreadUpdate { get; set; }
+        public bool IsStopThreadUpdate { get; set; } = true;
         public bool IsPause { get; set; }
         public bool IsHaveUpdate { get; set; }
         public bool IsNeedApplySettings { get; set; }

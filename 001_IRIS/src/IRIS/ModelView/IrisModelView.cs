@@ -630,6 +630,7 @@ namespace IRIS.ModelView
 		/// </summary>
 		public bool InitValueUst(bool isOffline = false)
 		{
+			Global.IsInitDevice = false;
 
 			IsOffline = isOffline;
 			
@@ -1251,6 +1252,7 @@ namespace IRIS.ModelView
 			// The poll loop resumes only after every screen is filled and linked.
 			IsPauseThreadUpdate = false;
 
+			Global.IsInitDevice = true;
 			return true;
 		}
 

@@ -419,11 +419,12 @@ namespace Modbus.MemoryMap
             return GetUstsCons(new[] { id })?[0] ?? 0;
         }
 
-        /// <summary>The setting as a boxed uint, or null.</summary>
+        /// <summary>The setting boxed as an int when it may be negative (Min &lt; 0), else as a uint; null with no answer.</summary>
         public object GetUstObj(int id)
         {
             int[] v = GetUstsCons(new[] { id });
-            return v == null ? null : (object)(uint)v[0];
+            SettingsNew s = GetSetting(id);
+            return v == null ? null : s != null && s.Min < 0 ? (object)v[0] : (object)(uint)v[0];
         }
 
         /// <summary>Writes a raw value; refused when outside Min..Max of the setting.</summary>

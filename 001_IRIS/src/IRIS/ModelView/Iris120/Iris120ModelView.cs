@@ -2645,6 +2645,7 @@ namespace IRIS.ModelView.Iris120
 
         public bool InitValueUst(bool isOffline = false, int[] allUstValue_ = null)
         {
+            Global.IsInitDevice = false;
             IsOffline = isOffline;
             MUpdate.UpdateSettings(isOffline);
             int[] vs = null;
@@ -2720,6 +2721,7 @@ namespace IRIS.ModelView.Iris120
                 this.ReinitRukzakModels(this.IsOffline);
             }));
             IsPauseThreadUpdate = false;
+            Global.IsInitDevice = true;
             return true;
         }
 
@@ -2883,7 +2885,7 @@ namespace IRIS.ModelView.Iris120
                 // Each slot starts at the middle of its allowed range, so settings missing from
                 // the file still get an in-range value. Example: Min 0, Max 100 gives 50. Slots
                 // with no descriptor get 0.
-                vs[i] = (defaultUst[i] == null) ? 0 : (int)(defaultUst[i].Min + (defaultUst[i].Max - defaultUst[i].Min) / 2);
+                vs[i] = (defaultUst[i] == null) ? 0 : (int)((defaultUst[i].Min + (defaultUst[i].Max - defaultUst[i].Min) / 2) * defaultUst[i].Divider);
             }
 
             String errStr = "Уставки были скорректированы.\nНедопустимые значения по адресу:";
@@ -2918,9 +2920,9 @@ namespace IRIS.ModelView.Iris120
                         // Out-of-range values are replaced by the setting's Min, not the middle
                         // value used for missing entries. Each bad address is added to the message
                         // in hex, with a line break after every 8.
-                        if (val < defaultUst[settingId].Min || defaultUst[settingId].Max < val)
+                        if (val < defaultUst[settingId].Min * defaultUst[settingId].Divider || defaultUst[settingId].Max * defaultUst[settingId].Divider < val)
                         {
-                            val = (int)defaultUst[settingId].Min;
+                            val = (int)(defaultUst[settingId].Min * defaultUst[settingId].Divider);
 
                             // errCount is still the count before this entry, so a new line starts
                             // before the 1st, 9th, 17th… address.

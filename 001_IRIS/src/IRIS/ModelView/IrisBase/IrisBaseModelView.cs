@@ -1120,6 +1120,7 @@ namespace IRIS.ModelView.IrisBase
         /// </summary>
         public bool InitValueUst(bool isOffline = false)
         {
+            Global.IsInitDevice = false;
             IsOffline = isOffline;
             Int32[] settings = null;
 
@@ -1617,6 +1618,7 @@ namespace IRIS.ModelView.IrisBase
             // Polling resumes only after every model has its values.
             IsPauseThreadUpdate = false;
             
+            Global.IsInitDevice = true;
             return true;
         }
 

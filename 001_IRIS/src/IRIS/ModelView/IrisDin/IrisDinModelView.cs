@@ -2800,6 +2800,7 @@ namespace IRIS.ModelView.IrisDin
         /// </summary>
         public bool InitValueUst(bool isOffline = false, int[] allUstValue_ = null)
         {
+            Global.IsInitDevice = false;
             IsOffline = isOffline;
             MUpdate.UpdateSettings(isOffline);
 
@@ -2867,6 +2868,7 @@ namespace IRIS.ModelView.IrisDin
             });
 
             IsPauseThreadUpdate = false;
+            Global.IsInitDevice = true;
             return true;
         }
         /// <summary>
@@ -2945,9 +2947,9 @@ namespace IRIS.ModelView.IrisDin
                     {
                         // Values out of range are replaced by the minimum in the file and in the
                         // array.
-                        if (paraHexInt[i] < params_[i].Min || params_[i].Max < paraHexInt[i])
+                        if (paraHexInt[i] < params_[i].Min * params_[i].Divider || params_[i].Max * params_[i].Divider < paraHexInt[i])
                         {
-                            paraHexInt[i] = (int)(params_[i].Min);
+                            paraHexInt[i] = (int)(params_[i].Min * params_[i].Divider);
                         }
                     }
                     settingXml.SetAttribute("Value", i < paraHexInt.Length ? paraHexInt[i].ToString() : "0");
@@ -3079,7 +3081,7 @@ namespace IRIS.ModelView.IrisDin
             SettingsNew[] params_ = IrisDinUst.GetSettings();
 
             for (int i = 0; i < paraHexInt.Length; i++)
-                paraHexInt[i] = params_[i] == null ? 0 : (int)(params_[i].Min + ((params_[i].Max - params_[i].Min) / 2));
+                paraHexInt[i] = params_[i] == null ? 0 : (int)((params_[i].Min + ((params_[i].Max - params_[i].Min) / 2)) * params_[i].Divider);
 
             string errStr = "Некоторые уставки не были записаны.\nНедопустимые значения по адресу:";
             int count1 = 0;
@@ -3101,7 +3103,7 @@ namespace IRIS.ModelView.IrisDin
                     if (i != -1)
                     {
                         int itemValue = int.Parse(curPara.Attributes.GetNamedItem("Value").Value);
-                        if (!(params_[i].Min <= itemValue && itemValue <= params_[i].Max))
+                        if (!(params_[i].Min * params_[i].Divider <= itemValue && itemValue <= params_[i].Max * params_[i].Divider))
                         {
                             if (count1++ % 8 == 0) errStr += "\n";
                             errStr = errStr + "0x" + params_[i].AddrMb.ToString("X4") + ",";

@@ -2041,6 +2041,7 @@ namespace IRIS.ModelView.IrisSopt
         /// <param name="allUstValue_"></param>
         public bool InitValueUst(bool isOffline = false, int[] allUstValue_ = null)
         {
+            Global.IsInitDevice = false;
             IsOffline = isOffline;
 
             MUpdate.UpdateSettings(isOffline);
@@ -2127,6 +2128,7 @@ namespace IRIS.ModelView.IrisSopt
          
 
             IsPauseThreadUpdate = false;
+            Global.IsInitDevice = true;
             return true;
         }
 
@@ -2277,7 +2279,7 @@ namespace IRIS.ModelView.IrisSopt
                 // Every slot starts at the midpoint of its Min..Max range, truncated to int. For
                 // example, Min 0 and Max 5 gives 2. Slots without metadata start at 0. Any address
                 // the file omits keeps this midpoint, not the device value.
-                allUstValue[i] = settingsMeta[i] == null ? 0 : (int)((settingsMeta[i].Min + (settingsMeta[i].Max - settingsMeta[i].Min) / 2.0));
+                allUstValue[i] = settingsMeta[i] == null ? 0 : (int)((settingsMeta[i].Min + (settingsMeta[i].Max - settingsMeta[i].Min) / 2.0) * settingsMeta[i].Divider);
             }
 
             int errorCounter = 0;
@@ -2322,7 +2324,7 @@ namespace IRIS.ModelView.IrisSopt
 
                 // Out-of-range values are not clamped. The slot keeps its midpoint default, and
                 // the address is listed in the message.
-                if (settingsMeta[addr].Min <= val && val <= settingsMeta[addr].Max)
+                if (settingsMeta[addr].Min * settingsMeta[addr].Divider <= val && val <= settingsMeta[addr].Max * settingsMeta[addr].Divider)
                 {
                     allUstValue[addr] = val;
                 }

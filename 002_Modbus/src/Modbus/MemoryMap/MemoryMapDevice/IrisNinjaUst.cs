@@ -153,7 +153,7 @@ public static partial class MemoryMapDevice
             AddrToUst[(UInt16)IrisNinjaIdUst.PERC_RANGE_U1_4] = new SettingsNew(0x318, 0, 100, 1, 10) { Dimension = "%" };
             AddrToUst[(UInt16)IrisNinjaIdUst.PERC_RANGE_U1_5] = new SettingsNew(0x319, 0, 100, 1, 10) { Dimension = "%" };
             AddrToUst[(UInt16)IrisNinjaIdUst.PERC_RANGE_U2_1] = new SettingsNew(0x31A, 0, 100, 1, 10) { Dimension = "%" };
-            AddrToUst[(UInt16)IrisNinjaIdUst.CODE_INPUT_FOR_INDICATION_PS3_0] = new SettingsNew(0x31B, -32768, 32767, 1, 1);
+            AddrToUst[(UInt16)IrisNinjaIdUst.CODE_INPUT_FOR_INDICATION_PS3_0] = new SettingsNew(0x31B, 0, 65535, 1, 1);
             AddrToUst[(UInt16)IrisNinjaIdUst.CODE_INPUT_FOR_INDICATION_PS3_1] = new SettingsNew(0x31C, -32768, 32767, 1, 1);
             AddrToUst[(UInt16)IrisNinjaIdUst.UST_PS3_3] = new SettingsNew(0x31D, 0, 65535, 1, 1);
             AddrToUst[(UInt16)IrisNinjaIdUst.UST_PS3_430] = new SettingsNew(0x31E, 0, 65535, 1, 1);

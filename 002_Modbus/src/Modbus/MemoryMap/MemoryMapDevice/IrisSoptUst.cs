@@ -12,8 +12,8 @@ public static partial class MemoryMapDevice
     /// masks, four bytes. The code gives nothing more: every setting has two registers from 0x300
     /// on (0x300 + 2 * id, those from 104 past the name's registers), one register's range and step 1; the protection thresholds and hysteresis
     /// (SoptProtectDef) and the zero references ΔU0, ΔUg0 (250, 251) are in hundredths, the
-    /// references and the time zone (254) signed; Min and Max also bound the register's value, as
-    /// the settings file load checks it.
+    /// references and the time zone (254) signed; Min and Max are in shown units (the register's
+    /// value over Divider), as in the other tables.
     /// </summary>
     public static class IrisSoptUst {
         public const int TOTAL_USTS = 319;
@@ -67,9 +67,12 @@ public static partial class MemoryMapDevice
             }
             AddrToUst[17].Min = 1; // # ViewsEnabled
             for (int id = 220; id <= 246; id += 5)
+            {
                 AddrToUst[id].Divider = AddrToUst[id + 1].Divider = 100; // # protection threshold, hysteresis
-            AddrToUst[250] = new SettingsNew(Addr(250), -32768, 32767, 1, 100); // # ΔU0
-            AddrToUst[251] = new SettingsNew(Addr(251), -32768, 32767, 1, 100); // # ΔUg0
+                AddrToUst[id].Max = AddrToUst[id + 1].Max = 655.35;
+            }
+            AddrToUst[250] = new SettingsNew(Addr(250), -327.68, 327.67, 1, 100); // # ΔU0
+            AddrToUst[251] = new SettingsNew(Addr(251), -327.68, 327.67, 1, 100); // # ΔUg0
             AddrToUst[254] = new SettingsNew(Addr(254), -32768, 32767, 1, 1); // # time zone, minutes
             foreach (int id in new[] { 256, 260, 261, 262, 312, 314, 315, 316 })
                 AddrToUst[id] = new SettingsNew(Addr(id), int.MinValue, int.MaxValue, 1, 1) { byteSize = 4 }; // # IPv4
