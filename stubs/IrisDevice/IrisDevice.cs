@@ -19,6 +19,25 @@ namespace IrisDevice
 
         private readonly object sync = new object();
         private readonly ushort password;
+        private readonly ushort? systemPassword;
+        private readonly (int Addr, int Regs) passwordSetting;
+
+        /// <summary>
+        /// Where each family (by device id) keeps its password: the register of the setting its page
+        /// writes in the family's table (IvaUst and IrisBaseUst 21, IrisNinjaUst 20, IrisO2Ust 20,
+        /// IrisSoptUst 14; Iris120Ust 21 and IrisDinUst 15 of four bytes, high word first).
+        /// </summary>
+        private static readonly Dictionary<ushort, (int Addr, int Regs)> PasswordSettings = new Dictionary<ushort, (int, int)>
+        {
+            [26] = (0x32A, 1), [31] = (0x32A, 1), [28] = (0x3C1, 1), [30] = (0x3BD, 1), [35] = (0x31C, 1),
+            [29] = (0x82A, 2), [33] = (0x201E, 2),
+        };
+
+        // Firmware: the main/display processor's flash command, the result registers the update
+        // code reads and the codes it takes for success (ResUpdateSoftware.UpdateResult); 4 is
+        // "no firmware file".
+        public const ushort REG_RES_UPDATE_ESP = 88, REG_UPDATE_STM = 97, REG_RES_UPDATE_GD = 98;
+        private const ushort UPD_ESP_OK = 2, UPD_GD_SUCCESS = 1, UPD_NO_FIRMWARE = 4;
         private readonly Dictionary<byte, string> handles = new Dictionary<byte, string>();
         private byte lastHandle;
 
@@ -33,11 +52,20 @@ namespace IrisDevice
         public IrisDevice EthBackpack;
         public const byte ADDR_ETH_BACKPACK = 247;
         private const ushort REG_ETH_BP_ACCESS = 90;
+        /// <summary>Read by the pages as "backpack present" and as its firmware build.</summary>
+        public const ushort REG_ETH_BP_AUTO = 91, REG_ETH_BP_REV = 92;
 
-        public IrisDevice(ushort id, byte addrMb, uint serialNum, ushort password)
+        /// <param name="password">Opens user access (level 1); the family's password setting holds it.</param>
+        /// <param name="systemPassword">Opens level 2 (system settings and calibration); none when null.</param>
+        public IrisDevice(ushort id, byte addrMb, uint serialNum, ushort password, ushort? systemPassword = null)
         {
             AddrMb = addrMb;
             this.password = password;
+            this.systemPassword = systemPassword;
+            if (PasswordSettings.TryGetValue(id, out passwordSetting))
+                Registers[passwordSetting.Addr + passwordSetting.Regs - 1] = password;
+            else
+                passwordSetting = (-1, 0);
             Registers[REG_ID] = id;
             Registers[REG_IDENT] = id;
             Registers[REG_IDENT + 1] = (ushort)(serialNum >> 16);
@@ -89,11 +117,20 @@ namespace IrisDevice
             return r;
         }
 
+        /// <summary>The password as the family's setting holds it (the start-up one for another id).</summary>
+        private int Password => passwordSetting.Addr < 0 ? password
+            : passwordSetting.Regs == 1 ? Registers[passwordSetting.Addr] : Registers[passwordSetting.Addr] << 16 | Registers[passwordSetting.Addr + 1];
+
+        private bool Holds(string file) => Files.TryGetValue(file, out byte[] data) && data.Length > 0;
+
         private void Store(int addr, ushort value)
         {
-            // A password written to the access register opens user access when it matches.
+            // A password written to the access register opens level 2 or user access when it matches.
             if (addr == REG_ACCESS)
-                value = (ushort)(value == password ? 1 : 0);
+                value = (ushort)(value == systemPassword ? 2 : value == Password ? 1 : 0);
+            // Flashing the main/display processor answers whether the device holds its image.
+            if (addr == REG_UPDATE_STM && value != 0)
+                Registers[REG_RES_UPDATE_GD] = Holds("/s/gd.bin") || Holds("/r/stm32.bin") ? UPD_GD_SUCCESS : UPD_NO_FIRMWARE;
             Registers[addr] = value;
         }
 
@@ -163,7 +200,12 @@ namespace IrisDevice
                     Array.Copy(p, 1, reply, 0, 5);
                     break;
                 case 4:
-                    if (!handles.Remove(p[1])) return Error(FN_FILE, EX_FAILURE);
+                    if (!handles.TryGetValue(p[1], out name)) return Error(FN_FILE, EX_FAILURE);
+                    handles.Remove(p[1]);
+                    // An image in the update folder is checked when its file is closed, before the
+                    // update code reads the result and starts the flash.
+                    if (name.StartsWith("/u/"))
+                        Registers[REG_RES_UPDATE_ESP] = Holds(name) ? UPD_ESP_OK : UPD_NO_FIRMWARE;
                     reply = new byte[] { p[1] };
                     break;
                 default:

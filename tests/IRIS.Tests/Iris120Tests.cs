@@ -205,9 +205,9 @@ namespace IRIS.Tests
         }
 
         // Password (NewEvetsAuthorization, Button_Click_5): a wrong password leaves access at 0; the
-        // right one opens it and the new password is setting 21.
+        // right one opens it, and once setting 21 holds a new password that one opens, the old not.
         [Fact]
-        public void WrongPasswordIsRefusedAndTheNewPasswordIsWritten()
+        public void WrongPasswordIsRefusedAndTheNewPasswordOpens()
         {
             var device = new IrisDevice.IrisDevice(29, 1, 120, 1234);
             using (Connect(device))
@@ -217,6 +217,8 @@ namespace IRIS.Tests
                 Assert.True(mm.SetAccess(1234));
                 Assert.True(mm.SetUst(21, 4321));
                 Assert.Equal(4321, device.Registers[Addr(21) + 1]);
+                Assert.True(mm.SetAccess(4321));
+                Assert.False(mm.SetAccess(1234));
             }
         }
     }

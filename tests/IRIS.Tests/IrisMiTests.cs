@@ -19,7 +19,7 @@ namespace IRIS.Tests
     [Collection("Global state")]
     public class IrisMiTests : IDisposable
     {
-        private readonly IrisDevice.IrisDevice device = new IrisDevice.IrisDevice(26, 1, 5150, 4321);
+        private readonly IrisDevice.IrisDevice device = new IrisDevice.IrisDevice(26, 1, 5150, 4321, 9876);
         private readonly TcpSlave slave;
 
         public IrisMiTests()
@@ -79,6 +79,18 @@ namespace IRIS.Tests
             Assert.True(map.SetUst(21, 1234));
             Assert.Equal(1234, device.Registers[IvaUst.GetSetting(21).AddrMb]);
             Assert.False(map.SetUst(21, 12345));
+        }
+
+        // Calibration (M7) needs level 2, which the second password opens and the poll keeps
+        // (IsWriteCalibr drops at level 1); a range's K goes into the device's table.
+        [Fact]
+        public void CalibrationIsWrittenAtLevel2()
+        {
+            var map = Global.modbusClient.GetMemMap();
+            Assert.True(map.SetAccess(9876));
+            Assert.Equal(2, map.GetDevState().AccessLevel);
+            new IRIS.Model.RangeCalibr(1, 2).KoefKView = 1.5f;
+            Assert.Equal(1.5f, map.GetAdcChanelsSettings()[1].Ranges[2].KoefK);
         }
 
         // The live values screen shows the device's measurements, primary and secondary.

@@ -223,39 +223,40 @@ namespace IRIS.Tests
 
         // The update tab's uploads (UpdateEsp32 and UpdateEthEsp32, run by its worker): the main
         // firmware to /u/iris2.enc, the Ethernet backpack's to /u/bpeth.enc at address 247, each
-        // block by block, then the result; a result that is no success is handed back without
-        // starting the flashing, and the link returns to the device's address.
+        // block by block; each image the device checks is a success, so its flashing is started
+        // (the password it asks for is a WPF dialog, which offline is not asked), and the link
+        // returns to the device's address.
         [Fact]
-        public void FirmwareOfDeviceAndBackpackIsSentInBlocksAndAFailedResultReturned()
+        public void FirmwareOfDeviceAndBackpackIsSentInBlocksAndFlashed()
         {
             byte[] fw = Enumerable.Range(0, 600).Select(i => (byte)(i * 13)).ToArray();
             string path = Path.GetTempFileName();
             File.WriteAllBytes(path, fw);
             var d = Ninja();
             d.EthBackpack = new IrisDevice.IrisDevice(28, IrisDevice.IrisDevice.ADDR_ETH_BACKPACK, 2, 0);
-            d.Registers[MMBaseDevice.REG_RES_UPDATE_ESP] = 5;
-            d.EthBackpack.Registers[MMBaseDevice.REG_RES_UPDATE_ESP] = 6;
             try
             {
                 using (Open(d))
                 {
+                    BaseModelView.IsOffline = true;
                     var upd = new UpdateModelView();
                     upd.Files[0].PathToNewFIle = upd.Files[1].PathToNewFIle = path;
                     typeof(UpdateModelView).GetField("TaskSaveJournal", BindingFlags.NonPublic | BindingFlags.Instance)
                         .SetValue(upd, new System.ComponentModel.BackgroundWorker { WorkerReportsProgress = true });
                     Func<string, object> run = step => typeof(UpdateModelView).GetMethod(step, BindingFlags.NonPublic | BindingFlags.Instance)
                         .Invoke(upd, new object[] { (ulong)fw.Length * 2, 0 });
-                    Assert.Equal(5, run("UpdateEsp32"));
-                    Assert.Equal(6, run("UpdateEthEsp32"));
+                    Assert.Equal(2, run("UpdateEsp32"));
+                    Assert.Equal(2, run("UpdateEthEsp32"));
                     Assert.Equal(fw, d.Files["/u/iris2.enc"]);
                     Assert.Equal(fw, d.EthBackpack.Files["/u/bpeth.enc"]);
-                    Assert.Equal(0, d.Registers[MMBaseDevice.REG_UPDATE_ESP] + d.EthBackpack.Registers[MMBaseDevice.REG_UPDATE_ESP]);
+                    Assert.Equal(2, d.Registers[MMBaseDevice.REG_UPDATE_ESP] + d.EthBackpack.Registers[MMBaseDevice.REG_UPDATE_ESP]);
                     Assert.Equal(1u, Global.modbusClient.GetMemMap().modbusTransport.AddrMb);
                 }
             }
             finally
             {
                 File.Delete(path);
+                BaseModelView.IsOffline = false;
             }
         }
 
