@@ -57,18 +57,10 @@ public static partial class MemoryMapDevice
             AddrToUst[17] = new SettingsNew(Addr(17), 0, 1, 1, 1); // # U2n
             AddrToUst[19] = new SettingsNew(Addr(19), 1, 40000, 1, 1); // # I1n
             AddrToUst[20] = new SettingsNew(Addr(20), 0, 1, 1, 1); // # I2n
-            AddrToUst[22] = new SettingsNew(Addr(22), 0, 65535, 1, 1); // # ModeView
             // The Bluetooth name, in text order.
             AddrToUst[167] = new SettingsNew((ushort)(976 + 0), int.MinValue, int.MaxValue, 1, 1) { byteSize = 4, TypeUst = 3 }; // #
             AddrToUst[168] = new SettingsNew((ushort)(976 + 2), int.MinValue, int.MaxValue, 1, 1) { byteSize = 4, TypeUst = 3 }; // #
             AddrToUst[169] = new SettingsNew((ushort)(976 + 4), int.MinValue, int.MaxValue, 1, 1) { byteSize = 4, TypeUst = 3 }; // #
-
-            // The temperature coefficients the calibration view reads (M7_CalibrModelView 28..31):
-            // the code gives no range, so one register's.
-            AddrToUst[28] = new SettingsNew(Addr(28), 0, 65535, 1, 1); // # Tcomp
-            AddrToUst[29] = new SettingsNew(Addr(29), 0, 65535, 1, 1); // # Sec_sign
-            AddrToUst[30] = new SettingsNew(Addr(30), 0, 65535, 1, 1); // # ADCcomp
-            AddrToUst[31] = new SettingsNew(Addr(31), 0, 65535, 1, 1); // # Pcomp
 
             #endregion
 
