@@ -60,6 +60,8 @@ namespace IRIS.Tests
             var device = new IrisDevice.IrisDevice(31, 1, 96, 0);
             PutFloat(device, MMIrisBase.REG_AO_PRIMARY_96 + 2 * 34, 49.98f);
             PutFloat(device, MMIrisBase.REG_AO_PRIMARY_96 + 2 * 42, 0.87f);
+            PutFloat(device, MMIrisBase.REG_AO_SECONDARY_96 + 2 * 27, 10f);
+            PutFloat(device, MMIrisBase.REG_AO_SECONDARY_96 + 2 * 57, 3f);
             device.Registers[MMBaseDevice.REG_DI] = 1;
             device.Registers[MMBaseDevice.REG_COUNTERS + 3] = 5000;
             var m3 = new M3_SettingsModelView_IrisBase();
@@ -73,6 +75,8 @@ namespace IRIS.Tests
                 Assert.True(m2.M2Power.DIMon);
                 Assert.False(m2.M2Power.DOMon);
                 Assert.StartsWith("5 ", m2.M2PowerDop[0].Val1);
+                Assert.Equal("10", m2.M2U.Single(r => r.Name == "3U0").ValCur2.Trim());
+                Assert.Equal("3", m2.M2U.Single(r => r.Name == "U2").ValCur2.Trim());
             }
             Global.modbusClient.GetMemMap().modbusTransport.ResetSerial();
             Assert.False(m2.UpdateData(ref m3));
@@ -105,6 +109,37 @@ namespace IRIS.Tests
 
                 mm.SetDo(m4.DoIndex, true);
                 Assert.Equal(1, device.Registers[MMBaseDevice.REG_DO_RESET + m4.DoIndex]);
+            }
+        }
+
+        // The DO tab's first poll (M4.UpdateSettings) reads the trigger settings block, which
+        // holds the |COSmin| return threshold of output 1.
+        [Fact]
+        public void CosMinReturnThresholdIsReadWithTheTriggerSettings()
+        {
+            var device = new IrisDevice.IrisDevice(31, 1, 96, 0);
+            device.Registers[Addr(173)] = 85;
+            var m4 = new M4_DoModelView_IrisBase(0);
+            m4.ReinitSettings();
+            var cos = m4.PoDo.Single(p => p.NumBitPo == (int)IdPo.PO_PO_COSm);
+            using (Connect(device))
+            {
+                int[] mas = new int[260];
+                Assert.True(Global.modbusClient.GetMemMap().GetSettingsArray(IrisBaseUst.s_pSETTINGS_PO_DWORDLEN, ref mas, 2));
+                Assert.Equal(85, mas[cos.DopSettings[1].Id]);
+            }
+        }
+
+        // An oscillogram trigger's threshold, written by its model's id (M5: Imax is 108), is
+        // what InitValueUst reads back for it.
+        [Fact]
+        public void OscillogramThresholdIsReadBackWhereItIsWritten()
+        {
+            using (Connect(new IrisDevice.IrisDevice(31, 1, 96, 0)))
+            {
+                var mm = Global.modbusClient.GetMemMap();
+                Assert.True(mm.SetUst(108, 50));
+                Assert.Equal(50, mm.GetSettings()[SETTING_POLARITY_PO_I_MAX]);
             }
         }
 
@@ -248,6 +283,20 @@ namespace IRIS.Tests
                 Assert.Equal("ИРИС-96", dev.Name);
                 Assert.Equal(new[] { 10000, 0, 400, 0, 2 }, dev.FastSettings.Take(5));
                 Assert.Equal(BitConverter.ToInt32(System.Text.Encoding.ASCII.GetBytes("IR96"), 0), dev.FastSettings[5]);
+            }
+        }
+        // InitValueUst builds M6's Bluetooth name from settings 96..98: the name the device keeps
+        // at 976.
+        [Fact]
+        public void BluetoothNameIsReadFromThePageSettings()
+        {
+            var device = new IrisDevice.IrisDevice(31, 1, 96, 0);
+            device.Registers[976] = 'I' | 'R' << 8;
+            device.Registers[977] = '9' | '6' << 8;
+            using (Connect(device))
+            {
+                int[] settings = Global.modbusClient.GetMemMap().GetSettings();
+                Assert.Equal("IR96", System.Text.Encoding.ASCII.GetString(BitConverter.GetBytes(settings[SETTING_SEC_IP_101_0])));
             }
         }
         // The DI bindings of the DO tab (UpdateDiDoModel): oscillogram start, maximeter reset and the

@@ -30,11 +30,13 @@ namespace Modbus.MemoryMap
         public const int SETTING_101_DELTA_I = 129, SETTING_101_DELTA_U = 130, SETTING_101_DELTA_F = 131,
             SETTING_101_DELTA_P = 132, SETTING_101_DELTA_COSFI = 133;
         public const int SETTING_REZERV_T0 = 134, SETTING_REZERV_T1 = 135, SETTING_REZERV_T2 = 136, SETTING_MASK_I_INV = 137;
-        public const int SETTING_POLARITY_PO_I_MAX = 138, SETTING_POLARITY_PO_U_MAX = 139, SETTING_POLARITY_PO_I_MIN = 140,
-            SETTING_POLARITY_PO_U_MIN = 141, SETTING_POLARITY_PO_F_MAX = 142, SETTING_POLARITY_PO_F_MIN = 143,
-            SETTING_POLARITY_PO_COSFI_MIN = 144, SETTING_POLARITY_PO_I_MAX_1 = 145, SETTING_POLARITY_PO_I_MAX_2 = 232,
-            SETTING_POLARITY_PO_I_MIN_1 = 233, SETTING_POLARITY_PO_I_MIN_2 = 234, SETTING_POLARITY_PO_U_MAX_1 = 235,
-            SETTING_POLARITY_PO_U_MAX_2 = 236, SETTING_POLARITY_PO_U_MIN_1 = 237, SETTING_POLARITY_PO_I_2_MAX = 238;
+        // The oscillogram trigger thresholds M5 writes, by the trigger IdPo pairs each with (Ia_b the
+        // Imax of bit 0, Ua_b the Umax of bit 3, ...).
+        public const int SETTING_POLARITY_PO_I_MAX = 108, SETTING_POLARITY_PO_U_MAX = 111, SETTING_POLARITY_PO_I_MIN = 110,
+            SETTING_POLARITY_PO_U_MIN = 112, SETTING_POLARITY_PO_F_MAX = 157, SETTING_POLARITY_PO_F_MIN = 158,
+            SETTING_POLARITY_PO_COSFI_MIN = 159, SETTING_POLARITY_PO_I_MAX_1 = 109, SETTING_POLARITY_PO_I_MAX_2 = 154,
+            SETTING_POLARITY_PO_I_MIN_1 = 160, SETTING_POLARITY_PO_I_MIN_2 = 161, SETTING_POLARITY_PO_U_MAX_1 = 113,
+            SETTING_POLARITY_PO_U_MAX_2 = 156, SETTING_POLARITY_PO_U_MIN_1 = 162, SETTING_POLARITY_PO_I_2_MAX = 238;
         public const int SETTING_IND_BRIGHT = 226, SETTING_LOG_PC_DIAG = 0x101, SETTING_BT_OFF = 229, SETTING_MENU_AUTO_ROLL = 240,
             SETTING_101_FLAG_CLEAR = 241;
         public const int SETTING_101_DELTA_I_RELATIVE = 243, SETTING_101_DELTA_U_RELATIVE = 244, SETTING_101_DELTA_F_RELATIVE = 245,
@@ -50,7 +52,8 @@ namespace Modbus.MemoryMap
         /// Places of the IRIS-96 measurements in its measurement buffers (GetAOSPrimary/Secondary),
         /// as M5_OscillModelView_IrisBase reads them: 17, 18, 20 the phase currents, 19 the computed
         /// one, 21..23 the phase and 24..26 the line voltages, 27 3U0, 28 3I0, 34 f, 39..41 P, Q, S,
-        /// 42 cos φ, 56 I2, 57 U2.
+        /// 42 cos φ, 56 I2, 57 U2. The names are M2's: it reads 3U0 through _U2 and U2 through _U0,
+        /// as 3I0 through _Ic and I2 through _I0.
         /// </summary>
         public enum IdIrisBaseReadSign
         {
@@ -64,17 +67,17 @@ namespace Modbus.MemoryMap
             IdIrisBaseReadSign_current_value_Ua = 24,
             IdIrisBaseReadSign_current_value_Ub = 25,
             IdIrisBaseReadSign_current_value_Uc = 26,
-            IdIrisBaseReadSign_current_value_U0 = 27,
+            IdIrisBaseReadSign_current_value_U2 = 27,
             IdIrisBaseReadSign_current_value_Ic = 28,
             IdIrisBaseReadSignCurrent_value_P = 39,
             IdIrisBaseReadSignCurrent_value_Q = 40,
             IdIrisBaseReadSignCurrent_value_S = 41,
             IdIrisBaseReadSign_current_value_I0 = 56,
-            IdIrisBaseReadSign_current_value_U2 = 57,
+            IdIrisBaseReadSign_current_value_U0 = 57,
         }
 
         /// <summary>
-        /// Settings of the IRIS-96 (260 ids and the Bluetooth name after them).
+        /// Settings of the IRIS-96 (260 ids and the Bluetooth name after them, which ids 96..98 also are).
         /// Where the values come from: the ids from the family's view models (above); U1n, U2n, I1n,
         /// I2n and the display mode as in IvaUst, whose quick-settings addresses the device list
         /// already uses; the password is id 21 (the page writes it there), the DI bindings are bit
@@ -88,7 +91,7 @@ namespace Modbus.MemoryMap
             public static int[] FastSettings = { SETTING_U1N, SETTING_U2N, SETTING_I1N, SETTING_I2N, SETTING_MODE_VIEW, COUNT, COUNT + 1, COUNT + 2 };
 
             /// <summary>The trigger thresholds, then the settings of each output's triggers (M4).</summary>
-            public static int[] s_pSETTINGS_PO_DWORDLEN = Range(108, 6, 146, 27);
+            public static int[] s_pSETTINGS_PO_DWORDLEN = Range(108, 6, 146, 28);
             public static int[] s_pSETTINGS_PO_DOS_DWORDLEN = Range(174, 52);
 
             private static SettingsNew[] AddrToUst;
@@ -129,9 +132,9 @@ namespace Modbus.MemoryMap
                 AddrToUst[SETTING_I1N] = new SettingsNew(Addr(SETTING_I1N), 1, 40000, 1, 1); // # I1n
                 AddrToUst[SETTING_I2N].Max = 1; // # I2n: 0 = 5 А, 1 = 1 А
                 AddrToUst[SETTING_LOG_PC_DIAG] = new SettingsNew(Addr(SETTING_LOG_PC_DIAG), 0, 1, 1, 1) { TypeUst = 1 }; // # counter log on
-                // The Bluetooth name, in text order.
+                // The Bluetooth name, in text order; InitValueUst reads it as 96..98.
                 for (int i = 0; i < 3; i++)
-                    AddrToUst[COUNT + i] = new SettingsNew((ushort)(976 + 2 * i), int.MinValue, int.MaxValue, 1, 1) { byteSize = 4, TypeUst = 3 };
+                    AddrToUst[SETTING_SEC_IP_101_0 + i] = AddrToUst[COUNT + i] = new SettingsNew((ushort)(976 + 2 * i), int.MinValue, int.MaxValue, 1, 1) { byteSize = 4, TypeUst = 3 };
             }
         }
     }
