@@ -186,6 +186,32 @@ namespace IRIS.Tests
             File.Delete(name + ".dat");
         }
 
+        // The settings file (SaveSettingsToPK_File and LoadSettings; their view model needs WPF, so
+        // followed through what they call): every setting read from one device, each within its
+        // table entry's range as the load checks it, written to another device with the user's
+        // access. A 0 kept in the enabled views (17) and the log window (116) loads back too.
+        [Fact]
+        public void SettingsFileSavedFromOneDeviceLoadsIntoAnother()
+        {
+            var from = new IrisDevice.IrisDevice(35, 1, 1, 0);
+            from.Registers[Reg(38)] = 5;
+            from.Registers[Reg(220)] = 23050;
+            int[] saved;
+            using (Open(from, out _, out _))
+                saved = Global.modbusClient.GetMemMap().GetSettings();
+            SettingsNew[] table = IrisSoptUst.GetSettings();
+            Assert.All(Enumerable.Range(0, saved.Length), i => Assert.InRange(saved[i], table[i].Min * table[i].Divider, table[i].Max * table[i].Divider));
+
+            var to = new IrisDevice.IrisDevice(35, 1, 1, 1234);
+            using (Open(to, out _, out _))
+            {
+                var map = Global.modbusClient.GetMemMap();
+                Assert.True(map.SetAccess(1234));
+                Assert.True(map.SetSettings(saved, true, MMBaseDevice.ACCESS_LEVEL.USER));
+                Assert.Equal(saved, map.GetSettings());
+            }
+        }
+
         /// <summary>A measurement log: version, signature, then 30-byte records (number, skip flag, stop time, nine values in hundredths, CRC).</summary>
         private static byte[] MeasurementLog(params (int num, DateTime stop, bool goodCrc)[] records)
         {

@@ -65,7 +65,6 @@ public static partial class MemoryMapDevice
                 AddrToUst[id] = new SettingsNew(Addr(id), 0, 65535, 1, 1);
                 s_pSETTINGS_0x0400_[id] = id;
             }
-            AddrToUst[17].Min = 1; // # ViewsEnabled
             for (int id = 220; id <= 246; id += 5)
                 AddrToUst[id].Divider = AddrToUst[id + 1].Divider = 100; // # protection threshold, hysteresis
             AddrToUst[250] = new SettingsNew(Addr(250), -32768, 32767, 1, 100); // # ΔU0
@@ -83,7 +82,7 @@ public static partial class MemoryMapDevice
             // The log settings the shared log views read (MLogModelView 115, 116; ElModelView 218):
             // the switches on/off, the measurement log's window in minutes up to a day.
             AddrToUst[115] = new SettingsNew(Addr(115), 0, 1, 1, 1) { TypeUst = 1 }; // # measurement log on
-            AddrToUst[116] = new SettingsNew(Addr(116), 1, 1440, 1, 1) { Dimension = "мин" }; // # its window
+            AddrToUst[116] = new SettingsNew(Addr(116), 0, 1440, 1, 1) { Dimension = "мин" }; // # its window
             AddrToUst[218] = new SettingsNew(Addr(218), 0, 1, 1, 1) { TypeUst = 1 }; // # event log on
         }
 
