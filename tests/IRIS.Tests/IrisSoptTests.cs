@@ -130,7 +130,7 @@ namespace IRIS.Tests
             }
         }
 
-        /// <summary>An oscillogram file in the SOPT layout: 256-byte header, then records of one DI/DO word, two analog words and the 0xABCD mark.</summary>
+        /// <summary>An oscillogram file in the SOPT layout: 256-byte header, then records of two analog words, one DI/DO word and the 0xABCD mark.</summary>
         private static byte[] SoptOscillogram(int records)
         {
             var data = new byte[256 + records * 8];
@@ -143,16 +143,16 @@ namespace IRIS.Tests
             for (int r = 0; r < records; r++)
             {
                 int p = 256 + r * 8;
-                BitConverter.GetBytes((ushort)(r & 3)).CopyTo(data, p);
-                BitConverter.GetBytes((short)(100 * r)).CopyTo(data, p + 2);
-                BitConverter.GetBytes((short)(-50 * r)).CopyTo(data, p + 4);
+                BitConverter.GetBytes((short)(100 * r)).CopyTo(data, p);
+                BitConverter.GetBytes((short)(-50 * r)).CopyTo(data, p + 2);
+                BitConverter.GetBytes((ushort)(r & 3)).CopyTo(data, p + 4);
                 BitConverter.GetBytes((ushort)0xABCD).CopyTo(data, p + 6);
             }
             return data;
         }
 
         // An oscillogram listed by the device is downloaded block by block as the page does and
-        // turned into COMTRADE .cfg/.dat.
+        // turned into COMTRADE .cfg/.dat: each record's analog values and its DI and DO bits.
         [Fact]
         public void OscillogramIsDownloadedAndTurnedIntoComtrade()
         {
@@ -181,7 +181,9 @@ namespace IRIS.Tests
             }
             string[] cfg = File.ReadAllLines(name + ".cfg");
             Assert.Equal("4,2A,2D", cfg[1]);
-            Assert.Equal(100, File.ReadAllLines(name + ".dat").Length);
+            string[] dat = File.ReadAllLines(name + ".dat");
+            Assert.Equal(100, dat.Length);
+            Assert.Equal(new[] { "7", "6000", "600", "-300", "0", "1" }, dat[6].Split(',').Select(v => v.Trim()));
             File.Delete(name + ".cfg");
             File.Delete(name + ".dat");
         }
