@@ -214,6 +214,34 @@ namespace IRIS.Tests
             }
         }
 
+        // The update tab's upload of the main module (UpdateEsp32; its view model needs WPF, so its
+        // calls are made here): /u/isopt.enc opened, sent in blocks of 235 bytes and closed, the
+        // device's result read and the flashing started.
+        [Fact]
+        public void FirmwareIsSentBlockByBlock()
+        {
+            byte[] image = Enumerable.Range(0, 600).Select(i => (byte)(i * 7)).ToArray();
+            var device = new IrisDevice.IrisDevice(35, 1, 1, 0);
+            device.Registers[MMBaseDevice.REG_RES_UPDATE_ESP] = 2;
+            using (Open(device, out _, out _))
+            {
+                var map = Global.modbusClient.GetMemMap();
+                byte[] file = map.OpenFile(0, "/u/isopt.enc", false, 10000);
+                var block = new byte[235];
+                for (int pos = 0; pos < image.Length; pos += block.Length)
+                {
+                    int n = Math.Min(block.Length, image.Length - pos);
+                    Array.Copy(image, pos, block, 0, n);
+                    Assert.NotNull(map.SetBlockFile(file[0], pos, block, n, false));
+                }
+                Assert.True(map.CloseFile(file[0], false));
+                Assert.Equal(image, device.Files["/u/isopt.enc"]);
+                Assert.Equal(2, map.GetResUpdateEsp32());
+                Assert.True(map.UpdatePOEsp());
+                Assert.Equal(1, device.Registers[MMBaseDevice.REG_UPDATE_ESP]);
+            }
+        }
+
         /// <summary>A measurement log: version, signature, then 30-byte records (number, skip flag, stop time, nine values in hundredths, CRC).</summary>
         private static byte[] MeasurementLog(params (int num, DateTime stop, bool goodCrc)[] records)
         {
