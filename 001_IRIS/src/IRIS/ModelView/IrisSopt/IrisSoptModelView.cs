@@ -210,6 +210,16 @@ namespace IRIS.ModelView.IrisSopt
             sMeta = MemoryMapDevice.IrisSoptUst.GetSetting(addr);
             OSCmatDi_ = new Setting_Model(addr, 0, "", sMeta.LongName, 0, (int)sMeta.Divider, (short)sMeta.AddrMb, sMeta.Dimension, (Setting_Model.EnumUstType)sMeta.TypeUst);
 
+            // One model a backpack analog output. The settings table holds no AO settings: the
+            // measurement and range come with the values the backpack sends (UpdateAosData).
+            for (int i = 0; i < AoMeasId_.Length; i++)
+            {
+                AoMeasId_[i] = new Setting_Model();
+                AoMeasRange_[i] = new Setting_Model();
+                aosModels_.Add(new AosModel(i, "AO" + (i + 1), AoMeasId_[i], AoMeasRange_[i]) { authorization = checkedPass });
+                aosModels2_.Add(new AosModel2(i, "AO" + (i + 1), AoMeasId_[i], AoMeasMinS_[i], AoMeasMaxS_[i], AoMeasMinP_[i], AoMeasMaxP_[i]) { authorization = checkedPass });
+            }
+
             M5.SetParent(this);
             MUpdate.SetParent(this);
 
