@@ -348,7 +348,8 @@ namespace IRIS.Model
         }
 
         bool isPoSrab_;
-        public bool IsPoSrab            //РО сработало
+        //РО сработало
+        public bool IsPoSrab
         {
             get { return isPoSrab_; }
             set
@@ -359,7 +360,8 @@ namespace IRIS.Model
         }
 
         bool isProtectSrab_;
-        public bool IsProtectSrab            //Защита сработала
+        //Защита сработала
+        public bool IsProtectSrab
         {
             get { return isProtectSrab_; }
             set
