@@ -130,7 +130,7 @@ namespace IRIS.Tests
             }
         }
 
-        /// <summary>An oscillogram file in the SOPT layout: 256-byte header, then records of one DI/DO word, two analog words and the 0xABCD mark.</summary>
+        /// <summary>An oscillogram file in the SOPT layout: 256-byte header, then records of two analog words, one DI/DO word and the 0xABCD mark.</summary>
         private static byte[] SoptOscillogram(int records)
         {
             var data = new byte[256 + records * 8];
@@ -143,16 +143,16 @@ namespace IRIS.Tests
             for (int r = 0; r < records; r++)
             {
                 int p = 256 + r * 8;
-                BitConverter.GetBytes((ushort)(r & 3)).CopyTo(data, p);
-                BitConverter.GetBytes((short)(100 * r)).CopyTo(data, p + 2);
-                BitConverter.GetBytes((short)(-50 * r)).CopyTo(data, p + 4);
+                BitConverter.GetBytes((short)(100 * r)).CopyTo(data, p);
+                BitConverter.GetBytes((short)(-50 * r)).CopyTo(data, p + 2);
+                BitConverter.GetBytes((ushort)(r & 3)).CopyTo(data, p + 4);
                 BitConverter.GetBytes((ushort)0xABCD).CopyTo(data, p + 6);
             }
             return data;
         }
 
         // An oscillogram listed by the device is downloaded block by block as the page does and
-        // turned into COMTRADE .cfg/.dat.
+        // turned into COMTRADE .cfg/.dat: each record's analog values and its DI and DO bits.
         [Fact]
         public void OscillogramIsDownloadedAndTurnedIntoComtrade()
         {
@@ -181,9 +181,65 @@ namespace IRIS.Tests
             }
             string[] cfg = File.ReadAllLines(name + ".cfg");
             Assert.Equal("4,2A,2D", cfg[1]);
-            Assert.Equal(100, File.ReadAllLines(name + ".dat").Length);
+            string[] dat = File.ReadAllLines(name + ".dat");
+            Assert.Equal(100, dat.Length);
+            Assert.Equal(new[] { "7", "6000", "600", "-300", "0", "1" }, dat[6].Split(',').Select(v => v.Trim()));
             File.Delete(name + ".cfg");
             File.Delete(name + ".dat");
+        }
+
+        // The settings file (SaveSettingsToPK_File and LoadSettings; their view model needs WPF, so
+        // followed through what they call): every setting read from one device, each within its
+        // table entry's range as the load checks it, written to another device with the user's
+        // access. A 0 kept in the enabled views (17) and the log window (116) loads back too.
+        [Fact]
+        public void SettingsFileSavedFromOneDeviceLoadsIntoAnother()
+        {
+            var from = new IrisDevice.IrisDevice(35, 1, 1, 0);
+            from.Registers[Reg(38)] = 5;
+            from.Registers[Reg(220)] = 23050;
+            int[] saved;
+            using (Open(from, out _, out _))
+                saved = Global.modbusClient.GetMemMap().GetSettings();
+            SettingsNew[] table = IrisSoptUst.GetSettings();
+            Assert.All(Enumerable.Range(0, saved.Length), i => Assert.InRange(saved[i], table[i].Min * table[i].Divider, table[i].Max * table[i].Divider));
+
+            var to = new IrisDevice.IrisDevice(35, 1, 1, 1234);
+            using (Open(to, out _, out _))
+            {
+                var map = Global.modbusClient.GetMemMap();
+                Assert.True(map.SetAccess(1234));
+                Assert.True(map.SetSettings(saved, true, MMBaseDevice.ACCESS_LEVEL.USER));
+                Assert.Equal(saved, map.GetSettings());
+            }
+        }
+
+        // The update tab's upload of the main module (UpdateEsp32; its view model needs WPF, so its
+        // calls are made here): /u/isopt.enc opened, sent in blocks of 235 bytes and closed, the
+        // device's result read and the flashing started.
+        [Fact]
+        public void FirmwareIsSentBlockByBlock()
+        {
+            byte[] image = Enumerable.Range(0, 600).Select(i => (byte)(i * 7)).ToArray();
+            var device = new IrisDevice.IrisDevice(35, 1, 1, 0);
+            device.Registers[MMBaseDevice.REG_RES_UPDATE_ESP] = 2;
+            using (Open(device, out _, out _))
+            {
+                var map = Global.modbusClient.GetMemMap();
+                byte[] file = map.OpenFile(0, "/u/isopt.enc", false, 10000);
+                var block = new byte[235];
+                for (int pos = 0; pos < image.Length; pos += block.Length)
+                {
+                    int n = Math.Min(block.Length, image.Length - pos);
+                    Array.Copy(image, pos, block, 0, n);
+                    Assert.NotNull(map.SetBlockFile(file[0], pos, block, n, false));
+                }
+                Assert.True(map.CloseFile(file[0], false));
+                Assert.Equal(image, device.Files["/u/isopt.enc"]);
+                Assert.Equal(2, map.GetResUpdateEsp32());
+                Assert.True(map.UpdatePOEsp());
+                Assert.Equal(1, device.Registers[MMBaseDevice.REG_UPDATE_ESP]);
+            }
         }
 
         /// <summary>A measurement log: version, signature, then 30-byte records (number, skip flag, stop time, nine values in hundredths, CRC).</summary>
