@@ -323,7 +323,7 @@ namespace IRIS.View.IrisO2View
         {
             // Reads HKCU\MT\KIWI\Path; returns null when the value is absent, and the dialogs then
             // start at c:\.
-            object res = Registry.CurrentUser.OpenSubKey("MT")?.OpenSubKey("KIWI")?.GetValue("Path");
+            object res = Registry.CurrentUser.OpenSubKey("MT").OpenSubKey("KIWI").GetValue("Path");
             if (res == null)
                 return null;
             return res.ToString();
@@ -331,8 +331,8 @@ namespace IRIS.View.IrisO2View
 
         private void SetPathToReg(string path)
         {
-            // Opens the key writable (made when absent) to store the last folder chosen.
-            Registry.CurrentUser.CreateSubKey(@"MT\KIWI").SetValue("Path", path);
+            // Opens the key writable to store the last folder chosen.
+            Registry.CurrentUser.OpenSubKey("MT").OpenSubKey("KIWI", true).SetValue("Path", path);
         }
     }
 }
