@@ -61,7 +61,7 @@ namespace IRIS.View.IrisO2View
         return;
       }
 
-      // Local time and the local time zone are sent together to every device through DeviceId.UNKNOWN.
+      // Local time and the local time zone are sent together to the current device's map (DeviceId.UNKNOWN).
       var time = DateTime.Now;
       var curTimeZone = TimeZoneInfo.Local;
 
