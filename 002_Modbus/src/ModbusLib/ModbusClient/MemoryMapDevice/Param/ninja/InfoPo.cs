@@ -19,14 +19,12 @@ namespace ModbusLib.ModbusClient.MemoryMapDevice.Param.ninja
         };
 
         /// <summary>
-        /// The inputs DI1..DI8 follow the triggers (DoModel: DI n takes entry 5 + n - 1); an entry
-        /// the table above already holds is kept.
+        /// The inputs DI1..DI8 follow the triggers (DoModel: DI n takes entry 5 + n - 1).
         /// </summary>
         static InfoPo()
         {
             for (int i = 0; i < 8; i++)
-                if (!mapPo.ContainsKey((IdPoNinja)(5 + i)))
-                    mapPo[(IdPoNinja)(5 + i)] = new string[] { "", "Срабатывает при появлении сигнала на дискретном входе DI" + (i + 1), "" };
+                mapPo[(IdPoNinja)(5 + i)] = new string[] { "", "Срабатывает при появлении сигнала на дискретном входе DI" + (i + 1), "" };
         }
     }
     
