@@ -24,12 +24,10 @@ namespace DeviceConfiguration
     {
         private static readonly byte[] Signature = Encoding.ASCII.GetBytes("DCFG");
 
-        public int DevId { get; }
         public List<BaseSection> Sections { get; private set; } = new List<BaseSection>();
 
         public Config(int devId)
         {
-            DevId = devId;
         }
 
         /// <summary>The flexible-logic sections, one pair for each module address (-1: the device's own).</summary>
