@@ -1,7 +1,9 @@
 using System;
+using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.Serialization;
 using System.Threading;
 using IrisDevice;
 using IRIS.Model;
@@ -10,6 +12,7 @@ using IRIS.ModelView.IrisNinja;
 using IRIS.Utilites;
 using Modbus.MemoryMap;
 using Modbus.ModbusClientNS;
+using ModbusLib.ModbusClient.MemoryMapDevice.Param.ninja;
 using TortaNex;
 using Xunit;
 using static Modbus.MemoryMap.MemoryMapDevice;
@@ -79,8 +82,8 @@ namespace IRIS.Tests
         {
             var d = Ninja();
             Put(d, (int)IrisNinjaIdUst.s2_pNINJA_MODE, 2);
-            PutFloat(d, MMBaseDevice.REG_AO_PRIMARY, 12.5f);
-            PutFloat(d, MMBaseDevice.REG_AO_SECONDARY, 0.25f);
+            PutFloat(d, MMIrisO2.REG_MEAS_O2_PRIMARY + 2 * 5, 12.5f);
+            PutFloat(d, MMIrisO2.REG_MEAS_O2_SECONDARY + 2 * 5, 0.25f);
             PutFloat(d, MMBaseDevice.REG_MAXIM + 8 + 2, 40f);
             using (Open(d))
             {
@@ -173,6 +176,31 @@ namespace IRIS.Tests
                 var ao = new AosModel(1, "", new Setting_Model((int)IrisNinjaIdUst.NINJA_ID_SET_AO_meas_id2, 0, "", "", 0, 1), new Setting_Model()) { authorization = () => true };
                 ao.MeasIdWithBd = 3;
                 Assert.Equal(3, mm.GetAosBpSettings()[2]);
+            }
+        }
+
+        // The outputs tab's poll (DiDoModelView.UpdateData; the model's constructor needs WPF's
+        // dispatcher, so its lists are given as UpdateSettings fills them) with the backpack's data
+        // set 1: the outputs' states and the trigger rows' live values, I2 (6) and U2 (8), in milli units.
+        [Fact]
+        public void OutputsPollWithDataSet1ShowsTheOutputsAndLiveValues()
+        {
+            var d = Ninja();
+            Put(d, (int)NINJA_ID_SETTINGS.NINJA_ID_SET_REG_RUKZAK_BPDATASET, 1);
+            d.Registers[MMBaseDevice.REG_DO] = 0b010;
+            PutFloat(d, MMIrisO2.REG_MEAS_O2_SECONDARY + 2 * 6, 0.5f);
+            PutFloat(d, MMIrisO2.REG_MEAS_O2_SECONDARY + 2 * 8, 0.75f);
+            using (Open(d))
+            {
+                var poll = (DiDoModelView)FormatterServices.GetUninitializedObject(typeof(DiDoModelView));
+                poll.DiModels = new ObservableCollection<DiModel>();
+                poll.DoModels = new ObservableCollection<DoModel>(Enumerable.Range(0, 3).Select(i => new DoModel(i)));
+                typeof(DiDoModelView).GetProperty("SettingsDi").SetValue(poll, IrisNinjaUst.s_pSETTINGS_MASKS_DI.ToDictionary(id => id, id => new Setting_Model()));
+                Assert.True(Step(poll, "UpdateData"));
+                Assert.Equal(new[] { false, true, false }, poll.DoModels.Select(o => o.DoValue));
+                var rows = poll.DoModels[0].PoDo.Where(p => p.IsShowMeasure).ToList();
+                Assert.Equal(500, rows.Single(p => p.NumBitPo == (int)IdPoNinja.pl1IN).CurValueSign);
+                Assert.Equal(750, rows.Single(p => p.NumBitPo == (int)IdPoNinja.pl1IP).CurValueSign);
             }
         }
 

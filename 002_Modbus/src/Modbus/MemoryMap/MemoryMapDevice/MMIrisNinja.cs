@@ -2,7 +2,8 @@ namespace Modbus.MemoryMap
 {
     public static partial class MemoryMapDevice
     {
-        /// <summary>Map of the IRIS-O / Ninja (id 28).</summary>
+        /// <summary>Map of the IRIS-O / Ninja (id 28). Its measurements are laid out as the O2's
+        /// (IdReadSignNinja), in the O2's registers.</summary>
         public class MMIrisNinja : MMBaseDevice
         {
             public MMIrisNinja()
@@ -17,6 +18,9 @@ namespace Modbus.MemoryMap
             {
                 return GetFastSettingsInOrder(transport, addrMb, IrisNinjaUst.FastSettings);
             }
+
+            public override float[] GetAOSSecondary() => ReadFloats(MMIrisO2.REG_MEAS_O2_SECONDARY, MMIrisO2.CountMeasO2);
+            public override float[] GetAOSPrimary() => ReadFloats(MMIrisO2.REG_MEAS_O2_PRIMARY, MMIrisO2.CountMeasO2);
 
             protected override TypeDeviceIris GetTypeOsc(bool isNewVer)
             {
