@@ -47,8 +47,9 @@ namespace IRIS.Tests
             var device = new IrisDevice.IrisDevice(id, 1, 77, 0);
             ushort inAddr = IrisNinjaUst.GetSetting(IrisNinjaIdUst.NINJA_ID_SET_In).AddrMb;
             device.Registers[inAddr] = 3;
-            device.Registers[976] = 'I' | 'R' << 8;
-            device.Registers[977] = 'I' | 'S' << 8;
+            int name = id == 30 ? IrisO2Ust.GetSetting(IrisO2IdUst.IRISO2_ID_SET_btname0).AddrMb : Modbus.MemoryMap.MMBaseDevice.REG_BT_NAME;
+            device.Registers[name] = 'I' | 'R' << 8;
+            device.Registers[name + 1] = 'I' | 'S' << 8;
             using (var slave = new TcpSlave(device, 0))
             {
                 slave.Start();

@@ -112,7 +112,7 @@ namespace IRIS.Tests
         {
             var device = new IrisDevice.IrisDevice(30, 1, 5, 0);
             device.Registers[Addr(IrisO2IdUst.ADR_MB)] = 7;
-            device.Registers[MMBaseDevice.REG_BT_NAME] = 'O' | '2' << 8;
+            device.Registers[Addr(IrisO2IdUst.IRISO2_ID_SET_btname0)] = 'O' | '2' << 8;
             using (Connect(device))
             {
                 var vm = new O2Connect_ModelView();
@@ -131,6 +131,12 @@ namespace IRIS.Tests
                 Assert.True(vm.IsNeedApplySettings);
                 Assert.True(Global.modbusClient.GetMemMap().ApplyUsts());
                 Assert.Equal(1, device.Registers[MMBaseDevice.REG_APPLY_USTS]);
+
+                // A new name (the page's BlName) goes to the name's slots, not to SYS_today.
+                Assert.True(Global.modbusClient.GetMemMap().SetBluetothName("O2-1"));
+                Assert.True(ReadSettings(vm));
+                Assert.Equal("O2-1", vm.BlName);
+                Assert.Equal(0, device.Registers[Addr(IrisO2IdUst.IRISO2_ID_SET_SYS_today)]);
             }
         }
 

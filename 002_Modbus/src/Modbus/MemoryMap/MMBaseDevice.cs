@@ -127,6 +127,9 @@ namespace Modbus.MemoryMap
         /// <summary>The family's settings, indexed by setting id.</summary>
         protected virtual SettingsNew[] UstTable => null;
 
+        /// <summary>Where the family keeps its Bluetooth name (COUNT_BT_NAME registers).</summary>
+        protected virtual ushort RegBtName => REG_BT_NAME;
+
         protected virtual TypeDeviceIris GetTypeOsc(bool isNewVer)
         {
             return isNewVer ? TypeDeviceIris.TDI_NEW : TypeDeviceIris.TDI_1;
@@ -404,7 +407,7 @@ namespace Modbus.MemoryMap
             Func<MB_Functions, ushort, int, ushort[], int, int, byte[]> send = (fn, start, count, val, timeoutMs, tries) =>
                 modbusTransport.SendRequestToPort(ref transport, addrMb, fn, start, (ushort)count, val, timeoutMs, tries);
             int[] values = ReadUsts(send, ToInts(ids));
-            ushort[] name = ReadRegs(send, REG_BT_NAME, COUNT_BT_NAME);
+            ushort[] name = ReadRegs(send, RegBtName, COUNT_BT_NAME);
             if (values == null || name == null)
                 return null;
             int[] result = new int[values.Length + COUNT_BT_NAME / 2];
@@ -502,7 +505,7 @@ namespace Modbus.MemoryMap
 
         public bool SetBluetothName(string name)
         {
-            return WriteRegisters(REG_BT_NAME, TextToRegs(name, COUNT_BT_NAME));
+            return WriteRegisters(RegBtName, TextToRegs(name, COUNT_BT_NAME));
         }
 
         /// <summary>CP866, the first character of each register in its low byte, as the device list writes the name.</summary>

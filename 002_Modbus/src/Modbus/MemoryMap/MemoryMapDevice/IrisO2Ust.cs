@@ -615,10 +615,11 @@ public static partial class MemoryMapDevice
             AddrToUst[(UInt16)IrisO2IdUst.IRISO2_ID_SET_DOmatDi1] = new SettingsNew(0x41C, 0, 0x7FFFFFFF, 1, 1) { byteSize = 4 }; // #
             AddrToUst[(UInt16)IrisO2IdUst.IRISO2_ID_SET_DOmatDi2] = new SettingsNew(0x41E, 0, 0x7FFFFFFF, 1, 1) { byteSize = 4 }; // #
 
-            // The Bluetooth name, four characters each, where SetBluetothName writes it (REG_BT_NAME).
-            AddrToUst[(UInt16)IrisO2IdUst.IRISO2_ID_SET_btname0] = new SettingsNew(0x3D0, int.MinValue, int.MaxValue, 1, 1) { byteSize = 4, TypeUst = 3 };
-            AddrToUst[(UInt16)IrisO2IdUst.IRISO2_ID_SET_btname1] = new SettingsNew(0x3D2, int.MinValue, int.MaxValue, 1, 1) { byteSize = 4, TypeUst = 3 };
-            AddrToUst[(UInt16)IrisO2IdUst.IRISO2_ID_SET_btname2] = new SettingsNew(0x3D4, int.MinValue, int.MaxValue, 1, 1) { byteSize = 4, TypeUst = 3 };
+            // The Bluetooth name, four characters each, after SYS_errTime, where MMIrisO2's
+            // SetBluetothName writes it.
+            AddrToUst[(UInt16)IrisO2IdUst.IRISO2_ID_SET_btname0] = new SettingsNew(0x3D6, int.MinValue, int.MaxValue, 1, 1) { byteSize = 4, TypeUst = 3 };
+            AddrToUst[(UInt16)IrisO2IdUst.IRISO2_ID_SET_btname1] = new SettingsNew(0x3D8, int.MinValue, int.MaxValue, 1, 1) { byteSize = 4, TypeUst = 3 };
+            AddrToUst[(UInt16)IrisO2IdUst.IRISO2_ID_SET_btname2] = new SettingsNew(0x3DA, int.MinValue, int.MaxValue, 1, 1) { byteSize = 4, TypeUst = 3 };
             // The password, written by number (SettingsO2View), four digits.
             AddrToUst[20] = new SettingsNew(0x3BD, 0, 9999, 1, 1);
 

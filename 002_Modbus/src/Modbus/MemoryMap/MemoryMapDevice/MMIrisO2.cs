@@ -22,6 +22,9 @@ namespace Modbus.MemoryMap
 
             protected override SettingsNew[] UstTable => IrisO2Ust.GetSettings();
 
+            /// <summary>The name's settings in IrisO2Ust (its 976.. are SYS_today, okTime, errTime).</summary>
+            protected override ushort RegBtName => IrisO2Ust.GetSetting(IrisO2IdUst.IRISO2_ID_SET_btname0).AddrMb;
+
             /// <summary>The quick settings in the order of IrisO2Ust.FastSettings, then the name.</summary>
             public override int[] GetFastSettings(ref IrisTransport.ITransport transport, uint addrMb)
             {
