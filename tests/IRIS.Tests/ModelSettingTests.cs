@@ -90,5 +90,24 @@ namespace IRIS.Tests
                 Assert.Equal(2u, (uint)map.GetUstObj((int)IrisO2IdUst.s_SignalType));
             }
         }
+
+        // The IRIS-DIN page loads a settings file at level 2 (system settings and calibration),
+        // which the device's second password opens; the user level does not.
+        [Fact]
+        public void SettingsFileLoadNeedsTheSystemLevel()
+        {
+            var device = new IrisDevice.IrisDevice(33, 1, 3301, 4321, 9876);
+            using (StandIn.Connect(device))
+            {
+                var map = Global.modbusClient.GetMemMap();
+                int[] file = new int[IrisDinUst.GetSettings().Length];
+                file[7] = 1;
+                Assert.True(map.SetAccess(4321));
+                Assert.False(map.SetSettings(file, true, Modbus.MemoryMap.MMBaseDevice.ACCESS_LEVEL.CALIBR_AND_SETTINGS));
+                Assert.True(map.SetAccess(9876));
+                Assert.True(map.SetSettings(file, true, Modbus.MemoryMap.MMBaseDevice.ACCESS_LEVEL.CALIBR_AND_SETTINGS));
+                Assert.Equal(1, device.Registers[IrisDinUst.GetSetting(7).AddrMb]);
+            }
+        }
     }
 }
