@@ -109,6 +109,17 @@ namespace IRIS.Tests
             Assert.Equal(1, device.Registers[MMBaseDevice.REG_DO_EXT + 1]);
         }
 
+        // Telecontrol of an extension module's output (the DI/DO tab's buttons, by global index)
+        // lands in that output's own register and changes no command register.
+        [Fact]
+        public void ExtensionOutputTelecontrolLandsInItsOwnRegister()
+        {
+            ushort[] before = (ushort[])device.Registers.Clone();
+            Assert.True(Map.SetDoExt(16, true) && Map.SetDoExt(99, true));
+            var changed = Enumerable.Range(0, before.Length).Where(i => device.Registers[i] != before[i]);
+            Assert.Equal(new[] { MMIrisDin.REG_DIN_DO_EXT + 16 - 8, MMIrisDin.REG_DIN_DO_EXT + 99 - 8 }, changed);
+        }
+
         // An oscillogram is downloaded from /OSC/NNNN.gzi in blocks, unpacked and written as
         // COMTRADE in the IRIS-DIN layout, as the page's download worker does.
         [Fact]

@@ -754,7 +754,7 @@ namespace Modbus.MemoryMap
         }
 
         /// <summary>Remote control (TU) of output index.</summary>
-        public bool SetDoExt(int index, bool value)
+        public virtual bool SetDoExt(int index, bool value)
         {
             return WriteRegister((ushort)(REG_DO_EXT + index), value ? 1 : 0);
         }

@@ -71,7 +71,6 @@ public static partial class MemoryMapDevice
             AddrToUst[331] = new SettingsNew((ushort)(976 + 4), int.MinValue, int.MaxValue, 1, 1) { byteSize = 4, TypeUst = 3 }; // #
 
             // The counter log switch PcLogModelView reads (0x14D): on/off.
-            System.Array.Resize(ref AddrToUst, System.Math.Max(AddrToUst.Length, 0x14E));
             AddrToUst[0x14D] = new SettingsNew(Addr(0x14D), 0, 1, 1, 1) { TypeUst = 1 }; // # counter log on
             // The password the page changes: four digits.
             AddrToUst[15] = new SettingsNew((ushort)(0x2000 + 2 * 15), 0, 9999, 1, 1) { byteSize = 4 }; // # password

@@ -31,6 +31,9 @@ namespace Modbus.MemoryMap
             public const ushort REG_DIN_TECH_RESET = 0x0D93;
             /// <summary>1 while the device runs its bootloader (547, where the others keep it, is the first add-on module's version).</summary>
             public const ushort REG_DIN_BOOTLOADER = 0x0D94;
+            /// <summary>Telecontrol of the extension modules' outputs (global index 8..99, after the 8
+            /// built-in ones), one register each: REG_DO_EXT + index would run into the command registers.</summary>
+            public const ushort REG_DIN_DO_EXT = 0x0F00;
 
             public MMIrisDin()
             {
@@ -76,6 +79,11 @@ namespace Modbus.MemoryMap
             public override bool ResetTechRegistration()
             {
                 return WriteRegisters(REG_DIN_TECH_RESET, new ushort[] { 1 });
+            }
+
+            public override bool SetDoExt(int index, bool value)
+            {
+                return index < 8 ? base.SetDoExt(index, value) : WriteRegisters((ushort)(REG_DIN_DO_EXT + index - 8), new ushort[] { (ushort)(value ? 1 : 0) });
             }
 
             public override List<Maximetr> GetMaximetrs()
