@@ -115,10 +115,47 @@ namespace IRIS.Tests
                 Assert.Equal(57.5, umax.CurValueSign, 3);
                 Assert.False(m4.PoDo.First(p => p.Name == "Imax = ").Po);
                 umax.GranSignPo.ActualValue = "120";
-                Assert.Equal(120, device.Registers[Addr(Iris120Ust.SETTINGS_UMAX_PO1) + 1]);
+                Assert.Equal(12000, device.Registers[Addr(Iris120Ust.SETTINGS_UMAX_PO1) + 1]);
 
                 mm.SetDo(m4.DoIndex, true);
                 Assert.Equal(1, device.Registers[MMBaseDevice.REG_DO_RESET + m4.DoIndex]);
+            }
+        }
+
+        // The DI/DO tab's power rows (UpdateDiDoModel → M4.UpdateData): Pmax shows P and Smax S of the
+        // primary block, in kW.
+        [Fact]
+        public void PowerRowsShowPAndS()
+        {
+            var device = new IrisDevice.IrisDevice(29, 1, 120, 0);
+            PutFloat(device, MMIris120.REG_AO_PRIMARY_120 + 2 * (int)IdIris120ReadSign.IRIS120_MI_ID_RTM_STATE_PV, 12500f);
+            PutFloat(device, MMIris120.REG_AO_PRIMARY_120 + 2 * (int)IdIris120ReadSign.IRIS120_MI_ID_RTM_STATE_SV, 20000f);
+            var m4 = new M4_DoModelView_Iris120(0, new List<Setting_Model>());
+            m4.ReinitSettings();
+            using (Connect(device))
+            {
+                var mm = (MMIris120)Global.modbusClient.GetMemMap();
+                Assert.True(m4.UpdateData(mm.GetPO(out int block), mm.GetDI(), false, true, true, mm.GetAOSSecondary(), mm.GetAOSPrimary(), block, 0, 0, null));
+                Assert.Equal(12.5, m4.PoDoPrimary.First(p => p.Name == "Pmax = ").CurValueSign, 3);
+                Assert.Equal(20, m4.PoDoPrimary.First(p => p.Name == "Smax = ").CurValueSign, 3);
+            }
+        }
+
+        // The |cos φ| pickup of DoIris120 takes a fraction: 0.92 goes to the device and is read back.
+        [Fact]
+        public void CosThresholdIsAFraction()
+        {
+            var device = new IrisDevice.IrisDevice(29, 1, 120, 0);
+            var m4 = new M4_DoModelView_Iris120(0, new List<Setting_Model>());
+            m4.ReinitSettings();
+            using (Connect(device))
+            {
+                var pickup = m4.PoDo.First(p => p.Name == "|COSmin| =").DopSettings[0];
+                pickup.ActualValue = "0,92";
+                int[] settings = Global.modbusClient.GetMemMap().GetSettings();
+                pickup.Value = 0;
+                m4.SetAllUstValues(ref settings);
+                Assert.Equal(0.92, pickup.DoubleActualValue, 3);
             }
         }
 

@@ -132,7 +132,8 @@ namespace Modbus.MemoryMap
             ETH_P104_IP_MASK2 = 384,
             ETH_P104_IP_GATEWAY2 = 385,
             REDUNDANCY = 386,
-            ETH_WRITE_DISABLED = 387,        }
+            ETH_WRITE_DISABLED = 387,
+        }
     }
 
     public static partial class MemoryMapDevice
@@ -156,8 +157,8 @@ namespace Modbus.MemoryMap
         public enum IdCashIris120
         {
             ID_I_A = 17, ID_I_B = 18, ID_I_C = 20, ID_U_A = 21, ID_U_B = 22, ID_U_C = 23, ID_U_AB = 24, ID_U_BC = 25,
-            ID_U_CA = 26, ID_3U_0 = 27, ID_3I_0 = 28, ID_F = 34, ID_Cos_A = 35, ID_Cos_C = 37, ID_Vol_F = 39,
-            ID_Var_F = 40, ID_Bevel_F = 41, ID_Cos_F = 42, ID_I_2 = 56, ID_U_2 = 57,
+            ID_U_CA = 26, ID_3U_0 = 27, ID_3I_0 = 28, ID_F = 34, ID_Cos_A = 35, ID_Cos_C = 37, ID_Vol_F = 41,
+            ID_Var_F = 40, ID_Bevel_F = 39, ID_Cos_F = 42, ID_I_2 = 56, ID_U_2 = 57,
         }
 
         /// <summary>
