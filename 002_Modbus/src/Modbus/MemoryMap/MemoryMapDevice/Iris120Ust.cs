@@ -15,7 +15,8 @@ public static partial class MemoryMapDevice
     /// map (1..750000 В, 1..40000 А), the display mode and views take one register's range; these
     /// quick settings have the two registers at 0x300 + 2 * id. Every other setting is a 4-byte value
     /// at 0x800 + 2 * id (clear of the name at 976), any 32 bits (so an IP address too, and a slot a
-    /// settings file leaves out loads as the middle of its range, 0), step and divider 1.
+    /// settings file leaves out loads as the middle of its range, 0), step and divider 1; the trigger thresholds
+    /// take their own divider and range (below).
     /// </summary>
     public static class Iris120Ust {
         public static int[] FastSettings;
@@ -107,9 +108,33 @@ public static partial class MemoryMapDevice
             AddrToUst[301] = new SettingsNew((ushort)(976 + 4), int.MinValue, int.MaxValue, 1, 1) { byteSize = 4, TypeUst = 3 }; // #
 
             // The log switches the shared log views read (PcLogModelView 0x12F, ElModelView 304): on/off.
-            System.Array.Resize(ref AddrToUst, System.Math.Max(AddrToUst.Length, 305));
             AddrToUst[303] = new SettingsNew(Addr(303), 0, 1, 1, 1) { TypeUst = 1 }; // # counter log on
             AddrToUst[304] = new SettingsNew(Addr(304), 0, 1, 1, 1) { TypeUst = 1 }; // # event log on
+
+            // The trigger thresholds of the outputs take the divider of the value each compares with, the
+            // scale the user map gives it (FmmViewModel: I 1/1000, U 1/100, P, Q, S 1/10, F 1/1000, CosFi
+            // 1/1000), and its range: |cos φ| 0..1; the code gives no other, so the secondary currents and
+            // voltages 0..6 А and 0..600 В (those of the O2 map's secondary thresholds), the frequency
+            // 0..100 Гц, and P, Q, S (primary, in kW) up to 52 000 000 ≈ √3 · 750000 В · 40000 А (the limits
+            // of U1n and I1n), P and Q both ways.
+            Thresholds(1000, 0, 6, SETTINGS_IMAX_PO1, SETTINGS_IMIN_PO1, SETTINGS_3I0MAX_PO1, SETTINGS_I2MAX_PO1,
+                SETTINGS_IMAX_PO2, SETTINGS_IMIN_PO2, SETTINGS_3I0MAX_PO2, SETTINGS_I2MAX_PO2,
+                SETTINGS_IMAX_PO3, SETTINGS_IMIN_PO3, SETTINGS_3I0MAX_PO3, SETTINGS_I2MAX_PO3,
+                SETTINGS_IMAX_PO4, SETTINGS_IMIN_PO4, SETTINGS_3I0MAX_PO4, SETTINGS_I2MAX_PO4);
+            Thresholds(100, 0, 600, SETTINGS_UMAX_PO1, SETTINGS_UMIN_PO1, SETTINGS_3U0MAX_PO1, SETTINGS_U2MAX_PO1,
+                SETTINGS_UMAX_PO2, SETTINGS_UMIN_PO2, SETTINGS_3U0MAX_PO2, SETTINGS_U2MAX_PO2,
+                SETTINGS_UMAX_PO3, SETTINGS_UMIN_PO3, SETTINGS_3U0MAX_PO3, SETTINGS_U2MAX_PO3,
+                SETTINGS_UMAX_PO4, SETTINGS_UMIN_PO4, SETTINGS_3U0MAX_PO4, SETTINGS_U2MAX_PO4);
+            Thresholds(10, -52000000, 52000000, SETTINGS_P_MAX_PO1, SETTINGS_P_MIN_PO1, SETTINGS_Q_MAX_PO1, SETTINGS_Q_MIN_PO1,
+                SETTINGS_P_MAX_PO2, SETTINGS_P_MIN_PO2, SETTINGS_Q_MAX_PO2, SETTINGS_Q_MIN_PO2,
+                SETTINGS_P_MAX_PO3, SETTINGS_P_MIN_PO3, SETTINGS_Q_MAX_PO3, SETTINGS_Q_MIN_PO3,
+                SETTINGS_P_MAX_PO4, SETTINGS_P_MIN_PO4, SETTINGS_Q_MAX_PO4, SETTINGS_Q_MIN_PO4);
+            Thresholds(10, 0, 52000000, SETTINGS_S_MAX_PO1, SETTINGS_S_MIN_PO1, SETTINGS_S_MAX_PO2, SETTINGS_S_MIN_PO2,
+                SETTINGS_S_MAX_PO3, SETTINGS_S_MIN_PO3, SETTINGS_S_MAX_PO4, SETTINGS_S_MIN_PO4);
+            Thresholds(1000, 0, 100, SETTINGS_FMAX_PO1, SETTINGS_FMIN_PO1, SETTINGS_FMAX_PO2, SETTINGS_FMIN_PO2,
+                SETTINGS_FMAX_PO3, SETTINGS_FMIN_PO3, SETTINGS_FMAX_PO4, SETTINGS_FMIN_PO4);
+            Thresholds(1000, 0, 1, SETTINGS_COSMIN_PO1c, SETTINGS_COSMIN_PO1v, SETTINGS_COSMIN_PO2c, SETTINGS_COSMIN_PO2v,
+                SETTINGS_COSMIN_PO3c, SETTINGS_COSMIN_PO3v, SETTINGS_COSMIN_PO4c, SETTINGS_COSMIN_PO4v);
             for (int id = 0; id < AddrToUst.Length; id++) {
                 if (AddrToUst[id] == null)
                     AddrToUst[id] = new SettingsNew((ushort)(0x800 + 2 * id), int.MinValue, int.MaxValue, 1, 1) { byteSize = 4 };
@@ -119,6 +144,12 @@ public static partial class MemoryMapDevice
         }
 
         #endregion
+
+        /// <summary>The threshold settings: 4 bytes at 0x800 + 2 * id, as every other setting.</summary>
+        private static void Thresholds(uint divider, double min, double max, params int[] ids) {
+            foreach (int id in ids)
+                AddrToUst[id] = new SettingsNew((ushort)(0x800 + 2 * id), min, max, 1, divider) { byteSize = 4 };
+        }
     }
 }
 }
