@@ -668,7 +668,7 @@ namespace IRIS.ModelView
         /// </summary>
         public void UpdateFilesOffline()
         {
-            if (((Iris120.Iris120ModelView)parent).M6.TimeBtMin.Value > 0 && ((Iris120.Iris120ModelView)parent).M6.TimeBtMin.Value < 5 && parent.DeviceData.AddrMb != 249)
+            if (modelView.M6.TimeBtMin.Value > 0 && modelView.M6.TimeBtMin.Value < 5 && parent.DeviceData.AddrMb != 249)
                 MessageWindow.ShowDialogMessageYesNo("Для коректного обновления убедитесь что уставка \"Вермя отлючения BLE\" больше 5 или равна 0. \nПродолжить обновление?", "Предупреждение");
 
             string textMB = "Обновление успешно завершено";
@@ -698,7 +698,7 @@ namespace IRIS.ModelView
 
             bool result = true;
 
-            if (((Iris120.Iris120ModelView)parent).M6.TimeBtMin.Value > 0 && ((Iris120.Iris120ModelView)parent).M6.TimeBtMin.Value < 5 && parent.DeviceData.AddrMb != 249)
+            if (modelView.M6.TimeBtMin.Value > 0 && modelView.M6.TimeBtMin.Value < 5 && parent.DeviceData.AddrMb != 249)
                 result = MessageWindow.ShowDialogMessageYesNo("Для коректного обновления убедитесь что уставка \"Вермя отлючения BLE\" больше 5 или равна 0. \nПродолжить обновление?", "Предупреждение");
             System.Threading.Thread.Sleep(2000);
             if (isStartUpdate || result == false)

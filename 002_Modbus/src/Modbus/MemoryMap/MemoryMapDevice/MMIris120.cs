@@ -49,7 +49,7 @@ namespace Modbus.MemoryMap
                 return ReadMaximetrs(REG_MAXIM_120, COUNT_MAXIM_120);
             }
 
-            public float[] ReadPhases() => ReadFloats(REG_PHASES_120, 18);
+            public new float[] ReadPhases() => ReadFloats(REG_PHASES_120, 18);
 
             public int GetCosFiBlockReason()
             {
