@@ -159,6 +159,21 @@ namespace IRIS.Tests
             }
         }
 
+        // The oscillograph's dUmax pickup (M5, setting 190) and output 1's logic (DoIris120) are two
+        // settings: an edit of the output's leaves the oscillograph's as it was.
+        [Fact]
+        public void OscillographThresholdIsNotAnOutputSetting()
+        {
+            var device = new IrisDevice.IrisDevice(29, 1, 120, 0);
+            var m4 = new M4_DoModelView_Iris120(0, new List<Setting_Model>());
+            using (Connect(device))
+            {
+                m4.DoLog.ActualValue = "3";
+                Assert.Equal(3, Global.modbusClient.GetMemMap().GetSettings()[Iris120Ust.SETTINGS_DOLOG1]);
+                Assert.Equal(0, Global.modbusClient.GetMemMap().GetSettings()[190]);
+            }
+        }
+
         // The oscillogram tab: the list M5.Update reads (M5 itself needs the WPF dispatcher), with
         // the IRIS-120 trigger names; Button_Click_4 → DoWork reads one from /OSC in blocks of 241
         // bytes, parses it as an IRIS-120 recording and writes COMTRADE.

@@ -10,7 +10,8 @@ public static partial class MemoryMapDevice
     /// 1 А), Tn too (UstTn: 0 line, 1 phase); a ViewsEnabled of 0 is shown as 1; the name is three ints
     /// of four CP866 characters in the registers the device list writes it to (976). The ids of the
     /// communication settings are those UstToUi reads them from (AddrIndex.Iris120); the code names no
-    /// slot for the per-output and trigger settings (SETTINGS_*), so they take slots no code names.
+    /// slot for the per-output and trigger settings (SETTINGS_*), so they take slots no code names (not
+    /// those of the oscillograph's triggers, M5_OscillModelView_Iris120: 104..109, 181..198, 254, 259).
     /// The code gives nothing more: the limits of U1n and I1n are those of the primary values of the O2
     /// map (1..750000 В, 1..40000 А), the display mode and views take one register's range; these
     /// quick settings have the two registers at 0x300 + 2 * id. Every other setting is a 4-byte value
@@ -21,17 +22,17 @@ public static partial class MemoryMapDevice
     public static class Iris120Ust {
         public static int[] FastSettings;
 
-        // Per output n (1..4): 10 settings from 190 + 10 * (n - 1).
-        public const int SETTINGS_DOLOG1 = 190, SETTINGS_DOTTYPE1 = 191, SETTINGS_DORTYPE1 = 192, SETTINGS_DOT_TIME1 = 193, SETTINGS_DOR_TIME1 = 194,
-            SETTINGS_POFLAGS_DO1 = 195, SETTINGS_DOINV1 = 196, SETTINGS_DORESETMASK1 = 197, SETTINGS_POFLAGSKO1 = 198, SETTINGS_PQU_CONTROL_DO1 = 199;
-        public const int SETTINGS_DOLOG2 = 200, SETTINGS_DOTTYPE2 = 201, SETTINGS_DORTYPE2 = 202, SETTINGS_DOT_TIME2 = 203, SETTINGS_DOR_TIME2 = 204,
-            SETTINGS_POFLAGS_DO2 = 205, SETTINGS_DOINV2 = 206, SETTINGS_DORESETMASK2 = 207, SETTINGS_POFLAGSKO2 = 208, SETTINGS_PQU_CONTROL_DO2 = 209;
-        public const int SETTINGS_DOLOG3 = 210, SETTINGS_DOTTYPE3 = 211, SETTINGS_DORTYPE3 = 212, SETTINGS_DOT_TIME3 = 213, SETTINGS_DOR_TIME3 = 214,
-            SETTINGS_POFLAGS_DO3 = 215, SETTINGS_DOINV3 = 216, SETTINGS_DORESETMASK3 = 217, SETTINGS_POFLAGSKO3 = 218, SETTINGS_PQU_CONTROL_DO3 = 219;
-        public const int SETTINGS_DOLOG4 = 220, SETTINGS_DOTTYPE4 = 221, SETTINGS_DORTYPE4 = 222, SETTINGS_DOT_TIME4 = 223, SETTINGS_DOR_TIME4 = 224,
-            SETTINGS_POFLAGS_DO4 = 225, SETTINGS_DOINV4 = 226, SETTINGS_DORESETMASK4 = 227, SETTINGS_POFLAGSKO4 = 228, SETTINGS_PQU_CONTROL_DO4 = 229;
-        // The flags of DI n and their inversion are SETTINGS_POFLAGS_DI1 + n - 1 and SETTINGS_POFLAGS_DI1_INVERSION + n - 1.
-        public const int SETTINGS_POFLAGS_DI1 = 230, SETTINGS_POFLAGS_DI1_INVERSION = 234;
+        // Per output n (1..4): 10 settings from 199 + 10 * (n - 1).
+        public const int SETTINGS_DOLOG1 = 199, SETTINGS_DOTTYPE1 = 200, SETTINGS_DORTYPE1 = 201, SETTINGS_DOT_TIME1 = 202, SETTINGS_DOR_TIME1 = 203,
+            SETTINGS_POFLAGS_DO1 = 204, SETTINGS_DOINV1 = 205, SETTINGS_DORESETMASK1 = 206, SETTINGS_POFLAGSKO1 = 207, SETTINGS_PQU_CONTROL_DO1 = 208;
+        public const int SETTINGS_DOLOG2 = 209, SETTINGS_DOTTYPE2 = 210, SETTINGS_DORTYPE2 = 211, SETTINGS_DOT_TIME2 = 212, SETTINGS_DOR_TIME2 = 213,
+            SETTINGS_POFLAGS_DO2 = 214, SETTINGS_DOINV2 = 215, SETTINGS_DORESETMASK2 = 216, SETTINGS_POFLAGSKO2 = 217, SETTINGS_PQU_CONTROL_DO2 = 218;
+        public const int SETTINGS_DOLOG3 = 219, SETTINGS_DOTTYPE3 = 220, SETTINGS_DORTYPE3 = 221, SETTINGS_DOT_TIME3 = 222, SETTINGS_DOR_TIME3 = 223,
+            SETTINGS_POFLAGS_DO3 = 224, SETTINGS_DOINV3 = 225, SETTINGS_DORESETMASK3 = 226, SETTINGS_POFLAGSKO3 = 227, SETTINGS_PQU_CONTROL_DO3 = 228;
+        public const int SETTINGS_DOLOG4 = 229, SETTINGS_DOTTYPE4 = 230, SETTINGS_DORTYPE4 = 231, SETTINGS_DOT_TIME4 = 232, SETTINGS_DOR_TIME4 = 233,
+            SETTINGS_POFLAGS_DO4 = 234, SETTINGS_DOINV4 = 235, SETTINGS_DORESETMASK4 = 236, SETTINGS_POFLAGSKO4 = 237, SETTINGS_PQU_CONTROL_DO4 = 238;
+        // The flags of DI n and their inversion are SETTINGS_POFLAGS_DI1 + n - 1 and SETTINGS_POFLAGS_DI1_INVERSION + n - 1; IdUstIris120.ID_TN_ORDER1 follows them, 473.
+        public const int SETTINGS_POFLAGS_DI1 = 465, SETTINGS_POFLAGS_DI1_INVERSION = 469;
         // The trigger thresholds of output n (18 each), then the pickup/dead-zone pairs and the telecontrol
         // flags, in the slots no code names, in order: 59..94, 100..103, 169..180, 239..253, 255..258,
         // 260..263, 288, 302, 317..320.
@@ -51,8 +52,8 @@ public static partial class MemoryMapDevice
             SETTINGS_I2AB_PO1 = 302, SETTINGS_L2AB_PO1 = 317, SETTINGS_UAB_PO1 = 318, SETTINGS_LUAB_PO1 = 319, SETTINGS_TUCONTROLSPOFLAGS = 320;
 
         /// <summary>The trigger settings every output shares, and those of the outputs themselves (GetSettingsArray).</summary>
-        public static readonly int[] s_pSETTINGS_PO_DWORDLEN = Range(230, 9, 59, 36, 100, 4, 169, 12, 239, 15, 255, 4, 260, 4, 288, 1, 302, 1, 317, 4);
-        public static readonly int[] s_pSETTINGS_PO_DOS_DWORDLEN = Range(190, 40);
+        public static readonly int[] s_pSETTINGS_PO_DWORDLEN = Range(465, 9, 59, 36, 100, 4, 169, 12, 239, 15, 255, 4, 260, 4, 288, 1, 302, 1, 317, 4);
+        public static readonly int[] s_pSETTINGS_PO_DOS_DWORDLEN = Range(199, 40);
 
         /// <summary>The ids of each (first, count) pair.</summary>
         private static int[] Range(params int[] firstAndCount) {
@@ -113,7 +114,8 @@ public static partial class MemoryMapDevice
 
             // The trigger thresholds of the outputs take the divider of the value each compares with, the
             // scale the user map gives it (FmmViewModel: I 1/1000, U 1/100, P, Q, S 1/10, F 1/1000, CosFi
-            // 1/1000), and its range: |cos φ| 0..1; the code gives no other, so the secondary currents and
+            // 1/1000), and its range: |cos φ| 0..1 (the oscillograph's pickup and return, 197 and 198, too);
+            // the code gives no other, so the secondary currents and
             // voltages 0..6 А and 0..600 В (those of the O2 map's secondary thresholds), the frequency
             // 0..100 Гц, and P, Q, S (primary, in kW) up to 52 000 000 ≈ √3 · 750000 В · 40000 А (the limits
             // of U1n and I1n), P and Q both ways.
@@ -134,7 +136,7 @@ public static partial class MemoryMapDevice
             Thresholds(1000, 0, 100, SETTINGS_FMAX_PO1, SETTINGS_FMIN_PO1, SETTINGS_FMAX_PO2, SETTINGS_FMIN_PO2,
                 SETTINGS_FMAX_PO3, SETTINGS_FMIN_PO3, SETTINGS_FMAX_PO4, SETTINGS_FMIN_PO4);
             Thresholds(1000, 0, 1, SETTINGS_COSMIN_PO1c, SETTINGS_COSMIN_PO1v, SETTINGS_COSMIN_PO2c, SETTINGS_COSMIN_PO2v,
-                SETTINGS_COSMIN_PO3c, SETTINGS_COSMIN_PO3v, SETTINGS_COSMIN_PO4c, SETTINGS_COSMIN_PO4v);
+                SETTINGS_COSMIN_PO3c, SETTINGS_COSMIN_PO3v, SETTINGS_COSMIN_PO4c, SETTINGS_COSMIN_PO4v, 197, 198);
             for (int id = 0; id < AddrToUst.Length; id++) {
                 if (AddrToUst[id] == null)
                     AddrToUst[id] = new SettingsNew((ushort)(0x800 + 2 * id), int.MinValue, int.MaxValue, 1, 1) { byteSize = 4 };
