@@ -434,7 +434,7 @@ namespace Modbus.MemoryMap
         public bool SetUst(int id, int value)
         {
             SettingsNew s = GetSetting(id);
-            if (s == null || value < s.Min * s.Divider || value > s.Max * s.Divider)
+            if (s == null || !s.InRange(value))
                 return false;
             return WriteRegisters(s.AddrMb, Encode(s, value));
         }

@@ -2920,7 +2920,7 @@ namespace IRIS.ModelView.Iris120
                         // Out-of-range values are replaced by the setting's Min, not the middle
                         // value used for missing entries. Each bad address is added to the message
                         // in hex, with a line break after every 8.
-                        if (val < defaultUst[settingId].Min * defaultUst[settingId].Divider || defaultUst[settingId].Max * defaultUst[settingId].Divider < val)
+                        if (!defaultUst[settingId].InRange(val))
                         {
                             val = (int)(defaultUst[settingId].Min * defaultUst[settingId].Divider);
 

@@ -2947,7 +2947,7 @@ namespace IRIS.ModelView.IrisDin
                     {
                         // Values out of range are replaced by the minimum in the file and in the
                         // array.
-                        if (paraHexInt[i] < params_[i].Min * params_[i].Divider || params_[i].Max * params_[i].Divider < paraHexInt[i])
+                        if (!params_[i].InRange(paraHexInt[i]))
                         {
                             paraHexInt[i] = (int)(params_[i].Min * params_[i].Divider);
                         }
@@ -3103,7 +3103,7 @@ namespace IRIS.ModelView.IrisDin
                     if (i != -1)
                     {
                         int itemValue = int.Parse(curPara.Attributes.GetNamedItem("Value").Value);
-                        if (!(params_[i].Min * params_[i].Divider <= itemValue && itemValue <= params_[i].Max * params_[i].Divider))
+                        if (!params_[i].InRange(itemValue))
                         {
                             if (count1++ % 8 == 0) errStr += "\n";
                             errStr = errStr + "0x" + params_[i].AddrMb.ToString("X4") + ",";

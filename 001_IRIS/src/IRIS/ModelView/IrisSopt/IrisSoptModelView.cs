@@ -2334,7 +2334,7 @@ namespace IRIS.ModelView.IrisSopt
 
                 // Out-of-range values are not clamped. The slot keeps its midpoint default, and
                 // the address is listed in the message.
-                if (settingsMeta[addr].Min * settingsMeta[addr].Divider <= val && val <= settingsMeta[addr].Max * settingsMeta[addr].Divider)
+                if (settingsMeta[addr].InRange(val))
                 {
                     allUstValue[addr] = val;
                 }

@@ -31,6 +31,12 @@ namespace Modbus.MemoryMap
                 Step = step;
                 Divider = divider;
             }
+
+            /// <summary>True when a register value lies within Min..Max (Min·Divider..Max·Divider).</summary>
+            public bool InRange(int value)
+            {
+                return value >= Min * Divider && value <= Max * Divider;
+            }
         }
     }
 }
