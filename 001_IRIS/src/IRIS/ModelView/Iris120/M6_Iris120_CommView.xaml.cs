@@ -1092,10 +1092,7 @@ namespace IRIS.ModelView.Iris120
                      settingsMem.Divider, true, "");
             Db_cosFi_rel_[(int)Iris120Interface.RS485_1].PropertyChanged += OnRs485_1_SettingsChanged;
             
-            // This ETH slot is built from the id named BP_ETH_DB_COSFI_10_REL_FLAG, which is the
-            // same id used for Db_cosfi_rel_flag_ below. Both settings therefore carry that id's
-            // limits.
-            id = (int)AddrIndex.Iris120.BP_ETH_DB_COSFI_10_REL_FLAG;
+            id = (int)AddrIndex.Iris120.BP_ETH_DB_COSFI_10_REL;
             settingsMem = Modbus.MemoryMap.MemoryMapDevice.Iris120Ust.GetSetting((Int32)id);
             Db_cosFi_rel_[(int)Iris120Interface.ETH] = new Model.ModelSetting(id, settingsMem.Min, settingsMem.Max, settingsMem.Step,
                      settingsMem.Divider, true, "");

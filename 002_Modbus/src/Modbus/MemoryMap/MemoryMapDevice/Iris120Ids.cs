@@ -56,6 +56,7 @@ namespace Modbus.MemoryMap
             BP_ETH_DB_U_REL = 151,
             BP_ETH_DB_F_REL = 152,
             BP_ETH_DB_P_REL = 153,
+            BP_ETH_DB_COSFI_10_REL = 154,
             BP_ETH_DB_I_REL_FLAG = 155,
             BP_ETH_DB_U_REL_FLAG = 156,
             BP_ETH_DB_F_REL_FLAG = 157,
