@@ -1679,6 +1679,8 @@ namespace IRIS
             {
                 irisModelView.MUpdate.Files[0].IsNeedUpdate = !irisModelView.MUpdate.Files[0].IsNeedUpdate; // 0 - A20
             }
+            e.Handled = true; // no toggle of its own: the box shows IsNeedUpdate
+            ((CheckBox)sender).ReleaseMouseCapture(); // taken by its press
         }
 
         private void CheckBox_MouseLeftButtonUp1(object sender, MouseButtonEventArgs e)
@@ -1687,6 +1689,8 @@ namespace IRIS
             {
                 irisModelView.MUpdate.Files[1].IsNeedUpdate = !irisModelView.MUpdate.Files[1].IsNeedUpdate;    // 1 - BLE
             }
+            e.Handled = true; // no toggle of its own: the box shows IsNeedUpdate
+            ((CheckBox)sender).ReleaseMouseCapture(); // taken by its press
         }
 
         private void CBEditor_SelectionChanged(object sender, SelectionChangedEventArgs e)
