@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Xml.Linq;
 using Configuration;
 using IrisDevice;
 using IRIS.ModelView;
@@ -242,6 +243,20 @@ namespace IRIS.Tests
             var pc = new PcLogModelView((int)Modbus.ModbusClientNS.DeviceId.irdin);
             pc.IsPcLogEnabled.BoolActualValue = true;
             Assert.Equal(1, device.Registers[Addr(0x14D)]);
+        }
+
+        // The page opened offline with no file loads the embedded defaults (LoadSettingsDefault →
+        // LoadSettings; its model holds WPF types, which don't load here): each entry, found in the
+        // table by its address as the load finds it, passes the load's check (SettingsNew.InRange),
+        // so nothing is refused and left at the middle of its range.
+        [Fact]
+        public void OfflineDefaultsLoadWithNothingRefused()
+        {
+            var file = XDocument.Load(new MemoryStream(IRISResourcesLibrary.Resources.Resource1.default_cfg_irisdin));
+            SettingsNew[] table = IrisDinUst.GetSettings();
+            var refused = file.Root.Elements("Setting")
+                .Where(s => !table.First(t => t.AddrMb == (int)s.Attribute("Addr")).InRange((int)s.Attribute("Value")));
+            Assert.Empty(refused.Select(s => (string)s.Attribute("AddrHex")));
         }
 
         // A wrong password opens nothing; the password change takes four digits only; with no
