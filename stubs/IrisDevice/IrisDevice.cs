@@ -47,9 +47,15 @@ namespace IrisDevice
 
         /// <summary>
         /// The Ethernet add-on module ("backpack") fitted to the device, null when there is none: it
-        /// answers at address 247 while the device holds its access open (register 90).
+        /// answers at address 247 while the device holds its access open (register 90), and opens with
+        /// the device's current password.
         /// </summary>
-        public IrisDevice EthBackpack;
+        public IrisDevice EthBackpack
+        {
+            get { return ethBackpack; }
+            set { ethBackpack = value; if (value != null) value.host = this; }
+        }
+        private IrisDevice ethBackpack, host;
         public const byte ADDR_ETH_BACKPACK = 247;
         private const ushort REG_ETH_BP_ACCESS = 90;
         /// <summary>Read by the pages as "backpack present" and as its firmware build.</summary>
@@ -117,8 +123,9 @@ namespace IrisDevice
             return r;
         }
 
-        /// <summary>The password as the family's setting holds it (the start-up one for another id).</summary>
-        private int Password => passwordSetting.Addr < 0 ? password
+        /// <summary>The password as the family's setting holds it (the start-up one for another id);
+        /// a backpack's is its device's.</summary>
+        private int Password => host != null ? host.Password : passwordSetting.Addr < 0 ? password
             : passwordSetting.Regs == 1 ? Registers[passwordSetting.Addr] : Registers[passwordSetting.Addr] << 16 | Registers[passwordSetting.Addr + 1];
 
         private bool Holds(string file) => Files.TryGetValue(file, out byte[] data) && data.Length > 0;

@@ -288,6 +288,24 @@ namespace IRIS.Tests
             }
         }
 
+        // The backpack at 247 opens with the device's current password: after the password change
+        // (setting 20) the new one, not the start-up one.
+        [Fact]
+        public void BackpackOpensWithTheChangedPassword()
+        {
+            var d = Ninja();
+            d.EthBackpack = new IrisDevice.IrisDevice(28, IrisDevice.IrisDevice.ADDR_ETH_BACKPACK, 2, 0);
+            using (Open(d))
+            {
+                var map = Global.modbusClient.GetMemMap();
+                Assert.True(map.SetUst(20, 4321));
+                Assert.True(map.SetEthBackpackAccess(true));
+                map.modbusTransport.SetAddrMb(247u);
+                Assert.False(map.SetAccess(0));
+                Assert.True(map.SetAccess(4321));
+            }
+        }
+
         // A Ninja oscillogram (IvaOscill version 10, data from byte 256): listed, downloaded in
         // blocks of 241 bytes as OscillographView's worker does, and written as COMTRADE.
         [Fact]
