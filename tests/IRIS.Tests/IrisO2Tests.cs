@@ -68,6 +68,16 @@ namespace IRIS.Tests
                 Assert.Equal(IrisNinjaUst.GetSetting(id).AddrMb, IrisO2Ust.GetSetting((int)id).AddrMb);
         }
 
+        // OscillographO2View's sampling list (×1, ×2, ×1/2, ×1/4) binds its index to s_SAMPL_FREQ's value as is.
+        [Fact]
+        public void SamplingRateIsAListIndex()
+        {
+            var s = IrisO2Ust.GetSetting(IrisO2IdUst.s_SAMPL_FREQ);
+            var rate = new Model.Setting_Model((int)IrisO2IdUst.s_SAMPL_FREQ, 0, "1234", s.LongName, 0, (int)s.Divider, (short)s.AddrMb,
+                s.Dimension, (Model.Setting_Model.EnumUstType)s.TypeUst) { Value = (int)ListFDVin.LFDV_05X };
+            Assert.Equal(2, Assert.IsType<int>(rate.ActualValue));
+        }
+
         [Fact]
         public void InfoShowsWhatTheDeviceHolds()
         {

@@ -631,7 +631,7 @@ public static partial class MemoryMapDevice
                 IrisO2IdUst.IRISO2_ID_SET_db_u_flag, IrisO2IdUst.IRISO2_ID_SET_db_f_flag, IrisO2IdUst.IRISO2_ID_SET_SYS_ADCcomp,
                 IrisO2IdUst.BOARD_INVERT_FAZI_AI1, IrisO2IdUst.BOARD_RESET_MODE_K, IrisO2IdUst.BOARD_RESET_MODE_M,
                 IrisO2IdUst.BOARD_MODE_OFF_FAULT_CONTROL, IrisO2IdUst.DISP__COSPHI, IrisO2IdUst.MODE_DINDOUT);
-            Fill(3, 0, IrisO2IdUst.s_SAMPL_FREQ);
+            Fill(3, 4, IrisO2IdUst.s_SAMPL_FREQ);
             Fill(2, 4, IrisO2IdUst.IRISO2_ID_SET_parity);
             Fill(2, 0, IrisO2IdUst.DISP_DIMENSION_I1_B, IrisO2IdUst.DISP_MIN_RANGE_I_NOT_ALARM, IrisO2IdUst.DISP_MAX_RANGE_I_NOT_ALARM,
                 IrisO2IdUst.DISP_MIN_RANGE_I_WARN, IrisO2IdUst.DISP_MAX_RANGE_I_WARN, IrisO2IdUst.DISP_MIN_RANGE_I_ALARM,
