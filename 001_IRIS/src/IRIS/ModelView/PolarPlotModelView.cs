@@ -39,8 +39,7 @@ namespace IRIS.ModelView
             set
             {
                 isCheckedBool = value;
-                // The notified name differs from the property name IsChecked.
-                NotifyPropertyChanged("IsCheckedBool");
+                NotifyPropertyChanged("IsChecked");
             }
         }
 
@@ -195,8 +194,7 @@ namespace IRIS.ModelView
             set
             {
                 absolute = value;
-                // The notified names here are the field names, not the property names.
-                NotifyPropertyChanged("absolute");
+                NotifyPropertyChanged("Absolute");
             }
         }
         public bool OnlyDirection
@@ -208,7 +206,7 @@ namespace IRIS.ModelView
             set
             {
                 onlyDirection = value;
-                NotifyPropertyChanged("onlyDirection");
+                NotifyPropertyChanged("OnlyDirection");
             }
         }
 
