@@ -344,5 +344,18 @@ namespace IRIS.Tests
                 Directory.Delete(dir, true);
             }
         }
+
+        // The oscillograph's UpdateSettings sets the POFLAGSDO mask's Value after the trigger rows
+        // are shown (the DO rows read theirs the same way): each row's box follows the mask.
+        [Fact]
+        public void TriggerRowTellsItsBoxWhenTheSettingsReadSetsTheMask()
+        {
+            var mask = new Setting_Model();
+            var row = new M4_PoSignNinja(M4_PoSignNinja.NinjaPoType.Common) { pPoFlagsDo = mask, NumBitPo = 0 };
+            bool? shown = null;
+            row.PropertyChanged += (s, e) => { if (e.PropertyName == "IsEnabled") shown = row.IsEnabled; };
+            mask.Value = 0xF000F;
+            Assert.True(shown);
+        }
     }
 }

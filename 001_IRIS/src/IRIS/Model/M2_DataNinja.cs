@@ -669,10 +669,18 @@ namespace IRIS.Model
             get { return pPoFlagsDo_; }
             set
             {
+                if (pPoFlagsDo_ != null) pPoFlagsDo_.PropertyChanged -= PoFlagsDo_PropertyChanged;
                 pPoFlagsDo_ = value;
+                if (pPoFlagsDo_ != null) pPoFlagsDo_.PropertyChanged += PoFlagsDo_PropertyChanged;
                 NotifyPropertyChangedNew("pPoFlagsDo");
                 NotifyPropertyChanged("IsEnabled");
             }
+        }
+
+        // IsEnabled reads the mask's bit, so a new value of the mask (the settings read) is a new IsEnabled.
+        void PoFlagsDo_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == "ActualValue") NotifyPropertyChanged("IsEnabled");
         }
 
         public Setting_Model DiInvertUst
