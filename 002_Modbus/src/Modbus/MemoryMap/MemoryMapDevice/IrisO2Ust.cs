@@ -633,9 +633,14 @@ public static partial class MemoryMapDevice
                 IrisO2IdUst.BOARD_MODE_OFF_FAULT_CONTROL, IrisO2IdUst.DISP__COSPHI, IrisO2IdUst.MODE_DINDOUT);
             Fill(3, 0, IrisO2IdUst.s_SAMPL_FREQ);
             Fill(2, 4, IrisO2IdUst.IRISO2_ID_SET_parity);
-            Fill(2, 0, IrisO2IdUst.DISP_DIMENSION_I1_B, IrisO2IdUst.DISP_MIN_RANGE_I_NOT_ALARM, IrisO2IdUst.DISP_MAX_RANGE_I_NOT_ALARM,
+            Fill(2, 0, IrisO2IdUst.DISP_DIMENSION_I1_B);
+            // The colours are lists, as their IRIS-O twins (IrisNinjaUst): 0 yellow, 1 green, 2 red.
+            IrisO2IdUst[] colours = { IrisO2IdUst.DISP_MIN_RANGE_I_NOT_ALARM, IrisO2IdUst.DISP_MAX_RANGE_I_NOT_ALARM,
                 IrisO2IdUst.DISP_MIN_RANGE_I_WARN, IrisO2IdUst.DISP_MAX_RANGE_I_WARN, IrisO2IdUst.DISP_MIN_RANGE_I_ALARM,
-                IrisO2IdUst.DISP_MAX_RANGE_I_ALARM, IrisO2IdUst.DISP_MIN_RANGE_U_NOT_ALARM, IrisO2IdUst.DISP_MAX_RANGE_U_NOT_ALARM);
+                IrisO2IdUst.DISP_MAX_RANGE_I_ALARM, IrisO2IdUst.DISP_MIN_RANGE_U_NOT_ALARM, IrisO2IdUst.DISP_MAX_RANGE_U_NOT_ALARM };
+            Fill(2, 4, colours);
+            foreach (IrisO2IdUst id in colours)
+                AddrToUst[(int)id].ParamForCB = new[] { "Жёлтый", "Зелёный", "Красный" };
             Fill(100, 0, IrisO2IdUst.IRISO2_ID_SET_i_stp1, IrisO2IdUst.IRISO2_ID_SET_i_stp2, IrisO2IdUst.IRISO2_ID_SET_u_stp1,
                 IrisO2IdUst.IRISO2_ID_SET_u_stp2, IrisO2IdUst.IRISO2_ID_SET_u_stp3, IrisO2IdUst.IRISO2_ID_SET_u_stp4);
             Fill(65535, 0, IrisO2IdUst.IRISO2_ID_SET_d_c, IrisO2IdUst.IRISO2_ID_SET_chAd, IrisO2IdUst.IRISO2_ID_SET_asduAd,
