@@ -1,5 +1,6 @@
 // Stand-in for OxyPlot.Wpf.PlotView: holds the plot model and controller that the IRIS view models
-// bind, attaches itself to the model and updates it on InvalidatePlot. It draws nothing.
+// bind, attaches itself to the model and updates it on InvalidatePlot, which any thread may call
+// (it keeps the attached model, so it reads no dependency property there). It draws nothing.
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Markup;
@@ -31,9 +32,9 @@ namespace OxyPlot.Wpf
             set { SetValue(ControllerProperty, value); }
         }
 
-        public PlotModel ActualModel => Model;
+        public PlotModel ActualModel => attachedModel;
 
-        Model IView.ActualModel => Model;
+        Model IView.ActualModel => attachedModel;
 
         public IController ActualController => Controller ?? (defaultController ??= new PlotController());
 

@@ -236,5 +236,20 @@ namespace IRIS.Tests
                 Assert.Equal(new[] { true, false, false }, di.Take(3).Select(p => p.IsInverted));
             }
         }
+
+        // A vector diagram readout (IRIS-120 and IRIS-DIN measurements, PolarPlotModelView draws
+        // each vector at its angle from the basis in radians): shown in degrees, wrapped into
+        // -180..180.
+        [Fact]
+        public void VectorReadsItsAngleInDegreesWrappedIntoHalfTurns()
+        {
+            string Angle(double degrees)
+            {
+                var v = new IRIS.Controls.Vector { isVisible = true };
+                v.ChangeVectorParam(1, degrees * Math.PI / 180, 1, 0);
+                return v.GetAngle();
+            }
+            Assert.Equal(new[] { "-120°", "120°", "-160°" }, new[] { -120, 120, 200 }.Select(d => Angle(d)));
+        }
     }
 }

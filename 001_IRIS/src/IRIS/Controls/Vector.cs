@@ -80,19 +80,20 @@ namespace IRIS.Controls
             lengthVector = realLength;
             angleVector = realAngle;
 
-            // Wraps the angle into -180..180 using factor 57. For example, 3.5 * 57 = 199.5
-            // becomes -160.5.
-            if (axisPi * 57 < -180)
+            // Turns radians into degrees and wraps the angle into -180..180. For example, 3.5 rad
+            // (200.5 degrees) becomes -159.5.
+            double degrees = axisPi * 180 / Math.PI;
+            if (degrees < -180)
             {
-                visibleAngle = axisPi * 57 + 360;
+                visibleAngle = degrees + 360;
             }
-            else if (axisPi * 57 > 180)
+            else if (degrees > 180)
             {
-                visibleAngle = axisPi * 57 - 360;
+                visibleAngle = degrees - 360;
             }
             else
             {
-                visibleAngle = axisPi * 57;
+                visibleAngle = degrees;
             }
 
 
