@@ -119,3 +119,19 @@ public class ResetSelectBoxConverter : IValueConverter
         return answer;
     }
 }
+
+/// <summary>
+/// Shows the opposite of a bool, both ways: checked where the value is false.
+/// </summary>
+public class InverseBoolConverter : IValueConverter
+{
+    public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+    {
+        return !(bool)value;
+    }
+
+    public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+    {
+        return !(bool)value;
+    }
+}

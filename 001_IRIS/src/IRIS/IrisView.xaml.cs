@@ -316,6 +316,8 @@ namespace IRIS
                 // layout.
                 Global.IsNewVer105 = true; //for init memory map 
             }
+            // The output control (word 155) is read only on the new layout.
+            DoUprPanel.Visibility = Global.IsNewVer105 ? Visibility.Visible : Visibility.Collapsed;
             irisModelView.M4.ReinitSettings();
             irisModelView.M5.ReinitSettings();
             irisModelView.M2.ReinitSettings();
