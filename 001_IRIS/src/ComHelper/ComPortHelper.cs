@@ -243,6 +243,7 @@ namespace ComHelper
         public static bool read_from_serial_until_prompt(SerialPort com_port, char prompt_symbol = '$', int max_num_lines = 0, int timeout_ms = 3000)
         {
             List<string> lines = new List<string>();
+            int msg_lines = 0;
 
             BtldrParseState state = BtldrParseState.WAIT_CR;
             StringBuilder sb = new StringBuilder();
@@ -342,7 +343,7 @@ namespace ComHelper
                         // '>' lines are stored but never counted against max_num_lines; only '*'
                         // lines end the wait early.
                         if (max_num_lines > 0
-                            && lines.Count == max_num_lines)
+                            && ++msg_lines == max_num_lines)
                         {
                             return false; // break on max number of lines is reached
                         }
