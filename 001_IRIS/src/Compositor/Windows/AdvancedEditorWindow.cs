@@ -261,9 +261,11 @@ public sealed class AdvancedEditorWindow : Window
             // leaves the canvas.
             dragging=selected>=0;graph.CaptureMouse();Draw();};
         // The first and last points are pinned to input 0 and 255. An inner point stays at least
-        // 0.1 away from each neighbour, so the list stays sorted by X.
+        // 0.1 away from each neighbour when there is room, and otherwise keeps its input, so the
+        // list stays sorted by X.
         graph.MouseMove+=(_,e)=>{if(!dragging)return;var points=Points();var p=Pos(e);p.X=selected==0?0:
-            selected==points.Count-1?255:Math.Clamp(p.X,points[selected-1].X+.1,points[selected+1].X-.1);
+            selected==points.Count-1?255:points[selected-1].X+.1>points[selected+1].X-.1?points[selected].X:
+            Math.Clamp(p.X,points[selected-1].X+.1,points[selected+1].X-.1);
             points[selected]=p;Save(points);};
         graph.MouseLeftButtonUp+=(_,_)=>{dragging=false;graph.ReleaseMouseCapture();};
         graph.MouseRightButtonDown+=(_,e)=>{var points=Points();
