@@ -19,7 +19,8 @@ public static class HighDepthCodec
         image.AutoOrient();
         // PNG and EXR bytes are kept as given; every other input is re-encoded as 16-bit PNG,
         // which is why OriginalExtension can only be ".png" or ".exr".
-        var originalEncoding = extension is ".png" or ".exr" ? bytes : EncodeImage(image, ".png");
+        var originalEncoding = exr || extension.Equals(".png", StringComparison.OrdinalIgnoreCase)
+            ? bytes : EncodeImage(image, ".png");
         if (exr) EncodeLinearPreview(image);
         else image.ColorSpace = ColorSpace.sRGB;
         using var pixels = image.GetPixels();
@@ -91,7 +92,9 @@ public static class HighDepthCodec
         // re-encoding.
         if (extension == asset.OriginalExtension) return asset.OriginalEncoding;
         using var image = new MagickImage(asset.OriginalEncoding);
-        if (asset.OriginalExtension == ".exr") EncodeLinearPreview(image);
+        // The EXR reader tags its linear samples as sRGB; relabelling them as linear RGB, with no
+        // pixel change, lets EncodeImage apply the sRGB curve once.
+        if (asset.OriginalExtension == ".exr") image.SetAttribute("colorspace", "RGB");
         return EncodeImage(image, extension);
     }
 
