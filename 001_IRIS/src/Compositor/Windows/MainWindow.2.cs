@@ -393,6 +393,7 @@ namespace Compositor.Windows
                 below.Opacity = 1; below.BlendMode = "Normal"; below.MaskFile = null; below.MaskEnabled = null; below.MaskPlacement = null; below.MaskLinked = null; below.Shape = null; below.Text = null;
                 Document.Masks.Remove(below.Id);
                 Document.Manifest.Layers.Remove(active); Document.Assets.Remove(active.Id); Document.Masks.Remove(active.Id);
+                foreach (var layer in Document.Manifest.Layers.Where(layer => layer.MaskSourceId == active.Id)) layer.MaskSourceId = below.Id;
                 SelectLayer(below.Id);
             });
         }
