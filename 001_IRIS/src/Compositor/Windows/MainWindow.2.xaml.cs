@@ -248,7 +248,9 @@ namespace Compositor.Windows
                     }
                 }
              // The starting transform is copied so the drag can be measured against it.
-             if(SelectedLayer==null)return;_startTransform=CloneTransform(_session.MaskTarget?SelectedLayer.MaskPlacement??SelectedLayer.Transform:SelectedLayer.Transform);
+             if(SelectedLayer==null)return;
+             if(!CanEditLayer){StatusLabel.Text="图层已锁定";return;}
+             _startTransform=CloneTransform(_session.MaskTarget?SelectedLayer.MaskPlacement??SelectedLayer.Transform:SelectedLayer.Transform);
              _session.BeginEdit("Transform");_gestureEdit=true;}
             else if(_tool is "Brush" or "Spot Healing" or "Clone Stamp" or "Blur")
             {if(_tool=="Clone Stamp"&&_cloneSource==null){StatusLabel.Text="请按住 Alt 并单击设置仿制源";return;}
