@@ -272,8 +272,8 @@ namespace Compositor.Windows {
 			// Mask bytes are read using Stride, so rows may be wider than Width. Each pixel at 8
 			// or below becomes its own unit square mapped into document space.
 			using (var context = geometry.Open()) for (int y = 0; y < mask.Height; y++) for (int x = 0; x < mask.Width; x++) if (mask.Pixels[y * mask.Stride + x] <= 8) {
-							var a = matrix.Transform(new Point(x, y)); var b = matrix.Transform(new Point(x + 1, y + 1));
-							context.BeginFigure(a, true, true); context.PolyLineTo([new Point(b.X, a.Y), b, new Point(a.X, b.Y)], true, false);
+							var a = matrix.Transform(new Point(x, y)); var b = matrix.Transform(new Point(x + 1, y)); var c = matrix.Transform(new Point(x + 1, y + 1)); var d = matrix.Transform(new Point(x, y + 1));
+							context.BeginFigure(a, true, true); context.PolyLineTo([b, c, d], true, false);
 						}
 			geometry.Freeze(); _session.Selection = geometry; DrawOverlays();
 		}
