@@ -234,7 +234,7 @@ public partial class MainWindow : Window
             if (toolName is not null) SetTool(toolName);
             else if (e.Key == Key.Escape) { if (_dragging) CancelGesture(); else Deselect_Click(this, new RoutedEventArgs()); }
             else if (e.Key == Key.Enter && _tool == "Crop") ApplyCrop_Click(this, new RoutedEventArgs());
-            else if (e.Key == Key.Back && alt) FillPixels(_foreground);
+            else if ((e.Key == Key.System ? e.SystemKey : e.Key) == Key.Back && alt) FillPixels(_foreground);
             else if (e.Key == Key.Delete) { if (_session.Selection is not null) ClearPixels(); else DeleteLayer_Click(this, new RoutedEventArgs()); }
             else if (e.Key is Key.OemCloseBrackets or Key.OemOpenBrackets) BrushSizeBox.Text = Number(Math.Clamp(Read(BrushSizeBox,32,1,2500) * (e.Key==Key.OemCloseBrackets ? 1.2 : 1/1.2), 1,2500));
             else if (e.Key is Key.Left or Key.Right or Key.Up or Key.Down)
