@@ -8,7 +8,8 @@ public partial class MainWindow
 {
     private void FinishShape(Point end)
     {
-        if (_draft is not { } rect || rect.Width < 1 || rect.Height < 1) return;
+        var isLine = (ShapeKindBox.SelectedItem as string ?? "Rectangle") == "Line";
+        if (_draft is not { } rect || (isLine ? rect.Width < 1 && rect.Height < 1 : rect.Width < 1 || rect.Height < 1)) return;
         Change("New Shape", delegate {
             var kind = ShapeKindBox.SelectedItem as string ?? "Rectangle";
             var width = Read(LineWidthBox, 4, 1, 500);
