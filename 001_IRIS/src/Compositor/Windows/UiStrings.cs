@@ -29,7 +29,7 @@ public static class UiStrings
         // text[4..^11] is "Curves" (4 characters of "New " and 11 of " Adjustment" are removed),
         // giving "新建 曲线 调整图层". The middle goes back through Text, so it may also fall through to
         // Details.
-        if (text.StartsWith("New ", StringComparison.Ordinal) && text.EndsWith(" Adjustment", StringComparison.Ordinal))
+        if (text.Length >= 15 && text.StartsWith("New ", StringComparison.Ordinal) && text.EndsWith(" Adjustment", StringComparison.Ordinal))
             return "新建 " + Text(text[4..^11]) + " 调整图层";
         // This works the same way with the 5-character "Edit " prefix. A label of exactly "Edit
         // Adjustment" leaves an empty middle. It cannot be shorter, because the prefix and suffix
