@@ -295,9 +295,11 @@ namespace Configuration
 							}
 						}
 					}
-					// When no output with this Number exists, one is appended, yet the method
-					// still returns false, so a new binding reports no change.
-					outputs.Add(new TOutput() { Number = (ushort)(signalIdx + 1), Id = flSignalUid });						
+					// When no output with this Number exists, one is appended, the section Count
+					// is updated and true is returned.
+					outputs.Add(new TOutput() { Number = (ushort)(signalIdx + 1), Id = flSignalUid });
+					(s.Body as DeviceConfiguration.Sections.TOutExt).Count = (ushort)outputs.Count;
+					return true;
 				}
 			}
 			
@@ -306,6 +308,7 @@ namespace Configuration
 
 		public static int GetDoIdxByBinding(DeviceConfiguration.Config config, uint sourceUid)
 		{			
+			int io = 0;
 			foreach (var s in config.Sections)
 			{
 				if (s.Body != null && s.Body is DeviceConfiguration.Sections.DOutExt)
@@ -314,11 +317,11 @@ namespace Configuration
 					{
 						if (item.Id == sourceUid)
 						{
-							// Returns Number - 1, the position inside its section, not the flat
-							// index used by GetDoSourceByDoIdx; with more than one DOutExt section
-							// the two differ.
-							return item.Number - 1;
+							// Returns the flat index across all DOutExt sections, the same one
+							// used by GetDoSourceByDoIdx.
+							return io;
 						}
+						io++;
 					}
 				}
 			}			
@@ -369,6 +372,7 @@ namespace Configuration
 
 		public static int GetAoIdxByBinding(DeviceConfiguration.Config config, uint sourceUid)
 		{
+			int io = 0;
 			foreach (var s in config.Sections)
 			{
 				if (s.Body != null && s.Body is DeviceConfiguration.Sections.AOutExt)
@@ -377,10 +381,11 @@ namespace Configuration
 					{
 						if (item.Id == sourceUid)
 						{
-							// Returns Number - 1, the position inside its section, not the flat
-							// index used by GetAoSourceByAoIdx.
-							return item.Number - 1;
+							// Returns the flat index across all AOutExt sections, the same one
+							// used by GetAoSourceByAoIdx.
+							return io;
 						}
+						io++;
 					}
 				}
 			}
