@@ -139,8 +139,10 @@ namespace IRIS.Controls
         {
             try
             {
-               
-                MessageWindow.ShowDialogMessage("Запись осциллограмм завершена. \nКоличество записанных осциллограмм: " + Count.Text, "Предупреждение");
+                if (e.Error != null)
+                    MessageWindow.ShowDialogMessage("Ошибка записи осциллограмм: " + e.Error.Message, "Ошибка");
+                else
+                    MessageWindow.ShowDialogMessage("Запись осциллограмм завершена. \nКоличество записанных осциллограмм: " + Count.Text, "Предупреждение");
                 this.Close();
             }
             catch { }
