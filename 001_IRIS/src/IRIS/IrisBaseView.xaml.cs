@@ -394,12 +394,12 @@ namespace IRIS
             // Access is read again after the settings start loading. The switch below sets the
             // edit permissions from it.
             byte? UD = Global.modbusClient?.GetMemMap((DeviceId)255)?.GetAccess();
+            if (isOfflineMode && UD == null)
+                UD = 1;
+
             if (UD == null)
                 UD = 0;
             Global.UD = UD.Value;
-
-            if (isOfflineMode && UD == null)
-                UD = 1;
 
             if (UD != null)
             {
@@ -1043,7 +1043,10 @@ namespace IRIS
                     var file = Global.modbusClient.GetMemMap((DeviceId)255).OpenFileInf(2, fileName);
                     if (file == null || file.sizeFile == 0)
                     {
-                        MessageWindow.ShowDialogMessage("Не удалось сохранить файл осциллограммы: " + fileName, "Предупреждение");
+                        Application.Current?.Dispatcher.Invoke(new Action(() =>
+                        {
+                            MessageWindow.ShowDialogMessage("Не удалось сохранить файл осциллограммы: " + fileName, "Предупреждение");
+                        }));
                         item.IsStartDonwloadOsc = false;
                         continue;
                     }
@@ -1252,7 +1255,7 @@ namespace IRIS
             try
             {
                 irisModelView.M5.ResetOscillInfoPercentDown();
-                isLockmutexOscil = false; irisModelView.IsPauseThreadUpdate = false;
+                isLockmutexOscil = false; irisModelView.IsPauseThreadUpdate = false; irisModelView.IsPause = false;
                 TBut_DownloadAllOsc.IsChecked = false;
                 if (e.Cancelled == false)
                 {
@@ -1379,7 +1382,7 @@ namespace IRIS
 
         /// <summary>
         /// Parses whatever raw data arrived, then clears every pause and lock flag. Any exception
-        /// is swallowed so the flags are simply left as they were.
+        /// is swallowed and the flags are still cleared.
         /// </summary>
         private void completeWork_pclog(object sender, RunWorkerCompletedEventArgs e)
         {
@@ -1388,13 +1391,15 @@ namespace IRIS
                 PclogProgressBar.Visibility = Visibility.Hidden;
 
                 irisModelView.PcLogModelView.ParseRawData();
-
+            }
+            catch { }
+            finally
+            {
                 isLockmutexOscil = false;
                 irisModelView.IsPause = false;
                 irisModelView.IsPauseThreadUpdate = false;
                 TBut_DownloadAllOsc.IsChecked = false;
             }
-            catch { }
         }
 
         private void SetPathToReg(string path)
