@@ -717,10 +717,9 @@ namespace IRIS
             }));
 
 
-            // In offline mode with no memory map, access becomes 0 here, so the later check for
-            // null never raises it to 1.
+            // With no access level reported, offline mode gets level 1 and online mode gets 0.
             byte? access = Global.modbusClient?.GetMemMap()?.GetAccess();
-            if (access == null) access = 0;
+            if (access == null) access = isOfflineMode ? (byte)1 : (byte)0;
             Global.UD = access.Value;
             if (isOfflineMode)
             {
@@ -811,10 +810,13 @@ namespace IRIS
                     irisModelView.UpdateConfigFromUi();
                     StartFileOp(FileOpCmd.WRITE_CONFIG);
                 }
+                else
+                    irisModelView.StartUpdateThread();
             }
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message);
+                irisModelView.StartUpdateThread();
             }
         }
 
@@ -1264,11 +1266,13 @@ namespace IRIS
                     Modbus.MemoryMap.MemoryMapDevice.FileInfomations fileInf;
                     fileInf = Global.modbusClient.GetMemMap().OpenFileInf(2, nameOscill);
 
-                    // This branch shows the dialog directly from the worker thread. The other
-                    // branches marshal through the dispatcher.
+                    // Like the other branches, this one shows its dialog through the dispatcher.
                     if (fileInf == null || fileInf.sizeFile == 0)
                     {
-                        IRIS.Controls.MessageWindow.ShowDialogMessage("Не удалось сохранить файл осциллограммы: " + nameOscill, "Предупреждение");
+                        Application.Current?.Dispatcher.Invoke(new Action(() =>
+                        {
+                            IRIS.Controls.MessageWindow.ShowDialogMessage("Не удалось сохранить файл осциллограммы: " + nameOscill, "Предупреждение");
+                        }));
                         osc.IsStartDonwloadOsc = false;
                         continue;
                         
@@ -1293,7 +1297,7 @@ namespace IRIS
                         byte sizeBlock = (oscillSize - offsetBlocksFile) / 241 > 0 ? (byte)241 : (byte)((oscillSize - offsetBlocksFile) % 241);
                         byte[] blockFile = Global.modbusClient.GetMemMap().GetBlockFile(fileInf.id, offsetBlocksFile, sizeBlock);
 
-                        if (blockFile == null || blockFile.Length == 0)
+                        if (blockFile == null || blockFile.Length <= 5)
                         {
                             // Gives up after more than 10 empty replies in total for this file,
                             // waiting 100 ms between tries. The count is not reset after a good
@@ -1311,10 +1315,11 @@ namespace IRIS
 
                         // Each reply starts with a 5-byte header (a status byte, then a DWord read
                         // as sA), so the payload is copied from index 5. The copy length is the
-                        // requested sizeBlock, not the reply length, so a short reply throws here.
-                        Array.Copy(blockFile, 5, oscillData, offsetBlocksFile, sizeBlock);
+                        // payload actually returned, capped at the requested sizeBlock.
+                        int payloadSize = Math.Min(sizeBlock, blockFile.Length - 5);
+                        Array.Copy(blockFile, 5, oscillData, offsetBlocksFile, payloadSize);
 
-                        offsetBlocksFile = offsetBlocksFile + sizeBlock;
+                        offsetBlocksFile = offsetBlocksFile + payloadSize;
                     }
 
                     // An incomplete file is skipped without CloseFile.
@@ -1620,12 +1625,12 @@ namespace IRIS
                 PqProgressBar.Visibility = Visibility.Hidden;
                 PqPlotView.Visibility = Visibility.Visible;
                 PqLoadingTB.Visibility = Visibility.Collapsed;
-                irisModelView.PcLogModelView.ParseRawData();
-                irisModelView.PqModelView.ParseRawData();
                 isLockmutexOscil = false;
                 irisModelView.IsPause = false;
                 irisModelView.IsPauseThreadUpdate = false;
                 TBut_DownloadAllOsc.IsChecked = false;
+                irisModelView.PcLogModelView.ParseRawData();
+                irisModelView.PqModelView.ParseRawData();
             }
             catch
             {
