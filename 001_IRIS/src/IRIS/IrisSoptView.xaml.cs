@@ -1907,8 +1907,8 @@ namespace IRIS
             var myCombo = (ComboBox)sender;
 
             int myComboSelectedIndex = myCombo.SelectedIndex;
-            // There is no check for -1 here, so a cleared selection throws.
-            if (myCombo.SelectedItem != myCombo.Items[myComboSelectedIndex])
+            // A cleared selection (-1) skips the reselect.
+            if (myComboSelectedIndex >= 0 && myCombo.SelectedItem != myCombo.Items[myComboSelectedIndex])
                 myCombo.SelectedItem = myCombo.Items[myComboSelectedIndex];
 
             try
