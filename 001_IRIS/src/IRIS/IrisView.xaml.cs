@@ -165,8 +165,8 @@ namespace IRIS
                     }
 
                     Global.UD = access1;
-                    // Levels 0 to 3 set growing rights, and 3 enables service mode. Level 1 leaves
-                    // IsWriteSystemUst as it was. Other values change no flags but are still
+                    // Levels 0 to 3 set growing rights, and 3 enables service mode. Level 1 clears
+                    // IsWriteSystemUst. Other values change no flags but are still
                     // stored in Global.UD.
                     switch (access1)
                     {
@@ -181,6 +181,7 @@ namespace IRIS
                         case 1:
                         {
                             irisModelView.IsWriteUst = true;
+                            irisModelView.IsWriteSystemUst = false;
                             irisModelView.IsWriteCalibr = false;
                             irisModelView.IsServiceMode = false;
                             break;
@@ -336,7 +337,7 @@ namespace IRIS
             }
 
             // access is never null after the ?? fallback, so the offline null branch below never
-            // runs. Unlike the login dialog, level 1 clears IsWriteSystemUst and level 2 keeps it
+            // runs. Like the login dialog, level 1 clears IsWriteSystemUst; unlike it, level 2 keeps it
             // false.
             byte? access = Global.modbusClient?.GetMemMap()?.GetAccess() ?? (byte?) 0;
             Global.UD = access.Value;
@@ -861,7 +862,7 @@ namespace IRIS
             window.RestoreDirectory = true;
             if (window.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
-                if (File.Exists(window.FileName))
+                if (File.Exists(window.FileName + ".cfg"))
                 {
                     if (!MessageWindow.ShowDialogMessageYesNo("Такой файл уже существует. Перезаписать файл?", "Предупреждение"))
                     {
@@ -930,8 +931,8 @@ namespace IRIS
 
         /// <summary>
         /// offset is the 1-based list position of the first recording, and count is how many
-        /// follow. For a single recording, nameOscill carries the chosen file name, but DoWork
-        /// names the output from NameOscForPk.
+        /// follow. For a single recording, nameOscill carries the chosen file name, which DoWork
+        /// uses for the output instead of NameOscForPk.
         /// </summary>
         public void StartDownOscills(uint offset, int count, string pathFolder, string nameOscill = "")
         {
@@ -998,8 +999,9 @@ namespace IRIS
                         }));
 
                         irisModelView.M5.OscillsInfo.ElementAt((int)curWorkParam.offset - 1).IsStartDonwloadOsc = false;
-                        // A skipped recording does not advance curWorkParam.offset. The next
-                        // iteration retries the same entry rather than moving to the next one.
+                        // A skipped recording advances curWorkParam.offset, so the next
+                        // iteration moves to the next entry.
+                        curWorkParam.offset += 1;
                         continue;
                     }
 
@@ -1082,17 +1084,23 @@ namespace IRIS
                     }
                     catch (Exception e)
                     {
-                        // This runs on the worker thread, not through the Dispatcher as at 1209.
-                        // The COMTRADE files are still written below with whatever ivaOscillogram
-                        // holds.
-                        MessageWindow.ShowDialogMessage("Не удалось сохранить файл осциллограммы: " + fileName,
-                            "Предупреждение");
+                        // The message is shown through the Dispatcher, and this recording is
+                        // skipped without writing COMTRADE files.
+                        Application.Current.Dispatcher.Invoke(new Action(() =>
+                        {
+                            MessageWindow.ShowDialogMessage("Не удалось сохранить файл осциллограммы: " + fileName,
+                                "Предупреждение");
+                        }));
+                        Global.modbusClient.GetMemMap().CloseFile(fi.id, false);
+                        irisModelView.M5.OscillsInfo.ElementAt((int)curWorkParam.offset - 1).IsStartDonwloadOsc = false;
+                        curWorkParam.offset += 1;
+                        continue;
                     }
-                    string nameFile = curWorkParam.pathFolder + "\\" +
-                                      irisModelView.M5.OscillsInfo.ElementAt((int) curWorkParam.offset - 1).NameOscForPk;
+                    string nameFile = curWorkParam.pathFolder + "\\" + (string.IsNullOrEmpty(curWorkParam.nameOscill) ?
+                                      irisModelView.M5.OscillsInfo.ElementAt((int) curWorkParam.offset - 1).NameOscForPk : curWorkParam.nameOscill);
 
-                    // Output is two files with the same base name, <folder>\<NameOscForPk>.cfg and
-                    // .dat.
+                    // Output is two files with the same base name, <folder>\<name>.cfg and
+                    // .dat, where name is nameOscill if given, else NameOscForPk.
                     OscillogramToComtradeConverter.CreateComtradeFiles(ivaOscillogram, nameFile + ".cfg", nameFile + ".dat",0);
 
                     Global.modbusClient.GetMemMap().CloseFile(fi.id, false);
