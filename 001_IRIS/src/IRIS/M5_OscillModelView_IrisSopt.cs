@@ -57,8 +57,8 @@ namespace IRIS
                 //lock sync thread for set / get value in ItemsControl
                 Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                 {
-                    // This registers only the collection created here. When Update assigns a new
-                    // collection to OscillsInfo, the new one is not registered.
+                    // This registers the collection created here. When Update assigns a new
+                    // collection to OscillsInfo, it registers the new one itself.
                     BindingOperations.EnableCollectionSynchronization(oscillsInfo_, _collectionOfObjectsSync);
                 }));
 
@@ -646,6 +646,10 @@ namespace IRIS
                     item.IsSelected = itemSelected;
                     strDgv.Add(item);
                 }
+                Application.Current.Dispatcher.Invoke(new Action(() =>
+                {
+                    BindingOperations.EnableCollectionSynchronization(strDgv, _collectionOfObjectsSync);
+                }));
                 lock (_collectionOfObjectsSync)
                 {
                     // Replaces the whole collection under the lock rather than editing it item by
