@@ -1408,7 +1408,15 @@ namespace IRIS
         [SuppressMessage("Usage", "VSTHRD200:Используйте для этого метода суффикс \"Async\"", Justification = "Existing event handler")]
         private async void FindDeviceBlePairing_Click(object sender, RoutedEventArgs e)
         {
-            var enable = await EnableBle();
+            bool? enable;
+            try
+            {
+                enable = await EnableBle();
+            }
+            catch (Exception)
+            {
+                enable = false;
+            }
             if (enable.Value)
             {
                 new PairingWindow().ShowDialog();
