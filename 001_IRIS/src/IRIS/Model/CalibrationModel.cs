@@ -260,11 +260,15 @@ namespace IRIS.Model
         }
 
         /// <summary>
-        /// The copy gets new, empty RangeCalibr objects, and IsTok and IsCos keep their defaults,
-        /// so it always holds 9 ranges.
+        /// The copy gets new RangeCalibr objects holding the source's boundaries and coefficients,
+        /// and the same IsTok and IsCos, so it holds the same number of ranges.
         /// </summary>
         public M7_Calibr(M7_Calibr item)
         {
+            this.IsCos = item.IsCos;
+            this.IsTok_ = item.IsTok_;
+            this.OffsetKoefT = item.OffsetKoefT;
+            this.KuT = item.KuT;
             this.Name = item.Name;
             this.Value = item.Value;
             this.OffsetKoef = item.OffsetKoef;
@@ -273,6 +277,13 @@ namespace IRIS.Model
             this.Ku1 = item.Ku1;
             this.IdxChan = item.IdxChan;
             InitRange();
+            for (int i = 0; i < range_.Count && i < item.Range.Count; i++)
+            {
+                range_[i].LeftGran = item.Range[i].LeftGran;
+                range_[i].KoefK = item.Range[i].KoefK;
+                range_[i].KoefB = item.Range[i].KoefB;
+                range_[i].IsActive = item.Range[i].IsActive;
+            }
         }
 
         bool IsTok_;
