@@ -106,7 +106,7 @@ namespace IRIS.Model
                     {
                         for (int i = 0; i < diUserNameUsts_.Count; i++)
                         {
-                            diUserNameUsts_[i].Value = vlsu[i];
+                            if (diUserNameUsts_[i] != null) diUserNameUsts_[i].Value = vlsu[i];
                         }
                     }
                 }
