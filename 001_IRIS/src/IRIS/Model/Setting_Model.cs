@@ -281,6 +281,7 @@ namespace IRIS.Model
                 if (modbusSuccess)
                 {
                     var prevValue = Value_;
+                    var prevStringValue = StringValue_;
 
                     switch (UstType)
                     {
@@ -315,6 +316,7 @@ namespace IRIS.Model
                     {
                         // целостность memMap/device
                         Value_ = prevValue;
+                        StringValue_ = prevStringValue;
                     }
 
                     updateOtherData?.Invoke();
