@@ -14,6 +14,7 @@ namespace IRIS.ModelView
     {
         private int xLabel;
         private bool hasRealData = false;
+        private bool hasMerged = false;
 
         public double X
         {
@@ -101,9 +102,11 @@ namespace IRIS.ModelView
                     Start = record.datetimeStart;
                 if (record.datetimeStop > Stop)
                     Stop = record.datetimeStop;
-                // The merged column is flagged only when every merged record was interrupted. For
-                // example, skip + no-skip gives false.
-                IsSkip = IsSkip && record.isSkip;
+                // The first merged record replaces the placeholder's flag; after that the column
+                // is flagged when any merged record was interrupted. For example, skip + no-skip
+                // gives true.
+                IsSkip = (hasMerged && IsSkip) || record.isSkip;
+                hasMerged = true;
             }
             else
             {
