@@ -2010,8 +2010,8 @@ namespace IRIS.ModelView.Iris120
 
             {
                 // Rebuilds the name from the three ints at 299..301: 3 × 4 bytes in BitConverter
-                // order, zero bytes dropped, then decoded with Encoding.Default. This is not the
-                // CP866 encoding UiToUst uses, so non-ASCII names may not round-trip.
+                // order, zero bytes dropped, then decoded with CP866, the same encoding UiToUst
+                // uses.
                 byte[] encoded1 = BitConverter.GetBytes(allUstValue[299]);
                 byte[] encoded2 = BitConverter.GetBytes(allUstValue[300]);
                 byte[] encoded3 = BitConverter.GetBytes(allUstValue[301]);
@@ -2019,7 +2019,7 @@ namespace IRIS.ModelView.Iris120
                 System.Array.Copy(encoded1, 0, array, 0, encoded1.Length);
                 System.Array.Copy(encoded2, 0, array, encoded1.Length, encoded2.Length);
                 System.Array.Copy(encoded3, 0, array, encoded1.Length + encoded2.Length, encoded3.Length);
-                string toString = System.Text.Encoding.Default.GetString(array.Where(x => x != 0).ToArray());
+                string toString = System.Text.Encoding.GetEncoding("CP866").GetString(array.Where(x => x != 0).ToArray());
                 M6.SetBlName(toString);
             }
 
