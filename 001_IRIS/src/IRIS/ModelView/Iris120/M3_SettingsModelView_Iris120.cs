@@ -248,6 +248,7 @@ namespace IRIS.ModelView.Iris120
             ix = 54;
             setTmp = MemoryMapDevice.Iris120Ust.GetSetting(ix);
             GranI2_ = new ModelSetting(ix, setTmp.Min, setTmp.Max, setTmp.Step, setTmp.Divider);
+            GranI2_.SetMv(this);
 
 
             ix = 55;
