@@ -1527,13 +1527,15 @@ namespace IRIS.ModelView.Iris120
                         // change only after the device accepts the whole multi-register write, so
                         // a failed write leaves the old name in place.
                         if (IsOffline || Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.UNKNOWN)
-                            .SetMultipleSettingsDWords(newSettingsId, newSettingsValues))
+                            .SetMultipleSettingsDWords(newSettingsId.Where((v, k) => doUserNameUsts_[k] != null).ToArray(), newSettingsValues.Where((v, k) => doUserNameUsts_[k] != null).ToArray()))
                         {
                             for (int i = 0; i < doUserNameUsts_.Count; i++)
                             {
-                                // This loop does not check for null entries the way the loop above
-                                // does. A null entry throws here.
-                                doUserNameUsts_[i].Value = newSettingsValues[i];
+                                // Null entries are skipped, as in the loop above.
+                                if (doUserNameUsts_[i] != null)
+                                {
+                                    doUserNameUsts_[i].Value = newSettingsValues[i];
+                                }
                             }
                         }
                     }
