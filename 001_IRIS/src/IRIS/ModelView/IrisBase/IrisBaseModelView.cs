@@ -673,6 +673,8 @@ namespace IRIS.ModelView.IrisBase
                 }
                 catch (Exception ex)
                 {
+                    countNotValid++;
+                    Thread.Sleep(1000);
                 }
             }
         }
@@ -1165,13 +1167,13 @@ namespace IRIS.ModelView.IrisBase
             else
             {
                 // Polling is paused during the read so that it does not share the port with this
-                // request. The pause is lifted only at the end of the method, so the false return
-                // leaves it paused.
+                // request. The pause is lifted at the end of the method, or before the false
+                // return.
                 IsPauseThreadUpdate = true;
                 settings = Global.modbusClient.GetMemMap().GetSettings();
                 if (settings == null)
                 {
-                    IsPauseThreadUpdate = true;
+                    IsPauseThreadUpdate = false;
                     return false;
                 }
 
@@ -1615,7 +1617,7 @@ namespace IRIS.ModelView.IrisBase
             PcLogModelView.IsPcLogEnabled.SetMvCommon(this);
 
             
-            // Polling resumes only after every model has its values.
+            // On success, polling resumes only after every model has its values.
             IsPauseThreadUpdate = false;
             
             Global.IsInitDevice = true;
