@@ -172,6 +172,7 @@ namespace IRIS.ModelView.IrisBase
             index = 54;
             setting = MemoryMapDevice.IrisBaseUst.GetSetting(index);
             GranI2_ = new ModelSetting(index, setting.Min, setting.Max, setting.Step, setting.Divider, false, "", 0);
+            GranI2_.SetMv(this);
 
             index = 55;
             setting = MemoryMapDevice.IrisBaseUst.GetSetting(index);
