@@ -678,14 +678,13 @@ namespace IRIS.ModelView
 			else
 			{
 				// Pauses the poll loop so its bus traffic does not interleave with the settings
-				// read. It is released only at the end of this method.
+				// read. It is released at the end of this method or on a failed read.
 				IsPauseThreadUpdate = true;
 
 				ust = Global.IsNewVer105 ? Global.modbusClient.GetMemMap().GetSettingsNew1064() : Global.modbusClient.GetMemMap().GetSettings();
 
-				// On a null read it returns with the loop still paused, and the ust null check
-				// does not resume it.
-				if (ust == null) { IsPauseThreadUpdate = true; return false; }
+				// On a null read it resumes the loop and returns false.
+				if (ust == null) { IsPauseThreadUpdate = false; return false; }
 
 
 				ParamInfo pi = new ParamInfo();
@@ -1249,7 +1248,7 @@ namespace IRIS.ModelView
 
 			M6.SetMvCommon(this);
 
-			// The poll loop resumes only after every screen is filled and linked.
+			// On success, the poll loop resumes only after every screen is filled and linked.
 			IsPauseThreadUpdate = false;
 
 			Global.IsInitDevice = true;
