@@ -252,7 +252,7 @@ namespace IRIS.ModelView.IrisNinja
                 var aos = Global.modbusClient.GetMemMap(DeviceId.ir125).GetAosValues();
                 if (aos != null)
                 {
-                    for (int i = 0; i < currentCountAos; i++)
+                    for (int i = 0; i < currentCountAos && i < AosModels.Count; i++)
                         AosModels[i].Value_percent = aos[i] / 100.0;
                 }
             }
@@ -268,28 +268,31 @@ namespace IRIS.ModelView.IrisNinja
             currentCountDi = BackPackHelper.GetCountDi(typeRukzak_);
             currentCountAos = 3;
 
-            DiModels.Clear();
-            DiListNames.Clear();
-            for (var i = 1; i <= currentCountDi; i++)
+            lock (_collectionOfObjectsSync)
             {
-                DiModels.Add(new DiModel() { DiName = string.Format("{0}", i) });
-                DiListNames.Add(string.Format("ДВх {0}", i));
-            }
-
-            DoModels.Clear();
-            for (int i = 0; i < currentCountDo; i++)
-            {
-                DoModels.Add(new DoModel(i));
-            }
-
-            AosModels.Clear();
-            if (currentCountAos > 0)
-            {
-                for (int i = 0; i < currentCountAos; i++)
+                DiModels.Clear();
+                DiListNames.Clear();
+                for (var i = 1; i <= currentCountDi; i++)
                 {
-                    AosModel m = new AosModel(i, "", this.AoMeasId_[i], AoMeasRange_[i]);
-                    m.authorization = checkedPass;
-                    AosModels.Add(m);
+                    DiModels.Add(new DiModel() { DiName = string.Format("{0}", i) });
+                    DiListNames.Add(string.Format("ДВх {0}", i));
+                }
+
+                DoModels.Clear();
+                for (int i = 0; i < currentCountDo; i++)
+                {
+                    DoModels.Add(new DoModel(i));
+                }
+
+                AosModels.Clear();
+                if (currentCountAos > 0)
+                {
+                    for (int i = 0; i < currentCountAos; i++)
+                    {
+                        AosModel m = new AosModel(i, "", this.AoMeasId_[i], AoMeasRange_[i]);
+                        m.authorization = checkedPass;
+                        AosModels.Add(m);
+                    }
                 }
             }
 
@@ -309,12 +312,15 @@ namespace IRIS.ModelView.IrisNinja
             currentCountDi = BackPackHelper.GetCountDi(typeRukzak_);
             currentCountAos = BackPackHelper.GetCountAo(typeRukzak_);
 
-            DiModels.Clear();
-            DiListNames.Clear();
-            for (var i = 1; i <= currentCountDi; i++)
+            lock (_collectionOfObjectsSync)
             {
-                DiModels.Add(new DiModel() { DiName = string.Format("{0}", i) });
-                DiListNames.Add(string.Format("ДВх {0}", i));
+                DiModels.Clear();
+                DiListNames.Clear();
+                for (var i = 1; i <= currentCountDi; i++)
+                {
+                    DiModels.Add(new DiModel() { DiName = string.Format("{0}", i) });
+                    DiListNames.Add(string.Format("ДВх {0}", i));
+                }
             }
 
             // Existing DoModels are reused and hidden rather than removed, so their instances
@@ -323,7 +329,9 @@ namespace IRIS.ModelView.IrisNinja
             {
                 if (DoModels.Count <= i)
                 {
-                    DoModels.Add(new DoModel(i) { userControl = userControl });
+                    var doModel = new DoModel(i) { userControl = userControl };
+                    lock (_collectionOfObjectsSync)
+                        DoModels.Add(doModel);
                 }
 
                 DoModels[i].IsVisible = true;
@@ -340,7 +348,8 @@ namespace IRIS.ModelView.IrisNinja
             // isdc is true for any interface register value other than 2.
             bool isdc = ((uint)Global.modbusClient.GetMemMap(DeviceId.ir125).GetUstObj((int)NINJA_ID_SETTINGS.NINJA_ID_SET_REG_RUKZAK_INTERFACE)) != 2;
 
-            AosModels.Clear();
+            lock (_collectionOfObjectsSync)
+                AosModels.Clear();
             if (currentCountAos > 0)
             {
                 var settMeasAo = Global.modbusClient.GetMemMap(DeviceId.ir125).GetAosBpSettings();
@@ -356,7 +365,8 @@ namespace IRIS.ModelView.IrisNinja
                         m.Type = settMeasAo[2 * i+1];
 
                         m.IsNotDc = isdc;
-                        AosModels.Add(m);
+                        lock (_collectionOfObjectsSync)
+                            AosModels.Add(m);
                     }
                 }
             }
