@@ -256,16 +256,16 @@ namespace IRIS.ModelView.IrisNinja
                 {
                     // The maximum list is read with a shift of one, so the current and voltage
                     // channels take mx_list[1]..mx_list[4]; mx_list must therefore hold at least
-                    // MeasureList.Count + 1 entries or this throws. The time, however, comes from
-                    // mx_list[i] without the shift.
+                    // MeasureList.Count + 1 entries or this throws. The time also comes from
+                    // mx_list[i + 1], the same shifted entry.
                     MeasureList[i].ValMax1 = ConverterMeasureNinja.get_meas_params(GetIvaIdMeasure(MeasureList[i].Name), (float)mx_list[i + 1].primaryVal, isAvtoDel, isMulK, isMulM, 0, PosSep);
                     MeasureList[i].ValMax2 = ConverterMeasureNinja.get_meas_params(GetIvaIdMeasure(MeasureList[i].Name), (float)mx_list[i + 1].secondaryVal, isAvtoDel, isMulK, isMulM, 0, PosSep);
-                    MeasureList[i].SetCreateTimeOsc(mx_list[i].dateTime);
+                    MeasureList[i].SetCreateTimeOsc(mx_list[i + 1].dateTime);
                 }
                 for (int i = 0; i < MeasureOtherList.Count; i++)
                 {
                     // Frequency maxima are shown unscaled with two decimals and come from
-                    // mx_list[0], the same entry the first current channel uses for its time.
+                    // mx_list[0].
                     MeasureOtherList[i].ValMax1 = mx_list[i].primaryVal.ToString("0.00");
                     MeasureOtherList[i].ValMax2 = mx_list[i].secondaryVal.ToString("0.00");
                     MeasureOtherList[i].SetCreateTimeOsc(mx_list[i].dateTime);
