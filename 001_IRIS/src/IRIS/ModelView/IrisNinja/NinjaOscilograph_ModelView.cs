@@ -456,15 +456,24 @@ namespace IRIS.ModelView.IrisNinja
         public async void DeleteAllOscill()
         {
             // IsPause stops polling while the device deletes. Global.IsWaitSost and TextSost drive
-            // the shared busy indicator. If DeleteAllOscill throws, both flags stay set.
+            // the shared busy indicator. Both flags are cleared even if DeleteAllOscill throws.
             await Task.Run(() =>
             {
                 IsPause = true;
                 Global.IsWaitSost = true;
                 Global.TextSost = "Удаление осциллограмм...";
-                Global.modbusClient.GetMemMap().DeleteAllOscill();
-                Global.IsWaitSost = false;
-                IsPause = false;
+                try
+                {
+                    Global.modbusClient.GetMemMap().DeleteAllOscill();
+                }
+                catch (Exception)
+                {
+                }
+                finally
+                {
+                    Global.IsWaitSost = false;
+                    IsPause = false;
+                }
             });
         }
 
