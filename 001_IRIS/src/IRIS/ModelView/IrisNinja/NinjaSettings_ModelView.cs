@@ -896,7 +896,17 @@ namespace IRIS.ModelView.IrisNinja
             // Polling is paused while settings are written, and a settings read is requested
             // afterwards so the screen shows what the device now holds.
             IsPause = true;
-            var Configs = GetUstAtFileConfigPk(initialDirectory);
+            int[] Configs;
+            try
+            {
+                Configs = GetUstAtFileConfigPk(initialDirectory);
+            }
+            catch (Exception ex)
+            {
+                IsPause = false;
+                MessageWindow.ShowDialogMessage(ex.Message, "Ошибка");
+                return;
+            }
             // A cancelled dialog or a missing file leaves the device untouched and resumes
             // polling.
             if (Configs == null)
