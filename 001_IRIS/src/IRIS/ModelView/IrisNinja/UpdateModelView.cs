@@ -232,9 +232,8 @@ namespace IRIS.ModelView.IrisNinja
                         TaskSaveJournal.ReportProgress(offsetPercent + (int)(100 * lenFilesNow / commonLenFiles));
                         int numBytesNow = fs.Read(fileData, 0, fileData.Length);
                         int amountTrySet = 10;
-                        // Up to ten tries per block. If the file handle is still null, a try is
-                        // spent reopening it instead of sending, so the block is sent only on a
-                        // later try.
+                        // Up to ten tries per block. If the file handle is still null, it is
+                        // reopened first, and the block is sent in the same try once it is open.
                         for (int i = 1; i <= amountTrySet; i++)
                         {
 
@@ -242,7 +241,7 @@ namespace IRIS.ModelView.IrisNinja
                             {
                                 res_of = Global.modbusClient.GetMemMap().OpenFile(0, "/u/iris2.enc", false);
                             }
-                            else if (Global.modbusClient.GetMemMap().SetBlockFile(res_of[0], FileAddr, fileData, numBytesNow, false) == null)
+                            if (res_of == null || Global.modbusClient.GetMemMap().SetBlockFile(res_of[0], FileAddr, fileData, numBytesNow, false) == null)
                             {
                                 // A block that still fails on the tenth try ends the whole upload
                                 // with -1, and the file on the device stays open.
@@ -310,6 +309,8 @@ namespace IRIS.ModelView.IrisNinja
             Global.modbusClient.GetMemMap().GetId();
             Global.modbusClient.GetMemMap().SetAccessAll(false);
             
+            try
+            {
             using (FileStream fs = new FileStream(Files[(int)UPD_FILE_IDX.UPD_FILE_ESP_BP].PathToNewFIle, FileMode.Open, FileAccess.Read))
             {
                 try
@@ -387,6 +388,11 @@ namespace IRIS.ModelView.IrisNinja
                     fs.Close();
                     resEspFlash = -2;
                 }
+            }
+            }
+            catch (Exception)
+            {
+                resEspFlash = -2;
             }
             // This restore runs on success, on failure and after an exception alike, so later
             // polling does not stay pointed at the add-on.
