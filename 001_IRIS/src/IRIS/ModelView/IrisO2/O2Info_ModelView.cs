@@ -135,8 +135,7 @@ namespace IRIS.ModelView.IrisO2
         }
 
         /// <summary>
-        /// While offline the text is empty. The RS485 phrase is always added, whatever isRs485
-        /// holds.
+        /// While offline the text is empty. The RS485 phrase is added only when isRs485 is set.
         /// </summary>
         public string InfoDevice
         {
@@ -156,7 +155,7 @@ namespace IRIS.ModelView.IrisO2
                     s += "24В";
                 }
 
-                s += ", имеет RS485.";
+                s += maskInfo.isRs485 ? ", имеет RS485." : ".";
                 return s;
             }
             set
