@@ -377,8 +377,8 @@ namespace IRIS.ModelView.IrisO2
 
         #region NEW
         /// <summary>
-        /// Alternate update: maximum records are not offset here, so the channel rows read records
-        /// 0..3. Secondary values come from signal indexes i + 9, and frequency is read through
+        /// Alternate update: maximum records are offset by one for the channel rows, which read
+        /// records 1..4. Secondary values come from signal indexes i + 9, and frequency is read through
         /// IRIS_O2_IDX_MEAS_CHAST. The m3 parameter is not used.
         /// </summary>
         public bool UpdateData(ref M3_SettingsModelView m3)
@@ -389,9 +389,9 @@ namespace IRIS.ModelView.IrisO2
             {
                 for(int i = 0; i < MeasureList.Count; i++)
                 {
-                    MeasureList[i].ValMax1 = ConverterMeasureO2.get_meas_params(GetO2IdMeasure(MeasureList[i].Name), massMaxim[i].primaryVal, isAvtoDel, isMulK, isMulM, 0, PosSep);
-                    MeasureList[i].ValMax2 = ConverterMeasureO2.get_meas_params(GetO2IdMeasure(MeasureList[i].Name), massMaxim[i].secondaryVal, isAvtoDel, isMulK, isMulM, 0, PosSep);
-                    MeasureList[i].SetCreateTimeOsc(massMaxim[i].dateTime);
+                    MeasureList[i].ValMax1 = ConverterMeasureO2.get_meas_params(GetO2IdMeasure(MeasureList[i].Name), massMaxim[i + 1].primaryVal, isAvtoDel, isMulK, isMulM, 0, PosSep);
+                    MeasureList[i].ValMax2 = ConverterMeasureO2.get_meas_params(GetO2IdMeasure(MeasureList[i].Name), massMaxim[i + 1].secondaryVal, isAvtoDel, isMulK, isMulM, 0, PosSep);
+                    MeasureList[i].SetCreateTimeOsc(massMaxim[i + 1].dateTime);
                 }
                 for (int i = 0; i < MeasureOtherList.Count; i++)
                 {
