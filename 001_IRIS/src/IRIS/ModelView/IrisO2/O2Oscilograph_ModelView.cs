@@ -372,10 +372,12 @@ namespace IRIS.ModelView.IrisO2
             ReinitDimension(IsMili);
 
             bool isMinNull = Settings[IrisO2IdUst.s_SignalType].Value == 0;
-            // The order matters: the Min set by ReinitMinMaxPoTok is overwritten by
-            // ReinitSettingsMinIsNull for every row.
+            // ReinitSettingsMinIsNull overwrites Min for every row, so the limits of settings
+            // 73/74 are applied again afterwards unless Min is set to zero.
             ReinitMinMaxPoTok(IsMili);
             ReinitSettingsMinIsNull(isMinNull);
+            if (!isMinNull)
+                ReinitMinMaxPoTok(IsMili);
 
             // A change of sample rate then recalculates the displayed duration.
             Settings[IrisO2IdUst.s_SAMPL_FREQ].updateOtherData = updateDuration;
@@ -431,6 +433,8 @@ namespace IRIS.ModelView.IrisO2
 
             ReinitMinMaxPoTok(IsMili);
             ReinitSettingsMinIsNull(isMinNull);
+            if (!isMinNull)
+                ReinitMinMaxPoTok(IsMili);
             #endregion
 
             var tempSettingsEnum = ListEnumSettings;
@@ -620,10 +624,14 @@ namespace IRIS.ModelView.IrisO2
                     oscillInfoTemp[i].reasonStr,oscillInfoTemp[i].reasonStrShort,"","");
                 tempOscill.Add(oscillTemp);
             }
+            System.Windows.Application.Current.Dispatcher.Invoke(new Action(() =>
+            {
+                BindingOperations.EnableCollectionSynchronization(tempOscill, _collectionOfObjectsSync);
+            }));
             lock (_collectionOfObjectsSync)
             {
                 // The whole collection is swapped out instead of changed in place; the new
-                // instance is not registered for cross-thread synchronization.
+                // instance is registered for cross-thread synchronization before the swap.
                 OscillsInfo = tempOscill;
             }
             return true;
