@@ -121,10 +121,19 @@ namespace IRIS.ModelView.IrisO2
         {
             IsPause = true;
 
-            int[] Settings = GetUstAtFileConfigPk(initialDirectory);
+            try
+            {
+                int[] Settings = GetUstAtFileConfigPk(initialDirectory);
 
-            if (Settings == null) { IsPause = false; return; }
-            Global.modbusClient.GetMemMap().SetSettings(Settings, true);
+                if (Settings == null) { IsPause = false; return; }
+                Global.modbusClient.GetMemMap().SetSettings(Settings, true);
+            }
+            catch (Exception ex)
+            {
+                IsPause = false;
+                MessageWindow.ShowDialogMessage(ex.Message, "Ошибка");
+                return;
+            }
             IsPause = false;
             IsNeedUpdateSettings = true;
         }
