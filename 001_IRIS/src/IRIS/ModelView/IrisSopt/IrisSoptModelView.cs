@@ -1655,7 +1655,7 @@ namespace IRIS.ModelView.IrisSopt
 
 
             // drop zero bytes
-            var str = Encoding.Default.GetString(tmpArr4.Where(x => x != 0).ToArray());
+            var str = Encoding.GetEncoding(866).GetString(tmpArr4.Where(x => x != 0).ToArray());
             M6.SetBlName(str);
 
 
@@ -2012,9 +2012,8 @@ namespace IRIS.ModelView.IrisSopt
             allUstValue[42] = BlinkIndicator.Value;
             allUstValue[15] = M3.MenuAutoRoll.Value;
 
-            // This line assigns from the array to the model, the opposite direction of the lines
-            // around it. Slot 218 therefore keeps its cached value here.
-            ElModelView.IsEventLogEnabled.Value = allUstValue[218];
+            // Slot 218 takes the event-log enable flag from the model.
+            allUstValue[218] = ElModelView.IsEventLogEnabled.Value;
 
             //Установка данных для Названий входных сигналов
             for (int j = 0; j < 15; j++)
