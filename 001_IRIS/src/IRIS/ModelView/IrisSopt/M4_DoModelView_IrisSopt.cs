@@ -762,7 +762,7 @@ namespace IRIS.ModelView.IrisSopt
         public ModelSetting RS485ControlCommandPo
         {
             get { return RS485ControlCommandPo_; }
-            set { RS485ControlPo_ = value; NotifyPropertyChanged("PoFlagsDo"); NotifyPropertyChanged("PoDo"); }
+            set { RS485ControlCommandPo_ = value; NotifyPropertyChanged("PoFlagsDo"); NotifyPropertyChanged("PoDo"); }
         }
 
         public ModelSetting PoFlagsDi
@@ -827,7 +827,7 @@ namespace IRIS.ModelView.IrisSopt
                         {
                             for (int i = 0; i < doUserNameUsts_.Count; i++)
                             {
-                                doUserNameUsts_[i].Value = strarr[i];
+                                if (doUserNameUsts_[i] != null) doUserNameUsts_[i].Value = strarr[i];
                             }
                         }
                     }
