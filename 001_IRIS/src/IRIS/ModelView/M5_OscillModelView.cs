@@ -801,8 +801,12 @@ namespace IRIS.ModelView
                 m5NewOsc.Add(oscill);
             }
 
-            // The swap is done under the same lock used for additions. The new collection is not
-            // registered for collection synchronization the way the constructor's one is.
+            // The swap is done under the same lock used for additions. The new collection is
+            // registered for collection synchronization on the UI thread before it is swapped in.
+            System.Windows.Application.Current.Dispatcher.Invoke(new Action(() =>
+            {
+                BindingOperations.EnableCollectionSynchronization(m5NewOsc, _collectionOfObjectsSync);
+            }));
             lock (_collectionOfObjectsSync)
             {
                 OscillsInfo = m5NewOsc;
