@@ -931,6 +931,12 @@ namespace IRIS.ModelView
 
                 oscillsInfoTemp.Add(oscill);
             }
+            // The new collection is registered with WPF on the UI thread before it is published,
+            // so later changes from worker threads share _collectionOfObjectsSync.
+            Application.Current.Dispatcher.Invoke(() =>
+            {
+                BindingOperations.EnableCollectionSynchronization(oscillsInfoTemp, _collectionOfObjectsSync);
+            });
             // The whole collection is swapped under the lock rather than edited in place. Bindings
             // see a single OscillsInfo change.
             lock (_collectionOfObjectsSync)
