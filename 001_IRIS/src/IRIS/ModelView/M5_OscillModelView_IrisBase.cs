@@ -914,6 +914,10 @@ namespace IRIS.ModelView
 
             // The whole collection is replaced rather than edited in place. The setter raises
             // OscillsInfo, so bindings switch to the new instance.
+            Application.Current.Dispatcher.Invoke(new Action(() =>
+            {
+                BindingOperations.EnableCollectionSynchronization(temp, _collectionOfObjectsSync);
+            }));
             lock (_collectionOfObjectsSync)
             {            
                 OscillsInfo = temp;
