@@ -567,10 +567,11 @@ namespace IRIS.ModelView
             Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetId();
             Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).SetAccessAll(false);
 
-            Stream stream = new FileStream(Files[idxInFiles].PathToNewFIle, FileMode.Open, FileAccess.Read);
+            Stream stream = null;
 
             try
             {
+                stream = new FileStream(Files[idxInFiles].PathToNewFIle, FileMode.Open, FileAccess.Read);
                 byte[] hdl = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).OpenFile(0, Files[idxInFiles].UpdDevicePath, false, 10000);
 
                 byte[] bytes = new byte[235];
@@ -653,7 +654,7 @@ namespace IRIS.ModelView
             }
             catch (Exception e)
             {
-                stream.Close();
+                stream?.Close();
                 errCode = -2;
             }
             Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).SetEthBackpackAccess(false);
