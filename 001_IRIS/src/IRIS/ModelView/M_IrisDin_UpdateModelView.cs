@@ -392,10 +392,12 @@ namespace IRIS.ModelView
             }
             catch (Exception ex)
             {
-                // Every exception maps to -8. The stream is closed here, but backpack access and
-                // the address are not restored on this path.
+                // Every exception maps to -8. The stream is closed here, and backpack access and
+                // the address are restored on this path too.
                 _oStream.Close();
                 st = -8;
+                Global.modbusClient.GetMemMap().SetEthBackpackAccess(false);
+                Global.modbusClient.GetMemMap().modbusTransport.SetAddrMb(oldMb);
             }
             return st;
         }
@@ -587,9 +589,8 @@ namespace IRIS.ModelView
                 offsetPercent += (int)(100 * curr / commonLenFiles);
                 Global.modbusClient.GetMemMap().CloseFile(OpenFile_[0]);
                 _oStream.Close();
-                // st is forced back to 0 here, so the flash command and the 15 s wait always
-                // follow a finished loop. The method then returns 1.
-                st = 0;
+                // st keeps its value here, so the flash command and the 15 s wait follow only a
+                // loop that finished without error, and only then does the method return 1.
 
                 if (st == 0)
                 {
