@@ -399,7 +399,11 @@ namespace IRIS.ModelView
                         else
                         {
                             response = Global.modbusClient.GetMemMap().OpenFile(0, Files[(int)UPD_FILE_IDX.UPD_FILE_GD].UpdDevicePath, false, 5000);
-
+                            if (i == numberOfAttempsFOr_SetBlockFile)
+                            {
+                                fileWithNewSofwareGd.Close();
+                                return -1;
+                            }
                         }
                     }
 
@@ -652,6 +656,7 @@ namespace IRIS.ModelView
             // requests go to the right device.
             var addr_ = Global.modbusClient.GetMemMap().modbusTransport.AddrMb;
 
+            Stream fileWithNewSofwareEspBp = new FileStream(Files[idxInFiles].PathToNewFIle, FileMode.Open, FileAccess.Read);    //file of a new software for backpack
             Global.modbusClient.GetMemMap().SetEthBackpackAccess(true);//отключаю рюкзак от платы
             Global.modbusClient.GetMemMap().modbusTransport.SetAddrMb(247u); //Прямо коснуться рюкзака и установить ему правильный адрес
 
@@ -660,8 +665,6 @@ namespace IRIS.ModelView
             var rp = Global.modbusClient.GetMemMap().GetId();//создаю запрос к рюкзаку, что бы он ответил и стали акторрные команды по обновлению разрешены
             
             Global.modbusClient.GetMemMap().SetAccessAll(false);//запрещаю все актрные запросы, что бы плата разрешала только обновлять рюкзак
-
-            Stream fileWithNewSofwareEspBp = new FileStream(Files[idxInFiles].PathToNewFIle, FileMode.Open, FileAccess.Read);    //file of a new software for backpack
 
 
             try
