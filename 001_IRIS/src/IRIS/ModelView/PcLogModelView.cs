@@ -233,13 +233,13 @@ namespace IRIS.ModelView
         }
 
         /// <summary>
-        /// The number is tried with a comma and then with a dot as the decimal separator, because
-        /// double.TryParse follows the current culture. This way files written with either
-        /// separator load on either culture.
+        /// A comma is turned into a dot and the number is read with the invariant culture first,
+        /// so a comma is never taken as a thousands separator; the current culture is only a
+        /// fallback. This way files written with either separator load on either culture.
         /// </summary>
         private bool double_TryParse(string str, out double val)
         {
-            if (double.TryParse(str.Replace('.', ','), out val))
+            if (double.TryParse(str.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out val))
                 return true;
             if (double.TryParse(str.Replace(',', '.'), out val))
                 return true;
