@@ -546,6 +546,7 @@ namespace IRIS.ModelView
 
             indexMax = 0; max = 0;
             maxI = 0;
+            indexMaxI = 0;
             dataLength = polarModel.dataLength;
             dataAngle = polarModel.dataAngle;
 
@@ -629,7 +630,7 @@ namespace IRIS.ModelView
                 if (onlyDirection)
                     Vectors[i].ChangeVectorParam(1, dataAngle[i], dataLength[i], dataAngle[i]);
                 else if (i > -1 && i < 3)
-                    Vectors[i].ChangeVectorParam((dataLength[i] * max) / 10, dataAngle[i] - angleBasis, dataLength[i], dataAngle[i]);
+                    Vectors[i].ChangeVectorParam((dataLength[i] * max) / 10, dataAngle[i], dataLength[i], dataAngle[i]);
                 else Vectors[i].ChangeVectorParam(dataLength[i], dataAngle[i], dataLength[i], dataAngle[i]);
             }
         }
@@ -668,7 +669,7 @@ namespace IRIS.ModelView
             if (onlyDirection)
                 Vectors[IndexBasis].ChangeVectorParam(1, 0, dataLength[IndexBasis], dataAngle[IndexBasis]);
             else if (Vectors[IndexBasis].numberVector > -1 && Vectors[IndexBasis].numberVector < 3)
-                Vectors[IndexBasis].ChangeVectorParam(dataLength[IndexBasis] * dataLength[indexMax] * 0.8 / dataLength[indexMaxI] , 0, dataLength[IndexBasis], dataAngle[IndexBasis]);
+                Vectors[IndexBasis].ChangeVectorParam(dataLength[IndexBasis] * CurrentScale() , 0, dataLength[IndexBasis], dataAngle[IndexBasis]);
             else
                 Vectors[IndexBasis].ChangeVectorParam(dataLength[IndexBasis] , 0, dataLength[IndexBasis], dataAngle[IndexBasis]);
 
@@ -682,10 +683,17 @@ namespace IRIS.ModelView
                         Vectors[i].ChangeVectorParam(1, dataAngle[i] - angleBasis, dataLength[i], dataAngle[i]);
                     else
                     if (i > -1 && i < 3) {
-                            Vectors[i].ChangeVectorParam(dataLength[i] * dataLength[indexMax] * 0.8 / dataLength[indexMaxI] , dataAngle[i] - angleBasis, dataLength[i], dataAngle[i]);
+                            Vectors[i].ChangeVectorParam(dataLength[i] * CurrentScale() , dataAngle[i] - angleBasis, dataLength[i], dataAngle[i]);
                         }
                     else Vectors[i].ChangeVectorParam(dataLength[i], dataAngle[i] - angleBasis, dataLength[i], dataAngle[i]);
                 }
+        }
+
+        private double CurrentScale()
+        {
+            if (dataLength[indexMaxI] > 0)
+                return dataLength[indexMax] * 0.8 / dataLength[indexMaxI];
+            return 0;
         }
 
         public void UpdateVectorsVisible()
