@@ -1071,10 +1071,10 @@ namespace IRIS.ModelView
 
         private bool double_TryParse(string str, out double val)
         {
-            // This tries the value with a comma as the decimal separator first, then with a point.
-            // Whichever form the current culture accepts is used, so files written with either
+            // This first reads the value in the invariant culture with a comma taken as the
+            // decimal point, then falls back to the current culture, so files written with either
             // separator can be read.
-            if (double.TryParse(str.Replace('.', ','), out val))
+            if (double.TryParse(str.Replace(',', '.'), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out val))
             {
                 return true;
             }
@@ -1282,6 +1282,7 @@ namespace IRIS.ModelView
                     if (prevPqTime != pqTimestamp)
                     {
                         prevPqTime = pqTimestamp;
+                        isNeedRereadPq = true;
                     }
                 }
             }
