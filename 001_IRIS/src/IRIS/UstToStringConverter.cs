@@ -31,14 +31,14 @@ namespace IRIS
             if (value is string)
             {
                 byte[] bytes = Encoding.GetEncoding("CP866").GetBytes(value as string);
-                for (int i = 0; i < bytes.Length; i++)
+                for (int i = 0; i < bytes.Length && i < 4; i++)
                 {
                     // Only printable ASCII bytes are packed; any other byte leaves its slot zero
                     // but still takes up its position.
                     if ((bytes[i] >= 32) && (bytes[i] < 127))
                     {
                         // Byte i goes to bits 8*i, so "AB" packs to 0x4241; characters after the
-                        // fourth shift out of the int and are lost.
+                        // fourth do not fit in the int and are lost.
                         n |= bytes[i] << (8 * i);
                     }
                 }
