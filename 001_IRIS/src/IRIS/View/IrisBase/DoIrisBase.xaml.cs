@@ -290,6 +290,7 @@ namespace IRIS.View.IrisBase
 								break;
 							case 1:		// доступ настроек пользователя
 								irisModelView.IsWriteUst = true;
+								irisModelView.IsWriteSystemUst = false;
 								irisModelView.IsWriteCalibr = false;
 								irisModelView.IsServiceMode = false;
 								break;
