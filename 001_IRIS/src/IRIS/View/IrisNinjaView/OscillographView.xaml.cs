@@ -312,7 +312,14 @@ namespace IRIS.View.IrisNinjaView
                 }
                 catch (Exception)
                 {
-                    MessageWindow.ShowDialogMessage("Не удалось сохранить файл осциллограммы: " + name, "Предупреждение");
+                    Application.Current.Dispatcher.Invoke(new Action(() =>
+                    {
+                        MessageWindow.ShowDialogMessage("Не удалось сохранить файл осциллограммы: " + name, "Предупреждение");
+                    }));
+                    Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).CloseFile(f_inf.id);
+                    modelView.OscillsInfo.ElementAt((int)workParam.offset - 1).IsStartDonwloadOsc = false;
+                    workParam.offset++;
+                    continue;
                 }
 
                 // An empty nameOscill means a batch download, so each file takes its list name
