@@ -47,15 +47,19 @@ namespace IRIS.View.IrisO2View
         {
             try
             {
-                // Writing settings is allowed only after the password check passes; any exception
-                // from the write is swallowed, so a failed apply gives no message.
+                // Writing settings is allowed only after the password check passes; the
+                // apply-needed flag is cleared only when the device takes the apply, and an
+                // exception from the write is shown in a message.
                 if (modelView.checkedPass())
                 {
-                    modelView.IsNeedApplySettings = false;
-                    Global.modbusClient.GetMemMap().ApplyUsts();
+                    if (Global.modbusClient.GetMemMap().ApplyUsts())
+                        modelView.IsNeedApplySettings = false;
                 }
             }
-            catch { }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
         }
 
         private void ComboBox_SelectionChanged_5(object sender, SelectionChangedEventArgs e)
