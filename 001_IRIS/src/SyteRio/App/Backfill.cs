@@ -344,7 +344,7 @@ namespace SyteRio.App {
                 lock (Gate) {
                     if (Queue.Count == 0) {
                         _busy.Remove(slot);
-                        _pool.RemoveAll(t => !t.IsAlive);
+                        _pool.Remove(Thread.CurrentThread);
                         if (_busy.Count == 0) {
                             _current = null;
                         }
@@ -437,7 +437,7 @@ namespace SyteRio.App {
             }
             string key = FrameStore.KeyForFile(file);
             string existing = FrameStore.ImagePath(key);
-            if (existing != null && !Outdated(existing)) {
+            if (existing != null && !Outdated(existing) && !(force && Automatic(existing))) {
                 return;
             }
             var sw = Stopwatch.StartNew();
@@ -481,6 +481,25 @@ namespace SyteRio.App {
             Interlocked.Increment(ref _done);   // a failure counts in _fail only
             Log.Info(string.Format("backfill: built preview for {0} in {1:0.0} s", Path.GetFileName(file), sw.Elapsed.TotalSeconds));
             ShellRefresh.RefreshFile(file);
+        }
+
+        // True when the frame was picked automatically (aerender or media); manual frames return false
+        static bool Automatic(string imagePath) {
+            try {
+                string meta = Path.ChangeExtension(imagePath, ".json");
+                if (!File.Exists(meta)) {
+                    return false;
+                }
+                var m = new JavaScriptSerializer().DeserializeObject(File.ReadAllText(meta)) as Dictionary<string, object>;
+                object source;
+                if (m == null || !m.TryGetValue("source", out source)) {
+                    return false;
+                }
+                string s = source as string;
+                return s == "aerender" || s == "media";
+            } catch {
+                return false;
+            }
         }
 
         static Bitmap PremiereFrame(string file, out Dictionary<string, object> meta, out string reason) {
