@@ -44,9 +44,9 @@ namespace SyteRio
         {
             PeekResult r = new PeekResult { Title = ctx.Name, ItemsLabel = "Fonts" };
             Fill(ctx, r, 256L << 20);
-            // Returning null when neither an image nor any detail was found tells the caller this
-            // reader had nothing to show.
-            return (r.Image == null && r.Details.Count == 0) ? null : r;
+            // Returning null when neither an image nor any detail beyond the file size was found
+            // tells the caller this reader had nothing to show.
+            return (r.Image == null && r.Details.Count <= 1) ? null : r;
         }
 
         public static void Fill(PeekContext ctx, PeekResult r, long scanLimit)
