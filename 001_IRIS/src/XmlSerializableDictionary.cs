@@ -32,6 +32,8 @@ public class XmlSerializableDictionary<TKey, TValue>
         if (wasEmpty)
             return;
 
+        reader.MoveToContent();
+        bool itemsWasEmpty = reader.IsEmptyElement;
         reader.ReadStartElement("items");
         // NodeType 0 is XmlNodeType.None, which is reached at the end of input, so a truncated
         // stream ends the loop instead of spinning.
@@ -55,8 +57,9 @@ public class XmlSerializableDictionary<TKey, TValue>
             // closing items tag.
             reader.MoveToContent();
         }
+        if (!itemsWasEmpty)
+            reader.ReadEndElement();
         reader.ReadEndElement();
-        reader.Close();
     }
 
     /// <summary>
@@ -87,6 +90,5 @@ public class XmlSerializableDictionary<TKey, TValue>
             writer.WriteEndElement();
         }
         writer.WriteEndElement();
-        writer.Close();
     }
 }
