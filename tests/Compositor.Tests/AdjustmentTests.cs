@@ -39,4 +39,16 @@ public class AdjustmentTests
         Assert.InRange(First(developed).R, First(source).R + 20, 110);
         Assert.NotNull(developed.OriginalEncoding);
     }
+
+    [Fact]
+    public void HighDepthExrExportsToPngAndTiffAsItsPreviewShows()
+    {
+        using var image = new MagickImage(new MagickColor("#373737"), 16, 16);
+        var source = HighDepthCodec.Load(image.ToByteArray(MagickFormat.Exr), ".exr");
+        foreach (var extension in new[] { ".png", ".tiff" })
+        {
+            var exported = HighDepthCodec.Load(HighDepthCodec.Encode(source, extension), extension);
+            Assert.InRange(First(exported).R, First(source).R - 1, First(source).R + 1);
+        }
+    }
 }
