@@ -89,7 +89,8 @@ namespace IRIS.Tests
         {
             var day = new DateTime(2026, 3, 10);
             var device = new IrisDevice.IrisDevice(29, 1, 5, 0);
-            device.Files["/s/pclh"] = PcLogFile((1, day.AddHours(9), 1500), (2, day.AddHours(10), 2500));
+            device.Files["/s/pclh"] = PcLogFile((1, day.AddHours(9), 1500), (2, day.AddHours(10), 2500), (3, day.AddHours(10).AddMinutes(10), 0));
+            device.Files["/s/pclh"][8 + 2 * 40 + 4] = 1; // the third record was interrupted
             device.Files["/s/pcld"] = PcLogFile(Enumerable.Range(0, 40).Select(i => ((uint)i, day.AddDays(i - 39), (uint)(1000 * i))).ToArray());
             device.Files["/s/el"] = EventLogFile(
                 (7, day.AddHours(8), (byte)ElRecord.EventType.EL_TYPE_SET_DI, new byte[] { 2, 1 }, true),
@@ -106,6 +107,30 @@ namespace IRIS.Tests
                 Assert.Equal(Enumerable.Range(9, 31).Sum(), pc.MinMax_Sum, 6);
                 pc.PowerTimeRadioGroup = 0;
                 Assert.Equal(4.0, pc.MinMax_Sum, 6);
+                // An hour's column is marked interrupted when any of its records was, and only then.
+                var hours = ((OxyPlot.Series.ItemsSeries)pc.PlotModel.Series[0]).ItemsSource.Cast<CustomDataPoint>().ToList();
+                Assert.Equal(new[] { false, true }, new[] { hours[9].IsSkip, hours[10].IsSkip });
+
+                // Saved to a CSV (comma decimals) and loaded back where the culture takes a comma
+                // for a group separator, the counters stay the same.
+                string csv = Path.GetTempFileName();
+                var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+                try
+                {
+                    System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("en-US");
+                    Func<PcLogModelView, string, object> csvStep = (vm, step) => typeof(PcLogModelView)
+                        .GetMethod(step, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(vm, new object[] { csv });
+                    csvStep(pc, "SaveCsv");
+                    var loaded = new PcLogModelView(29);
+                    csvStep(loaded, "LoadCsv");
+                    loaded.PowerTimeRadioGroup = 0;
+                    Assert.Equal(4.0, loaded.MinMax_Sum, 6);
+                }
+                finally
+                {
+                    System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+                    File.Delete(csv);
+                }
 
                 var el = new ElModelView(29) { rawData = Download("/s/el") };
                 el.ParseRawData(new List<string> { "DI1", "DI2", "Ввод" }, null, 29);
