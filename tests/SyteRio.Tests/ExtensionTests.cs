@@ -66,6 +66,7 @@ namespace SyteRio.Tests {
                 Project(Path.Combine(dir, "Edit.prproj"), Path.Combine(dir, "clip.png"));
                 Indd(Path.Combine(dir, "Brochure.indd"));
                 Mogrt(Path.Combine(dir, "Lower third.mogrt"));
+                File.WriteAllText(Path.Combine(dir, "Plain.ai"), "%PDF-1.4 no packet");
 
                 using (PeekResult r = Peek(Path.Combine(dir, "Edit.prproj"))) {
                     Assert.Equal("Premiere Pro", r.AppName);
@@ -86,6 +87,8 @@ namespace SyteRio.Tests {
                     Assert.Equal(new[] { "Name", "Title" }, r.Items);
                     Assert.NotNull(r.Image);
                 }
+                // Neither a metadata packet nor a thumbnail: the generic reader has nothing to show.
+                Assert.Null(Peek(Path.Combine(dir, "Plain.ai")));
             } finally {
                 Directory.Delete(dir, true);
             }
