@@ -184,6 +184,8 @@ namespace IRIS.Tests
             var to = TeleOutput.GroupInfo.Select(g => new List<uint>()).ToList();
             ConfigHelper.UpdateForIrisDin(cfg, new List<string> { "DI1" }, names, new List<string>(), new List<string>(), ti, to);
             Assert.True(ConfigHelper.SetFlOutputBinding(cfg, FlHelper.GetFlSignalUID(FlHelper.FlSignalType.BinaryOut, 2), 17));
+            // A telecontrol output with no entry yet is added, and the page is told there is a change to save.
+            Assert.True(ConfigHelper.SetFlTeleOutputBinding(cfg, (uint)TeleOutput.GroupInfo[0].GroupIdx, 0, 55));
 
             byte[] bytes = cfg.ToByteArray();
             byte id = Map.OpenFile(0, "/s/cfg.bin")[0];
@@ -198,6 +200,7 @@ namespace IRIS.Tests
             Assert.Equal(DeviceConfiguration.CfgResultCode.OK, back.ParseConfig(ReadFile("/s/cfg.bin")));
             Assert.Equal(17u, ConfigHelper.GetDoSourceByDoIdx(back, 2));
             Assert.Equal(uint.MaxValue, ConfigHelper.GetDoSourceByDoIdx(back, 20));
+            Assert.Equal(55u, ConfigHelper.GetToIds(back)[0][0]);
             // The editor gets no program from it: an empty image, which the tab's poll reads as none.
             Assert.Empty(ConfigHelper.GetProject(back).Bytecode);
         }
