@@ -85,6 +85,7 @@ namespace IRIS.Tests
             PutFloat(d, MMIrisO2.REG_MEAS_O2_PRIMARY + 2 * 5, 12.5f);
             PutFloat(d, MMIrisO2.REG_MEAS_O2_SECONDARY + 2 * 5, 0.25f);
             PutFloat(d, MMBaseDevice.REG_MAXIM + 8 + 2, 40f);
+            PutFloat(d, MMBaseDevice.REG_MAXIM + 8 + 6, BitConverter.ToSingle(BitConverter.GetBytes(1700000000), 0));
             using (Open(d))
             {
                 var shown = Shown(new NinjaMonitoring_ModelView()).MeasureFilter;
@@ -92,6 +93,8 @@ namespace IRIS.Tests
                 Assert.Equal(ConverterMeasureNinja.get_meas_params(MeasNinja.NINJA_ID_MEASURE_i1, 12.5f, false, false, false, 0, 0), shown[0].ValCur1);
                 Assert.Equal(ConverterMeasureNinja.get_meas_params(MeasNinja.NINJA_ID_MEASURE_i1, 0.25f, false, false, false, 0, 0), shown[0].ValCur2);
                 Assert.Equal(ConverterMeasureNinja.get_meas_params(MeasNinja.NINJA_ID_MEASURE_i1, 40f, false, false, false, 0, 0), shown[0].ValMax1);
+                // The maximum's time is its own record's.
+                Assert.Equal(Modbus.Utility.Convert.FromUnixTimeSec(1700000000).ToString("HH:mm:ss | dd.MM.yyyy"), shown[0].CreateTimeOsc);
 
                 Assert.True(Global.modbusClient.GetMemMap().ResetMaxim());
                 Assert.True(Global.modbusClient.GetMemMap().SetTestDiods(1));
@@ -278,6 +281,10 @@ namespace IRIS.Tests
                     Assert.Equal(fw, d.Files["/u/iris2.enc"]);
                     Assert.Equal(fw, d.EthBackpack.Files["/u/bpeth.enc"]);
                     Assert.Equal(2, d.Registers[MMBaseDevice.REG_UPDATE_ESP] + d.EthBackpack.Registers[MMBaseDevice.REG_UPDATE_ESP]);
+                    Assert.Equal(1u, Global.modbusClient.GetMemMap().modbusTransport.AddrMb);
+                    // A backpack image gone by then fails its upload, and the link still returns to the device.
+                    upd.Files[1].PathToNewFIle = path + ".gone";
+                    Assert.Equal(-2, run("UpdateEthEsp32"));
                     Assert.Equal(1u, Global.modbusClient.GetMemMap().modbusTransport.AddrMb);
                 }
             }
