@@ -359,14 +359,14 @@ namespace IRIS
             // Here the access level sets the rights on entering the page. Level 2 gets calibration
             // but not system settings, unlike the password path.
             byte? memMap = Global.modbusClient?.GetMemMap(unchecked((Modbus.ModbusClientNS.DeviceId)(-1)))?.GetAccess();
+            // With no access level reported, offline mode gets level 1 and online mode gets 0.
+            if (isOfflineMode && memMap == null)
+                memMap = 1;
 
             if (memMap == null)
                 memMap = 0;
 
             Global.UD = (byte)memMap;
-            // This branch never runs: memMap was already replaced by 0 when it was null.
-            if (isOfflineMode && memMap == null)
-                memMap = 1;
 
             if (memMap != null)
             {

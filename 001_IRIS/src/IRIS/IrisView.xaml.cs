@@ -336,15 +336,11 @@ namespace IRIS
                 new IrisModelView.dEvent1(irisModelView.InitValueUst).BeginInvoke(false,null,null);
             }
 
-            // access is never null after the ?? fallback, so the offline null branch below never
-            // runs. Like the login dialog, level 1 clears IsWriteSystemUst; unlike it, level 2 keeps it
+            // With no access level reported, offline mode gets level 1 and online mode gets 0.
+            // Like the login dialog, level 1 clears IsWriteSystemUst; unlike it, level 2 keeps it
             // false.
-            byte? access = Global.modbusClient?.GetMemMap()?.GetAccess() ?? (byte?) 0;
+            byte? access = Global.modbusClient?.GetMemMap()?.GetAccess() ?? (byte?) (isOfflineMode ? 1 : 0);
             Global.UD = access.Value;
-            if (isOfflineMode && access == null)
-            {
-                access = (byte) 1;
-            }
             if (access != null)
             {
                 switch (access)
