@@ -205,6 +205,7 @@ namespace IRIS
 						case 1:
 							{
 								irisModelView.IsWriteUst = true;
+								irisModelView.IsWriteSystemUst = false;
 								irisModelView.IsWriteCalibr = false;
 								irisModelView.IsServiceMode = false;
 							} break;

@@ -200,6 +200,7 @@ namespace IRIS
                             break;
                         case 1:
                             irisModelView.IsWriteUst = true;
+                            irisModelView.IsWriteSystemUst = false;
                             irisModelView.IsWriteCalibr = false;
                             irisModelView.IsServiceMode = false;
                             break;

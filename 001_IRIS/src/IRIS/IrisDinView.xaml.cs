@@ -525,6 +525,7 @@ namespace IRIS
                             break;
                         case 1:
                             irisModelView.IsWriteUst = true;
+                            irisModelView.IsWriteSystemUst = false;
                             irisModelView.IsWriteCalibr = false;
                             irisModelView.IsServiceMode = false;
                             break;

@@ -166,10 +166,10 @@ namespace IRIS
                             irisModelView.IsWriteCalibr = false;
                             irisModelView.IsServiceMode = false;
                             break;
-                        // Level 1 leaves IsWriteSystemUst as it was. It is not reset to false as
-                        // SaveDataDev does.
+                        // Level 1 clears IsWriteSystemUst, as SaveDataDev does.
                         case 1:
                             irisModelView.IsWriteUst = true;
+                            irisModelView.IsWriteSystemUst = false;
                             irisModelView.IsWriteCalibr = false;
                             irisModelView.IsServiceMode = false;
                             break;

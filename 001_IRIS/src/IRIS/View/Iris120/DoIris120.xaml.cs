@@ -376,6 +376,7 @@ namespace IRIS.View.Iris120
 							break;
 						case 1:
 							irisModelView.IsWriteUst = true;
+							irisModelView.IsWriteSystemUst = false;
 							irisModelView.IsWriteCalibr = false;
 							irisModelView.IsServiceMode = false;
 							break;

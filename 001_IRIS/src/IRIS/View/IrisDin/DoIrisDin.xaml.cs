@@ -360,6 +360,7 @@ namespace IRIS.View.IrisDin
                             break;
                         case 1:
                             irisModelView.IsWriteUst = true;
+                            irisModelView.IsWriteSystemUst = false;
                             irisModelView.IsWriteCalibr = false;
                             irisModelView.IsServiceMode = false;
                             break;

@@ -355,6 +355,7 @@ namespace IRIS.View.IrisSopt
                             break;
                         case (byte)Global.UserLevel.User:
                             irisModelView.IsWriteUst = true;
+                            irisModelView.IsWriteSystemUst = false;
                             irisModelView.IsWriteCalibr = false;
                             irisModelView.IsServiceMode = false;
                             break;
