@@ -79,7 +79,10 @@ namespace IRIS.Controls
                 // the next one.
                 if (fInfo == null || fInfo.sizeFile == 0)
                 {
-                    MessageWindow.ShowDialogMessage("Не удалось сохранить файл осциллограммы: " + BasicName, "Предупреждение");
+                    Application.Current.Dispatcher.Invoke(new Action(() =>
+                    {
+                        MessageWindow.ShowDialogMessage("Не удалось сохранить файл осциллограммы: " + BasicName, "Предупреждение");
+                    }));
                     continue;
                 }
                 par.nameOscill = BasicName;

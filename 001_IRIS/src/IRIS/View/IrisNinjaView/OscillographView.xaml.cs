@@ -250,7 +250,10 @@ namespace IRIS.View.IrisNinjaView
                 // offset still advances so the next one is tried.
                 if (f_inf == null || f_inf.sizeFile == 0)
                 {
-                    MessageWindow.ShowDialogMessage("Не удалось сохранить файл осциллограммы: " + name, "Предупреждение");
+                    Application.Current.Dispatcher.Invoke(new Action(() =>
+                    {
+                        MessageWindow.ShowDialogMessage("Не удалось сохранить файл осциллограммы: " + name, "Предупреждение");
+                    }));
                     modelView.OscillsInfo.ElementAt((int)workParam.offset - 1).IsStartDonwloadOsc = false;
                     workParam.offset++;
                     continue;

@@ -233,7 +233,10 @@ namespace IRIS.View.IrisO2View
                 var fileInf = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).OpenFileInf(2, numOsc);
                 if (fileInf == null || fileInf.sizeFile == 0)
                 {
-                    MessageWindow.ShowDialogMessage("Не удалось сохранить файл осциллограммы: " + numOsc, "Предупреждение");
+                    Application.Current.Dispatcher.Invoke(new Action(() =>
+                    {
+                        MessageWindow.ShowDialogMessage("Не удалось сохранить файл осциллограммы: " + numOsc, "Предупреждение");
+                    }));
                     modelView.OscillsInfo.ElementAt((int)wp.offset - 1).IsStartDonwloadOsc = false;
                     wp.offset++;
                     continue;
@@ -279,7 +282,10 @@ namespace IRIS.View.IrisO2View
                 }
                 catch (Exception)
                 {
-                    MessageWindow.ShowDialogMessage("Не удалось сохранить файл осциллограммы: " + numOsc, "Предупреждение");
+                    Application.Current.Dispatcher.Invoke(new Action(() =>
+                    {
+                        MessageWindow.ShowDialogMessage("Не удалось сохранить файл осциллограммы: " + numOsc, "Предупреждение");
+                    }));
                 }
 
                 // Output files are named after the list entry, not the name typed in the save
