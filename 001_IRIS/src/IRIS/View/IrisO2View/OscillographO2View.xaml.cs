@@ -276,8 +276,8 @@ namespace IRIS.View.IrisO2View
 
                 try
                 {
-                    // A parse failure only shows a message; the COMTRADE files are still written
-                    // from whatever newOsc holds.
+                    // A parse failure shows a message and skips this recording without writing
+                    // COMTRADE files.
                     newOsc.Parse(data, TortaNex.DevicesIris.IrisNinja, -1);
                 }
                 catch (Exception)
@@ -286,6 +286,10 @@ namespace IRIS.View.IrisO2View
                     {
                         MessageWindow.ShowDialogMessage("Не удалось сохранить файл осциллограммы: " + numOsc, "Предупреждение");
                     }));
+                    Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).CloseFile(fileInf.id, false);
+                    modelView.OscillsInfo.ElementAt((int)wp.offset - 1).IsStartDonwloadOsc = false;
+                    wp.offset++;
+                    continue;
                 }
 
                 // Output files are named after the list entry, not the name typed in the save
