@@ -292,9 +292,9 @@ namespace IRIS.View.IrisO2View
                     continue;
                 }
 
-                // Output files are named after the list entry, not the name typed in the save
-                // dialog, and get .cfg and .dat extensions.
-                string tempRuy = wp.pathFolder + "\\" + modelView.OscillsInfo.ElementAt((int)wp.offset - 1).NameOscForPk;
+                // Output files take the name chosen in the save dialog, or the list entry's name
+                // in a batch download, and get .cfg and .dat extensions.
+                string tempRuy = wp.pathFolder + "\\" + (string.IsNullOrEmpty(wp.nameOscill) ? modelView.OscillsInfo.ElementAt((int)wp.offset - 1).NameOscForPk : wp.nameOscill);
                 OscillogramToComtradeConverter.CreateComtradeFiles(newOsc, tempRuy + ".cfg", tempRuy + ".dat", 0);
                 Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).CloseFile(fileInf.id, false);
                 modelView.OscillsInfo.ElementAt((int)wp.offset - 1).IsStartDonwloadOsc = false;
