@@ -1189,7 +1189,7 @@ namespace IRIS
 					// exceeds 241.
 					byte sizeBlock = (sizeFile - indexfile) / 241 > 0 ? (byte)241 : (byte)((sizeFile - indexfile) % 241);
 					byte[] res = Global.modbusClient.GetMemMap().GetBlockFile(f.id, indexfile, sizeBlock);
-					if (res == null || res.Length == 0)
+					if (res == null || res.Length <= 5)
 					{
 						// tryConnect is counted per file, not per block. A file gets 10 empty
 						// replies in total, 100 ms apart, before the download of that file is
@@ -1205,9 +1205,10 @@ namespace IRIS
 					wp.currentOsc = oscInfo;
 					workerDownloadOscills?.ReportProgress((int)((indexfile * 100.0) / sizeFile), wp);
 					// Each reply starts with a 5 byte header, so the data copy starts at offset 5
-					// and takes sizeBlock bytes.
-					Array.Copy(res, 5, dataFile, indexfile, sizeBlock);
-					indexfile += sizeBlock;
+					// and takes the payload actually returned, capped at sizeBlock.
+					int payloadSize = Math.Min(sizeBlock, res.Length - 5);
+					Array.Copy(res, 5, dataFile, indexfile, payloadSize);
+					indexfile += payloadSize;
 				}
 				// A short read skips this oscillogram and goes on to the next selected one. Its
 				// flags stay set as they were.

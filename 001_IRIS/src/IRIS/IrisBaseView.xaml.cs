@@ -1078,7 +1078,7 @@ namespace IRIS
                         // An empty reply is retried after a 100 ms pause. After more than 10
                         // retries in a row the loop gives up, leaving i short of boo, and the
                         // check below skips this file.
-                        if (dd == null || dd.Length == 0)
+                        if (dd == null || dd.Length <= 5)
                         {
                             // cntErr is never reset after a good block. The 10-retry limit
                             // therefore covers the whole file, not consecutive failures.
@@ -1100,8 +1100,9 @@ namespace IRIS
                         // added. A 500-byte file reports 0, 48 and 96 percent, never 100.
                         workerDownloadOscills?.ReportProgress((int)(((double)i / boo) * 100.0), wp);
 
-                        Array.Copy(dd, 5, osc, i, lte);
-                        i += lte;
+                        int payloadSize = Math.Min(lte, dd.Length - 5);
+                        Array.Copy(dd, 5, osc, i, payloadSize);
+                        i += payloadSize;
                     }
 
                     // A partly read file is not parsed and not written. The loop moves on to the

@@ -815,7 +815,7 @@ namespace IRIS
                     // 100).
                     byte size_ = (allSize - pos_) / 241 > 0 ? (byte)241 : (byte)((allSize - pos_) % 241);
                     byte[] data = Global.modbusClient.GetMemMap(unchecked((Modbus.ModbusClientNS.DeviceId)(-1))).GetBlockFile(info.id, pos_, size_);
-                    if (data == null || data.Length == 0)
+                    if (data == null || data.Length <= 5)
                     {
                         // An empty reply is retried up to 10 times, 100 ms apart. After that the
                         // loop breaks, and the pos_ != allSize check below reports the failure.
@@ -835,10 +835,10 @@ namespace IRIS
                     // current oscillogram so its percent can be set there.
                     workerDownloadOscills?.ReportProgress((int)((double)pos_ / allSize * 100), wp);
 
-                    // This copies size_ bytes no matter how long the reply is, so a short reply
-                    // makes Array.Copy throw inside the worker.
-                    Array.Copy(data, 5, mnData, pos_, size_);
-                    pos_ += size_;
+                    // This copies the payload actually returned, capped at size_.
+                    int payloadSize = Math.Min(size_, data.Length - 5);
+                    Array.Copy(data, 5, mnData, pos_, payloadSize);
+                    pos_ += payloadSize;
                 }
 
                 if (pos_ != allSize)

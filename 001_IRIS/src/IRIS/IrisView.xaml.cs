@@ -1028,18 +1028,18 @@ namespace IRIS
                         byte[] buff = Global.modbusClient.GetMemMap().GetBlockFile(fi.id, offset, cnt);
                         // An empty or null block ends the read early. The rest of the bytes array
                         // stays zero-filled, and the data is still parsed and converted below.
-                        if (buff == null || buff.Length == 0)
+                        if (buff == null || buff.Length <= 5)
                         {
                             break;
                         }
 
                         ((BackgroundWorker) sender).ReportProgress((int) (((double) offset / (double) sizeFile) * 100),
                             curWorkParam);
-                        // The payload of each reply starts at index 5 of the returned buffer. Only
-                        // cnt bytes are copied, so buff must hold at least 5 + cnt bytes or
-                        // Array.Copy throws.
-                        Array.Copy(buff, 5, bytes, offset, cnt);
-                        offset += cnt;
+                        // The payload of each reply starts at index 5 of the returned buffer. The
+                        // payload actually returned is copied, capped at cnt bytes.
+                        int payloadSize = Math.Min(cnt, buff.Length - 5);
+                        Array.Copy(buff, 5, bytes, offset, payloadSize);
+                        offset += payloadSize;
                     }
                     try
                     {

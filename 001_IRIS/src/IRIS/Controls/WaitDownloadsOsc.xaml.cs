@@ -104,7 +104,7 @@ namespace IRIS.Controls
                     byte[] blockFileReaded = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetBlockFile((byte)fInfo.id, numPack, sizeRead);
                     // An empty reply stops the read, and the partial buffer is still parsed and
                     // saved.
-                    if (blockFileReaded == null || blockFileReaded.Length == 0)
+                    if (blockFileReaded == null || blockFileReaded.Length <= 5)
                         break;
 
                     byte id = blockFileReaded[0];
@@ -113,8 +113,9 @@ namespace IRIS.Controls
 
                     // Each reply has a 5-byte header, one id byte followed by a four-byte offset,
                     // before the data.
-                    Array.Copy(blockFileReaded, 5, fileContentsOutput, numPack, sizeRead);
-                    numPack += sizeRead;
+                    int payloadSize = Math.Min(sizeRead, blockFileReaded.Length - 5);
+                    Array.Copy(blockFileReaded, 5, fileContentsOutput, numPack, payloadSize);
+                    numPack += payloadSize;
                 }
                 Data.Parse(fileContentsOutput, TortaNex.DevicesIris.IrisClassic, -1);
 

@@ -277,15 +277,16 @@ namespace IRIS.View.IrisNinjaView
                     byte[] a = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetBlockFile(f_inf.id, cnt, rret);
                     // An empty reply ends the transfer early, and whatever was received so far is
                     // parsed.
-                    if (a == null || a.Length == 0) break;
+                    if (a == null || a.Length <= 5) break;
                     byte dd = a[0];
                     // The reply holds one byte at [0] and a 4-byte word at [1..4], and the file
                     // data starts at index 5.
                     UInt32 addr = (UInt32)Modbus.Utility.Convert.GetDWord(a, 1);
                     if(workerDownloadOscills!=null)
                         workerDownloadOscills.ReportProgress((int)((double)cnt / (double)l * 100), workParam);
-                    Array.Copy(a, 5, result, cnt, rret);
-                    cnt += rret;
+                    int payloadSize = Math.Min(rret, a.Length - 5);
+                    Array.Copy(a, 5, result, cnt, payloadSize);
+                    cnt += payloadSize;
                 }
                 try
                 {

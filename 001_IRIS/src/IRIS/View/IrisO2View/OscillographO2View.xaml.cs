@@ -263,15 +263,17 @@ namespace IRIS.View.IrisO2View
                     byte[] block = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetBlockFile(fileInf.id, readed, sizeBlock);
                     // An empty or null block ends the read early; the rest of data stays zero and
                     // is still parsed and written.
-                    if (block == null || block.Length == 0)
+                    if (block == null || block.Length <= 5)
                         break;
                     // Progress is the share read before this block, e.g. 482 of 1000 bytes reports
                     // 48; the UI handler uses wp.offset to pick the row.
                     workerDownloadOscills?.ReportProgress((int)((double)readed / (double)sizeFile * 100d), wp);
                     // Each returned block carries a 5-byte header before the file bytes, so
-                    // copying starts at index 5 and takes sizeBlock bytes.
-                    Array.Copy(block, 5, data, readed, sizeBlock);
-                    readed += sizeBlock;
+                    // copying starts at index 5 and takes the payload actually returned, capped
+                    // at sizeBlock.
+                    int payloadSize = Math.Min(sizeBlock, block.Length - 5);
+                    Array.Copy(block, 5, data, readed, payloadSize);
+                    readed += payloadSize;
                 }
 
                 try
