@@ -1556,13 +1556,13 @@ namespace IRIS
 				ElProgressBar.Visibility    = System.Windows.Visibility.Hidden;
 				PqPlotView.Visibility       = System.Windows.Visibility.Visible;
 				PqLoadingTB.Visibility      = System.Windows.Visibility.Hidden;
-				irisModelView.PcLogModelView.ParseRawData();
-				irisModelView.PqModelView.ParseRawData();
-				irisModelView.ElModelView.ParseRawData(irisModelView.GetDiNames(), irisModelView.GetDoNames(), 29);
 				isLockmutexOscil = false;
                 irisModelView.IsPause = false;
                 irisModelView.IsPauseThreadUpdate = false;
 				TBut_DownloadAllOsc.IsChecked = false;
+				irisModelView.PcLogModelView.ParseRawData();
+				irisModelView.PqModelView.ParseRawData();
+				irisModelView.ElModelView.ParseRawData(irisModelView.GetDiNames(), irisModelView.GetDoNames(), 29);
 			}
 			catch { }
 		}
