@@ -2374,7 +2374,7 @@ namespace IRIS
         {
                     ComboBox comboBox = (ComboBox)sender;
             int elem = comboBox.SelectedIndex;
-            if (comboBox.SelectedItem != comboBox.Items[elem])
+            if (elem >= 0 && comboBox.SelectedItem != comboBox.Items[elem])
             {
                 comboBox.SelectedItem = comboBox.Items[elem];
             }

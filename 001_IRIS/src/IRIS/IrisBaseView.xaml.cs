@@ -2042,7 +2042,7 @@ namespace IRIS
         {
             int val = (sender as ComboBox).SelectedIndex;
             ComboBox cb = (ComboBox)sender;
-            if (cb.SelectedItem != cb.Items[val])
+            if (val >= 0 && cb.SelectedItem != cb.Items[val])
                 cb.SelectedItem = cb.Items[val];
 
             try

@@ -2353,8 +2353,8 @@ namespace IRIS
         {
             int selectedIndex = (sender as ComboBox).SelectedIndex;
             ComboBox combobox = (ComboBox)sender;
-            // A SelectedIndex of -1 would throw on Items here.
-            if (combobox.SelectedItem != combobox.Items[selectedIndex])
+            // A cleared selection (-1) skips the reselect.
+            if (selectedIndex >= 0 && combobox.SelectedItem != combobox.Items[selectedIndex])
             {
                 combobox.SelectedItem = combobox.Items[selectedIndex];
             }
