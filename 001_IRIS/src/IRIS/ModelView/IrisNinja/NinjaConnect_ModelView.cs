@@ -196,10 +196,11 @@ namespace IRIS.ModelView.IrisNinja
                                     {
                                     if(MessageWindow.ShowDialogMessageYesNo("Уставки были изменены и будут применены после перезагрузки устройства. Применить сейчас?", "Предупреждение"))
                                     {
-                                            Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).ApplyUsts();
-                                            // Only a "Yes" clears the flag, so after "No" the
+                                            // Only a "Yes" whose apply the device takes clears
+                                            // the flag, so after "No" or a failed apply the
                                             // pending changes are still flagged.
-                                            IsNeedApplySettings = false;
+                                            if (Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).ApplyUsts())
+                                                IsNeedApplySettings = false;
                                     }
                                     });
             }

@@ -144,8 +144,8 @@ namespace IRIS.ModelView.IrisO2
                     if (MessageWindow.ShowDialogMessageYesNo("Уставки были изменены и будут применены после перезагрузки устройства. Применить сейчас?",
                     "Предупреждение"))
                     {
-                        Global.modbusClient.GetMemMap().ApplyUsts();
-                        IsNeedApplySettings = false;
+                        if (Global.modbusClient.GetMemMap().ApplyUsts())
+                            IsNeedApplySettings = false;
                     }
                 }));
             }

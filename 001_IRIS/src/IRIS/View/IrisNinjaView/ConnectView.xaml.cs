@@ -68,10 +68,9 @@ namespace IRIS.View.IrisNinjaView
                 {
                     return;
                 }
-                // The pending-apply flag is cleared before the send, so it stays cleared even if
-                // ApplyUsts throws and the catch swallows the error.
-                modelView.IsNeedApplySettings = false;
-                (Global.modbusClient.GetMemMap()).ApplyUsts();
+                // The pending-apply flag is cleared only when the device takes the apply.
+                if ((Global.modbusClient.GetMemMap()).ApplyUsts())
+                    modelView.IsNeedApplySettings = false;
             } catch { 
             }
         }
