@@ -271,7 +271,7 @@ namespace IRIS.ModelView.IrisNinja
             Array.Copy(str3, 0, buf, str1.Length + str2.Length, str3.Length);
             // Zero bytes are dropped, so trailing padding disappears; for example, the bytes
             // "Ab\0\0" give "Ab".
-            var res2 = Encoding.Default.GetString(buf.Where(x => x != '\0').ToArray());
+            var res2 = Encoding.GetEncoding(866).GetString(buf.Where(x => x != '\0').ToArray());
             // SetBlName updates the field without writing to the device, unlike the BlName setter.
             SetBlName(res2);
 

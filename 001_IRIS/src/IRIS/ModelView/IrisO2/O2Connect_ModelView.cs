@@ -221,9 +221,9 @@ namespace IRIS.ModelView.IrisO2
             System.Buffer.BlockCopy(bTemp1, 0, bTemp, 0, bTemp1.Length);
             System.Buffer.BlockCopy(bTemp2, 0, bTemp, bTemp1.Length, bTemp2.Length);
             System.Buffer.BlockCopy(bTemp3, 0, bTemp, bTemp1.Length + bTemp2.Length, bTemp3.Length);
-            // Zero bytes are dropped before decoding with the system ANSI code page, so padding is
-            // removed. A zero byte inside the name is removed as well.
-            string s = Encoding.Default.GetString(bTemp.Where(x => x != 0).ToArray());
+            // Zero bytes are dropped before decoding with CP866, the code page SetBluetothName
+            // writes, so padding is removed. A zero byte inside the name is removed as well.
+            string s = Encoding.GetEncoding(866).GetString(bTemp.Where(x => x != 0).ToArray());
             // SetBlName skips the setter, so loading the name neither checks the password nor
             // writes it back to the device.
             SetBlName(s);
