@@ -262,14 +262,20 @@ namespace IRIS.ModelView
 
                     int MAX_NUMB_TEST = 10;
                     // A null handle means the open failed. One attempt is spent reopening, so a
-                    // failed open leaves fewer than 10 write tries for this block. If every try
-                    // fails, -1 is returned without closing the remote file.
+                    // failed open leaves fewer than 10 write tries for this block. If the block is
+                    // still not written after the tenth try, -1 is returned without closing the
+                    // remote file.
                     for (var iTest = 1; iTest <= MAX_NUMB_TEST; iTest++)
                     {
                         // Write the file to the device.
                         if (hdrw1 == null)
                         {
                             hdrw1 = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).OpenFile(0, "/s/gd.bin", false, 5000);
+                            if (iTest == MAX_NUMB_TEST)
+                            {
+                                stream.Close();
+                                return -1;
+                            }
                             continue;
                         }
                         else
@@ -465,13 +471,19 @@ namespace IRIS.ModelView
                     // Something can go wrong here, you may need to repeat the command several times
                     int MAX_NUMB_TEST = 10;
                     // This uses the same retry rule as the display module. A reopen uses up one of
-                    // the 10 attempts, and -1 is returned after the last failed write.
+                    // the 10 attempts, and -1 is returned when the block is still not written
+                    // after the tenth attempt.
                     for (var iTest = 1; iTest <= MAX_NUMB_TEST; iTest++)
                     {
                         // Write the file to the device.
                         if (hdrw1 == null)
                         {
                             hdrw1 = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).OpenFile(0, "/u/iris.enc", false, 10000);
+                            if (iTest == MAX_NUMB_TEST)
+                            {
+                                stream.Close();
+                                return -1;
+                            }
                             continue;
                         }
                         else

@@ -331,13 +331,18 @@ namespace IRIS.ModelView
                     int toRead = stream.Read(bytes, 0, 235);
 
                     // Each of the 10 attempts either reopens a missing handle or writes the block.
-                    // A reopen uses up an attempt, and if the handle never opens the loop ends
-                    // without -1 and the block is skipped.
+                    // A reopen uses up an attempt, and a block still not written after the tenth
+                    // attempt ends the upload with -1.
                     for (int j = 1; j <= 10; j++)
                     {
                         if (hdl == null)
                         {
                             hdl = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).OpenFile(0, Files[1].UpdDevicePath, false, 5000);
+                            if (j == 10)
+                            {
+                                stream.Close();
+                                return -1;
+                            }
                         }
                         else
                         {
@@ -497,6 +502,11 @@ namespace IRIS.ModelView
                         if (hdl == null)
                         {
                             hdl = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).OpenFile(0, Files[0].UpdDevicePath, false, 10000);
+                            if (j == 10)
+                            {
+                                stream.Close();
+                                return -1;
+                            }
                         }
                         else
                         {
@@ -597,6 +607,12 @@ namespace IRIS.ModelView
                         if (hdl == null)
                         {
                             hdl = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).OpenFile(0, Files[idxInFiles].UpdDevicePath, false, 10000);
+                            if (j == 10)
+                            {
+                                stream.Close();
+                                errCode = -1;
+                                break;
+                            }
                         }
                         else
                         {

@@ -589,7 +589,11 @@ namespace IRIS.ModelView
                         else
                         {
                             response = Global.modbusClient.GetMemMap().OpenFile(0, Files[(int)UPD_FILE_IDX.UPD_FILE_ESP].UpdDevicePath, false, 10000);
-
+                            if (i == numberOfAttempsFOr_SetBlockFile)
+                            {
+                                fileWitNewSofwareEsp.Close();
+                                return -1;
+                            }
                         }
                     }
                     cntL += res;
@@ -711,7 +715,12 @@ namespace IRIS.ModelView
                         else
                         {
                             response = Global.modbusClient.GetMemMap().OpenFile(0, Files[idxInFiles].UpdDevicePath, false, 10000);
-
+                            if (i == numberOfAttempsFOr_SetBlockFile)
+                            {
+                                fileWithNewSofwareEspBp.Close();
+                                result = -1;
+                                break;
+                            }
                         }
                     }
                     cntL += res;

@@ -344,7 +344,7 @@ namespace IRIS.ModelView.IrisNinja
                             {
                                 res_of = Global.modbusClient.GetMemMap().OpenFile(0, "/u/bpeth.enc", false);
                             }
-                            else if (Global.modbusClient.GetMemMap().SetBlockFile(res_of[0], FileAddr, fileData, numBytesNow, false) == null)
+                            if (res_of == null || Global.modbusClient.GetMemMap().SetBlockFile(res_of[0], FileAddr, fileData, numBytesNow, false) == null)
                             {
                                 if (i == amountTrySet)
                                 {
