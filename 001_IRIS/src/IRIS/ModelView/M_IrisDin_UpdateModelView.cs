@@ -246,6 +246,21 @@ namespace IRIS.ModelView
                 oldBl = false;
             }
 
+            Stream _oStream = null;
+            string _reader = Files[(int)UPD_FILE_IDX.UPD_FILE_GD].PathToNewFIle;
+            if (Files[(int)UPD_FILE_IDX.UPD_FILE_GD].IsZip)
+            {
+                ZipFile _zip = ZipFile.Read(_reader);
+
+                // Only the first archive entry is read as the image, with the module's archive
+                // password.
+                _oStream = _zip.Entries.FirstOrDefault().OpenReader(Files[(int)UPD_FILE_IDX.UPD_FILE_GD].ZipPwd);
+            }
+            else
+            {
+                _oStream = new System.IO.FileStream(_reader, System.IO.FileMode.Open, System.IO.FileAccess.Read);
+            }
+
             // The current slave address is saved so every exit path can put it back. Until it is
             // restored, later polling would talk to the backpack instead of the main device.
             uint oldMb = Global.modbusClient.GetMemMap().modbusTransport.AddrMb;
@@ -263,21 +278,6 @@ namespace IRIS.ModelView
                 remoteDevPath = "/data/idingd.bin"; // new version
             }
             Global.modbusClient.GetMemMap().SetAccessAll(false);
-
-            Stream _oStream = null;
-            string _reader = Files[(int)UPD_FILE_IDX.UPD_FILE_GD].PathToNewFIle;
-            if (Files[(int)UPD_FILE_IDX.UPD_FILE_GD].IsZip)
-            {
-                ZipFile _zip = ZipFile.Read(_reader);
-
-                // Only the first archive entry is read as the image, with the module's archive
-                // password.
-                _oStream = _zip.Entries.FirstOrDefault().OpenReader(Files[(int)UPD_FILE_IDX.UPD_FILE_GD].ZipPwd);
-            }
-            else
-            {
-                _oStream = new System.IO.FileStream(_reader, System.IO.FileMode.Open, System.IO.FileAccess.Read);
-            }
 
             int st = 0;
             try
@@ -537,12 +537,11 @@ namespace IRIS.ModelView
             int st = 0;
 
             uint oldMb = Global.modbusClient.GetMemMap().modbusTransport.AddrMb;
+            Stream _oStream = new System.IO.FileStream(Files[idxInFiles].PathToNewFIle, System.IO.FileMode.Open, System.IO.FileAccess.Read);
             Global.modbusClient.GetMemMap().SetEthBackpackAccess(true);
             Global.modbusClient.GetMemMap().modbusTransport.SetAddrMb(0xFA);
             Global.modbusClient.GetMemMap().GetId();
             Global.modbusClient.GetMemMap().SetAccessAll(false);
-
-            Stream _oStream = new System.IO.FileStream(Files[idxInFiles].PathToNewFIle, System.IO.FileMode.Open, System.IO.FileAccess.Read);
 
             try
             {
@@ -678,12 +677,12 @@ namespace IRIS.ModelView
         {
             int st = 0;
             uint oldMb = Global.modbusClient.GetMemMap().modbusTransport.AddrMb;
+            Stream _oStream = new System.IO.FileStream(Files[(int)UPD_FILE_IDX.UPD_FILE_ESP].PathToNewFIle, System.IO.FileMode.Open, System.IO.FileAccess.Read);
             Global.modbusClient.GetMemMap().SetEthBackpackAccess(true);
             Global.modbusClient.GetMemMap().modbusTransport.SetAddrMb(0xF7);
             Global.modbusClient.GetMemMap().GetId();
             Global.modbusClient.GetMemMap().SetAccessAll(false);
 
-            Stream _oStream = new System.IO.FileStream(Files[(int)UPD_FILE_IDX.UPD_FILE_ESP].PathToNewFIle, System.IO.FileMode.Open, System.IO.FileAccess.Read);
             try
             {
                 byte[] OpenFile_ = Global.modbusClient.GetMemMap().OpenFile(0, $"/u/idinesp.enc", false);
