@@ -709,6 +709,12 @@ namespace IRIS.ModelView
                         if (OpenFile_ == null)
                         {
                             OpenFile_ = Global.modbusClient.GetMemMap().OpenFile(0, $"/u/idinesp.enc", false);
+                            if (tr == 4)
+                            {
+                                _oStream.Close();
+                                st = -6;
+                                break;
+                            }
                             continue;
                         }
                         if (Global.modbusClient.GetMemMap().SetBlockFile(OpenFile_[0], cur, data, rc) != null)
