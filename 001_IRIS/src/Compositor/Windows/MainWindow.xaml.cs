@@ -244,7 +244,7 @@ public partial class MainWindow : System.Windows.Window
                 Filter="16 位 PNG|*.png|OpenEXR 浮点图像|*.exr|16 位 TIFF|*.tiff",
                 FileName=layer.Name};
             if(dialog.ShowDialog(this)!=true)return;
-            var extension=Path.GetExtension(dialog.FileName);
+            var extension=Path.GetExtension(dialog.FileName).ToLowerInvariant();
             File.WriteAllBytes(dialog.FileName,HighDepthCodec.Encode(source,extension));
             StatusLabel.Text="已导出高位深图层源数据";
         }catch(Exception x){ShowError(x);}
