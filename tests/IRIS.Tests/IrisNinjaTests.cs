@@ -204,6 +204,13 @@ namespace IRIS.Tests
                 var rows = poll.DoModels[0].PoDo.Where(p => p.IsShowMeasure).ToList();
                 Assert.Equal(500, rows.Single(p => p.NumBitPo == (int)IdPoNinja.pl1IN).CurValueSign);
                 Assert.Equal(750, rows.Single(p => p.NumBitPo == (int)IdPoNinja.pl1IP).CurValueSign);
+
+                // A backpack with analog outputs whose settings could not be read has no output rows;
+                // the poll still goes on.
+                poll.AosModels = new ObservableCollection<AosModel>();
+                poll.TypeRukzak = 3;
+                typeof(DiDoModelView).GetField("currentCountAos", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(poll, 3);
+                Assert.True(Step(poll, "UpdateData"));
             }
         }
 
