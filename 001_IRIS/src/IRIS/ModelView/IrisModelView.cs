@@ -1102,7 +1102,7 @@ namespace IRIS.ModelView
 
 			// The device name is packed into words 167 to 169 as 12 bytes in BitConverter order.
 			// All zero bytes are dropped, not only the trailing ones, and the rest is decoded with
-			// the system default code page.
+			// CP866, the encoding the name is written with.
 			mbb1 = BitConverter.GetBytes(ust[167]);
 			mbb2 = BitConverter.GetBytes(ust[168]);
 			mbb3 = BitConverter.GetBytes(ust[169]);
@@ -1113,7 +1113,7 @@ namespace IRIS.ModelView
 			Array.Copy(mbb3, 0, mb, mbb1.Length + mbb2.Length, mbb3.Length);
 		
 			string str;
-			str = System.Text.Encoding.Default.GetString(mb.Where(x => x != 0).ToArray());
+			str = System.Text.Encoding.GetEncoding(866).GetString(mb.Where(x => x != 0).ToArray());
 			
 			M6.SetBlName(str);
 		

@@ -1458,9 +1458,8 @@ namespace IRIS.ModelView.IrisBase
             Array.Copy(byte0_, 0, tempBlName, 0, byte0_.Length);
             Array.Copy(byte1_, 0, tempBlName, byte0_.Length, byte1_.Length);
             Array.Copy(byte2_, 0, tempBlName, byte0_.Length + byte1_.Length, byte2_.Length);
-            // The name is decoded with the system ANSI code page, so a non-ASCII name depends on
-            // the PC's locale.
-            string blN = Encoding.Default.GetString(tempBlName.Where(x => x != 0).ToArray());
+            // The name is decoded with CP866, the encoding it is written with.
+            string blN = Encoding.GetEncoding(866).GetString(tempBlName.Where(x => x != 0).ToArray());
             M6.SetBlName(blN);
 
             M6.IndicationModule.Value = settings[Modbus.MemoryMap.MemoryMapDevice.SETTING_INDICATION_MODULE];

@@ -2164,8 +2164,8 @@ namespace IRIS.ModelView.IrisDin
             M6.MMS_enabled = M6.MMS_enabled;
 
             // The three ints are packed as bytes in machine byte order, and zero bytes are dropped
-            // before decoding. UiToUst packs the name into the same three slots with CP866, but
-            // this decoding uses the system default encoding.
+            // before decoding. The name is decoded with CP866, as UiToUst packs it into the same
+            // three slots.
             byte[] newChort0 = BitConverter.GetBytes(allUstValue[329]);
             byte[] newChort1 = BitConverter.GetBytes(allUstValue[330]);
             byte[] newChort2 = BitConverter.GetBytes(allUstValue[331]);
@@ -2175,7 +2175,7 @@ namespace IRIS.ModelView.IrisDin
             Array.Copy(newChort1, 0, newChort3, newChort0.Length, newChort1.Length);
             Array.Copy(newChort2, 0, newChort3, newChort0.Length + newChort1.Length, newChort2.Length);
 
-            string strValue = Encoding.Default.GetString(newChort3.Where(x => x != 0x00).ToArray());
+            string strValue = Encoding.GetEncoding(866).GetString(newChort3.Where(x => x != 0x00).ToArray());
 
             M6.SetBlName(strValue);
             M7.Tcomp.Value = allUstValue[17];
