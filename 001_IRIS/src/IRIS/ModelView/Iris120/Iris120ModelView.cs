@@ -2653,8 +2653,8 @@ namespace IRIS.ModelView.Iris120
             if (isOffline == false)
             {
                 // Pauses the polling thread while the full settings block is read, so both do not
-                // use the Modbus link at the same time. The flag is cleared on success, but stays
-                // set when the read fails.
+                // use the Modbus link at the same time. The flag is cleared on success, and also
+                // when the read fails.
                 IsPauseThreadUpdate = true;
                 vs = Global.modbusClient.GetMemMap().GetSettings();
 
@@ -2704,7 +2704,7 @@ namespace IRIS.ModelView.Iris120
 
             if (vs == null)
             {
-                IsPauseThreadUpdate = true;
+                IsPauseThreadUpdate = false;
                 System.Windows.MessageBox.Show("Не удалось выгрузить уставки!");
                 return false;
             }

@@ -2841,8 +2841,8 @@ namespace IRIS.ModelView.IrisDin
             }
             else
             {
-                // Pauses polling so the loop does not use the link during the bulk read. The
-                // failure path leaves polling paused.
+                // Pauses polling so the loop does not use the link during the bulk read. Polling
+                // resumes at the end, or on the failure path.
                 IsPauseThreadUpdate = true;
                 allUstValue = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetSettings();
                 MMBaseDevice.HwInOutInfo hwInfo = Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).GetHwInfo();
@@ -2852,7 +2852,7 @@ namespace IRIS.ModelView.IrisDin
 
             if (allUstValue == null)
             {
-                IsPauseThreadUpdate = true;
+                IsPauseThreadUpdate = false;
                 MessageBox.Show("Не удалось выгрузить уставки!");
                 return false;
             }

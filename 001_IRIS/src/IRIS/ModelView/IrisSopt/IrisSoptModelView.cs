@@ -2112,11 +2112,10 @@ namespace IRIS.ModelView.IrisSopt
                 updateDiCountByRukzType();
             }
 
-            // On failure the poll thread stays paused: IsPauseThreadUpdate is set to true and not
-            // cleared.
+            // On failure the poll thread is resumed before returning false.
             if (allUstValue == null)
             {
-                IsPauseThreadUpdate = true;
+                IsPauseThreadUpdate = false;
                 System.Windows.MessageBox.Show("Не удалось выгрузить уставки!");
                 return false;
             }
