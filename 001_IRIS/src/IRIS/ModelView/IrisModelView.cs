@@ -222,8 +222,8 @@ namespace IRIS.ModelView
 		}
 		/// <summary>
 		/// Poll loop. Each pass reads the device state and clock, then updates only the screen
-		/// picked by ActiveModel. Any exception is caught and the loop goes on, so only the stop
-		/// flag or an abort ends it.
+		/// picked by ActiveModel. Any exception is caught, counted as a failed poll and followed
+		/// by a 1 s wait, and the loop goes on, so only the stop flag or an abort ends it.
 		/// </summary>
 		private void UpdateCurrentModel()
 		{
@@ -387,6 +387,8 @@ namespace IRIS.ModelView
 				}
 				catch
 				{
+					countErr++;
+					Thread.Sleep(1000);
 				}
 			}
 		}

@@ -1522,8 +1522,11 @@ namespace IRIS.ModelView.Iris120
                 catch (System.Exception ex)
                 {
                     // Any exception frees the transport mutex so the next pass is not locked out.
-                    // The exception is not logged, and the loop goes on.
+                    // The exception is not logged; it counts as a failed pass, and the loop goes
+                    // on after 1 s.
                     Global.modbusClient.GetMemMap().modbusTransport.ReleaseMutex();
+                    CountErrors++;
+                    Thread.Sleep(1000);
                 }
             }
         }

@@ -1328,6 +1328,8 @@ namespace IRIS.ModelView.IrisDin
                 {
                     // Releasing locked mutex in case anything is thrown
                     Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).modbusTransport.ReleaseMutex();
+                    countTryUpdate_++;
+                    Thread.Sleep(1000);
                 }
             }
         }

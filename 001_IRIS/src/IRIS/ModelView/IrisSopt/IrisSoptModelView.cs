@@ -996,6 +996,8 @@ namespace IRIS.ModelView.IrisSopt
                 catch (Exception )
                 {
                     Global.modbusClient.GetMemMap(Modbus.ModbusClientNS.DeviceId.UNKNOWN).modbusTransport.ReleaseMutex();
+                    errModBusCounter++;
+                    Thread.Sleep(1000);
                 }
             }
         }
