@@ -158,13 +158,13 @@ namespace IRIS.ModelView
             //graf
             id = 54;
             settings = Modbus.MemoryMap.MemoryMapDevice.IvaUst.GetSetting(id);
-            // GranI1_ and the GranU fields get SetMv, while GranI2_ does not.
             GranI1_ = new ModelSetting(id, settings.Min, settings.Max, settings.Step, settings.Divider, false, "", 0);
             GranI1_.SetMv(this);
 
             id = 55;
             settings = Modbus.MemoryMap.MemoryMapDevice.IvaUst.GetSetting(id);
             GranI2_ = new ModelSetting(id, settings.Min, settings.Max, settings.Step, settings.Divider, false, "", 0);
+            GranI2_.SetMv(this);
 
             id = 56;
             settings = Modbus.MemoryMap.MemoryMapDevice.IvaUst.GetSetting(id);
