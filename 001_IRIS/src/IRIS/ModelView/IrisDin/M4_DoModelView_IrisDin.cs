@@ -339,16 +339,12 @@ namespace IRIS.ModelView.IrisDin
                 NotifyPropertyChanged("PoDo");
             }
         }
-        /// <summary>
-        /// The setter writes to RS485ControlPo_, not to the shared command field, so assigning this
-        /// property does not change what the getter returns.
-        /// </summary>
         public Model.ModelSetting RS485ControlCommandPo
         {
             get { return RS485ControlCommandPo_; }
             set
             {
-                RS485ControlPo_ = value;
+                RS485ControlCommandPo_ = value;
                 NotifyPropertyChanged("PoFlagsDo");
                 NotifyPropertyChanged("PoDo");
             }
