@@ -91,7 +91,7 @@ namespace IRIS.Model
                 {
                     // Cached values change only when offline or after the device accepted the
                     // whole multi-word write.
-                    if (BaseModelView.IsOffline || Global.modbusClient.GetMemMap().SetMultipleSettingsDWords(vlsui, vlsu))
+                    if (BaseModelView.IsOffline || Global.modbusClient.GetMemMap().SetMultipleSettingsDWords(vlsui.Where((v, k) => diUserNameUsts_[k] != null).ToArray(), vlsu.Where((v, k) => diUserNameUsts_[k] != null).ToArray()))
                     {
                         for (int i = 0; i < diUserNameUsts_.Count; i++)
                         {

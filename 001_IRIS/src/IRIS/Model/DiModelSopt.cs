@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 using IRIS.Helpers;
 using IRIS.ModelView;
 using IRIS.Utilites;
@@ -102,7 +103,7 @@ namespace IRIS.Model
                     // Offline the values are only kept locally; online the cached values change
                     // only after the device accepted all words in one write, so a failed write
                     // leaves the old name shown.
-                    if (BaseModelView.IsOffline || Global.modbusClient.GetMemMap().SetMultipleSettingsDWords(vlsui, vlsu))
+                    if (BaseModelView.IsOffline || Global.modbusClient.GetMemMap().SetMultipleSettingsDWords(vlsui.Where((v, k) => diUserNameUsts_[k] != null).ToArray(), vlsu.Where((v, k) => diUserNameUsts_[k] != null).ToArray()))
                     {
                         for (int i = 0; i < diUserNameUsts_.Count; i++)
                         {

@@ -823,7 +823,7 @@ namespace IRIS.ModelView.IrisSopt
                         // Offline, only the local values change. Online, the local values are
                         // updated only when the device accepts the multi-register write. Otherwise
                         // the old name stays, and the notification below makes the UI reread it.
-                        if (IsOffline || Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).SetMultipleSettingsDWords(idUst, strarr))
+                        if (IsOffline || Global.modbusClient.GetMemMap(DeviceId.UNKNOWN).SetMultipleSettingsDWords(idUst.Where((v, k) => doUserNameUsts_[k] != null).ToArray(), strarr.Where((v, k) => doUserNameUsts_[k] != null).ToArray()))
                         {
                             for (int i = 0; i < doUserNameUsts_.Count; i++)
                             {
