@@ -376,11 +376,11 @@ namespace IRIS.ModelView.IrisNinja
             {
                 for (int i = 0; i < MeasureList.Count; i++)
                 {
-                    // The maxima are read here without the shift of one used in the overridden
-                    // UpdateData.
-                    MeasureList[i].ValMax1 = ConverterMeasureNinja.get_meas_params(GetIvaIdMeasure( MeasureList[i].Name), (float)mx_list[i].primaryVal, isAvtoDel, isMulK, isMulM, 0, PosSep);
-                    MeasureList[i].ValMax2 = ConverterMeasureNinja.get_meas_params(GetIvaIdMeasure(MeasureList[i].Name), (float)mx_list[i].secondaryVal, isAvtoDel, isMulK, isMulM, 0, PosSep);
-                    MeasureList[i].SetCreateTimeOsc(mx_list[i].dateTime);
+                    // The maxima are read with the same shift of one as in the overridden
+                    // UpdateData, since record 0 is the frequency.
+                    MeasureList[i].ValMax1 = ConverterMeasureNinja.get_meas_params(GetIvaIdMeasure( MeasureList[i].Name), (float)mx_list[i + 1].primaryVal, isAvtoDel, isMulK, isMulM, 0, PosSep);
+                    MeasureList[i].ValMax2 = ConverterMeasureNinja.get_meas_params(GetIvaIdMeasure(MeasureList[i].Name), (float)mx_list[i + 1].secondaryVal, isAvtoDel, isMulK, isMulM, 0, PosSep);
+                    MeasureList[i].SetCreateTimeOsc(mx_list[i + 1].dateTime);
                 }
                 for (int i = 0; i < MeasureOtherList.Count; i++)
                 {
