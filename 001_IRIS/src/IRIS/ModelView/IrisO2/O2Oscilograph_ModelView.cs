@@ -511,9 +511,18 @@ namespace IRIS.ModelView.IrisO2
                 IsPause = true;
                 Global.IsWaitSost = true;
                 Global.TextSost = "Удаление осциллограмм...";
-                Global.modbusClient.GetMemMap(unchecked((DeviceId)(-1))).DeleteAllOscill();
-                Global.IsWaitSost = false;
-                IsPause = false;
+                try
+                {
+                    Global.modbusClient.GetMemMap(unchecked((DeviceId)(-1))).DeleteAllOscill();
+                }
+                catch (Exception)
+                {
+                }
+                finally
+                {
+                    Global.IsWaitSost = false;
+                    IsPause = false;
+                }
             });
 
 
