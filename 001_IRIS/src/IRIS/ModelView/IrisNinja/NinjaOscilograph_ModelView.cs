@@ -354,8 +354,12 @@ namespace IRIS.ModelView.IrisNinja
             ReinitDimension(IsMili);
             // A TYP_PITAN value of 0 lets the thresholds go down to 0.
             var powersupply = Settings[MemoryMapDevice.IrisNinjaIdUst.TYP_PITAN].Value == 0;
+            // ReinitSettingsMinIsNull overwrites Min for every row, so the current limits are
+            // applied again afterwards unless Min is set to zero.
             ReinitMinMaxPoTok(IsMili);
             ReinitSettingsMinIsNull(powersupply);
+            if (!powersupply)
+                ReinitMinMaxPoTok(IsMili);
             // A change of OSC_SPEED calls updateDuration, so the recording length follows the
             // speed.
             Settings[MemoryMapDevice.IrisNinjaIdUst.OSC_SPEED].updateOtherData = updateDuration;
@@ -400,6 +404,8 @@ namespace IRIS.ModelView.IrisNinja
             bool powersupply = (uint)Global.modbusClient.GetMemMap().GetUstObj((int)MemoryMapDevice.IrisNinjaIdUst.TYP_PITAN) == 0;
             ReinitMinMaxPoTok(IsMili);
             ReinitSettingsMinIsNull(powersupply);
+            if (!powersupply)
+                ReinitMinMaxPoTok(IsMili);
             MemoryMapDevice.IrisNinjaIdUst[] enums = ListEnumSettings;
             int[] updatesettings = Global.modbusClient.GetMemMap().GetUstsConsReadEachAddr(enums);
             // A failed bulk read returns before any setting is changed.
