@@ -21,7 +21,8 @@ namespace IRIS.ModelView
     {
         /// <summary>
         /// Guards OscillsInfo; the same object is registered with WPF collection synchronization in
-        /// the constructor, so background additions and the view's reads are serialized on it.
+        /// the constructor and for each list Update swaps in, so background additions and the
+        /// view's reads are serialized on it.
         /// </summary>
         readonly object _collectionOfObjectsSync = new object();
         private ModelSetting PoFlagsOsc_;
@@ -713,8 +714,12 @@ namespace IRIS.ModelView
             }
 
             // The whole collection is swapped under the lock rather than edited in place. The new
-            // instance is not registered with EnableCollectionSynchronization; only the one from
-            // the constructor is.
+            // instance is registered with EnableCollectionSynchronization on the UI thread first,
+            // as the constructor's one is.
+            Application.Current.Dispatcher.Invoke(new Action(() =>
+            {
+                BindingOperations.EnableCollectionSynchronization(newOscillsInfo, _collectionOfObjectsSync);
+            }));
             lock (_collectionOfObjectsSync)
             {
                 OscillsInfo = newOscillsInfo;

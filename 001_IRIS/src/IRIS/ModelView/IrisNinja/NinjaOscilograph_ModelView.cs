@@ -174,8 +174,8 @@ namespace IRIS.ModelView.IrisNinja
             var dispatcher = Application.Current.Dispatcher;
             dispatcher.BeginInvoke(new Action(() =>
             {
-               // This registers only this first collection instance. UpdateData later replaces
-               // OscillsInfo with a new collection that is not registered here.
+               // This registers the first collection instance. UpdateData registers each new
+               // collection itself before swapping it into OscillsInfo.
                BindingOperations.EnableCollectionSynchronization(oscillsInfo_, _collectionOfObjectsSync);
             }));
 
@@ -595,6 +595,10 @@ namespace IRIS.ModelView.IrisNinja
                     _oscillsInfoNew.Add(m);
                 }
               
+                Application.Current.Dispatcher.Invoke(new Action(() =>
+                {
+                    BindingOperations.EnableCollectionSynchronization(_oscillsInfoNew, _collectionOfObjectsSync);
+                }));
                 lock (_collectionOfObjectsSync)
                 {
                     // This swaps in a whole new collection rather than editing the old one. The
