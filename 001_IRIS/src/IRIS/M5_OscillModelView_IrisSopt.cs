@@ -97,10 +97,10 @@ namespace IRIS
             public void ReinitSettings()
             {
 
-                // PoOsc sorts descending by NumSIgnForView. PoOscPrimary is given no sorting
+                // PoOsc sorts ascending by NumSIgnForView. PoOscPrimary is given no sorting
                 // selector here.
                 PoOsc.SortingSelector = (x) => x.NumSIgnForView;
-                PoOsc.Descending = true;
+                PoOsc.Ascending = true;
                 if (PoOsc != null && PoOsc.Count > 0)
                 {
                     PoOsc.Clear();

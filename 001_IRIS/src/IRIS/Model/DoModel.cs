@@ -208,7 +208,7 @@ namespace IRIS.Model
             // Sort key and direction are set before the list is refilled so added items order by
             // their view number.
             PoDo.SortingSelector = x => x.NumSIgnForView;
-            PoDo.Descending = true;
+            PoDo.Ascending = true;
             if (PoDo != null && PoDo.Count > 0)
             {
                 PoDo.Clear();

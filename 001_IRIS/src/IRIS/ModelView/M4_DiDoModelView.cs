@@ -78,11 +78,11 @@ namespace IRIS.ModelView
         public void ReinitSettings()
         {
         
-            // PoDo sorts on NumSIgnForView in descending order. Several elements share the value
+            // PoDo sorts on NumSIgnForView in ascending order. Several elements share the value
             // 9, so their relative order comes from the sorter alone, not from the order in which
             // they are added.
             PoDo.SortingSelector = dr => dr.NumSIgnForView;
-            PoDo.Descending = true;
+            PoDo.Ascending = true;
             if (PoDo != null && PoDo.Count > 0)
             {
                 PoDo.Clear();

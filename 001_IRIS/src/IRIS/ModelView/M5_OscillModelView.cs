@@ -74,7 +74,7 @@ namespace IRIS.ModelView
             // Sort key and order are set before items are added, so they apply to everything added
             // below.
             PoOsc.SortingSelector = x => x.NumSIgnForView;
-            PoOsc.Descending = true;
+            PoOsc.Ascending = true;
 
             if (PoOsc != null && PoOsc.Count > 0)
             {

@@ -68,10 +68,10 @@ namespace IRIS.ModelView
         /// </summary>
         public void ReinitSettings()
         {
-            // Elements are shown sorted by NumSIgnForView, highest first. Several elements share
+            // Elements are shown sorted by NumSIgnForView, lowest first. Several elements share
             // 9, so their relative order is not fixed by this key.
             PoOsc.SortingSelector = x => x.NumSIgnForView;
-            PoOsc.Descending = true;
+            PoOsc.Ascending = true;
 
             if (PoOsc != null && PoOsc.Count > 0)
             {

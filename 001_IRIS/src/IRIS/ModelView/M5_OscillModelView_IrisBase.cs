@@ -91,10 +91,10 @@ namespace IRIS.ModelView
 
         public void ReinitSettings()
         {
-            // Items are ordered by NumSIgnForView, highest first. Several list triggers share 9,
+            // Items are ordered by NumSIgnForView, lowest first. Several list triggers share 9,
             // so their relative order depends on the sorter.
             PoOsc.SortingSelector = x => x.NumSIgnForView;
-            PoOsc.Descending = true;
+            PoOsc.Ascending = true;
 
             if (PoOsc != null && PoOsc.Count > 0)
                 PoOsc.Clear();

@@ -843,7 +843,7 @@ namespace IRIS.ModelView
         public void ReinitSettings()
         {
             PoOsc.SortingSelector = x => x.NumSIgnForView;
-            PoOsc.Descending = true;
+            PoOsc.Ascending = true;
 
             if (PoOsc != null && PoOsc.Count > 0)
             {

@@ -8,7 +8,7 @@ namespace IRIS.Utilites
     public class SortableObservableCollection<T> : ObservableCollection<T>
     {
         public Func<T, Object> SortingSelector { get; set; }
-        public bool Descending { get; set; }
+        public bool Ascending { get; set; }
 
         protected override void OnCollectionChanged(NotifyCollectionChangedEventArgs e)
         {
@@ -20,7 +20,7 @@ namespace IRIS.Utilites
             {
                 // Get sorted item list
                 var itemsWithIndex = this.Select((item, index) => (item, index));
-                var sortedItems = this.Descending ? itemsWithIndex.OrderBy(tuple => this.SortingSelector(tuple.item))
+                var sortedItems = this.Ascending ? itemsWithIndex.OrderBy(tuple => this.SortingSelector(tuple.item))
                                                   : itemsWithIndex.OrderByDescending(tuple => this.SortingSelector(tuple.item));
 
                 // Move the first misplaced item

@@ -634,10 +634,10 @@ namespace IRIS.ModelView.Iris120
         public void ReinitSettings()
         {
             int id = 0;
-            // Rows are sorted by NumSIgnForView, highest first. Several rows share 9 or 15, so
+            // Rows are sorted by NumSIgnForView, lowest first. Several rows share 9 or 15, so
             // their relative order depends on the sorting collection.
             PoDo.SortingSelector = (x => x.NumSIgnForView);
-            PoDo.Descending = true;
+            PoDo.Ascending = true;
             if (PoDo != null && PoDo.Count > 0)
             {
                 PoDo.Clear();

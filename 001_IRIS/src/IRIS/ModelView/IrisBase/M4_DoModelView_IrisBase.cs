@@ -713,10 +713,10 @@ namespace IRIS.ModelView.IrisBase
             int id = 0; Modbus.MemoryMap.MemoryMapDevice.SettingsNew ddd = null;
 
 
-            // The sort key and descending order are set before the items are added. Several items
+            // The sort key and ascending order are set before the items are added. Several items
             // share NumSIgnForView 9.
             PoDo.SortingSelector = x => x.NumSIgnForView;
-            PoDo.Descending = true;
+            PoDo.Ascending = true;
 
             // PoDo is dereferenced on the line above, so the null check here does not prevent an
             // exception when PoDo is null.

@@ -732,10 +732,10 @@ namespace IRIS.ModelView.IrisDin
         public void ReinitSettings()
         {
             int pSetting = 0; // Триггер для функции пересчета адреса уставок по номеру ДО
-            // Sorting is by NumSIgnForView in descending order; several of the difference triggers
+            // Sorting is by NumSIgnForView in ascending order; several of the difference triggers
             // share the value 9.
             PoDo.SortingSelector = (x) => x.NumSIgnForView;
-            PoDo.Descending = true;
+            PoDo.Ascending = true;
             if (PoDo != null && PoDo.Count > 0)
             {
                 // Both lists are emptied before being rebuilt, so calling this again does not

@@ -268,10 +268,10 @@ namespace IRIS.ModelView.IrisNinja
         }
         public void ReinitSettings()
         {
-            // Rows are sorted by their display number, descending.
+            // Rows are sorted by their display number, ascending.
             Func<M4_PoSignNinja, Object> sortFunctionForView = x => x.NumSIgnForView;
             PoOsc.SortingSelector = sortFunctionForView;
-            PoOsc.Descending = true;
+            PoOsc.Ascending = true;
 
             // Clearing keeps the same collection instance, so bindings to PoOsc stay valid.
             if (PoOsc != null && PoOsc.Count > 0)

@@ -167,7 +167,7 @@ namespace IRIS.ModelView.IrisO2
             // The selector and direction are set before the rows are added; after rebuilding, row
             // i has NumBitPo i and NumSIgnForView i + 1.
             PoOsc.SortingSelector = (x) => x.NumSIgnForView;
-            PoOsc.Descending = true;
+            PoOsc.Ascending = true;
             // PoOsc is used two lines above, so the null check here never affects the result.
             if (PoOsc != null && PoOsc.Count > 0)
             {

@@ -380,10 +380,10 @@ namespace IRIS.ModelView.IrisSopt
         }
         public void ReinitSettings()
         {
-            // Rows are ordered by NumSIgnForView, highest first. This is set before Clear so that
+            // Rows are ordered by NumSIgnForView, lowest first. This is set before Clear so that
             // the rows re-added below are sorted on insert.
             PoDo.SortingSelector = x => x.NumSIgnForView;
-            PoDo.Descending = true;
+            PoDo.Ascending = true;
 
             if (PoDo != null && PoDo.Count > 0)
                 PoDo.Clear();
