@@ -11,7 +11,7 @@ namespace Compositor.Windows;
 /// <summary>Adjustment dialogs, side panels and home actions.</summary>
 public partial class MainWindow
 {
-    /// <summary>State of one basic adjustment dialog; QueuePreview (MainWindow.3.cs) renders the document with it.</summary>
+    /// <summary>State of one basic adjustment dialog; QueuePreview (MainWindow.Helpers.cs) renders the document with it.</summary>
     private sealed partial class ge
     {
         public MainWindow aos = null!; public string kind = ""; public Dictionary<string, double> values = []; public ProjectLayerRecord? editedLayer; public LivePreviewWindow window = null!;
