@@ -402,10 +402,10 @@ namespace SyteRio.App {
         }
 
         /// <summary>
-        /// Only frames picked automatically (aerender or media) with a builder stamp below
-        /// BuilderVersion are rebuilt. A missing or unreadable .json keeps the frame.
+        /// Only frames picked automatically (aerender or media) are rebuilt: forced, or with a
+        /// builder stamp below BuilderVersion. A missing or unreadable .json keeps the frame.
         /// </summary>
-        static bool Outdated(string imagePath) {
+        static bool Outdated(string imagePath, bool force = false) {
             try {
                 string meta = Path.ChangeExtension(imagePath, ".json");
                 if (!File.Exists(meta)) {
@@ -421,7 +421,7 @@ namespace SyteRio.App {
                 }
                 object built;
                 // A frame without a builder stamp counts as older than any version.
-                return !m.TryGetValue("builder", out built) || Convert.ToInt32(built) < BuilderVersion;
+                return force || !m.TryGetValue("builder", out built) || Convert.ToInt32(built) < BuilderVersion;
             } catch {
                 return false;
             }
@@ -437,7 +437,7 @@ namespace SyteRio.App {
             }
             string key = FrameStore.KeyForFile(file);
             string existing = FrameStore.ImagePath(key);
-            if (existing != null && !Outdated(existing) && !(force && Automatic(existing))) {
+            if (existing != null && !Outdated(existing, force)) {
                 return;
             }
             var sw = Stopwatch.StartNew();
@@ -481,25 +481,6 @@ namespace SyteRio.App {
             Interlocked.Increment(ref _done);   // a failure counts in _fail only
             Log.Info(string.Format("backfill: built preview for {0} in {1:0.0} s", Path.GetFileName(file), sw.Elapsed.TotalSeconds));
             ShellRefresh.RefreshFile(file);
-        }
-
-        // True when the frame was picked automatically (aerender or media); manual frames return false
-        static bool Automatic(string imagePath) {
-            try {
-                string meta = Path.ChangeExtension(imagePath, ".json");
-                if (!File.Exists(meta)) {
-                    return false;
-                }
-                var m = new JavaScriptSerializer().DeserializeObject(File.ReadAllText(meta)) as Dictionary<string, object>;
-                object source;
-                if (m == null || !m.TryGetValue("source", out source)) {
-                    return false;
-                }
-                string s = source as string;
-                return s == "aerender" || s == "media";
-            } catch {
-                return false;
-            }
         }
 
         static Bitmap PremiereFrame(string file, out Dictionary<string, object> meta, out string reason) {
