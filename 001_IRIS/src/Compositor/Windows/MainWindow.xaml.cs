@@ -279,7 +279,7 @@ public partial class MainWindow : System.Windows.Window
                 _session.BeginEdit("编辑 "+UiText(kind));
                 layer.Extra["adjustment"]=record;
             }
-            else if(window.AsLayer&&!_session.MaskTarget)
+            else if(window.AsLayer)
             {
                 _session.BeginEdit("添加 "+UiText(kind));
                 var adjustment=new ProjectLayerRecord{Id=Guid.NewGuid(),Name=UiText(kind),
