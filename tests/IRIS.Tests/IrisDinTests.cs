@@ -89,6 +89,23 @@ namespace IRIS.Tests
             Assert.Contains("234 кВт*ч", m2.M2PowerDop[0].Val1);
         }
 
+        // The phase voltage rows (Ua, Ub, Uc) show the phase voltages and the line voltage rows
+        // (Uab, Ubc, Uca) the line voltages.
+        [Fact]
+        public void VoltageRowsShowTheirOwnVoltages()
+        {
+            StandIn.PutFloat(device, MMIrisDin.REG_DIN_AOS_PRIMARY + 2 * (int)IdIrisDinReadSign.U_a, 5700f);
+            StandIn.PutFloat(device, MMIrisDin.REG_DIN_AOS_PRIMARY + 2 * (int)IdIrisDinReadSign.U_ab, 9900f);
+            var m2 = new M2ModelView_IrisDin();
+            var m3 = new M3_SettingsModelView_IrisDin();
+
+            Assert.True(m2.UpdateData(ref m3));
+            Assert.Equal("Ua", m2.M2U[0].Name);
+            Assert.StartsWith("5.700", m2.M2U[0].ValCur1);
+            Assert.Equal("Uab", m2.M2U[3].Name);
+            Assert.StartsWith("9.900", m2.M2U[3].ValCur1);
+        }
+
         // An output module shows its operated protection with the value it compares, and the
         // telecontrol buttons switch the output.
         [Fact]

@@ -527,18 +527,9 @@ namespace IRIS.ModelView.IrisDin
             if (bufCur != null && bufCur2 != null && bufCur.Length != 0 && bufCur2.Length != 0)
             {
                 int i = 0;
-                // List order is Ua, Ub, Uc, Uab, Ubc, Uca, yet the first three rows are filled
-                // from U_ab, U_bc and U_ca and the next three from U_a, U_b and U_c. The name
-                // still picks the format kind.
-                M2U[i].ValCur1 = GetValueAos(ref m3, ref bufCur, M2U[i].Name, IdIrisDinReadSign.U_ab);
-                M2U[i].ValCur2 = GetValueAos(ref m3, ref bufCur2, M2U[i].Name.ToLower(), IdIrisDinReadSign.U_ab);
-                i++;
-                M2U[i].ValCur1 = GetValueAos(ref m3, ref bufCur, M2U[i].Name, IdIrisDinReadSign.U_bc);
-                M2U[i].ValCur2 = GetValueAos(ref m3, ref bufCur2, M2U[i].Name.ToLower(), IdIrisDinReadSign.U_bc);
-                i++;
-                M2U[i].ValCur1 = GetValueAos(ref m3, ref bufCur, M2U[i].Name, IdIrisDinReadSign.U_ca);
-                M2U[i].ValCur2 = GetValueAos(ref m3, ref bufCur2, M2U[i].Name.ToLower(), IdIrisDinReadSign.U_ca);
-                i++;
+                // List order is Ua, Ub, Uc, Uab, Ubc, Uca: the first three rows are filled
+                // from U_a, U_b and U_c and the next three from U_ab, U_bc and U_ca. The name
+                // picks the format kind.
                 M2U[i].ValCur1 = GetValueAos(ref m3, ref bufCur, M2U[i].Name, IdIrisDinReadSign.U_a);
                 M2U[i].ValCur2 = GetValueAos(ref m3, ref bufCur2, M2U[i].Name.ToLower(), IdIrisDinReadSign.U_a);
                 i++;
@@ -547,6 +538,15 @@ namespace IRIS.ModelView.IrisDin
                 i++;
                 M2U[i].ValCur1 = GetValueAos(ref m3, ref bufCur, M2U[i].Name, IdIrisDinReadSign.U_c);
                 M2U[i].ValCur2 = GetValueAos(ref m3, ref bufCur2, M2U[i].Name.ToLower(), IdIrisDinReadSign.U_c);
+                i++;
+                M2U[i].ValCur1 = GetValueAos(ref m3, ref bufCur, M2U[i].Name, IdIrisDinReadSign.U_ab);
+                M2U[i].ValCur2 = GetValueAos(ref m3, ref bufCur2, M2U[i].Name.ToLower(), IdIrisDinReadSign.U_ab);
+                i++;
+                M2U[i].ValCur1 = GetValueAos(ref m3, ref bufCur, M2U[i].Name, IdIrisDinReadSign.U_bc);
+                M2U[i].ValCur2 = GetValueAos(ref m3, ref bufCur2, M2U[i].Name.ToLower(), IdIrisDinReadSign.U_bc);
+                i++;
+                M2U[i].ValCur1 = GetValueAos(ref m3, ref bufCur, M2U[i].Name, IdIrisDinReadSign.U_ca);
+                M2U[i].ValCur2 = GetValueAos(ref m3, ref bufCur2, M2U[i].Name.ToLower(), IdIrisDinReadSign.U_ca);
                 i++;
                 M2U[i].ValCur1 = GetValueAos(ref m3, ref bufCur, M2U[i].Name, IdIrisDinReadSign.U_0);
                 M2U[i].ValCur2 = GetValueAos(ref m3, ref bufCur2, M2U[i].Name.ToLower(), IdIrisDinReadSign.U_0);
