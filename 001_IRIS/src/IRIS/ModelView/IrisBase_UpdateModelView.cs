@@ -530,8 +530,9 @@ namespace IRIS.ModelView
 
 
                 // Results 0, 1 and 2 are treated as a received image. The start command is sent
-                // only when checkedPass agrees. Otherwise this code is returned without starting,
-                // and DoWork accepts only 1 or 2 as success.
+                // only when checkedPass agrees; when the password is declined the image is not
+                // started and STOP_THREAD_CODE is returned, as for a cancel. DoWork accepts only 1
+                // or 2 as success.
                 if (Res == 2 || Res == 1 || Res == 0)
                 {
                     if (modelView.checkedPass())
@@ -541,6 +542,10 @@ namespace IRIS.ModelView
                         System.Threading.Thread.Sleep(7000);
 
                         parent.ReconectDevice();
+                    }
+                    else
+                    {
+                        Res = STOP_THREAD_CODE;
                     }
 
                 }
@@ -743,8 +748,8 @@ namespace IRIS.ModelView
                 var resUpd = (ResUpdateSoftware)e.Result;
                 if (resUpd.IsErr == true)
                 {
-                    // If either code is STOP_THREAD_CODE, the cancel came from the user and no
-                    // error box is shown. This also hides the other module's error code.
+                    // If either code is STOP_THREAD_CODE, the cancel came from the user (a stop
+                    // or a declined password) and no error box is shown. This also hides the other module's error code.
                     if ((resUpd.CodeErrEsp32 != STOP_THREAD_CODE) && (resUpd.CodeErrGD != STOP_THREAD_CODE))
                     {
                         MessageWindow.ShowDialogMessage("Не удалось выполнить обновление "
