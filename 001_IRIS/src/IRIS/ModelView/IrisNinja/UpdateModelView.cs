@@ -199,8 +199,9 @@ namespace IRIS.ModelView.IrisNinja
 
 
         /// <summary>
-        /// Returns STOP_THREAD_CODE when stopped, -1 when a block cannot be sent, -2 on an
-        /// exception, and otherwise the device's result code.
+        /// Returns STOP_THREAD_CODE when stopped or when the password for the flash is declined,
+        /// -1 when a block cannot be sent, -2 on an exception, and otherwise the device's result
+        /// code.
         /// </summary>
         private int UpdateEsp32(ulong commonLenFiles, ref int offsetPercent)
         {
@@ -281,6 +282,10 @@ namespace IRIS.ModelView.IrisNinja
                             // The main module restarts after flashing, so the link is made again
                             // before polling resumes.
                             ReconectDevice();
+                        }
+                        else
+                        {
+                            resEspFlash = STOP_THREAD_CODE;
                         }
                     }
                 }
@@ -379,6 +384,10 @@ namespace IRIS.ModelView.IrisNinja
                             {
                                 Global.modbusClient.GetMemMap().UpdatePOEsp();
                                 System.Threading.Thread.Sleep(7000);
+                            }
+                            else
+                            {
+                                resEspFlash = STOP_THREAD_CODE;
                             }
                         }
                     }
