@@ -65,14 +65,17 @@ namespace IRIS.Tests
             }
         }
 
-        // The measurements tab (M2.UpdateData): the 58-value blocks at IdIris120ReadSign, the 14
-        // maximeters and the energy counters; no answer gives a failed update.
+        // The measurements tab (M2.UpdateData): the 58-value blocks at IdIris120ReadSign (phase B's
+        // voltage on Ub, C's on Uc), the 14 maximeters and the energy counters; no answer gives a
+        // failed update.
         [Fact]
         public void MeasurementsAreReadIntoM2AndNoAnswerFailsTheUpdate()
         {
             var device = new IrisDevice.IrisDevice(29, 1, 120, 0);
             PutFloat(device, MMIris120.REG_AO_PRIMARY_120 + 2 * (int)IdIris120ReadSign.IRIS120_MI_ID_RTM_STATE_FREQ_BEL, 49.98f);
             PutFloat(device, MMIris120.REG_AO_PRIMARY_120 + 2 * (int)IdIris120ReadSign.IRIS120_MI_ID_RTM_STATE_COS, 0.87f);
+            PutFloat(device, MMIris120.REG_AO_PRIMARY_120 + 2 * (int)IdIris120ReadSign.IRIS120_MI_ID_RTM_STATE_BV_BEL, 6100f);
+            PutFloat(device, MMIris120.REG_AO_PRIMARY_120 + 2 * (int)IdIris120ReadSign.IRIS120_MI_ID_RTM_STATE_CV_BEL, 6200f);
             device.Registers[MMBaseDevice.REG_COUNTERS + 3] = 5000;
             var m3 = new M3_SettingsModelView_Iris120();
             var m2 = new M2ModelView_Iris120();
@@ -83,6 +86,9 @@ namespace IRIS.Tests
                 Assert.Equal(49.98, m2.M2Power.Freq, 3);
                 Assert.Equal(0.87f, m2.M2Power.Cos, 3);
                 Assert.StartsWith("5 ", m2.M2PowerDop[0].Val1);
+                Assert.Equal(("Ub", "Uc"), (m2.M2U[1].Name, m2.M2U[2].Name));
+                Assert.StartsWith("6100 ", m2.M2U[1].ValCur1);
+                Assert.StartsWith("6200 ", m2.M2U[2].ValCur1);
             }
             Global.modbusClient.GetMemMap().modbusTransport.ResetSerial();
             Assert.False(m2.UpdateData(ref m3));

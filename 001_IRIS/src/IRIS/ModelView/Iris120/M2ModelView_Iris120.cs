@@ -576,13 +576,11 @@ namespace IRIS.ModelView.Iris120
                 M2U[i].ValCur1 = GetValueAos(ref m3, ref BufVal, M2U[i].Name, MemoryMapDevice.IdIris120ReadSign.IRIS120_MI_ID_RTM_STATE_AV_BEL);
                 M2U[i].ValCur2 = GetValueAos(ref m3, ref BufValSecond, M2U[i].Name.ToLower(), MemoryMapDevice.IdIris120ReadSign.IRIS120_MI_ID_RTM_STATE_AV_BEL);
                 i++;
-                // The second channel, Ub, is filled from the CV register and the third, Uc, from
-                // BV, not in alphabetical order of the register names.
-                M2U[i].ValCur1 = GetValueAos(ref m3, ref BufVal, M2U[i].Name, MemoryMapDevice.IdIris120ReadSign.IRIS120_MI_ID_RTM_STATE_CV_BEL);
-                M2U[i].ValCur2 = GetValueAos(ref m3, ref BufValSecond, M2U[i].Name.ToLower(), MemoryMapDevice.IdIris120ReadSign.IRIS120_MI_ID_RTM_STATE_CV_BEL);
-                i++;
                 M2U[i].ValCur1 = GetValueAos(ref m3, ref BufVal, M2U[i].Name, MemoryMapDevice.IdIris120ReadSign.IRIS120_MI_ID_RTM_STATE_BV_BEL);
                 M2U[i].ValCur2 = GetValueAos(ref m3, ref BufValSecond, M2U[i].Name.ToLower(), MemoryMapDevice.IdIris120ReadSign.IRIS120_MI_ID_RTM_STATE_BV_BEL);
+                i++;
+                M2U[i].ValCur1 = GetValueAos(ref m3, ref BufVal, M2U[i].Name, MemoryMapDevice.IdIris120ReadSign.IRIS120_MI_ID_RTM_STATE_CV_BEL);
+                M2U[i].ValCur2 = GetValueAos(ref m3, ref BufValSecond, M2U[i].Name.ToLower(), MemoryMapDevice.IdIris120ReadSign.IRIS120_MI_ID_RTM_STATE_CV_BEL);
                 i++;
                 M2U[i].ValCur1 = GetValueAos(ref m3, ref BufVal, M2U[i].Name, MemoryMapDevice.IdIris120ReadSign.IRIS120_MI_ID_RTM_STATE_U_AB_BEL);
                 M2U[i].ValCur2 = GetValueAos(ref m3, ref BufValSecond, M2U[i].Name.ToLower(), MemoryMapDevice.IdIris120ReadSign.IRIS120_MI_ID_RTM_STATE_U_AB_BEL);
