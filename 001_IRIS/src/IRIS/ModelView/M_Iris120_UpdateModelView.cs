@@ -471,7 +471,8 @@ namespace IRIS.ModelView
         /// <summary>
         /// Uploads the main module file like UpdateGigaDevice32, but with a 10 s open timeout and
         /// no halving of progress. Result codes 0..2 lead to the switch-over step after the
-        /// password check. DoWork treats 1 and 2 as success.
+        /// password check; a declined password returns -4, as a stop does. DoWork treats 1 and 2
+        /// as success.
         /// </summary>
         private int UpdateEsp32(ulong commonLenFiles, ref int offsetPercent)
         {
@@ -549,6 +550,10 @@ namespace IRIS.ModelView
                         System.Threading.Thread.Sleep(7000);
 
                         parent.ReconectDevice();
+                    }
+                    else
+                    {
+                        errCode = -4;
                     }
                 }
                 
@@ -664,6 +669,10 @@ namespace IRIS.ModelView
                                 System.Threading.Thread.Sleep(8000);
                                 errCode = 1;
                             }
+                        }
+                        else
+                        {
+                            errCode = -4;
                         }
                     }
                 }
@@ -854,8 +863,9 @@ namespace IRIS.ModelView
         }
 
         /// <summary>
-        /// Runs on the UI thread. Polling is resumed except at address 249. A stop (-4) is checked
-        /// only for the main and display codes, so no message is shown in that case.
+        /// Runs on the UI thread. Polling is resumed except at address 249. A stop or a declined
+        /// password (-4) is checked only for the main and display codes, so no message is shown in
+        /// that case.
         /// </summary>
         void completeWork(object sender, RunWorkerCompletedEventArgs e)
         {
