@@ -326,8 +326,8 @@ namespace IRIS.ModelView
         }
 
         /// <summary>
-        /// The shared code for a user stop. completeWork suppresses the error dialog when the main
-        /// or display module result equals this code.
+        /// The shared code for a user stop or a declined password. completeWork suppresses the error
+        /// dialog when the main or display module result equals this code.
         /// </summary>
         public static int STOP_THREAD_CODE = -4;
 
@@ -541,12 +541,13 @@ namespace IRIS.ModelView
         /// "1" если успешно 
         /// "-1" если не удалось записать порцию в файл на устройстве,
         /// "-2" если произошло исключение,
-        /// "-4" нажата клавиша Stop
+        /// "-4" нажата клавиша Stop или не подтверждён пароль
         /// </summary>
         private int UpdateEsp32(UInt64 commonLenFiles, ref int offsetPercent)
         {
             // Uploads the main module file. If the device reports result 0, 1 or 2 and checkedPass
-            // succeeds, it starts the reflash and reconnects.
+            // succeeds, it starts the reflash and reconnects; if checkedPass declines, it returns
+            // STOP_THREAD_CODE, as for a stop.
             int result = 0;
             Stream fileWitNewSofwareEsp = new FileStream(Files[(int)UPD_FILE_IDX.UPD_FILE_ESP].PathToNewFIle, FileMode.Open, FileAccess.Read); //file of a new software for IrisSopt
             try
@@ -623,6 +624,10 @@ namespace IRIS.ModelView
                         Thread.Sleep(7000);                                                                             // Надо дожидаться когда устройство перегрузиться, !!!! 
                         parent.ReconectDevice();
                     }
+                    else
+                    {
+                        result = STOP_THREAD_CODE;
+                    }
                 }
 
 
@@ -646,7 +651,7 @@ namespace IRIS.ModelView
         /// "1" если успешно 
         /// "-1" если не удалось записать порцию в файл на устройстве,
         /// "-2" если произошло исключение,
-        /// -4 остановка процесса обновления
+        /// -4 остановка процесса обновления или не подтверждён пароль
         /// </summary>
         private int UpdateEthBp(UInt64 commonLenFiles, ref int offsetPercent, int idxInFiles = (int)UPD_FILE_IDX.UPD_FILE_ESP_BP)
         {
@@ -753,6 +758,10 @@ namespace IRIS.ModelView
                                 Thread.Sleep(8000);
                                 result = 1;
                             }
+                        }
+                        else
+                        {
+                            result = STOP_THREAD_CODE;
                         }
                     }
                 }
@@ -1002,8 +1011,8 @@ namespace IRIS.ModelView
 
                 if (res.IsErr)
                 {
-                    // No dialog is shown after a user stop of the display or main module. A
-                    // backpack stop is still reported.
+                    // No dialog is shown after a user stop or a declined password of the display
+                    // or main module. A backpack stop is still reported.
                     if((res.CodeErrEsp32 != STOP_THREAD_CODE) && (res.CodeErrGD != STOP_THREAD_CODE))
                     {
                         MessageWindow.ShowDialogMessage("Не удалось выполнить обновление " +
