@@ -742,13 +742,17 @@ namespace IRIS.ModelView
                     st = Global.modbusClient.GetMemMap().GetResUpdateEsp32();
 
                     // DoWork counts only 1 and 2 as success, so a result of 0 still flashes but is
-                    // reported as an error.
+                    // reported as an error. A declined password returns -4, as a stop does.
                     if (st == 2 || st == 1 || st == 0)
                     {
                         if (modelView.checkedPass())
                         {
                             Global.modbusClient.GetMemMap().UpdatePOEsp();
                             Thread.Sleep(7000);
+                        }
+                        else
+                        {
+                            st = -4;
                         }
                     }
                 }
