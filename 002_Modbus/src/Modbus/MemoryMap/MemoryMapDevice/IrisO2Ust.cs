@@ -422,7 +422,8 @@ public static partial class MemoryMapDevice
             AddrToUst[(UInt16)IrisO2IdUst.IRISO2_ID_SET_i2_nom] = new SettingsNew(0x314, 0, 1, 1, 1) { ShortName = "U1", Dimension = "А", groupID = 3, TypeUst = 4, ParamForCB = new string[] { "1", "5" } }; // #
             AddrToUst[(UInt16)IrisO2IdUst.IRISO2_ID_SET_In] = new SettingsNew(0x316, 0, 5, 1, 1) { ShortName = "Вход", TypeUst = 4, ParamForCB = new string[] { "U1", "U2", "I1", "I2", "U2+I2" } }; // #
             AddrToUst[(UInt16)IrisO2IdUst.IRISO2_ID_SET_address] = new SettingsNew(0x329, 0, 9999, 1, 1); // #
-            AddrToUst[(UInt16)IrisO2IdUst.IRISO2_ID_SET_time_bt] = new SettingsNew(0x329, 0, 9999, 1, 1); // #
+            // 0x329 is the address's: this one takes its own register where Fill places a setting (0x600 + 2 * id).
+            AddrToUst[(UInt16)IrisO2IdUst.IRISO2_ID_SET_time_bt] = new SettingsNew(0x762, 0, 9999, 1, 1); // #
             AddrToUst[(UInt16)IrisO2IdUst.IRISO2_ID_SET_speed] = new SettingsNew(0x317, 0, 3, 1, 1) { TypeUst = 4 }; // # the connection page's list of rates
             AddrToUst[(UInt16)IrisO2IdUst.IRISO2_ID_SET_stopbits] = new SettingsNew(0x318, 0, 2, 1, 1); // #
             AddrToUst[(UInt16)IrisO2IdUst.IRISO2_ID_SET_bt_off] = new SettingsNew(0x319, 0, 1, 1, 1) { TypeUst = 1 }; // #
