@@ -460,7 +460,8 @@ public static partial class MemoryMapDevice
             AddrToUst[(UInt16)IrisO2IdUst.IRISO2_ID_SET_SYS_time_r33] = new SettingsNew(0x344, 0, 2, 1, 1) { TypeUst = 4 }; // #
 
             AddrToUst[(UInt16)IrisO2IdUst.IRISO2_ID_SET_OSCch] = new SettingsNew(0x345, 0, 1, 1, 1) { TypeUst = 1 }; // #
-            AddrToUst[(UInt16)IrisO2IdUst.IRISO2_ID_SET_bt_startMeasure] = new SettingsNew(0x356, 0, 1, 1, 1); // #
+            // 0x356 is the second register of d_m: this one takes its own where Fill places a setting (0x600 + 2 * id).
+            AddrToUst[(UInt16)IrisO2IdUst.IRISO2_ID_SET_bt_startMeasure] = new SettingsNew(0x772, 0, 1, 1, 1); // #
             // The upper limit 65534 stays below 65535, the largest value a single unsigned 16-bit
             // register can hold.
             AddrToUst[(UInt16)IrisO2IdUst.IRISO2_ID_SET_d_ic1] = new SettingsNew(0x346, 1, 65534, 1, 1); // #
@@ -499,7 +500,7 @@ public static partial class MemoryMapDevice
 
             // 6000 × 100 = 600000, which is more than one 16-bit register holds, so the value
             // takes 4 bytes. A 4-byte value spans two 16-bit registers. The next entry therefore
-            // starts two addresses later, at 0x357, and 0x356 is used by an entry declared above.
+            // starts two addresses later, at 0x357: 0x356 is this entry's second register.
             AddrToUst[(UInt16)IrisO2IdUst.IRISO2_ID_SET_d_m] = new SettingsNew(0x355, 1.5, 6000, 1, 100) { byteSize = 4 }; // #
 
             AddrToUst[(UInt16)IrisO2IdUst.IRISO2_ID_SET_SYS_Tcomp] = new SettingsNew(0x357, 0, 1, 1, 1); // #
