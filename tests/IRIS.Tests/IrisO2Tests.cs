@@ -186,6 +186,28 @@ namespace IRIS.Tests
             }
         }
 
+        // Each setting keeps registers of its own: the 4-byte d_m and the Modbus address written
+        // leave the start of measuring and the Bluetooth time as they were. The input list has a
+        // choice for each input the pages set (ListUstLn, 0..5).
+        [Fact]
+        public void SettingsKeepTheirOwnRegistersAndTheInputListHasEachChoice()
+        {
+            var device = new IrisDevice.IrisDevice(30, 1, 5, 0);
+            var ids = new[] { IrisO2IdUst.IRISO2_ID_SET_bt_startMeasure, IrisO2IdUst.IRISO2_ID_SET_time_bt, IrisO2IdUst.IRISO2_ID_SET_d_m, IrisO2IdUst.ADR_MB };
+            var values = new[] { 1, 30, 600000, 12 };
+            using (Connect(device))
+            {
+                var mm = Global.modbusClient.GetMemMap();
+                for (int i = 0; i < ids.Length; i++)
+                    Assert.True(mm.SetUst((int)ids[i], values[i]));
+                int[] read = mm.GetSettings();
+                Assert.Equal(values, ids.Select(id => read[(int)id]));
+            }
+            var input = IrisO2Ust.GetSetting(IrisO2IdUst.s_N_LN);
+            Assert.Equal((int)BaseModelView.ListUstLn.LUL_COMB_I2, (int)input.Max);
+            Assert.Equal(Enum.GetValues(typeof(BaseModelView.ListUstLn)).Length, input.ParamForCB.Length);
+        }
+
         static byte[] NinjaOscillogram(int records)
         {
             var w = new BinaryWriter(new MemoryStream(new byte[256 + records * 8]));

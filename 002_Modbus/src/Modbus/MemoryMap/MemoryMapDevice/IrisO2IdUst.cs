@@ -247,7 +247,7 @@ namespace Modbus.MemoryMap
             DISP_MAX_RANGE_U_NOT_ALARM = 232,
             s_SAMPL_FREQ = 233,
 
-            // The input: U1, U2, I1, I2, U2+I2 (0..5)
+            // The input: U1, U2, I1, I2, U2+I2, I2+U2 (0..5)
             BOARD_KOL_INPUTI_TOK_U = IRISO2_ID_SET_In,
             s_wTypeSeries = IRISO2_ID_SET_In,
             s_N_LN = IRISO2_ID_SET_In,

@@ -420,7 +420,7 @@ public static partial class MemoryMapDevice
             AddrToUst[(UInt16)IrisO2IdUst.IRISO2_ID_SET_u2_nom] = new SettingsNew(0x312, 0, 7, 1, 1) { ShortName = "U1", Dimension = "В", groupID = 1, TypeUst = 4, ParamForCB = new string[] { "5", "10", "20", "50", "100", "200", "250", "500" } }; // #
             AddrToUst[(UInt16)IrisO2IdUst.IVA_ID_SET_In2] = new SettingsNew(0x313, 0, 4, 1, 1) { ShortName = "U1", Dimension = "мА", groupID = 2, TypeUst = 4, ParamForCB = new string[] { "20", "4..20", "100", "200", "500" } }; // #
             AddrToUst[(UInt16)IrisO2IdUst.IRISO2_ID_SET_i2_nom] = new SettingsNew(0x314, 0, 1, 1, 1) { ShortName = "U1", Dimension = "А", groupID = 3, TypeUst = 4, ParamForCB = new string[] { "1", "5" } }; // #
-            AddrToUst[(UInt16)IrisO2IdUst.IRISO2_ID_SET_In] = new SettingsNew(0x316, 0, 5, 1, 1) { ShortName = "Вход", TypeUst = 4, ParamForCB = new string[] { "U1", "U2", "I1", "I2", "U2+I2" } }; // #
+            AddrToUst[(UInt16)IrisO2IdUst.IRISO2_ID_SET_In] = new SettingsNew(0x316, 0, 5, 1, 1) { ShortName = "Вход", TypeUst = 4, ParamForCB = new string[] { "U1", "U2", "I1", "I2", "U2+I2", "I2+U2" } }; // #
             AddrToUst[(UInt16)IrisO2IdUst.IRISO2_ID_SET_address] = new SettingsNew(0x329, 0, 9999, 1, 1); // #
             // 0x329 is the address's: this one takes its own register where Fill places a setting (0x600 + 2 * id).
             AddrToUst[(UInt16)IrisO2IdUst.IRISO2_ID_SET_time_bt] = new SettingsNew(0x762, 0, 9999, 1, 1); // #
