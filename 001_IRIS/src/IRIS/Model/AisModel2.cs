@@ -85,14 +85,13 @@ namespace IRIS.Model
 
         private double value_mA;
         /// <summary>
-        /// Returns only the magnitude of the stored mA value and does no range scaling, so a
-        /// negative mA value shows as positive.
+        /// The mA value as a share of 0..20 mA, as AosModel2 maps percent onto mA.
         /// </summary>
         public double Value_percent
         {
             get
             {
-                return Math.Abs(value_mA);
+                return value_mA * 100 / 20;
             }
         }
 
