@@ -38,7 +38,8 @@ namespace IRIS.Tests
         }
 
         // A Ninja or O2 found by a search hands over its quick settings in the list's order and
-        // the Bluetooth name after them; a quick setting edited in the row is written to it.
+        // the Bluetooth name after them; a quick setting edited in the row is written to it. The
+        // input row offers a choice for each input the pages set (ListUstLn).
         [Theory]
         [InlineData(28)]
         [InlineData(30)]
@@ -60,6 +61,7 @@ namespace IRIS.Tests
                 BaseModelView.IsOffline = false;
                 var fs = new FastSettingsModelView(dev.Id);
                 Assert.Equal(IrisNinjaUst.FastSettings.Length, fs.Settings.Count);
+                Assert.Equal(Enum.GetValues(typeof(BaseModelView.ListUstLn)).Length, fs.Ninja_In.itemSourceCb.Count);
                 var row = new MainPageModelView().addDevicesData(dev.Name, dev.AddrMb, dev.PortName, dev.Baudrate, dev.SerialNum, fs, 1, 0, dev.Id);
                 fs.preload = row.preload;
                 fs.UpdateFuncSettings();

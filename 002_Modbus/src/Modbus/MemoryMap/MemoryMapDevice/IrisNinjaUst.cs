@@ -11,7 +11,7 @@ public static partial class MemoryMapDevice
     /// - the ids, and which one selects the input, from FastSettingsModelView: id 21 picks the
     ///   group of settings shown (0..3 one group, 4 and up groups 1 and 3), i1_nom (24) below
     ///   RANGE_I_NN_L shows I1n_low (30);
-    /// - the input list "U1", "U2", "I1", "I2", "U2+I2" and its range 0..5 from the input setting
+    /// - the input list "U1", "U2", "I1", "I2", "U2+I2", "I2+U2" and its range 0..5 from the input setting
     ///   of the O2 map (IrisO2Ust, IRISO2_ID_SET_SYS_RS485) and the settings page (4 = U2:I2,
     ///   4 and 5 = combined);
     /// - the range lists from NinjaSettings_ModelView (listValU1, listValU2, listValI1, listValI2,
@@ -103,7 +103,7 @@ public static partial class MemoryMapDevice
             AddrToUst = new SettingsNew[(int)NINJA_ID_SETTINGS.NINJA_ID_SET_REG_RUKZAK_INTERFACE + 1];
 
             // Group -1 is always shown; its value picks the group of the others.
-            AddrToUst[(UInt16)IrisNinjaIdUst.NINJA_ID_SET_In] = new SettingsNew(0x316, 0, 5, 1, 1) { ShortName = "Вход", groupID = -1, TypeUst = 4, ParamForCB = new string[] { "U1", "U2", "I1", "I2", "U2+I2" } }; // #
+            AddrToUst[(UInt16)IrisNinjaIdUst.NINJA_ID_SET_In] = new SettingsNew(0x316, 0, 5, 1, 1) { ShortName = "Вход", groupID = -1, TypeUst = 4, ParamForCB = new string[] { "U1", "U2", "I1", "I2", "U2+I2", "I2+U2" } }; // #
             // The input ranges: an index into ParamForCB.
             AddrToUst[(UInt16)IrisNinjaIdUst.NINJA_ID_SET_u1_nom] = new SettingsNew(0x311, 0, 5, 1, 1) { ShortName = "U1", Dimension = "мВ", groupID = 0, TypeUst = 4, ParamForCB = new string[] { "60", "75", "100", "150", "300", "500" } }; // #
             AddrToUst[(UInt16)IrisNinjaIdUst.NINJA_ID_SET_u2_nom] = new SettingsNew(0x312, 0, 7, 1, 1) { ShortName = "U2", Dimension = "В", groupID = 1, TypeUst = 4, ParamForCB = new string[] { "5", "10", "20", "50", "100", "200", "250", "500" } }; // #
