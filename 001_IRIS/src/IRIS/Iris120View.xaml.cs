@@ -470,7 +470,7 @@ namespace IRIS
 			EditColorBord(ref u1, elem);
 			ComboBox comboBox = (ComboBox)sender;
 			// Forces SelectedItem to match SelectedIndex.
-			if (comboBox.SelectedItem != comboBox.Items[elem])
+			if (elem >= 0 && comboBox.SelectedItem != comboBox.Items[elem])
 			{
 				comboBox.SelectedItem = comboBox.Items[elem];
 			}
@@ -481,7 +481,7 @@ namespace IRIS
 			int elem = (sender as ComboBox).SelectedIndex;
 			EditColorBord(ref u3, elem);
 			ComboBox comboBox = (ComboBox)sender;
-			if (comboBox.SelectedItem != comboBox.Items[elem])
+			if (elem >= 0 && comboBox.SelectedItem != comboBox.Items[elem])
 			{
 				comboBox.SelectedItem = comboBox.Items[elem];
 			}
@@ -492,7 +492,7 @@ namespace IRIS
 			int elem = (sender as ComboBox).SelectedIndex;
 			EditColorBord(ref u2, elem);
 			ComboBox comboBox = (ComboBox)sender;
-			if (comboBox.SelectedItem != comboBox.Items[elem])
+			if (elem >= 0 && comboBox.SelectedItem != comboBox.Items[elem])
 			{
 				comboBox.SelectedItem = comboBox.Items[elem];
 			}
@@ -503,7 +503,7 @@ namespace IRIS
 			int elem = (sender as ComboBox).SelectedIndex;
 			EditColorBord(ref u4, elem);
 			ComboBox comboBox = (ComboBox)sender;
-			if (comboBox.SelectedItem != comboBox.Items[elem])
+			if (elem >= 0 && comboBox.SelectedItem != comboBox.Items[elem])
 			{
 				comboBox.SelectedItem = comboBox.Items[elem];
 			}
@@ -514,7 +514,7 @@ namespace IRIS
 			int elem = (sender as ComboBox).SelectedIndex;
 			EditColorBord(ref u5, elem);
 			ComboBox comboBox = (ComboBox)sender;
-			if (comboBox.SelectedItem != comboBox.Items[elem])
+			if (elem >= 0 && comboBox.SelectedItem != comboBox.Items[elem])
 			{
 				comboBox.SelectedItem = comboBox.Items[elem];
 			}
@@ -525,7 +525,7 @@ namespace IRIS
 			int elem = (sender as ComboBox).SelectedIndex;
 			EditColorBord(ref u1_v3, elem);
 			ComboBox comboBox = (ComboBox)sender;
-			if (comboBox.SelectedItem != comboBox.Items[elem])
+			if (elem >= 0 && comboBox.SelectedItem != comboBox.Items[elem])
 			{
 				comboBox.SelectedItem = comboBox.Items[elem];
 			}
@@ -536,7 +536,7 @@ namespace IRIS
 			int elem = (sender as ComboBox).SelectedIndex;
 			EditColorBord(ref u3_v3, elem);
 			ComboBox comboBox = (ComboBox)sender;
-			if (comboBox.SelectedItem != comboBox.Items[elem])
+			if (elem >= 0 && comboBox.SelectedItem != comboBox.Items[elem])
 			{
 				comboBox.SelectedItem = comboBox.Items[elem];
 			}
@@ -547,7 +547,7 @@ namespace IRIS
 			int elem = (sender as ComboBox).SelectedIndex;
 			EditColorBord(ref u2_v3, elem);
 			ComboBox comboBox = (ComboBox)sender;
-			if (comboBox.SelectedItem != comboBox.Items[elem])
+			if (elem >= 0 && comboBox.SelectedItem != comboBox.Items[elem])
 			{
 				comboBox.SelectedItem = comboBox.Items[elem];
 			}
@@ -558,7 +558,7 @@ namespace IRIS
 			int elem = (sender as ComboBox).SelectedIndex;
 			EditColorBord(ref u4_v3, elem);
 			ComboBox comboBox = (ComboBox)sender;
-			if (comboBox.SelectedItem != comboBox.Items[elem])
+			if (elem >= 0 && comboBox.SelectedItem != comboBox.Items[elem])
 			{
 				comboBox.SelectedItem = comboBox.Items[elem];
 			}
@@ -569,7 +569,7 @@ namespace IRIS
 			int elem = (sender as ComboBox).SelectedIndex;
 			EditColorBord(ref u5_v3, elem);
 			ComboBox comboBox = (ComboBox)sender;
-			if (comboBox.SelectedItem != comboBox.Items[elem])
+			if (elem >= 0 && comboBox.SelectedItem != comboBox.Items[elem])
 			{
 				comboBox.SelectedItem = comboBox.Items[elem];
 			}
@@ -583,7 +583,7 @@ namespace IRIS
 			int elem = (sender as ComboBox).SelectedIndex;
 			EditColorBord(ref I1, elem);
 			ComboBox comboBox = (ComboBox)sender;
-			if (comboBox.SelectedItem != comboBox.Items[elem])
+			if (elem >= 0 && comboBox.SelectedItem != comboBox.Items[elem])
 			{
 				comboBox.SelectedItem = comboBox.Items[elem];
 			}
@@ -594,7 +594,7 @@ namespace IRIS
 			int elem = (sender as ComboBox).SelectedIndex;
 			EditColorBord(ref I3, elem);
 			ComboBox comboBox = (ComboBox)sender;
-			if (comboBox.SelectedItem != comboBox.Items[elem])
+			if (elem >= 0 && comboBox.SelectedItem != comboBox.Items[elem])
 			{
 				comboBox.SelectedItem = comboBox.Items[elem];
 			}
@@ -605,7 +605,7 @@ namespace IRIS
 			int elem = (sender as ComboBox).SelectedIndex;
 			EditColorBord(ref I2, elem);
 			ComboBox comboBox = (ComboBox)sender;
-			if (comboBox.SelectedItem != comboBox.Items[elem])
+			if (elem >= 0 && comboBox.SelectedItem != comboBox.Items[elem])
 			{
 				comboBox.SelectedItem = comboBox.Items[elem];
 			}

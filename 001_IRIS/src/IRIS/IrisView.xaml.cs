@@ -419,9 +419,9 @@ namespace IRIS
             var combo = (ComboBox)sender;
 
             // Reassigns the item at SelectedIndex if SelectedItem points elsewhere. Index 0, 1 or
-            // 2 sets yellow, yellow-green or red on the linked border. A value of -1 would make
-            // Items[idxColor] throw.
-            if (combo.SelectedItem != combo.Items[idxColor])
+            // 2 sets yellow, yellow-green or red on the linked border.
+            // A cleared selection (-1) skips the reselect.
+            if (idxColor >= 0 && combo.SelectedItem != combo.Items[idxColor])
             {
                 combo.SelectedItem = combo.Items[idxColor];
             }
@@ -434,7 +434,7 @@ namespace IRIS
 
             var combo = (ComboBox)sender;
 
-            if (combo.SelectedItem != combo.Items[idxColor])
+            if (idxColor >= 0 && combo.SelectedItem != combo.Items[idxColor])
             {
                 combo.SelectedItem = combo.Items[idxColor];
             }
@@ -447,7 +447,7 @@ namespace IRIS
 
             var combo = (ComboBox)sender;
 
-            if (combo.SelectedItem != combo.Items[idxColor])
+            if (idxColor >= 0 && combo.SelectedItem != combo.Items[idxColor])
             {
                 combo.SelectedItem = combo.Items[idxColor];
             }
@@ -459,7 +459,7 @@ namespace IRIS
 
             var combo = (ComboBox)sender;
 
-            if (combo.SelectedItem != combo.Items[idxColor])
+            if (idxColor >= 0 && combo.SelectedItem != combo.Items[idxColor])
             {
                 combo.SelectedItem = combo.Items[idxColor];
             }
@@ -471,7 +471,7 @@ namespace IRIS
 
             var combo = (ComboBox)sender;
 
-            if (combo.SelectedItem != combo.Items[idxColor])
+            if (idxColor >= 0 && combo.SelectedItem != combo.Items[idxColor])
             {
                 combo.SelectedItem = combo.Items[idxColor];
             }
@@ -484,7 +484,7 @@ namespace IRIS
 
             var combo = (ComboBox)sender;
 
-            if (combo.SelectedItem != combo.Items[idxColor])
+            if (idxColor >= 0 && combo.SelectedItem != combo.Items[idxColor])
             {
                 combo.SelectedItem = combo.Items[idxColor];
             }
@@ -496,7 +496,7 @@ namespace IRIS
 
             var combo = (ComboBox)sender;
 
-            if (combo.SelectedItem != combo.Items[idxColor])
+            if (idxColor >= 0 && combo.SelectedItem != combo.Items[idxColor])
             {
                 combo.SelectedItem = combo.Items[idxColor];
             }
@@ -508,7 +508,7 @@ namespace IRIS
 
             var combo = (ComboBox)sender;
 
-            if (combo.SelectedItem != combo.Items[idxColor])
+            if (idxColor >= 0 && combo.SelectedItem != combo.Items[idxColor])
             {
                 combo.SelectedItem = combo.Items[idxColor];
             }
