@@ -1364,6 +1364,7 @@ namespace IRIS
 			{
                     irisModelView.M5.ResetOscillInfoPercentDown();
                 isLockmutexOscil = false;
+				irisModelView.IsPause = false;
 				irisModelView.IsPauseThreadUpdate = false;
 				TBut_DownloadAllOsc.IsChecked = false;
 

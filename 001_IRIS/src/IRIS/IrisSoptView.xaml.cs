@@ -977,6 +977,7 @@ namespace IRIS
                 irisModelView.M5.ResetOscillInfoPercentDown();
                 irisModelView.IsNotLockTabItem = true;
                 isLockmutexOscil = false;
+                irisModelView.IsPause = false;
                 irisModelView.IsPauseThreadUpdate = false;
                 TBut_DownloadAllOsc.IsChecked = false;
                 string res = "Запись осциллограмм завершена. \nКоличество записанных осциллограмм: ";
