@@ -1503,6 +1503,7 @@ namespace IRIS
 					{
 						if (((BackgroundWorker)sender).CancellationPending)
 						{
+							Global.modbusClient.GetMemMap().CloseFile(f.id, false);
 							arg.Cancel = true;
 							return;
 						}
@@ -2616,6 +2617,7 @@ namespace IRIS
 				{
 					if (w?.CancellationPending == true)
 					{
+						Global.modbusClient.GetMemMap().CloseFile(f[0], false);
 						return false;
 					}
 					// Writing covers 0–90 % of the progress. The remainder is reported by the
@@ -2667,6 +2669,7 @@ namespace IRIS
 				{
 					if (w?.CancellationPending == true)
 					{
+						Global.modbusClient.GetMemMap().CloseFile(f.id, false);
 						return false;
 					}
 					w?.ReportProgress((int)((nIndexfile * 100.0) / sizeFile));

@@ -1575,6 +1575,7 @@ namespace IRIS
                 {
                     if (((BackgroundWorker)sender).CancellationPending == true)
                     {
+                        Global.modbusClient.GetMemMap().CloseFile(fInf.id);
                         arg.Cancel = true;
                         return;
                     }
