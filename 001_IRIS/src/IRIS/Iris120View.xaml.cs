@@ -2761,6 +2761,7 @@ namespace IRIS
 							fileOpParams.ErrMessage = "Ошибка разбора файла";
                         return;
 					}
+					fileOpParams.ErrMessage = "Не удалось прочитать файл конфигурации!";
 				}
                 else
 				{
