@@ -3070,23 +3070,34 @@ namespace IRIS
 				System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
 				if (File.Exists(fnm))
 				{
-					doc.Load(fnm);
-					System.Xml.XmlNodeList nl = doc.GetElementsByTagName("Binary");
-					DeviceConfiguration.Config configFile = new DeviceConfiguration.Config(29);
-					// Only a file with exactly one Binary element is parsed. Otherwise GetFmm
-					// receives an unparsed configuration.
-					if (nl != null && nl.Count == 1)
+					try
 					{
-						System.Xml.XmlNode n0 = nl.Item(0);
-						if (n0.Name == "Binary")
+						doc.Load(fnm);
+						System.Xml.XmlNodeList nl = doc.GetElementsByTagName("Binary");
+						DeviceConfiguration.Config configFile = new DeviceConfiguration.Config(29);
+						// Only a file with exactly one Binary element is parsed. Otherwise GetFmm
+						// receives an unparsed configuration.
+						if (nl != null && nl.Count == 1)
 						{
-							string contentString = n0.InnerText;
-							// The Binary element holds the configuration as Base64.
-							byte[] content = System.Convert.FromBase64String(contentString);
-							configFile.ParseConfig(content);
+							System.Xml.XmlNode n0 = nl.Item(0);
+							if (n0.Name == "Binary")
+							{
+								string contentString = n0.InnerText;
+								// The Binary element holds the configuration as Base64.
+								byte[] content = System.Convert.FromBase64String(contentString);
+								if (configFile.ParseConfig(content) != DeviceConfiguration.CfgResultCode.OK)
+								{
+									MessageBox.Show("Ошибка разбора файла", "Ошибка");
+									return;
+								}
+							}
 						}
+						global::Configuration.ConfigHelper.GetFmm(configFile, irisModelView.Fmm);
 					}
-					global::Configuration.ConfigHelper.GetFmm(configFile, irisModelView.Fmm);
+					catch (Exception ex)
+					{
+						MessageBox.Show(ex.Message, "Ошибка");
+					}
 				}
 			}
 		}
